@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace CyreNex.Client.App.Views.Modules;
+
+public partial class DaycareView : UserControl
+{
+}
