@@ -209,7 +209,7 @@ public static class Approvisionnement
     }
 
     private static Resultat Conclure(List<Ecart> ecarts) => new(
-        ecarts.Count == 0 ? MatchStatus.Ok : MatchStatus.Variance,
+        ecarts.Count == 0 ? MatchStatus.Matched : MatchStatus.Variance,
         Math.Round(ecarts.Sum(e => Math.Abs(e.Montant)), 2, MidpointRounding.AwayFromZero),
         ecarts);
 

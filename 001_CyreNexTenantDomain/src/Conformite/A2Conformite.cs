@@ -29,7 +29,7 @@ public static class A2Conformite
     // prejudice est SERIEUX. Une fois évalué, l'obligation d'aviser découle du constat.
     public static void Evaluer(PrivacyIncident i, bool prejudiceSerieux, string notes, DateTime maintenantUtc)
     {
-        i.SeriousHarm = prejudiceSerieux ? SeriousHarmAssessment.Serious : SeriousHarmAssessment.NotSerious;
+        i.SeriousHarm = prejudiceSerieux ? SeriousHarmAssessment.Yes : SeriousHarmAssessment.No;
         i.SeriousHarmNotes = notes;
         i.SeriousHarmAssessedAtUtc = maintenantUtc;
         // Both notices follow the harm finding, so re-evaluating as not serious clears them.
@@ -42,7 +42,7 @@ public static class A2Conformite
     {
         var m = new List<string>();
         // An unevaluated incident blocks closing before any notice can be required.
-        if (i.SeriousHarm == SeriousHarmAssessment.NotEvaluated) m.Add("Évaluer le risque de préjudice sérieux");
+        if (i.SeriousHarm == SeriousHarmAssessment.NotAssessed) m.Add("Évaluer le risque de préjudice sérieux");
         if (i.RequiresCaiNotification && !i.CaiNotifiedAtUtc.HasValue) m.Add("Aviser la Commission d'accès à l'information");
         if (i.RequiresIndividualNotification && !i.IndividualsNotifiedAtUtc.HasValue) m.Add("Aviser les personnes concernées");
         return m;

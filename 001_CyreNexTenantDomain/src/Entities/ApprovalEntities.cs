@@ -1,19 +1,5 @@
 namespace CyreNex.Tenant.Domain.Entities;
 
-/// <summary>
-/// There are no explicit numbers, so adding a member anywhere but at the end shifts the stored
-/// values.
-/// </summary>
-public enum ApprovalDocType
-{
-    Expense,
-    VendorBill,
-    Invoice,
-    JournalEntry,
-    RecurringJournal,
-}
-
-public enum ApprovalStatus { Pending, Approved, Rejected }
 
 /// <summary>A tiered approval policy: any document of the matching type whose amount falls
 /// inside [MinAmount, MaxAmount] must be signed off through the rule's steps.</summary>

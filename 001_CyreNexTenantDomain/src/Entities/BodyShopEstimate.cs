@@ -147,7 +147,7 @@ public sealed class EstimateLine
 
     public decimal LineTotal { get; set; }
 
-    public EstimateLineSource Source { get; set; } = EstimateLineSource.AiSuggested;
+    public EstimateLineSource Source { get; set; } = EstimateLineSource.Ai;
     public int? AiConfidencePercent { get; set; }
     public string? AiRationale { get; set; }
     public bool IsReviewed { get; set; }

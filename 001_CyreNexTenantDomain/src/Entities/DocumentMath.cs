@@ -50,7 +50,7 @@ public static class DocumentMath
     /// <summary>True when this document uses anything beyond a plain list of per-unit part lines
     /// (other kinds, lump sums, discounts, tax exemption, details, item codes or units).</summary>
     public static bool HasAdvancedLines(IEnumerable<IDocumentLine> lines)
-        => lines.Any(l => l.Kind != DocLineKind.Part || l.PriceMode != DocPriceMode.PerUnit
+        => lines.Any(l => l.Kind != DocLineKind.Item || l.PriceMode != DocPriceMode.PerUnit
              || l.DiscountPercent is not null || l.IsTaxExempt
              || !string.IsNullOrWhiteSpace(l.Details) || !string.IsNullOrWhiteSpace(l.ItemCode)
              || !string.IsNullOrWhiteSpace(l.Unit));
@@ -103,7 +103,7 @@ public static class DocumentMath
                 return $"Ligne {index} : la description est requise.";
             // Zero quantity is rejected only for per-unit part lines; lump sums, services and fees
             // may carry zero.
-            if (l.Kind == DocLineKind.Part && l.PriceMode == DocPriceMode.PerUnit && l.Quantity == 0m)
+            if (l.Kind == DocLineKind.Item && l.PriceMode == DocPriceMode.PerUnit && l.Quantity == 0m)
                 return $"Ligne {index} : la quantité ne peut pas être zéro.";
             if (l.Kind != DocLineKind.Section)
             {

@@ -153,7 +153,6 @@ public enum EcommerceSyncTrigger { Manual = 0, Scheduled = 1 }
 
 public enum EftBatchKind { Vendors = 1, Payroll = 2 }
 
-public enum EftBatchStatus { Generated = 1, Sent = 2, Cancelled = 3 }
 
 public enum EquipmentStatus { InService = 0, OutOfService = 1, UnderMaintenance = 2, Scrapped = 3 }
 
@@ -208,7 +207,6 @@ public enum MaintenanceRequestStatus { New = 0, Scheduled = 1, InProgress = 2, C
 
 public enum MaintenanceType { Preventive = 0, Corrective = 1, Predictive = 2 }
 
-public enum McpPendingStatus { Pending = 0, Approved = 1, Rejected = 2, Expired = 3 }
 
 public enum MedicalPayerType
 {

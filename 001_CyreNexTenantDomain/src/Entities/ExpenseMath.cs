@@ -18,8 +18,8 @@ public static class ExpenseMath
     /// </summary>
     public static (decimal gst, decimal qst) ComputeTaxes(decimal amountBeforeTax, decimal gstRate, decimal qstRate)
     {
-        var gst = DocumentMath.TaxFor(amountBeforeTax, true, gstRate, qstRate, isTps: true, isTvq: false);
-        var qst = DocumentMath.TaxFor(amountBeforeTax, true, gstRate, qstRate, isTps: false, isTvq: true);
+        var gst = DocumentMath.TaxFor(amountBeforeTax, true, gstRate, qstRate, chargeGst: true, chargeQst: false);
+        var qst = DocumentMath.TaxFor(amountBeforeTax, true, gstRate, qstRate, chargeGst: false, chargeQst: true);
         return (gst, qst);
     }
 

@@ -1,10 +1,5 @@
 namespace CyreNex.Tenant.Domain.Entities;
 
-/// <summary>
-/// There are no explicit numbers, so members take 0..4 in declaration order. Reordering them would
-/// change the meaning of stored values.
-/// </summary>
-public enum AccountType { Asset, Liability, Equity, Revenue, Expense }
 
 /// <summary>
 /// Numbered implicitly, so Draft is 0 and is the default for an unset value. Reordering these

@@ -1,4 +1,3 @@
-using CyreNex.Tenant.Domain.Enums;
 
 namespace CyreNex.Tenant.Domain.Entities;
 

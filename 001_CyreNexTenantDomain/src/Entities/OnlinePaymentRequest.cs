@@ -1,11 +1,5 @@
 namespace CyreNex.Tenant.Domain.Entities;
 
-public enum OnlinePaymentStatus
-{
-    Requested,
-    Paid,
-    Failed
-}
 
 /// <summary>Generic hosted-payment request for an invoice. Provider-neutral so
 /// different gateways can create and reconcile requests without leaking provider SDK

@@ -1,9 +1,5 @@
 namespace CyreNex.Tenant.Domain.Entities;
 
-/// <summary>
-/// The explicit values must stay fixed, because stored integers map to them.
-/// </summary>
-public enum PayEquityAdjustmentStatus { Proposed = 0, Scheduled = 1, Paid = 2 }
 
 /// <summary>
 /// A proposed pay-equity adjustment against one category's annual salary — the remediation the

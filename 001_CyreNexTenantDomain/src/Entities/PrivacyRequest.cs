@@ -1,12 +1,5 @@
 namespace CyreNex.Tenant.Domain.Entities;
 
-/// <summary>
-/// The numeric values are explicit. Stored integers keep their meaning only as long as these
-/// numbers never change.
-/// </summary>
-public enum PrivacyRequestKind { Access = 0, Correction = 1, Erasure = 2, Portability = 3 }
-public enum PrivacyRequestStatus { Received = 0, InProgress = 1, Completed = 2, Rejected = 3 }
-public enum PrivacySubjectType { Customer = 0, Employee = 1, Vendor = 2 }
 
 /// <summary>
 /// A Québec Law 25 privacy rights request — access, correction, erasure or portability —

@@ -14,7 +14,7 @@ public sealed class PurchaseRequisition
     /// </summary>
     public DateTime NeededByDate { get; set; } = DateTime.Today.AddDays(14);
     public string? Justification { get; set; }
-    public RequisitionStatus Status { get; set; } = RequisitionStatus.EnAttente;
+    public RequisitionStatus Status { get; set; } = RequisitionStatus.Draft;
     public Guid? VendorId { get; set; }
     public string? DecidedByEmail { get; set; }
     public DateTime? DecidedAtUtc { get; set; }

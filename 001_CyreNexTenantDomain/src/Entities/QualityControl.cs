@@ -36,7 +36,7 @@ public sealed class NonConformity
     public Guid? VendorId { get; set; }
     public string Description { get; set; } = "";
     public NonConformitySeverity Severity { get; set; }
-    public NonConformityStatus Status { get; set; } = NonConformityStatus.Open;
+    public NonConformityStatus Status { get; set; } = NonConformityStatus.Ouverte;
     public string? RootCause { get; set; }
     public DateTime DetectedAtUtc { get; set; } = DateTime.UtcNow;
     public DateTime? ClosedAtUtc { get; set; }

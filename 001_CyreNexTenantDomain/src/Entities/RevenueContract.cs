@@ -1,7 +1,5 @@
 namespace CyreNex.Tenant.Domain.Entities;
 
-public enum RevenueLineStatus { Pending = 0, Posted = 1 }
-public enum RevenueContractStatus { Active = 0, Completed = 1, Cancelled = 2 }
 
 /// <summary>
 /// ASC 606 / IFRS 15 revenue-recognition contract: revenue paid in advance (e.g. an

@@ -1,0 +1,5 @@
+namespace CyreNex.Tenant.Domain.Entities;
+
+public sealed class Invoice
+{
+}
