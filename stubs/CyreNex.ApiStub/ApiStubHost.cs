@@ -113,6 +113,7 @@ public static class ApiStubHost
             return id is not null && store.Remove(resource, id.Value) ? Results.NoContent() : NotFound(resource);
         });
 
+        app.MapFinanceRoutes(store);
         app.MapFallback(() => Results.Json(new { error = "Route inconnue du serveur." }, statusCode: StatusCodes.Status404NotFound));
         return app;
     }

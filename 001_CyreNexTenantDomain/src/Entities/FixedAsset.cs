@@ -3,6 +3,11 @@ namespace CyreNex.Tenant.Domain.Entities;
 /// <summary>A depreciable asset as DepreciationCalculator reads it.</summary>
 public sealed class FixedAsset
 {
+    public Guid Id { get; set; }
+    public string Number { get; set; } = "";
+    public string Name { get; set; } = "";
+    /// <summary>Depreciation posted so far; the next month's amount is computed from it.</summary>
+    public decimal AccumulatedDepreciation { get; set; }
     public bool IsActive { get; set; } = true;
     public DateTime AcquisitionDate { get; set; }
     public DateTime? DisposalDate { get; set; }
