@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using CyreNex.Client.App.Views.Modules;
+using CyreNex.Modules.Abstractions;
+using CyreNex.Shared.Modules;
+
+namespace CyreNex.Client.App.Services;
+
+/// <summary>
+/// Un module du catalogue (ModuleCatalog), tel que le registre (ModuleRegistry) le tient pour la coquille.
+/// </summary>
+public sealed class ModuleEntry : IModule
+{
+    public ModuleId Id { get; init; }
+    public string DisplayFr { get; init; } = "";
+    public string DisplayEn { get; init; } = "";
+    public string Category { get; init; } = "";
+    public string Icon { get; init; } = "";
+    public int SortOrder { get; init; }
+
+    public string DisplayName => DisplayFr;
+    public string DisplayNameEn => DisplayEn;
+    public string IconKey => Icon;
+
+    /// <summary>La vue qui s'ouvre pour ce module ; GenericModuleView tant qu'il n'en a pas.</summary>
+    public Type MainViewType => Vues.TryGetValue(Id, out var vue) ? vue : typeof(GenericModuleView);
+
+    /// <summary>
+    /// Vue principale de chaque module qui en a une : une ligne par module, dans l'ordre de ModuleId.
+    /// La coquille passe l'entrée au constructeur de la vue s'il en prend une, sinon elle prend le constructeur sans argument.
+    /// </summary>
+    private static readonly Dictionary<ModuleId, Type> Vues = new()
+    {
+    };
+}
