@@ -31,5 +31,16 @@ public sealed class ModuleEntry : IModule
     /// </summary>
     private static readonly Dictionary<ModuleId, Type> Vues = new()
     {
+        [ModuleId.ChartOfAccounts] = typeof(ChartOfAccountsView),
+        [ModuleId.AccountsReceivable] = typeof(AgingReportView),
+        [ModuleId.ProjectAccounting] = typeof(ProjectCostingView),
+        [ModuleId.ExpenseManagement] = typeof(ExpensesView),
+        [ModuleId.Depreciation] = typeof(DepreciationView),
+        [ModuleId.BankFeeds] = typeof(BankFeedsView),
+        [ModuleId.MonthEndClose] = typeof(PeriodCloseView),
+        [ModuleId.ApprovalWorkflow] = typeof(ApprovalWorkflowView),
+        [ModuleId.RevenueRecognition] = typeof(RevenueRecognitionView),
+        [ModuleId.Consolidation] = typeof(ConsolidationView),
+        [ModuleId.ScheduledReports] = typeof(ScheduledReportsView),
     };
 }

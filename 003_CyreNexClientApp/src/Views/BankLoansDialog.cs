@@ -65,10 +65,10 @@ public partial class BankLoansDialog : Window
             var comptes = (await _api.ListAccountsAsync())
                 .Where(a => a.IsActive).OrderBy(a => a.Number).ToList();
             LoanAccCombo.ItemsSource = comptes.Where(a =>
-                a.Type == CyreNex.Tenant.Domain.Entities.AccountType.Passif)
+                a.Type == CyreNex.Tenant.Domain.Entities.AccountType.Liability)
                 .Select(a => new Opt<Guid>(a.Id, $"{a.Number} — {a.Name}")).ToList();
             IntAccCombo.ItemsSource = comptes.Where(a =>
-                a.Type == CyreNex.Tenant.Domain.Entities.AccountType.Depense)
+                a.Type == CyreNex.Tenant.Domain.Entities.AccountType.Expense)
                 .Select(a => new Opt<Guid>(a.Id, $"{a.Number} — {a.Name}")).ToList();
             // Loans are loaded after the accounts, inside the same try block. A failure in either
             // one shows a single load error.

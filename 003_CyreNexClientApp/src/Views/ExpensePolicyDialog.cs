@@ -81,11 +81,11 @@ public sealed partial class ExpensePolicyDialog : Window
     ];
 
     private readonly StackPanel _regles = new() { Spacing = 6 };
-    private readonly TextBox _nom = new() { Width = 200, Watermark = "Nom de la règle" };
-    private readonly TextBox _plafond = new() { Width = 120, Watermark = "Plafond $" };
-    private readonly TextBox _mensuel = new() { Width = 120, Watermark = "Mensuel $" };
-    private readonly TextBox _recu = new() { Width = 120, Watermark = "Reçu requis $" };
-    private readonly TextBox _appro = new() { Width = 120, Watermark = "Approbation $" };
+    private readonly TextBox _nom = new() { Width = 200, PlaceholderText = "Nom de la règle" };
+    private readonly TextBox _plafond = new() { Width = 120, PlaceholderText = "Plafond $" };
+    private readonly TextBox _mensuel = new() { Width = 120, PlaceholderText = "Mensuel $" };
+    private readonly TextBox _recu = new() { Width = 120, PlaceholderText = "Reçu requis $" };
+    private readonly TextBox _appro = new() { Width = 120, PlaceholderText = "Approbation $" };
     private readonly ComboBox _categorie = new() { Width = 190, ItemsSource = Categories.Select(c => c.Libelle).ToList(), SelectedIndex = 0 };
     private readonly ComboBox _role = new() { Width = 150, ItemsSource = Roles.Select(c => c.Libelle).ToList(), SelectedIndex = 0 };
     private readonly CheckBox _weekend = new() { Content = "Hors semaine", IsChecked = false };
@@ -105,7 +105,7 @@ public sealed partial class ExpensePolicyDialog : Window
             page.Children.Add(A2Ui.Ligne(_weekend, _doublon, _actif));
             page.Children.Add(A2Ui.Note("Les montants s'entendent taxes comprises, en dollars canadiens. Laissez un champ vide pour ne pas contrôler ce point. Une dépense en devise étrangère n'est pas comparée aux seuils en dollars."));
             page.Children.Add(A2Ui.Ligne(
-                A2Ui.Bouton("Enregistrer la règle", async (_, _) => await GuardAsync(EnregistrerRegleAsync), ok: true),
+                A2Ui.Bouton("Enregistrer la règle", async (_, _) => await GuardAsync(EnregistrerRegleAsync), primaire: true),
                 A2Ui.Bouton("Nouvelle règle", (_, _) => ReinitialiserRegle()),
                 _modele));
         }
@@ -287,7 +287,7 @@ public sealed partial class ExpensePolicyDialog : Window
     ];
 
     private readonly ComboBox _filtreFile = new() { Width = 200, ItemsSource = Filtres.Select(f => f.Libelle).ToList(), SelectedIndex = 0 };
-    private readonly TextBox _note = new() { Width = 480, Watermark = "Note du gestionnaire (optionnelle pour approuver, requise pour rejeter)" };
+    private readonly TextBox _note = new() { Width = 480, PlaceholderText = "Note du gestionnaire (optionnelle pour approuver, requise pour rejeter)" };
     private readonly StackPanel _file = new() { Spacing = 6 };
 
     private Control PageFile()
@@ -342,7 +342,7 @@ public sealed partial class ExpensePolicyDialog : Window
             if (etat != "approved")
             {
                 ligne.Children.Add(A2Ui.Bouton("Approuver", async (_, _) =>
-                    await GuardAsync(() => JugerAsync(id, true, total)), ok: true));
+                    await GuardAsync(() => JugerAsync(id, true, total)), primaire: true));
             }
             if (etat == "open")
             {
@@ -397,7 +397,7 @@ public sealed partial class ExpensePolicyDialog : Window
             _du,
             new TextBlock { Text = "au", VerticalAlignment = VerticalAlignment.Center },
             _au,
-            A2Ui.Bouton("Produire le rapport", async (_, _) => await GuardAsync(ChargerRapportAsync), ok: true)));
+            A2Ui.Bouton("Produire le rapport", async (_, _) => await GuardAsync(ChargerRapportAsync), primaire: true)));
         page.Children.Add(_rapport);
         return page;
     }

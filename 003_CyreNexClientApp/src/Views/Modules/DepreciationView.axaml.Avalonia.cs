@@ -437,7 +437,7 @@ namespace CyreNex.Client.App.Views.Modules
                         new TextBlock
                         {
                             [Grid.ColumnProperty] = 0,
-                            [!TextBlock.TextProperty] = new Binding("PeriodLabel"),
+                            [!TextBlock.TextProperty] = new Binding("PeriodText"),
                             FontWeight = FontWeight.SemiBold,
                             Margin = new Thickness(14, 0, 14, 0),
                             VerticalAlignment = VerticalAlignment.Center
@@ -445,20 +445,20 @@ namespace CyreNex.Client.App.Views.Modules
                         new TextBlock
                         {
                             [Grid.ColumnProperty] = 1,
-                            [!TextBlock.TextProperty] = new Binding("EntryNumber"),
+                            [!TextBlock.TextProperty] = new Binding("JournalNumber"),
                             Foreground = FindBrush("TextSecondaryBrush"),
                             VerticalAlignment = VerticalAlignment.Center
                         },
                         new TextBlock
                         {
                             [Grid.ColumnProperty] = 2,
-                            [!TextBlock.TextProperty] = new Binding("DateLabel"),
+                            [!TextBlock.TextProperty] = new Binding("DateText"),
                             VerticalAlignment = VerticalAlignment.Center
                         },
                         new TextBlock
                         {
                             [Grid.ColumnProperty] = 3,
-                            [!TextBlock.TextProperty] = new Binding("AssetCount"),
+                            [!TextBlock.TextProperty] = new Binding("CountText"),
                             Margin = new Thickness(0, 0, 12, 0),
                             HorizontalAlignment = HorizontalAlignment.Right,
                             VerticalAlignment = VerticalAlignment.Center
@@ -466,7 +466,7 @@ namespace CyreNex.Client.App.Views.Modules
                         new TextBlock
                         {
                             [Grid.ColumnProperty] = 4,
-                            [!TextBlock.TextProperty] = new Binding("TotalLabel"),
+                            [!TextBlock.TextProperty] = new Binding("TotalText"),
                             FontWeight = FontWeight.SemiBold,
                             Margin = new Thickness(0, 0, 14, 0),
                             HorizontalAlignment = HorizontalAlignment.Right,

@@ -92,7 +92,7 @@ namespace CyreNex.Client.App.Views.Modules
         /// Passe le mois choisi en comptabilité, après confirmation : seulement si l'aperçu de ce même
         /// mois a trouvé un montant à amortir, et jamais pour un mois futur.
         /// </summary>
-        private async void Run_Click(object? sender, RoutedEventArgs e)
+        private async void OnRun(object? sender, RoutedEventArgs e)
         {
             // Ignores clicks while a posting is in flight; the flag is cleared in finally so a
             // failed call doesn't lock the button.
