@@ -79,6 +79,7 @@ public class FinanceTests
         Click(Bouton(await Dialogue<ConfirmDialog>(shell), "Passer l'amortissement"));
         await Until(() => Named<TextBlock>(vue, "StatusText").Text!.StartsWith("✓ Amortissement de juin 2024 passé"));
         await Until(() => Named<ItemsControl>(vue, "HistoryList").Items.OfType<DepreciationRunRow>().Any(r => r.PeriodText == "Juin 2024"));
+        await Until(() => Named<ItemsControl>(vue, "ScheduleList").Items.OfType<DepreciationScheduleRow>().Any(r => r.PeriodLabel == "Juin 2024" && r.HasEntry));
         var refus = await Assert.ThrowsAsync<ApiRefusException>(() => new TenantApiClient(AppState.Current).RunDepreciationAsync(2024, 6, false));
         Assert.Equal(409, refus.Status);
     }

@@ -75,6 +75,8 @@ public partial class DepreciationView
             AssetCombo.ItemsSource = _assets.Select(a => $"{a.Number} — {a.Name}").ToList();
             AssetCombo.SelectedIndex = choisi >= 0 && choisi < _assets.Count ? choisi : _assets.Count > 0 ? 0 : -1;
             await PreviewAsync();
+            // The same index raises no SelectionChanged, so the schedule is reloaded here too.
+            await ScheduleAsync();
         }
         catch (Exception ex) { StatusText.Text = ""; ShowError(Friendly(ex)); }
     }
