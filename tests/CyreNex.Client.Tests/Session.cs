@@ -1,0 +1,59 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
+using CyreNex.ApiStub;
+using CyreNex.Client.App.Views;
+using CyreNex.Shared.Auth;
+using CyreNex.Shared.Licensing;
+using CyreNex.Shared.Modules;
+using Xunit;
+
+[assembly: AvaloniaTestApplication(typeof(CyreNex.Client.Tests.Session))]
+
+namespace CyreNex.Client.Tests;
+
+/// <summary>Shared by the client tests: the headless app, the in-process stand-in, and the shell opened behind the login.</summary>
+public static class Session
+{
+    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<CyreNex.Client.App.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+
+    private static readonly Lazy<Task<string>> Stub = new(ApiStubHost.StartAsync);
+
+    /// <summary>The stand-in's address; started once for the whole test run.</summary>
+    public static Task<string> StubAsync() => Stub.Value;
+
+    /// <summary>
+    /// A shown shell in a session on the stand-in: the licence always refuses, so the test builds the LoginResponse
+    /// itself and hands it to the shell's own session method.
+    /// </summary>
+    public static async Task<ShellWindow> ShellAsync(params ModuleId[] modules)
+    {
+        var url = await StubAsync();
+        var shell = new ShellWindow();
+        shell.Show();
+        shell.OuvrirSession(new LoginResponse("jeton-essai", DateTime.UtcNow.AddHours(1), Guid.NewGuid(), "Entreprise d'essai",
+            LicenseTier.Pro, modules, new UserInfo(Guid.NewGuid(), "essai@cyrenex.test", ["Admin"]), IsOwner: true), url);
+        return shell;
+    }
+
+    /// <summary>The first control of type T under root (logical tree) that matches.</summary>
+    public static T Find<T>(Control root, Func<T, bool>? match = null) where T : Control =>
+        root.GetLogicalDescendants().OfType<T>().First(c => match is null || match(c));
+
+    public static T Named<T>(Control root, string name) where T : Control => Find<T>(root, c => c.Name == name);
+
+    public static void Click(Button b) => b.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+
+    /// <summary>Waits (at most 10 s) for async handlers until the condition holds.</summary>
+    public static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 500 && !condition(); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        Assert.True(condition());
+    }
+}
