@@ -9,6 +9,8 @@ namespace CyreNex.Shared.Modules;
 /// </summary>
 public sealed class ModuleIdArrayConverter : JsonConverter<ModuleId[]>
 {
+    public override bool HandleNull => true;
+
     public override ModuleId[] Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
     {
         if (reader.TokenType == JsonTokenType.Null)
@@ -33,7 +35,7 @@ public sealed class ModuleIdArrayConverter : JsonConverter<ModuleId[]>
     public override void Write(Utf8JsonWriter writer, ModuleId[] value, JsonSerializerOptions options)
     {
         writer.WriteStartArray();
-        foreach (var id in value)
+        foreach (var id in value ?? [])
             writer.WriteStringValue(id.ToString());
         writer.WriteEndArray();
     }
