@@ -102,24 +102,34 @@ public class FinanceTests
     }
 
     [AvaloniaFact]
-    public async Task Bank_feed_splits_a_transaction_and_creates_a_loan_from_its_preview()
+    public async Task Bank_feed_splits_transactions_confirming_a_duplicate_and_creates_a_loan()
     {
         await Seed("accounts", new Account { Number = "5410", Name = "Fournitures", Type = AccountType.Expense });
         await Seed("accounts", new Account { Number = "5420", Name = "Repas", Type = AccountType.Expense });
         await Seed("accounts", new Account { Number = "2710", Name = "Emprunt camion", Type = AccountType.Liability });
-        await Seed("bank-transactions", new { date = new DateTime(2024, 5, 3), description = "COSTCO ESSAI", amount = -150m });
+        for (var i = 0; i < 2; i++) await Seed("bank-transactions", new { date = new DateTime(2024, 5, 3), description = "COSTCO ESSAI", amount = -150m });
         var (shell, vue) = await Ouvrir<BankFeedsView>(ModuleId.BankFeeds);
         await Until(() => Affiche(vue, "COSTCO ESSAI"));
-        Click(Find<WrapPanel>(vue, w => w.Children.OfType<TextBlock>().Any(t => t.Text!.Contains("COSTCO"))).Children.OfType<Button>().Single());
-        var split = await Dialogue<BankSplitDialog>(shell);
-        await split.ListsLoaded;
-        foreach (var (ligne, compte, montant) in Named<StackPanel>(split, "LinesPanel").Children.OfType<Grid>().Zip(["5410", "5420"], [100m, 50m]))
+        var fractionner = vue.GetLogicalDescendants().OfType<WrapPanel>().Where(w => w.Children.OfType<TextBlock>().Any(t => t.Text!.Contains("COSTCO")))
+            .Select(w => w.Children.OfType<Button>().Single()).ToList();
+        // The second one is a probable duplicate of the first: the server asks the admin to confirm it (409).
+        foreach (var (bouton, doublon) in fractionner.Zip([false, true]))
         {
-            Choisir(ligne.Children.OfType<ComboBox>().First(), compte);
-            ligne.Children.OfType<NumericUpDown>().Single().Value = montant;
+            Click(bouton);
+            var split = await Dialogue<BankSplitDialog>(shell);
+            await split.ListsLoaded;
+            foreach (var (ligne, compte, montant) in Named<StackPanel>(split, "LinesPanel").Children.OfType<Grid>().Zip(["5410", "5420"], [100m, 50m]))
+            {
+                Choisir(ligne.Children.OfType<ComboBox>().First(), compte);
+                ligne.Children.OfType<NumericUpDown>().Single().Value = montant;
+            }
+            Click(Named<Button>(split, "ApplyBtn"));
+            var confirmer = Named<CheckBox>(split, "DoublonCheck");
+            if (doublon) { await Until(() => confirmer.IsVisible); confirmer.IsChecked = true; Click(Named<Button>(split, "ApplyBtn")); }
+            await Until(() => Named<TextBlock>(split, "MessageText").Text?.StartsWith("✓ Transaction fractionnée en 2 lignes") == true);
+            Assert.Equal(doublon, Named<TextBlock>(split, "MessageText").Text!.Contains("ATTENTION : doublon confirmé"));
+            split.Close();
         }
-        Click(Named<Button>(split, "ApplyBtn"));
-        await Until(() => Named<TextBlock>(split, "MessageText").Text?.StartsWith("✓ Transaction fractionnée en 2 lignes") == true);
 
         Click(Bouton(vue, "Prêts bancaires…"));
         var prets = await Dialogue<BankLoansDialog>(shell);
