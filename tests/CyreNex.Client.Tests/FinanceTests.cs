@@ -271,7 +271,8 @@ public class FinanceTests
         await Seed("invoices", new { projectId = projet, number = "F-P1", subtotal = 900m, status = "Sent" });
         var (_, vue) = await Ouvrir<ProjectCostingView>(ModuleId.ProjectAccounting);
         var liste = Named<ItemsControl>(vue, "ProjectsList");
-        await Until(() => liste.Items.OfType<ProjectCosting>().Any(p => p.Code == "P-ESSAI") && Named<TextBlock>(vue, "DashCout").Text?.Length > 0);
+        await Until(() => liste.Items.OfType<ProjectCosting>().Any(p => p.Code == "P-ESSAI") && Named<ComboBox>(vue, "BudgetProjet").ItemCount > 0);
+        Assert.NotEmpty(Named<TextBlock>(vue, "DashCout").Text!);
         var ligne = liste.Items.OfType<ProjectCosting>().Single(p => p.Code == "P-ESSAI");
         Assert.Equal((400m, 900m, 500m, "OK"), (ligne.TotalCost, ligne.Revenue, ligne.Profit, ligne.BudgetStatusText));
 

@@ -86,6 +86,8 @@ public partial class DepreciationView
         var (annee, mois) = SelectedPeriod();
         var label = MonthLabel(annee, mois);
         var r = await _api.RunDepreciationAsync(annee, mois, true);
+        // An answer for a month the user has since left is dropped.
+        if (SelectedPeriod() != (annee, mois)) return;
         var etat = r.AlreadyPosted ? EtatApercu.DejaPasse : r.TotalDepreciation > 0 ? EtatApercu.AAmortir : EtatApercu.RienAAmortir;
         _apercu = (DepreciationCalculator.PeriodKey(annee, mois), etat);
         PreviewTitle.Text = etat switch
