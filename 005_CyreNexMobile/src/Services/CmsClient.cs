@@ -16,7 +16,7 @@ public static class CmsClient
     /// Each call builds and disposes its own client with a 120-second timeout, long enough for AI
     /// replies.
     /// </summary>
-    static System.Net.Http.HttpClient Http() => new() { Timeout = TimeSpan.FromSeconds(120) };
+    static System.Net.Http.HttpClient Http() => SecureHttpFactory.Create(TimeSpan.FromSeconds(120));
     static string Base() => MobileApiClient.BaseUrl ?? "https://api.tenant-admin.example";
     /// <summary>
     /// With no token or no signed-in user the request goes out unauthenticated, and the server's

@@ -174,15 +174,15 @@ public static class DraftQueueStore
 
             case DraftKind.CreateProduct:
                 var pr = await MobileSalesDocClient.CreateOrUpdateProductAsync(
-                    productId: null,
+                    existingId: null,
                     sku: Cs(root, "sku") ?? "",
                     name: Cs(root, "name") ?? "",
                     description: NullOrStr(Cs(root, "description")),
                     salePrice: Cn(root, "salePrice"),
                     costPrice: Cn(root, "costPrice"),
-                    defaultVatApplies: false,
-                    defaultVatAmount: 0m,
-                    reorderPoint: 0m,
+                    trackInventory: false,
+                    quantityOnHand: 0m,
+                    reorderLevel: 0m,
                     unit: NullOrStr(Cs(root, "unit")),
                     ct: ct);
                 return pr.Success;

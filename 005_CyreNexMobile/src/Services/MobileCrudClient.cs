@@ -15,10 +15,7 @@ public static class MobileCrudClient
     /// A new client is built per call and disposed by each method's using, giving every request a
     /// 60-second timeout.
     /// </summary>
-    private static HttpClient Http() => new()
-    {
-        Timeout = TimeSpan.FromSeconds(60),
-    };
+    private static HttpClient Http() => SecureHttpFactory.Create(TimeSpan.FromSeconds(60));
 
     /// <summary>
     /// With no configured base URL the fixed default host is used.
@@ -548,14 +545,14 @@ public static class MobileCrudClient
             Total: total,
             AmountPaid: paid,
             Balance: total - paid,
-            StatusInt: sVal,
+            Status: sVal,
             StatusLabel: sVal >= 0 && sVal < StatusFr.Length ? StatusFr[sVal] : "?",
             Notes: S("notes"),
             Terms: S("terms"),
             Lines: lines);
     }
 
-    private static MobilePaymentDto_Placeholder_DoNotUse? _unused;
+    private static MobileInvoicePaymentDto? _unused;
 
     /// <summary>
     /// Only id is required; every other missing field falls back to a default (empty Guid, today,
@@ -575,7 +572,7 @@ public static class MobileCrudClient
             InvoiceId: p.TryGetProperty("invoiceId", out var iid) ? iid.GetGuid() : Guid.Empty,
             PaymentDate: p.TryGetProperty("paymentDate", out var d) ? d.GetDateTime() : DateTime.Today,
             Amount: p.TryGetProperty("amount", out var a) ? a.GetDecimal() : 0m,
-            MethodInt: paymentMethod,
+            Method: paymentMethod,
             MethodLabel: MethodLabel(paymentMethod),
             Reference: p.TryGetProperty("reference", out var r) && r.ValueKind == JsonValueKind.String ? r.GetString() : null,
             Notes: p.TryGetProperty("notes", out var nt) && nt.ValueKind == JsonValueKind.String ? nt.GetString() : null);

@@ -11,7 +11,7 @@ namespace CyreNex.Mobile.Services
         /// A new client is created and disposed on each call, so header changes never carry over
         /// between requests.
         /// </summary>
-        private static HttpClient Http() => new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
+        private static HttpClient Http() => SecureHttpFactory.Create(TimeSpan.FromSeconds(120));
         private static string Base() => MobileApiClient.BaseUrl ?? "https://api.anvilworks.example";
         private static AuthenticationHeaderValue? AuthHeader()
         {

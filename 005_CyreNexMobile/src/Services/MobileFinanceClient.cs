@@ -104,7 +104,7 @@ public static class MobileFinanceClient
     }
 
     // ---- http helpers ----
-    private static HttpClient Http() => new() { Timeout = TimeSpan.FromSeconds(30) };
+    private static HttpClient Http() => SecureHttpFactory.Create(TimeSpan.FromSeconds(30));
     private static string Base() => MobileApiClient.BaseUrl ?? "https://api.ledgerhub.example";
     /// <summary>
     /// No header is sent unless both IsAuthenticated is true and a token exists; the request then

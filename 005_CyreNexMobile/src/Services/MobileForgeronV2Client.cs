@@ -13,7 +13,7 @@ public static class MobileForgeronV2Client
     /// default) covers the whole exchange.
     /// </summary>
     private static HttpClient Http(int seconds = 120) =>
-        new() { Timeout = TimeSpan.FromSeconds(seconds) };
+        SecureHttpFactory.Create(TimeSpan.FromSeconds(seconds));
     /// <summary>
     /// When MobileApiClient has no BaseUrl, this fixed host is used.
     /// </summary>

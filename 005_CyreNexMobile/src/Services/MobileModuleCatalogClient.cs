@@ -13,7 +13,7 @@ public static class MobileModuleCatalogClient
     /// Each call builds and disposes its own client, so the header set below never leaks between
     /// requests.
     /// </summary>
-    private static HttpClient Http() => new() { Timeout = TimeSpan.FromSeconds(60) };
+    private static HttpClient Http() => SecureHttpFactory.Create(TimeSpan.FromSeconds(60));
 
     private static string Base() => MobileApiClient.BaseUrl ?? "https://api.vendor.example";
 

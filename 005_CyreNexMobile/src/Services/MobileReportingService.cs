@@ -8,11 +8,11 @@ namespace CyreNex.Mobile.Services;
 public sealed record SmartImportResult(
     bool Success,
     string Message,
-    Guid? VendorBillId,
-    string? VendorBillNumber,
-    string? VendorName,
-    decimal? Total,
-    int? LineCount);
+    Guid? VendorBillId = null,
+    string? VendorBillNumber = null,
+    string? VendorName = null,
+    decimal? Total = null,
+    int? LineCount = null);
 
 public sealed record MobileMonthlyTrendPoint(string Label, decimal Revenue, decimal Expenses);
 

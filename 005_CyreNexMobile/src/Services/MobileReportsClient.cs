@@ -5,7 +5,7 @@ namespace CyreNex.Mobile.Services;
 
 public static class MobileReportsClient
 {
-    private static HttpClient Http() => new() { Timeout = TimeSpan.FromSeconds(60) };
+    private static HttpClient Http() => SecureHttpFactory.Create(TimeSpan.FromSeconds(60));
     /// <summary>
     /// Used only when MobileApiClient has no base URL set.
     /// </summary>
@@ -111,9 +111,3 @@ public static class MobileReportsClient
     }
 }
 
-/// <summary>
-/// Amounts are kept as decimal so money values read from JSON keep their exact digits.
-/// </summary>
-public sealed record MobileMonthlyTrendPoint(string Label, decimal Revenue, decimal Expenses);
-public sealed record MobileSalesByProductRow(string Sku, string Name, decimal Quantity, decimal Revenue);
-public sealed record MobileLowStockRow(string Sku, string Name, decimal QuantityOnHand, decimal ReorderLevel);

@@ -18,7 +18,7 @@ namespace CyreNex.Mobile.Services;
 public static class MobileSalesDocClient
 {
     private static HttpClient Http()
-        => new() { Timeout = TimeSpan.FromSeconds(60) };
+        => SecureHttpFactory.Create(TimeSpan.FromSeconds(60));
 
     private static string Base()
         => MobileApiClient.BaseUrl ?? "https://api.ledgerapp.example";

@@ -12,7 +12,7 @@ public static class MobileSmartImportClient
     /// Each upload gets its own client, disposed when UploadAsync returns; 180 s leaves time for
     /// the server to process large PDFs.
     /// </summary>
-    private static HttpClient Http() => new() { Timeout = TimeSpan.FromSeconds(180) };
+    private static HttpClient Http() => SecureHttpFactory.Create(TimeSpan.FromSeconds(180));
     private static string Base() => MobileApiClient.BaseUrl ?? "https://api.tenant-backend.example";
     private static AuthenticationHeaderValue? AuthHeader()
     {

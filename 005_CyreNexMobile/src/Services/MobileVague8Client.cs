@@ -13,7 +13,7 @@ public static class MobileVague8Client
     /// A new client per call, with a 60 s timeout. A timeout surfaces as a cancellation exception
     /// that each method's catch swallows like any other failure.
     /// </summary>
-    private static HttpClient Http() => new() { Timeout = TimeSpan.FromSeconds(60) };
+    private static HttpClient Http() => SecureHttpFactory.Create(TimeSpan.FromSeconds(60));
 
     /// <summary>
     /// Falls back to the fixed host only when BaseUrl is null; an empty string is used as is.
@@ -85,20 +85,17 @@ public static class MobileVague8Client
             await using var s = await resp.Content.ReadAsStreamAsync(ct);
             using var doc = await JsonDocument.ParseAsync(s, cancellationToken: ct);
             var r = doc.RootElement;
-            // Each field copies the key at the same horizon: ProbableIncome takes expected30d,
-            // IncomePessimistic expected60d, IncomeOptimistic expected90d, and the outflow fields
-            // map to outgoingScheduled30d/60d/90d the same way. If the server sends expected30d =
-            // 1200 and expected90d = 3400, IncomeOptimistic is 3400.
+            // Each field copies the key of the same name and horizon.
             return new CashflowForecast(
-                ProbableIncome: dec("expected30d"),
-                IncomePessimistic: dec("expected60d"),
-                IncomeOptimistic: dec("expected90d"),
-                ProbableOutflow: dec("outgoingScheduled30d"),
-                OutflowPessimistic: dec("outgoingScheduled60d"),
-                OutflowOptimistic: dec("outgoingScheduled90d"),
-                NetForecast30d: dec("netProjected30d"),
-                NetForecast60d: dec("netProjected60d"),
-                NetForecast90d: dec("netProjected90d"),
+                Expected30d: dec("expected30d"),
+                Expected60d: dec("expected60d"),
+                Expected90d: dec("expected90d"),
+                OutgoingScheduled30d: dec("outgoingScheduled30d"),
+                OutgoingScheduled60d: dec("outgoingScheduled60d"),
+                OutgoingScheduled90d: dec("outgoingScheduled90d"),
+                NetProjected30d: dec("netProjected30d"),
+                NetProjected60d: dec("netProjected60d"),
+                NetProjected90d: dec("netProjected90d"),
                 Insight: r.TryGetProperty("insight", out var i) ? i.GetString() ?? "" : "");
             // Missing keys read as 0, so an absent figure can't be told from a real zero. A key
             // present as JSON null or a string makes GetDecimal throw, and the catch then turns

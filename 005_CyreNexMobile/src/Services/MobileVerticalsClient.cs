@@ -15,7 +15,7 @@ public static class MobileVerticalsClient
     /// A new client is made for each call and disposed with it; no connection is shared between
     /// calls.
     /// </summary>
-    private static HttpClient Http() => new() { Timeout = TimeSpan.FromSeconds(30) };
+    private static HttpClient Http() => SecureHttpFactory.Create(TimeSpan.FromSeconds(30));
     private static string Base() => MobileApiClient.BaseUrl ?? "https://api.saas-platform.example";
 
     /// <summary>
@@ -139,14 +139,14 @@ public static class MobileVerticalsClient
                 if (el.TryGetProperty("id", out var id) && id.GetGuid() == appointmentId) { found = el; foundIt = true; break; }
             if (!foundIt) return false;
 
-            // Build updated payload: copy all fields, override status=Cancelled(3)
+            // Build updated payload: copy all fields, override status=Cancelled(6)
             using var updDoc = JsonDocument.Parse(found.GetRawText());
             // Property order follows the fetched object; a duplicate property name keeps the last
             // value.
             var updated = new Dictionary<string, object?>();
             foreach (var prop in updDoc.RootElement.EnumerateObject())
             {
-                if (prop.Name == "status") updated[prop.Name] = 3; // SalonAppointmentStatus.Cancelled
+                if (prop.Name == "status") updated[prop.Name] = 6; // SalonAppointmentStatus.Cancelled
                 else
                 {
                     // Numbers become decimal, so integers are sent back as decimals, e.g. 2 is

@@ -210,7 +210,7 @@ public static class ModuleCatalog
         {
             // The 15-second timeout bounds the whole request. When it fires, HttpClient throws and
             // the catch returns the full catalogue.
-            using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
+            using var http = SecureHttpFactory.Create(TimeSpan.FromSeconds(15));
             // Without a token the request is sent anonymously. A rejected status then takes the
             // fallback branch below.
             if (MobileApiClient.IsAuthenticated && MobileApiClient.Token is not null)

@@ -246,9 +246,4 @@ public partial class MainView : UserControl
         decimal.TryParse(s.Replace(",", ".").Trim(), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var v);
         return v;
     }
-
-    /// <summary>
-    /// All currency text in this view uses this culture's currency symbol and number format.
-    /// </summary>
-    private static readonly System.Globalization.CultureInfo FR = System.Globalization.CultureInfo.GetCultureInfo("fr-TN");
 }

@@ -403,6 +403,62 @@ public partial class MainView : UserControl
 
     private async void OnSaveInvoiceClickV4(object? sender, RoutedEventArgs e)
     {
-        await Task.CompletedTask;
+        InvEditStatusText.Foreground = Brush.Parse("#C0392B");
+        if (InvCustomerPicker.SelectedItem is not ComboBoxItem ci || ci.Tag is not Guid customerId)
+        {
+            InvEditStatusText.Text = "Sélectionner un client.";
+            return;
+        }
+        var lines = new List<(string description, decimal quantity, decimal unitPrice)>();
+        for (int i = 0; i < _invLineFields.Count; i++)
+        {
+            var (desc, qty, price) = _invLineFields[i];
+            var d = (desc.Text ?? "").Trim();
+            if (string.IsNullOrWhiteSpace(d)) { InvEditStatusText.Text = $"Ligne {i + 1} : description manquante."; return; }
+            var q = ParseDecimal(qty.Text);
+            if (q <= 0) { InvEditStatusText.Text = $"Ligne {i + 1} : quantité invalide."; return; }
+            lines.Add((d, q, ParseDecimal(price.Text)));
+        }
+
+        var current = Vm.SelectedInvoice;
+        // "Send now" keeps a status already past Sent (partial, paid, overdue); unchecked saves a draft.
+        var status = InvSendImmediately.IsChecked == true
+            ? (current is { Status: >= 1 } ? (MobileInvoiceStatusInt)current.Status : MobileInvoiceStatusInt.Sent)
+            : MobileInvoiceStatusInt.Draft;
+        bool qcTaxes = InvApplyQcTaxesBox.IsChecked == true;
+        var issue = InvIssueDate.SelectedDate?.Date ?? DateTime.Today;
+        var due = InvDueDate.SelectedDate?.Date ?? DateTime.Today.AddDays(30);
+
+        SaveInvoiceBtn.IsEnabled = false;
+        InvEditStatusText.Foreground = Brush.Parse("#5A6675");
+        InvEditStatusText.Text = "Sauvegarde…";
+        try
+        {
+            var res = current is null
+                ? await MobileCrudClient.CreateInvoiceAsync(customerId, issue, due, lines, status, NullIfBlank(InvNotesBox.Text), null, qcTaxes)
+                : await MobileCrudClient.UpdateInvoiceAsync(current.Id, customerId, issue, due, lines, status, NullIfBlank(InvNotesBox.Text), current.Terms, qcTaxes);
+            if (!res.Success || res.Data is null)
+            {
+                // A new invoice that cannot reach the server waits in the offline queue.
+                if (current is null && res.Error?.StartsWith("Réseau") == true)
+                {
+                    await DraftQueueStore.EnqueueAsync(DraftQueueStore.DraftKind.CreateInvoice, new
+                    {
+                        customerId = customerId.ToString(),
+                        lines = lines.Select(l => new { desc = l.description, qty = l.quantity, price = l.unitPrice }).ToList()
+                    });
+                    await ShowToastAsync("Hors ligne : la facture sera envoyée à la prochaine connexion.", 3000);
+                }
+                InvEditStatusText.Foreground = Brush.Parse("#C0392B");
+                InvEditStatusText.Text = res.Error ?? "Sauvegarde échouée.";
+                return;
+            }
+            await ShowToastAsync(current is null ? $"✓ Facture {res.Data.Number} créée." : $"✓ Facture {res.Data.Number} modifiée.", 2000);
+            InvEditStatusText.Text = "";
+            Vm.ShowInvoiceDetailScreen(res.Data);
+            PopulateInvoiceDetailPanel(res.Data);
+            await LoadInvoicePaymentsListAsync(res.Data.Id);
+        }
+        finally { SaveInvoiceBtn.IsEnabled = true; }
     }
 }

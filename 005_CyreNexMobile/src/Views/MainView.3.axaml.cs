@@ -133,13 +133,13 @@ public partial class MainView : UserControl
         header.Children.Add(remove);
         stack.Children.Add(header);
 
-        var description = new TextBox { Watermark = "Description" };
+        var description = new TextBox { PlaceholderText = "Description" };
         stack.Children.Add(description);
 
         var numbers = new Grid { ColumnDefinitions = new ColumnDefinitions("*,*") };
         // Quantity starts at "1", so a line with only a price filled in already counts one unit.
-        var qty = new TextBox { Watermark = "Quantité", Text = "1", Margin = new Thickness(0, 0, 4, 0) };
-        var price = new TextBox { Watermark = "Prix unitaire", Margin = new Thickness(4, 0, 0, 0) };
+        var qty = new TextBox { PlaceholderText = "Quantité", Text = "1", Margin = new Thickness(0, 0, 4, 0) };
+        var price = new TextBox { PlaceholderText = "Prix unitaire", Margin = new Thickness(4, 0, 0, 0) };
         Grid.SetColumn(qty, 0);
         Grid.SetColumn(price, 1);
         numbers.Children.Add(qty);

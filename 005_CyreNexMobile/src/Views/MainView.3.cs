@@ -17,7 +17,7 @@ public partial class MainView : UserControl
         decimal sub = 0;
         // Each row's quantity times unit price is summed with no validation, so blank or
         // unparsable fields count as whatever ParseDecimal returns; for example 2 × 12.50 plus 1 ×
-        // 5 shows "30,00 €".
+        // 5 shows "30,00 $".
         foreach (var (desc, qty, price) in _vbillLineFields)
             sub += ParseDecimal(qty.Text) * ParseDecimal(price.Text);
         VBillSubtotalText.Text = sub.ToString("C2", FR);
@@ -79,7 +79,7 @@ public partial class MainView : UserControl
                 VBillDueDate.SelectedDate?.Date ?? DateTime.Today.AddDays(30),
                 lines,
                 tax,
-                Services.MobileVendorBillStatusInt.Pending,
+                MobileVendorBillStatusInt.Pending,
                 NullIfBlank(VBillNotesBox.Text));
 
             // A success flag with null data is treated as a failure, because the created bill is
@@ -212,7 +212,7 @@ public partial class MainView : UserControl
             var res = await Services.MobileVendorClient.RecordVendorBillPaymentAsync(
                 Vm.SelectedVendorBill.Id,
                 amount,
-                (Services.MobilePaymentMethodInt)method,
+                (MobilePaymentMethodInt)method,
                 VBillPayDatePicker.SelectedDate?.Date ?? DateTime.Today,
                 NullIfBlank(VBillPayReferenceBox.Text),
                 NullIfBlank(VBillPayNotesBox.Text));

@@ -23,13 +23,19 @@ namespace CyreNex.Mobile.Views
             // Clicks before a MainViewModel is set as DataContext, or with another type there, do
             // nothing.
             if (DataContext is MainViewModel vm)
+            {
                 vm.GoToCustomers();
+                _ = LoadCustomersAsync();
+            }
         }
 
         private void OnNavInvoicesClick(object? sender, RoutedEventArgs e)
         {
             if (DataContext is MainViewModel vm)
+            {
                 vm.GoToInvoices();
+                _ = LoadInvoicesAsync();
+            }
         }
 
         private void OnNavDashClick(object? sender, RoutedEventArgs e)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Platform.Storage;
 using CyreNex.Mobile.Services;
@@ -264,7 +265,7 @@ public partial class MainView
     private void OnSmartImportDragOver(object? sender, DragEventArgs e)
     {
         // Only file drops are offered a Copy effect; anything else shows as not droppable.
-        e.DragEffects = e.Data.Contains(DataFormats.Files)
+        e.DragEffects = e.DataTransfer.Contains(DataFormat.File)
             ? DragDropEffects.Copy
             : DragDropEffects.None;
     }
@@ -277,8 +278,8 @@ public partial class MainView
     {
         try
         {
-            if (!e.Data.Contains(DataFormats.Files)) return;
-            var files = e.Data.GetFiles();
+            if (!e.DataTransfer.Contains(DataFormat.File)) return;
+            var files = e.DataTransfer.TryGetFiles();
             if (files == null) return;
             var first = files.FirstOrDefault();
             if (first == null) return;
@@ -453,7 +454,7 @@ public partial class MainView
             case "cashflow":
             case "ar":
             case "ap":
-            case "cashflow-forecast": Vm.ShowReportsScreen(); break;
+            case "cashflow-forecast": Vm.ShowReportsScreen(); await LoadReportsAsync(); break;
             case "audit-log": Vm.ShowAuditLogScreen(); await RefreshAuditLogAsync(); break;
             case "smart-import": Vm.ShowSmartImportScreen(); break;
             case "forgeron": Vm.ShowForgeronChatScreen(); break;

@@ -14,8 +14,6 @@ namespace CyreNex.Mobile.Views;
 
 public partial class MainView : UserControl
 {
-    private static readonly CultureInfo FR = new CultureInfo("fr-FR");
-
     private void AddPOLineRow()
     {
         // The label number is 1-based and comes from the current field count. With two rows
@@ -56,14 +54,14 @@ public partial class MainView : UserControl
         headRow.Children.Add(rmv);
         stack.Children.Add(headRow);
 
-        var desc = new TextBox { Watermark = "Description" };
+        var desc = new TextBox { PlaceholderText = "Description" };
         stack.Children.Add(desc);
 
         var numRow = new Grid { ColumnDefinitions = new ColumnDefinitions("*,*") };
         // Quantity starts at "1", so a new row passes the quantity check on save as soon as a cost
         // is typed.
-        var qty = new TextBox { Watermark = "Quantité", Text = "1", Margin = new Thickness(0, 0, 4, 0) };
-        var cost = new TextBox { Watermark = "Coût unitaire", Margin = new Thickness(4, 0, 0, 0) };
+        var qty = new TextBox { PlaceholderText = "Quantité", Text = "1", Margin = new Thickness(0, 0, 4, 0) };
+        var cost = new TextBox { PlaceholderText = "Coût unitaire", Margin = new Thickness(4, 0, 0, 0) };
         Grid.SetColumn(qty, 0);
         Grid.SetColumn(cost, 1);
         numRow.Children.Add(qty);
@@ -99,12 +97,12 @@ public partial class MainView : UserControl
     {
         decimal sub = 0m;
         // The subtotal is recomputed from every row on each keystroke. It is the sum of quantity ×
-        // unit cost, for example 2 × 12,50 + 1 × 5 = 30,00 €. The description is ignored here.
+        // unit cost, for example 2 × 12,50 + 1 × 5 = 30,00 $. The description is ignored here.
         foreach (var (_, qty, cost) in _poLineFields)
         {
             sub += ParseDecimal(qty.Text) * ParseDecimal(cost.Text);
         }
-        // Money is shown in French currency format, so 30 shows as "30,00 €".
+        // Money is shown in French currency format, so 30 shows as "30,00 $".
         POSubtotalText.Text = sub.ToString("C2", FR);
     }
 
