@@ -87,6 +87,9 @@ public static class ApiStubHost
             }
         });
 
+        // Computed routes of the mobile app (MobileRoutes.cs).
+        app.MapMobileRoutes(state);
+
         // Generic store: /api/tenant/{resource}[/{id}], the resource may be nested (vendors/{id}/bills).
         var store = state.Store;
         app.MapGet("/api/tenant/{**path}", (string path) =>
