@@ -76,7 +76,7 @@ public partial class MainView
             using (var bmp = new RenderTargetBitmap(size))
             {
                 bmp.Render(SignatureCanvas);
-                bmp.Save(path);
+                bmp.Save(path, PngBitmapEncoderOptions.Default);
             }
             SignatureSaveStatus.Text = "✓ Signature enregistrée : " + path;
             AuditAsync("signature_saved", System.IO.Path.GetFileName(path), null);
