@@ -63,6 +63,10 @@ public static class MobileHarness
 
     public static T Get<T>(this MainView view, string name) where T : Control => view.FindControl<T>(name)!;
 
+    /// <summary>A money text with its narrow / non-breaking spaces made plain.</summary>
+    public static string Money(this MainView view, string name) =>
+        (view.Get<TextBlock>(name).Text ?? "").Replace('\u00A0', ' ').Replace('\u202F', ' ');
+
     public static void Press(this Button button) => button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
     /// <summary>Clicks the first visible button whose caption (or a text inside it) starts with <paramref name="text"/>.</summary>
@@ -73,6 +77,8 @@ public static class MobileHarness
     /// <summary>Every text shown in a panel (TextBlocks and button captions), joined.</summary>
     public static string Text(this Control panel) => string.Join(" | ",
         panel.GetLogicalDescendantsAndSelf().Select(c => c switch { TextBlock t => t.Text, Button { Content: string s } => s, _ => null }).Where(t => t is not null));
+
+    public static List<T> GetLogicalDescendantsOf<T>(this Control c) => c.GetLogicalDescendantsAndSelf().OfType<T>().ToList();
 
     private static IEnumerable<Control> GetLogicalDescendantsAndSelf(this Control c) =>
         new[] { c }.Concat(Avalonia.LogicalTree.LogicalExtensions.GetLogicalDescendants(c).OfType<Control>());
