@@ -1,5 +1,6 @@
 namespace CyreNex.Tenant.Domain.Entities;
 
-public sealed class Vendor
+public sealed class Vendor : Party
 {
+    public string? ContactName { get; set; }
 }

@@ -22,13 +22,13 @@ public sealed record DepositDto(
     DepositStatus Status,
     string Notes)
 {
-    public string Libelle => $"{Number} · {ReceivedDate:yyyy-MM-dd} · {(Kind == DepositKind.Deposit ? "dépôt remboursable" : "acompte")}";
+    public string Libelle => $"{Number} · {ReceivedDate:yyyy-MM-dd} · {(Kind == DepositKind.RefundableDeposit ? "dépôt remboursable" : "acompte")}";
 
     /// <summary>
     /// A refundable deposit carries no tax when received, so only an advance payment shows its
     /// pre-tax, GST and QST split.
     /// </summary>
-    public string Detail => Kind == DepositKind.Deposit
+    public string Detail => Kind == DepositKind.RefundableDeposit
         ? "Aucune taxe à l'encaissement"
         : $"Hors taxes {Subtotal:C2} · TPS {GstAmount:C2} · TVQ {QstAmount:C2}";
 
@@ -38,7 +38,7 @@ public sealed record DepositDto(
     /// </summary>
     public string StatutFr => Status switch
     {
-        DepositStatus.Available => "Disponible",
+        DepositStatus.Received => "Disponible",
         DepositStatus.PartiallyApplied => "Partiellement imputé",
         DepositStatus.Applied => "Imputé",
         _ => "Remboursé"
@@ -49,12 +49,12 @@ public sealed record DepositDto(
     /// </summary>
     public string SoldeTexte => $"{Remaining:C2} restant sur {Amount:C2}";
 
-    public bool Disponible => Status is DepositStatus.Available or DepositStatus.PartiallyApplied;
+    public bool Disponible => Status is DepositStatus.Received or DepositStatus.PartiallyApplied;
     /// <summary>
     /// Stricter than Disponible: once any part has been applied to an invoice, the deposit can no
     /// longer be refunded, though its remainder can still be applied.
     /// </summary>
-    public bool Remboursable => Status == DepositStatus.Available;
+    public bool Remboursable => Status == DepositStatus.Received;
 }
 
 /// <summary>Une imputation d'un dépôt sur une facture.</summary>

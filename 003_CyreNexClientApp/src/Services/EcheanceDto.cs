@@ -14,7 +14,7 @@ public sealed record EcheanceDto(
     Guid? InvoiceId, string? InvoiceNumber)
 {
     public string Titre => $"{CustomerName} — {Label}";
-    public string Detail => $"{PlanNumber} · {(Mode == PaymentPlanMode.Scheduled ? "à facturer" : "à payer")} le {DueDate:yyyy-MM-dd} · {EtatFr}";
+    public string Detail => $"{PlanNumber} · {(Mode == PaymentPlanMode.ProgressiveBilling ? "à facturer" : "à payer")} le {DueDate:yyyy-MM-dd} · {EtatFr}";
     /// <summary>
     /// Shows the remaining balance while any is left; once the balance is zero or negative it falls
     /// back to the full amount, formatted as currency in the current culture.

@@ -40,17 +40,17 @@ public sealed record PlanDto(
     /// </summary>
     public string Libelle => $"{Number} · {Name}";
     /// <summary>
-    /// Only Actif and Termine get their own labels; every other status value, including any added
+    /// Only Active and Completed get their own labels; every other status value, including any added
     /// to the enum later, displays as "Annulé".
     /// </summary>
     public string StatutFr => Status switch
     {
-        CyreNex.Tenant.Domain.Entities.PaymentPlanStatus.Actif => "Actif",
-        CyreNex.Tenant.Domain.Entities.PaymentPlanStatus.Termine => "Terminé",
+        CyreNex.Tenant.Domain.Entities.PaymentPlanStatus.Active => "Actif",
+        CyreNex.Tenant.Domain.Entities.PaymentPlanStatus.Completed => "Terminé",
         _ => "Annulé"
     };
     /// <summary>
-    /// True only for the ParJalons mode; any other mode reads as not milestone-based.
+    /// True only for the ProgressiveBilling (milestones) mode; any other mode reads as not milestone-based.
     /// </summary>
-    public bool ParJalons => Mode == CyreNex.Tenant.Domain.Entities.PaymentPlanMode.ParJalons;
+    public bool ParJalons => Mode == CyreNex.Tenant.Domain.Entities.PaymentPlanMode.ProgressiveBilling;
 }

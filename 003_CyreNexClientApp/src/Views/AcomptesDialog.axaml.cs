@@ -13,6 +13,13 @@ public partial class AcomptesDialog : Window
     private readonly Invoice _invoice;
     private bool _occupe;
 
+    /// <summary>Pour le chargeur XAML (concepteur) : aucune facture, rien n'est lu.</summary>
+    public AcomptesDialog()
+    {
+        InitializeComponent();
+        _invoice = new Invoice();
+    }
+
     public AcomptesDialog(Invoice invoice)
     {
         InitializeComponent();

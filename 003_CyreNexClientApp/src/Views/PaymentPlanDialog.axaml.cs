@@ -63,6 +63,13 @@ public partial class PaymentPlanDialog : Window
     private static (string Label, InstallmentKind Kind, decimal? Valeur, int Jours) J(
         string label, InstallmentKind kind, decimal? valeur, int jours) => (label, kind, valeur, jours);
 
+    /// <summary>Pour le chargeur XAML (concepteur) : aucun document, rien n'est lu.</summary>
+    public PaymentPlanDialog()
+    {
+        InitializeComponent();
+        _titre = _sousTitre = "";
+    }
+
     /// <summary>Facture émise → divise en échéancier (relances automatiques).</summary>
     public PaymentPlanDialog(Invoice facture)
     {
@@ -87,14 +94,14 @@ public partial class PaymentPlanDialog : Window
     public PaymentPlanDialog(Quote soumission)
     {
         InitializeComponent();
-        _mode = PaymentPlanMode.QuoteMilestones;
+        _mode = PaymentPlanMode.ProgressiveBilling;
         _quoteId = soumission.Id;
         _base = soumission.Subtotal;
         _titre = $"Facturation par jalons — Soumission {soumission.Number}";
         _sousTitre = $"Sous-total à répartir : {_base:C2} (avant taxes). Chaque jalon génère une facture en brouillon dont les lignes et les taxes suivent la soumission ; rien n'est envoyé au client sans votre geste.";
         // Converted is checked first, so a converted quote gets its own message rather than the
         // generic "not accepted" one.
-        if (soumission.Status == QuoteStatus.Converted)
+        if (soumission.Status == QuoteStatus.ConvertedToInvoice)
             _blocage = "Cette soumission est déjà convertie en facture.";
         else if (soumission.Status != QuoteStatus.Accepted)
             _blocage = "Seule une soumission acceptée se facture par jalons : passez d'abord son statut à « Acceptée ».";
@@ -118,9 +125,9 @@ public partial class PaymentPlanDialog : Window
         SubtitleText.Text = _sousTitre;
         TemplateCombo.ItemsSource = Modeles;
         TemplateCombo.SelectedIndex = 0;
-        DateHeader.Text = _mode == PaymentPlanMode.QuoteMilestones
+        DateHeader.Text = _mode == PaymentPlanMode.ProgressiveBilling
             ? "DATE DE FACTURATION" : "ÉCHÉANCE";
-        AutoCheck.IsVisible = _mode == PaymentPlanMode.QuoteMilestones;
+        AutoCheck.IsVisible = _mode == PaymentPlanMode.ProgressiveBilling;
         LoadAsync();
     }
 
@@ -182,7 +189,7 @@ public partial class PaymentPlanDialog : Window
             AppliquerModele(Modeles[0]);
         }
 
-        FormHintText.Text = _mode == PaymentPlanMode.QuoteMilestones
+        FormHintText.Text = _mode == PaymentPlanMode.ProgressiveBilling
             ? "Les montants sont avant taxes. « Solde » prend ce qui reste et doit être le dernier jalon. Un seul plan actif par soumission."
             : "Les montants sont taxes comprises. « Solde » prend ce qui reste et doit être le dernier jalon. Un seul plan actif par facture.";
         ValueHeader.Text = "VALEUR";
@@ -213,7 +220,7 @@ public partial class PaymentPlanDialog : Window
         {
             HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch,
             ItemsSource = new[] { "% du total", "Montant fixe", "Solde (le reste)" },
-            SelectedIndex = kind switch { InstallmentKind.Percent => 0, InstallmentKind.Fixed => 1, _ => 2 },
+            SelectedIndex = kind switch { InstallmentKind.Percent => 0, InstallmentKind.FixedAmount => 1, _ => 2 },
         };
         var valeurBox = new TextBox
         {
@@ -313,7 +320,7 @@ public partial class PaymentPlanDialog : Window
             somme += l.Kind switch
             {
                 InstallmentKind.Percent => Math.Round(_base * v / 100m, 2, MidpointRounding.AwayFromZero),
-                InstallmentKind.Fixed => v,
+                InstallmentKind.FixedAmount => v,
                 _ => Math.Max(0m, _base - somme),
             };
         }
@@ -390,9 +397,9 @@ public partial class PaymentPlanDialog : Window
         StatusText.Text = "Création…";
         var plan = await _api.CreatePaymentPlanAsync(new PlanInputDto(
             _mode, _quoteId, _invoiceId,
-            Nom: string.IsNullOrWhiteSpace(NameBox.Text) ? null : NameBox.Text.Trim(),
-            RappelJoursAvant: rappel,
-            FacturationAutomatique: AutoCheck.IsChecked ?? false,
+            Name: string.IsNullOrWhiteSpace(NameBox.Text) ? null : NameBox.Text.Trim(),
+            ReminderDaysBefore: rappel,
+            AutoInvoice: AutoCheck.IsChecked ?? false,
             Notes: string.IsNullOrWhiteSpace(NotesBox.Text) ? null : NotesBox.Text.Trim(),
             Jalons: jalons));
         _plan = plan;
@@ -528,7 +535,7 @@ public partial class PaymentPlanDialog : Window
         public InstallmentKind Kind => Calcul.SelectedIndex switch
         {
             0 => InstallmentKind.Percent,
-            1 => InstallmentKind.Fixed,
+            1 => InstallmentKind.FixedAmount,
             _ => InstallmentKind.Balance,
         };
     }

@@ -180,7 +180,7 @@ public partial class CustomFieldsPanel : UserControl
                 {
                     Text = value ?? "",
                     FontSize = 13,
-                    Watermark = type switch
+                    PlaceholderText = type switch
                     {
                         CustomFieldType.Url => "https://…",
                         CustomFieldType.Email => "ex@email.com",
@@ -192,7 +192,7 @@ public partial class CustomFieldsPanel : UserControl
                 get = () => string.IsNullOrWhiteSpace(tb.Text) ? null : tb.Text;
                 break;
             case CustomFieldType.Number:
-                var nb = new TextBox { Text = value ?? "", FontSize = 13, Watermark = "0" };
+                var nb = new TextBox { Text = value ?? "", FontSize = 13, PlaceholderText = "0" };
                 control = nb;
                 // The number is sent as the raw text typed. It is not parsed here.
                 get = () => string.IsNullOrWhiteSpace(nb.Text) ? null : nb.Text;
@@ -220,7 +220,7 @@ public partial class CustomFieldsPanel : UserControl
                 // "false" for a boolean that had no value.
                 get = () => (cb.IsChecked ?? false).ToString().ToLowerInvariant();
                 break;
-            case CustomFieldType.Select:
+            case CustomFieldType.Choice:
                 var combo = new ComboBox { HorizontalAlignment = HorizontalAlignment.Stretch };
                 // Options are pipe-separated and trimmed, with empty entries skipped. For example,
                 // "A| B||C" gives A, B, C.

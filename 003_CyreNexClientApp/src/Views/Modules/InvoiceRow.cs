@@ -39,7 +39,7 @@ public sealed class InvoiceRow
                 InvoiceStatus.PartiallyPaid  => EnRetard ? "Partielle · en retard" : "Partielle",
                 InvoiceStatus.Paid           => "Payée",
                 InvoiceStatus.Overdue        => "En retard",
-                InvoiceStatus.Void           => "Annulée",
+                InvoiceStatus.Cancelled           => "Annulée",
                 _ => Invoice.Status.ToString(),
             };
         }
@@ -59,7 +59,7 @@ public sealed class InvoiceRow
                 InvoiceStatus.Overdue       => Brush.Parse("#E74C3C"),
                 InvoiceStatus.PartiallyPaid => Brush.Parse("#E67E22"),
                 InvoiceStatus.Sent          => Brush.Parse("#2980B9"),
-                InvoiceStatus.Void          => Brush.Parse("#95A5A6"),
+                InvoiceStatus.Cancelled          => Brush.Parse("#95A5A6"),
                 _ => Brush.Parse("#7F8C8D"),
             };
         }

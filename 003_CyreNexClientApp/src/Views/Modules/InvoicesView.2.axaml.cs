@@ -184,7 +184,7 @@ namespace CyreNex.Client.App.Views.Modules
             var searchBox = Named(new TextBox
             {
                 Margin = new Thickness(10, 8, 10, 4),
-                Watermark = "Rechercher (numéro, client, bon de commande) puis Entrée…"
+                PlaceholderText = "Rechercher (numéro, client, bon de commande) puis Entrée…"
             }, "SearchBox");
             Grid.SetRow(searchBox, 1);
             // Search runs from the key handler rather than on every text change, which matches the
@@ -204,7 +204,7 @@ namespace CyreNex.Client.App.Views.Modules
             invoicesList.SelectionChanged += OnSelectionChanged;
             // The template builds a new control tree for each InvoiceRow item. Items of any other
             // type do not match this template.
-            invoicesList.ItemTemplate = new FuncDataTemplate<InvoiceRow>((_, _) => BuildInvoiceRowTemplate());
+            invoicesList.ItemTemplate = new FuncDataTemplate<InvoiceRow>((_, _) => BuildInvoiceRow());
             listScroll.Content = invoicesList;
 
             var pager = new StackPanel

@@ -96,7 +96,7 @@ public partial class InvoicesView : UserControl
         header.Inlines.Add(" ");
         var dateRun = new Run();
         // A DateText of "X" shows as "  ·  X" after the number.
-        dateRun.Bind(Run.TextProperty, new Binding("DateText") { StringFormat = "  ·  {0}" });
+        dateRun.Bind(Run.TextProperty, new Binding("IssueDateText") { StringFormat = "  ·  {0}" });
         header.Inlines.Add(dateRun);
         grid.Children.Add(header);
 
@@ -110,7 +110,7 @@ public partial class InvoicesView : UserControl
         };
         Grid.SetRow(status, 0);
         Grid.SetColumn(status, 1);
-        status.Bind(TextBlock.TextProperty, new Binding("StatusLabel"));
+        status.Bind(TextBlock.TextProperty, new Binding("StatusFr"));
         status.Bind(TextBlock.ForegroundProperty, new Binding("StatusBrush"));
         grid.Children.Add(status);
 
@@ -123,8 +123,8 @@ public partial class InvoicesView : UserControl
         };
         Grid.SetRow(client, 1);
         Grid.SetColumn(client, 0);
-        client.Bind(TextBlock.TextProperty, new Binding("ClientName"));
-        client.Bind(ToolTip.TipProperty, new Binding("ClientName"));
+        client.Bind(TextBlock.TextProperty, new Binding("CustomerName"));
+        client.Bind(ToolTip.TipProperty, new Binding("CustomerName"));
         grid.Children.Add(client);
 
         var totalText = new TextBlock

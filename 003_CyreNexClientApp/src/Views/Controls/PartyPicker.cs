@@ -1,0 +1,86 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Layout;
+using Avalonia.Media;
+using CyreNex.Client.App.Services;
+using CyreNex.Tenant.Domain.Entities;
+
+namespace CyreNex.Client.App.Views.Controls;
+
+public enum PartyKind { Customer, Vendor }
+
+public sealed class PartySelectionChangedEventArgs(Guid? newId) : EventArgs
+{
+    public Guid? NewId { get; } = newId;
+}
+
+/// <summary>
+/// Recherche d'un client ou d'un fournisseur (nom, numéro, ville, téléphone) parmi ceux du serveur ;
+/// la liste se charge à l'affichage du contrôle.
+/// </summary>
+public sealed class PartyPicker : UserControl
+{
+    private readonly TenantApiClient _api = new(AppState.Current);
+    private readonly AutoCompleteBox _box = new() { FilterMode = AutoCompleteFilterMode.Custom, MinimumPrefixLength = 0 };
+    private List<PartyItem> _items = new();
+    private Task? _chargement;
+    private bool _silence;
+
+    public PartyKind Kind { get; set; } = PartyKind.Customer;
+    public string? PlaceholderText { get => _box.PlaceholderText; set => _box.PlaceholderText = value; }
+    public Guid? SelectedId => (_box.SelectedItem as PartyItem)?.Id;
+    public event EventHandler<PartySelectionChangedEventArgs>? SelectedPartyChanged;
+
+    public PartyPicker()
+    {
+        _box.HorizontalAlignment = HorizontalAlignment.Stretch;
+        _box.ItemFilter = (recherche, o) => o is PartyItem p && (string.IsNullOrWhiteSpace(recherche)
+            || new[] { p.Name, p.Number, p.City, p.Phone, p.Mobile }.Any(t => t?.Contains(recherche.Trim(), StringComparison.OrdinalIgnoreCase) == true));
+        _box.ItemTemplate = new FuncDataTemplate<PartyItem>((p, _) => new StackPanel
+        {
+            Children =
+            {
+                new TextBlock { Text = p?.DisplayText, FontWeight = FontWeight.SemiBold },
+                new TextBlock { Text = p?.Details, FontSize = 11, IsVisible = p?.HasDetails == true },
+            },
+        });
+        _box.SelectionChanged += (_, _) =>
+        {
+            if (!_silence) SelectedPartyChanged?.Invoke(this, new PartySelectionChangedEventArgs(SelectedId));
+        };
+        Content = _box;
+        AttachedToVisualTree += (_, _) => _chargement ??= LoadAsync();
+    }
+
+    /// <summary>(Re)lit les clients ou les fournisseurs du serveur ; un échec laisse la liste vide.</summary>
+    public async Task LoadAsync()
+    {
+        try
+        {
+            var parties = Kind == PartyKind.Vendor
+                ? (await _api.A2GetAsync<List<Vendor>>("vendors"))?.Cast<Party>()
+                : (await _api.A2GetAsync<List<Customer>>("customers"))?.Cast<Party>();
+            _items = (parties ?? []).Select(PartyItem.From).Where(p => p.IsActive).OrderBy(p => p.Name).ToList();
+        }
+        catch (Exception ex) { _items = new(); ToastService.Error("Liste non chargée : " + ex.Message); }
+        _box.ItemsSource = _items;
+    }
+
+    /// <summary>Sélectionne la fiche de cet identifiant, en chargeant la liste au besoin.</summary>
+    public async Task SelectByIdAsync(Guid id, bool raiseEvent = true)
+    {
+        await (_chargement ??= LoadAsync());
+        if (_items.All(p => p.Id != id)) await LoadAsync();
+        Choisir(_items.FirstOrDefault(p => p.Id == id), raiseEvent);
+    }
+
+    public void Clear(bool raiseEvent = true) => Choisir(null, raiseEvent);
+
+    private void Choisir(PartyItem? item, bool raiseEvent)
+    {
+        _silence = !raiseEvent;
+        _box.SelectedItem = item;
+        if (item is null) _box.Text = "";
+        _silence = false;
+    }
+}
