@@ -7,7 +7,7 @@ namespace CyreNex.ApiStub;
 
 /// <summary>
 /// Champs personnalisés : les définitions sont la ressource « custom-fields » (entity, label, fieldType, options,
-/// helpText, isRequired) ; les valeurs, « custom-field-values » (definitionId, entityId, value).
+/// helpText, isRequired) ; les valeurs, « custom-fields/values » (definitionId, entityId, value).
 /// </summary>
 public static class CustomFieldRoutes
 {
@@ -34,15 +34,15 @@ public static class CustomFieldRoutes
                 return Results.Json(new { error = "Le document des champs est requis." }, statusCode: StatusCodes.Status400BadRequest);
             var envoyees = (corps["values"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().ToList();
             foreach (var v in Valeurs(store, entityId).Where(v => envoyees.Any(e => (string?)e["definitionId"] == (string?)v["definitionId"])))
-                store.Remove("custom-field-values", Guid.Parse((string)v["id"]!));
+                store.Remove("custom-fields/values", Guid.Parse((string)v["id"]!));
             foreach (var e in envoyees)
-                store.Add("custom-field-values", new JsonObject { ["definitionId"] = (string?)e["definitionId"], ["entityId"] = entityId.ToString(), ["value"] = e["value"]?.DeepClone() });
+                store.Add("custom-fields/values", new JsonObject { ["definitionId"] = (string?)e["definitionId"], ["entityId"] = entityId.ToString(), ["value"] = e["value"]?.DeepClone() });
             return Results.Ok(new { saved = envoyees.Count });
         });
     }
 
     private static List<JsonObject> Valeurs(ResourceStore store, Guid entityId) =>
-        store.List("custom-field-values").OfType<JsonObject>().Where(v => (string?)v["entityId"] == entityId.ToString()).ToList();
+        store.List("custom-fields/values").OfType<JsonObject>().Where(v => (string?)v["entityId"] == entityId.ToString()).ToList();
 
     /// <summary>L'entité d'une définition ou de la requête, par son nom ou son numéro.</summary>
     private static CustomFieldEntity? Entite(JsonNode? n)

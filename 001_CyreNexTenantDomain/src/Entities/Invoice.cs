@@ -3,12 +3,14 @@ namespace CyreNex.Tenant.Domain.Entities;
 public sealed class Invoice
 {
     public Guid Id { get; set; }
-    public string Number { get; set; } = "";
     public Guid CustomerId { get; set; }
     public Customer? Customer { get; set; }
+    public string Number { get; set; } = "";
     public InvoiceStatus Status { get; set; }
     public DateTime IssueDate { get; set; } = DateTime.Today;
     public DateTime DueDate { get; set; } = DateTime.Today.AddDays(30);
+    public decimal Total { get; set; }
+    public decimal AmountPaid { get; set; }
     public string Currency { get; set; } = "CAD";
     public string? CustomerPo { get; set; }
     public string? QuoteNumber { get; set; }
@@ -22,6 +24,4 @@ public sealed class Invoice
     public bool ChargeGst { get; set; } = true;
     public bool ChargeQst { get; set; } = true;
     public List<InvoiceLine> Lines { get; set; } = new();
-    public decimal Total { get; set; }
-    public decimal AmountPaid { get; set; }
 }

@@ -1,10 +1,10 @@
 namespace CyreNex.Tenant.Domain.Entities;
 
-/// <summary>Client ou fournisseur : ce que les deux fiches ont en commun.</summary>
-public abstract class Party
+/// <summary>Tiers commun aux clients et aux fournisseurs : numéro, nom et coordonnées.</summary>
+public class Party
 {
     public Guid Id { get; set; }
-    public string? Number { get; set; }
+    public string Number { get; set; } = "";
     public string Name { get; set; } = "";
     public string? LegalName { get; set; }
     public string? City { get; set; }
