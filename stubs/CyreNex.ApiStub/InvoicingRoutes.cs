@@ -202,7 +202,8 @@ public static class InvoicingRoutes
         var ancien = id is { } i ? store.Get("invoices", i) : null;
         if (id is not null && ancien is null) return "Facture introuvable.";
         if (IdDe(f, "customerId") is not { } clientId) return "Le client est requis : choisissez le client de la facture.";
-        var lignes = (f["lines"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(n =>
+        var sources = (f["lines"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().ToList();
+        var lignes = sources.Select(n =>
         {
             var l = n.Deserialize<InvoiceLine>(Lecture)!;
             if (n["price"] is null && n["unitPrice"] is not null) l.Price = Dec(n, "unitPrice");
@@ -225,7 +226,12 @@ public static class InvoicingRoutes
             DocumentMath.Compute(l);
         }
         var t = DocumentMath.Totals(lignes);
-        f["lines"] = JsonSerializer.SerializeToNode(lignes, Ecriture);
+        // The computed amounts go back into each line as sent, so fields other clients keep (unitPrice, lineNumber…) stay.
+        foreach (var (n, l) in sources.Zip(lignes))
+        {
+            n["price"] = l.Price; n["discount"] = l.Discount;
+            n["lineSubtotal"] = l.LineSubtotal; n["lineTax"] = l.LineTax; n["lineTotal"] = l.LineTotal;
+        }
         f["subtotal"] = t.Subtotal; f["feesSubtotal"] = t.FeesSubtotal;
         f["gstAmount"] = gst; f["qstAmount"] = qst; f["taxTotal"] = t.Tax; f["total"] = t.Total;
         f["amountPaid"] = ancien is null ? 0m : Dec(ancien, "amountPaid");
