@@ -32,7 +32,7 @@ public sealed record Customer360SummaryDto(
 /// <summary>
 /// Status stays a raw string, so any value the service sends deserializes without failing.
 /// </summary>
-public sealed record Customer360InvoiceDto(
+public sealed partial record Customer360InvoiceDto(
     [property: JsonPropertyName("id")]         Guid Id,
     [property: JsonPropertyName("number")]     string Number,
     [property: JsonPropertyName("issueDate")]  DateTime IssueDate,

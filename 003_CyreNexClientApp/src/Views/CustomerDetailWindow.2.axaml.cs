@@ -26,7 +26,7 @@ public partial class CustomerDetailWindow : Window
 
         var numero = new TextBlock();
         Grid.SetColumn(numero, 0);
-        numero.Bind(TextBlock.TextProperty, new Binding("Numero"));
+        numero.Bind(TextBlock.TextProperty, new Binding("Number"));
         numero.Margin = new Thickness(14, 0, 14, 0);
         numero.VerticalAlignment = VerticalAlignment.Center;
         numero.FontFamily = new FontFamily("Consolas, monospace");
@@ -37,13 +37,13 @@ public partial class CustomerDetailWindow : Window
         Grid.SetColumn(dateFacture, 1);
         // Bindings resolve against the row's DataContext, so this control only fills in once a
         // data item is assigned to the row.
-        dateFacture.Bind(TextBlock.TextProperty, new Binding("DateFacture") { StringFormat = "{0:yyyy-MM-dd}" });
+        dateFacture.Bind(TextBlock.TextProperty, new Binding("InvoiceDate") { StringFormat = "{0:yyyy-MM-dd}" });
         dateFacture.VerticalAlignment = VerticalAlignment.Center;
         grid.Children.Add(dateFacture);
 
         var dateEcheance = new TextBlock();
         Grid.SetColumn(dateEcheance, 2);
-        dateEcheance.Bind(TextBlock.TextProperty, new Binding("DateEcheance") { StringFormat = "{0:yyyy-MM-dd}" });
+        dateEcheance.Bind(TextBlock.TextProperty, new Binding("DueDate") { StringFormat = "{0:yyyy-MM-dd}" });
         dateEcheance.VerticalAlignment = VerticalAlignment.Center;
         grid.Children.Add(dateEcheance);
 
@@ -51,14 +51,14 @@ public partial class CustomerDetailWindow : Window
         Grid.SetColumn(sousTotal, 3);
         // C2 formats using the current culture's currency symbol and separators, so the display
         // changes with the machine's regional settings.
-        sousTotal.Bind(TextBlock.TextProperty, new Binding("SousTotalCad") { StringFormat = "{0:C2}" });
+        sousTotal.Bind(TextBlock.TextProperty, new Binding("Subtotal") { StringFormat = "{0:C2}" });
         sousTotal.VerticalAlignment = VerticalAlignment.Center;
         sousTotal.HorizontalAlignment = HorizontalAlignment.Right;
         grid.Children.Add(sousTotal);
 
         var total = new TextBlock();
         Grid.SetColumn(total, 4);
-        total.Bind(TextBlock.TextProperty, new Binding("TotalCad") { StringFormat = "{0:C2}" });
+        total.Bind(TextBlock.TextProperty, new Binding("TotalTaxIncluded") { StringFormat = "{0:C2}" });
         total.VerticalAlignment = VerticalAlignment.Center;
         total.HorizontalAlignment = HorizontalAlignment.Right;
         total.FontWeight = FontWeight.Bold;
@@ -66,7 +66,7 @@ public partial class CustomerDetailWindow : Window
 
         var statut = new TextBlock();
         Grid.SetColumn(statut, 5);
-        statut.Bind(TextBlock.TextProperty, new Binding("Statut")
+        statut.Bind(TextBlock.TextProperty, new Binding("Status")
         {
             Converter = this.FindResource("EnumFr") as IValueConverter,
         });

@@ -20,7 +20,7 @@ public partial class CustomerDetailWindow : Window
         public static object Build(IServiceProvider services)
         {
             // Five fixed-width columns plus one star column; column indexes below must match this
-            // order (date, reference, method, amount, kind).
+            // order (date, invoice, method and reference, amount, kind).
             var row = new Grid
             {
                 ColumnDefinitions = new ColumnDefinitions("120,140,*,160,140"),
@@ -33,7 +33,7 @@ public partial class CustomerDetailWindow : Window
                 Margin = new Thickness(14, 0, 14, 0),
                 VerticalAlignment = VerticalAlignment.Center
             };
-            dateText.Bind(TextBlock.TextProperty, new Binding("Date") { StringFormat = "{0:yyyy-MM-dd}" });
+            dateText.Bind(TextBlock.TextProperty, new Binding("PaymentDate") { StringFormat = "{0:yyyy-MM-dd}" });
             Grid.SetColumn(dateText, 0);
             row.Children.Add(dateText);
 
@@ -43,7 +43,7 @@ public partial class CustomerDetailWindow : Window
                 FontFamily = new FontFamily("Consolas, monospace"),
                 FontSize = 11
             };
-            referenceText.Bind(TextBlock.TextProperty, new Binding("Reference"));
+            referenceText.Bind(TextBlock.TextProperty, new Binding("InvoiceNumber"));
             Grid.SetColumn(referenceText, 1);
             row.Children.Add(referenceText);
 
@@ -62,7 +62,7 @@ public partial class CustomerDetailWindow : Window
             };
             // The converter is looked up once when the row is built; if no "EnumFr" resource
             // exists, it is null and the raw enum value is shown untranslated.
-            methodText.Bind(TextBlock.TextProperty, new Binding("PaymentMethod")
+            methodText.Bind(TextBlock.TextProperty, new Binding("Method")
             {
                 Converter = Application.Current?.FindResource("EnumFr") as IValueConverter,
                 ConverterParameter = "PaymentMethod"
@@ -73,7 +73,7 @@ public partial class CustomerDetailWindow : Window
             {
                 FontSize = 10
             };
-            noteText.Bind(TextBlock.TextProperty, new Binding("Note"));
+            noteText.Bind(TextBlock.TextProperty, new Binding("Reference"));
             // Bound to a resource observable rather than set once, so the secondary brush follows
             // theme changes and resolves once the row joins the visual tree.
             noteText.Bind(TextBlock.ForegroundProperty, noteText.GetResourceObservable("TextSecondaryBrush"));

@@ -5,6 +5,7 @@ using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
+using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -47,19 +48,19 @@ public partial class CustomerDetailWindow : Window
         // Dubois" gives "MC". An empty or all-space name gives an empty string.
         var initials = string.Join("", c.Name.Split(' ',
             StringSplitOptions.RemoveEmptyEntries).Take(2).Select(w => w[0])).ToUpperInvariant();
-        FindControl<TextBlock>("InitialsText")!.Text = initials;
-        FindControl<TextBlock>("NameText")!.Text = c.Name;
-        FindControl<TextBlock>("NumberText")!.Text = string.IsNullOrWhiteSpace(c.Number) ? "" : $"N° {c.Number}";
+        this.FindControl<TextBlock>("InitialsText")!.Text = initials;
+        this.FindControl<TextBlock>("NameText")!.Text = c.Name;
+        this.FindControl<TextBlock>("NumberText")!.Text = string.IsNullOrWhiteSpace(c.Number) ? "" : $"N° {c.Number}";
 
         var contact = new List<string>();
         if (!string.IsNullOrWhiteSpace(c.Email))  contact.Add("✉ " + c.Email);
-        if (!string.IsNullOrWhiteSpace(c.Phone1)) contact.Add("📞 " + c.Phone1);
+        if (!string.IsNullOrWhiteSpace(c.Phone)) contact.Add("📞 " + c.Phone);
         if (!string.IsNullOrWhiteSpace(c.ContactName)) contact.Add("· " + c.ContactName);
-        FindControl<TextBlock>("ContactInfoText")!.Text = string.Join("   ", contact);
+        this.FindControl<TextBlock>("ContactInfoText")!.Text = string.Join("   ", contact);
 
-        var btnCall = FindControl<Button>("CallBtn")!;
-        var btnEmail = FindControl<Button>("EmailBtn")!;
-        btnCall.IsEnabled = !string.IsNullOrWhiteSpace(c.Phone1);
+        var btnCall = this.FindControl<Button>("CallBtn")!;
+        var btnEmail = this.FindControl<Button>("EmailBtn")!;
+        btnCall.IsEnabled = !string.IsNullOrWhiteSpace(c.Phone);
         btnEmail.IsEnabled = !string.IsNullOrWhiteSpace(c.Email);
 
         var invList = (invoices ?? Enumerable.Empty<Invoice>()).ToList();
@@ -71,7 +72,9 @@ public partial class CustomerDetailWindow : Window
             ?? Enumerable.Empty<CreditRefund>();
         var credits = creditNotes is null ? new List<CreditRefund>() : creditNotes.ToList();
 
-        FindControl<ItemsControl>("InvoicesList")!.ItemsSource = invList;
+        this.FindControl<ItemsControl>("InvoicesList")!.ItemsSource = invList;
+        // Champs personnalisés applicables aux clients (EntityType 1)
+        _ = this.FindControl<CyreNex.Client.App.Views.Controls.CustomFieldsPanel>("CustomFieldsPanelCtl")!.LoadForAsync(1, c.Id);
 
         // Factures AVEC méthode de remise : affiche "Espèces" maintenant au lieu d'attendre
         // qu'on saisisse manuellement la réception. Fonctionne rétroactivement aussi.
@@ -83,8 +86,8 @@ public partial class CustomerDetailWindow : Window
             .Select(i => new Customer360PaymentDto
             {
                 Id = i.Id,
-                Date = i.CashReceivedAt ?? i.InvoiceDate,
-                MethodLabel = MethodToLabel(i.CashReceivedMethod),
+                PaymentDate = i.CashReceivedAt ?? i.InvoiceDate,
+                Method = MethodToLabel(i.CashReceivedMethod),
                 InvoiceNumber = i.Number,
                 Amount = i.TotalTaxIncluded,
                 InvoiceId = i.Id,
@@ -92,7 +95,7 @@ public partial class CustomerDetailWindow : Window
 
         var livePayments = paymentList.Select(p => new Customer360PaymentDto
         {
-            Id = p.Id, Date = p.Date, MethodLabel = p.Method.ToQuoteString(),
+            Id = p.Id, PaymentDate = p.Date, Method = p.Method.ToQuoteString(),
             InvoiceNumber = p.Invoice?.Number ?? "—",
             Amount = p.Amount, Reference = p.TransactionId ?? "", Notes = p.Notes,
             InvoiceId = p.InvoiceId,
@@ -111,19 +114,19 @@ public partial class CustomerDetailWindow : Window
                 ? paidInvoices.Where(d => !livePaymentInvoiceIds.Contains(d.InvoiceId))
                 : paidInvoices)
             .Concat(livePayments)
-            .OrderByDescending(p => p.Date)
+            .OrderByDescending(p => p.PaymentDate)
             .ToList();
 
         // Notes de crédit
-        FindControl<ItemsControl>("CreditsList")!.ItemsSource = credits
+        this.FindControl<ItemsControl>("CreditsList")!.ItemsSource = credits
             .OrderByDescending(r => r.Date)
             .Select(r => new Customer360CreditNoteDto
             {
-                Id = r.Id, Date = r.Date, Number = r.DisplayNumber,
+                Id = r.Id, IssueDate = r.Date, Number = r.DisplayNumber,
                 InvoiceNumber = r.Invoice?.Number ?? "—",
                 Amount = r.Amount, Reason = r.Reason,
             }).ToList();
-        FindControl<TextBlock>("EmptyCreditsText")!.IsVisible = credits.Count == 0;
+        this.FindControl<TextBlock>("EmptyCreditsText")!.IsVisible = credits.Count == 0;
         var overdueRaw = c.Overdue;
         // Overdue is shown as a magnitude, so -250 and 250 both display as 250 and both drive the
         // credit bar; the sign is lost from here on.
@@ -135,17 +138,17 @@ public partial class CustomerDetailWindow : Window
         var totalInvoices = invList.Sum(i => i.TotalTaxIncluded);
 
         // Stat "Factures" = nb de factures émises (hors brouillons).
-        FindControl<TextBlock>("StatTotalInvoices")!.Text =
+        this.FindControl<TextBlock>("StatTotalInvoices")!.Text =
             invList.Count(i => i.Status != InvoiceStatus.Draft && i.Status != InvoiceStatus.Cancelled)
                 .ToString("N0");
-        FindControl<TextBlock>("StatTotalAmount")!.Text = totalInvoices.ToString("C2");
-        FindControl<ItemsControl>("PaymentsList")!.ItemsSource = combined;
-        FindControl<TextBlock>("EmptyPaymentsText")!.IsVisible = combined.Count == 0;
-        FindControl<TextBlock>("StatOverdue")!.Text = overdue;
-        FindControl<TextBlock>("StatCreditLimit")!.Text = creditLimit;
+        this.FindControl<TextBlock>("StatTotalAmount")!.Text = totalInvoices.ToString("C2");
+        this.FindControl<ItemsControl>("PaymentsList")!.ItemsSource = combined;
+        this.FindControl<TextBlock>("EmptyPaymentsText")!.IsVisible = combined.Count == 0;
+        this.FindControl<TextBlock>("StatOverdue")!.Text = overdue;
+        this.FindControl<TextBlock>("StatCreditLimit")!.Text = creditLimit;
 
         // Barre d'utilisation de la limite de crédit + badge de statut
-        var creditPanel = FindControl<Border>("CreditUsagePanel");
+        var creditPanel = this.FindControl<Border>("CreditUsagePanel");
         if (creditPanel is not null)
         {
             // Encours = factures en retard / non payées. Comparé à la limite autorisée.
@@ -155,11 +158,11 @@ public partial class CustomerDetailWindow : Window
             // outstanding line still shows while the percentage text is blanked.
             creditPanel.IsVisible = hasLimit || outstanding > 0;
 
-            var bar = FindControl<ProgressBar>("CreditUsageBar");
-            var pctText = FindControl<TextBlock>("CreditPctText");
-            var outStanding = FindControl<TextBlock>("CreditOutstandingText");
-            var badge = FindControl<Border>("CreditStatusBadge");
-            var badgeText = FindControl<TextBlock>("CreditStatusText");
+            var bar = this.FindControl<ProgressBar>("CreditUsageBar");
+            var pctText = this.FindControl<TextBlock>("CreditPctText");
+            var outStanding = this.FindControl<TextBlock>("CreditOutstandingText");
+            var badge = this.FindControl<Border>("CreditStatusBadge");
+            var badgeText = this.FindControl<TextBlock>("CreditStatusText");
 
             // Usage is outstanding over limit, capped at 100: 1,800 against a 2,000 limit gives 90
             // (red), and 3,000 against 2,000 caps at 100. With no positive limit it stays 0, so
@@ -208,14 +211,14 @@ public partial class CustomerDetailWindow : Window
 
     public void LoadQuotes(IEnumerable<CyreNex.Client.App.Views.Modules.QuoteRow> quotes)
     {
-        var lst = FindControl<ItemsControl>("QuotesList")!;
+        var lst = this.FindControl<ItemsControl>("QuotesList")!;
         lst.ItemsSource = quotes;
         // Any() enumerates the sequence a second time after it was bound as the items source, so
         // quotes should be a materialised collection.
-        FindControl<TextBlock>("EmptyQuotesText")!.IsVisible = !quotes.Any();
+        this.FindControl<TextBlock>("EmptyQuotesText")!.IsVisible = !quotes.Any();
     }
 
-    public void LoadNotes(string? notes) => FindControl<TextBlock>("NotesText")!.Text = notes ?? "";
+    public void LoadNotes(string? notes) => this.FindControl<TextBlock>("NotesText")!.Text = notes ?? "";
 
     /// <summary>
     /// Return a default invoice status for new invoices: Draft when the tenant requires
@@ -231,8 +234,8 @@ public partial class CustomerDetailWindow : Window
 
     public IEnumerable<CyreNex.Client.App.Views.Controls.CustomFieldRow> CustomFieldRows
     {
-        get => FindControl<CyreNex.Client.App.Views.Controls.CustomFieldsPanel>("CustomFieldsPanelCtl")!.Rows;
-        set => FindControl<CyreNex.Client.App.Views.Controls.CustomFieldsPanel>("CustomFieldsPanelCtl")!.Rows = value;
+        get => this.FindControl<CyreNex.Client.App.Views.Controls.CustomFieldsPanel>("CustomFieldsPanelCtl")!.Rows;
+        set => this.FindControl<CyreNex.Client.App.Views.Controls.CustomFieldsPanel>("CustomFieldsPanelCtl")!.Rows = value;
     }
 
     /// <summary>
@@ -250,7 +253,7 @@ public partial class CustomerDetailWindow : Window
     {
         // Index 1 is the "Factures" tab; this depends on the order in which the tabs are added in
         // InitializeComponent.
-        try { FindControl<TabControl>("DocTabs")!.SelectedIndex = 1; } catch { }
+        try { this.FindControl<TabControl>("DocTabs")!.SelectedIndex = 1; } catch { }
     }
 
     /// <summary>
@@ -276,7 +279,7 @@ public partial class CustomerDetailWindow : Window
             var payToPdf = new List<CyreNex.Tenant.Domain.Entities.PaymentReceived>();
             var crToPdf = new List<CyreNex.Tenant.Domain.Entities.CreditRefund>();
             var c360Client = new CyreNex.Client.App.Services.Customer360Client(
-                Ioc.Api, Ioc.Workspace);
+                AppState.Current);
             try
             {
                 if (btn is not null) btn.Content = "⏳ Récupération des données…";
@@ -294,7 +297,7 @@ public partial class CustomerDetailWindow : Window
                 else
                 {
                     var (open, _) = await new CyreNex.Client.App.Services.CustomersClient(
-                        Ioc.Api).ListAsync(1, 500);
+                        AppState.Current).ListAsync(1, 500);
                     c = open.FirstOrDefault(x => x.Id == c.Id) ?? c;
                 }
             }
@@ -319,11 +322,11 @@ public partial class CustomerDetailWindow : Window
                 .Where(i => i.Status != CyreNex.Tenant.Domain.Entities.InvoiceStatus.Draft
                          && i.Status != CyreNex.Tenant.Domain.Entities.InvoiceStatus.Cancelled)
                 .Select(i => { i.Customer = null!; return new CyreNex.Client.App.Services.Customer360InvoiceDto(i); })
-                .OrderBy(x => x.InvoiceDate)
+                .OrderBy(x => x.IssueDate)
                 .ToList<CyreNex.Client.App.Services.PdfInvoiceEntry>();
             var pays = payToPdf
                 .Select(p => { p.Customer = null!; p.Invoice = null; return new CyreNex.Client.App.Services.Customer360PaymentDto(p); })
-                .OrderBy(x => x.Date)
+                .OrderBy(x => x.PaymentDate)
                 .ToList<CyreNex.Client.App.Services.PdfPaymentEntry>();
             var notes = crToPdf.Select(r => { r.Customer = null!; r.Invoice = null; return r; })
                 .OrderBy(r => r.Date).ToList();
@@ -350,59 +353,56 @@ public partial class CustomerDetailWindow : Window
     private async void OnResendPortalLink(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
         if (DataContext is not CyreNex.Tenant.Domain.Entities.Customer c) return;
-        var toast = CyreNex.Client.App.Themes.ToastHost.Instance;
         // Set when the mailer check fails, so the later send is skipped after the link has already
         // been copied.
         bool skipMailer = false;
         try
         {
             var client = new CyreNex.Client.App.Services.ClientPortalAdminClient(
-                CyreNex.Client.App.Services.Ioc.Api);
+                AppState.Current);
             var token = await client.GenerateAsync(c.Id);
             if (token is null)
             {
-                toast?.Show("Erreur : génération du lien impossible.",
-                    CyreNex.Client.App.Themes.ToastType.Error);
+                ToastService.Show("Erreur : génération du lien impossible.",
+                    ToastKind.Error);
                 return;
             }
             // Without an email address the link is only copied to the clipboard. SetTextAsync is
             // not awaited, so a clipboard failure is not caught here.
             if (string.IsNullOrWhiteSpace(c.Email))
             {
-                toast?.Show("Lien généré — pas d'email configuré pour ce client.",
-                    CyreNex.Client.App.Themes.ToastType.Warning);
+                ToastService.Show("Lien généré — pas d'email configuré pour ce client.",
+                    ToastKind.Warning);
                 try { TopLevel.GetTopLevel(this)?.Clipboard?.SetTextAsync(token.Url); } catch { }
                 return;
             }
             // Check mailer config first
             try
             {
-                // This HttpClient is separate from the Api client, so the tenant header and the
-                // bearer token must be copied here by hand.
+                // This HttpClient is separate from the Api client, so the bearer token must be
+                // copied here by hand.
                 var http = new System.Net.Http.HttpClient();
-                http.DefaultRequestHeaders.Add("X-Tenant",
-                    CyreNex.Client.App.Services.Ioc.Workspace.GetActiveSlug());
                 // Bearer sur les GET sensibles : resolver sans JWT renvoie 401.
-                var tok = CyreNex.Client.App.Services.Ioc.Auth.AccessToken;
+                var tok = AppState.Current.AccessToken;
                 if (!string.IsNullOrEmpty(tok))
                     http.DefaultRequestHeaders.Authorization =
                         new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", tok);
-                var configJson = await http.GetStringAsync(CyreNex.Client.App.Services.Ioc.Api.Url("api/settings/mailer"));
+                var configJson = await http.GetStringAsync($"{AppState.Current.ApiBaseUrl.TrimEnd('/')}/api/settings/mailer");
                 // The SMTP check is a raw text search of the JSON. It only passes when a "host"
                 // key with a non-empty string value appears in exactly that compact form, so
                 // spacing or key casing makes it fail.
                 if (!configJson.Contains("\"host\":\"") || configJson.Contains("\"host\":\"\""))
                 {
-                    toast?.Show("Lien généré — SMTP non configuré, lien copié dans le presse-papier.",
-                        CyreNex.Client.App.Themes.ToastType.Warning);
+                    ToastService.Show("Lien généré — SMTP non configuré, lien copié dans le presse-papier.",
+                        ToastKind.Warning);
                     try { TopLevel.GetTopLevel(this)?.Clipboard?.SetTextAsync(token.Url); } catch { }
                     return;
                 }
             }
             catch
             {
-                toast?.Show("Lien généré — vérification SMTP échouée, lien copié dans le presse-papier.",
-                    CyreNex.Client.App.Themes.ToastType.Warning);
+                ToastService.Show("Lien généré — vérification SMTP échouée, lien copié dans le presse-papier.",
+                    ToastKind.Warning);
                 try { TopLevel.GetTopLevel(this)?.Clipboard?.SetTextAsync(token.Url); } catch { }
                 skipMailer = true;
             }
@@ -412,19 +412,19 @@ public partial class CustomerDetailWindow : Window
             // can still share it.
             if (mailResult == null)
             {
-                toast?.Show("Lien généré — erreur envoi email (vérifier SMTP dans Configuration).",
-                    CyreNex.Client.App.Themes.ToastType.Warning);
+                ToastService.Show("Lien généré — erreur envoi email (vérifier SMTP dans Configuration).",
+                    ToastKind.Warning);
                 try { TopLevel.GetTopLevel(this)?.Clipboard?.SetTextAsync(token.Url); } catch { }
             }
             else
             {
-                toast?.Show(
+                ToastService.Show(
                     mailResult.MocMemail
                         ? $"Lien généré — mode MOC : email loggué côté serveur (vérifier les logs).\n{mailResult.MailError}"
                         : $"Lien de portail envoyé à {c.Email}.",
                     mailResult.MocMemail
-                        ? CyreNex.Client.App.Themes.ToastType.Warning
-                        : CyreNex.Client.App.Themes.ToastType.Success);
+                        ? ToastKind.Warning
+                        : ToastKind.Success);
                 // In MOC mode no email is really delivered, so the URL returned by the server is
                 // copied for manual use.
                 if (mailResult.MocMemail)
@@ -435,8 +435,8 @@ public partial class CustomerDetailWindow : Window
         }
         catch (System.Exception ex)
         {
-            toast?.Show($"Erreur portail : {ex.Message}",
-                CyreNex.Client.App.Themes.ToastType.Error);
+            ToastService.Show($"Erreur portail : {ex.Message}",
+                ToastKind.Error);
         }
     }
 

@@ -16,7 +16,7 @@ public partial class CustomerDetailWindow : Window
 
     /// <summary>
     /// Runs once per row the template builds; every binding goes by name against the row's item, so
-    /// that item needs Number, Date, Reference, Type, Label and Amount.
+    /// that item needs Number, IssueDate, InvoiceNumber, Reason, Description and Amount.
     /// </summary>
     private Grid BuildHistoryRow()
     {
@@ -41,7 +41,7 @@ public partial class CustomerDetailWindow : Window
         // The date is always shown as yyyy-MM-dd, whatever the culture.
         var dateText = new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding("Date") { StringFormat = "{0:yyyy-MM-dd}" },
+            [!TextBlock.TextProperty] = new Binding("IssueDate") { StringFormat = "{0:yyyy-MM-dd}" },
             VerticalAlignment = VerticalAlignment.Center,
         };
         Grid.SetColumn(dateText, 1);
@@ -49,7 +49,7 @@ public partial class CustomerDetailWindow : Window
 
         var referenceText = new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding("Reference"),
+            [!TextBlock.TextProperty] = new Binding("InvoiceNumber"),
             VerticalAlignment = VerticalAlignment.Center,
             FontFamily = new FontFamily("Consolas, monospace"),
             FontSize = 11,
@@ -67,7 +67,7 @@ public partial class CustomerDetailWindow : Window
         // conversion.
         typePanel.Children.Add(new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding("Type")
+            [!TextBlock.TextProperty] = new Binding("Reason")
             {
                 Converter = this.FindResource("EnumFr") as IValueConverter,
             },
@@ -76,7 +76,7 @@ public partial class CustomerDetailWindow : Window
         });
         typePanel.Children.Add(new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding("Label"),
+            [!TextBlock.TextProperty] = new Binding("Description"),
             FontSize = 11,
             Foreground = this.FindResource("TextSecondaryBrush") as IBrush,
         });

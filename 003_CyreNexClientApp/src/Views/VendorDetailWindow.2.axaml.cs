@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using CyreNex.Client.App.Services;
-using CyreNex.Client.App.Themes.Custom;
 using Avalonia.Media;
 using System.Text.Json;
 using Avalonia.Threading;

@@ -38,6 +38,7 @@ public partial class CustomFieldsPanel : UserControl
         public Guid DefinitionId { get; set; }
         public Control Container { get; set; } = null!;
         public Func<string?> GetValue { get; set; } = () => null;
+        public CustomFieldRow Source { get; set; } = null!;
     }
 
     private readonly List<FieldRow> _fields = new();
@@ -220,7 +221,7 @@ public partial class CustomFieldsPanel : UserControl
                 // "false" for a boolean that had no value.
                 get = () => (cb.IsChecked ?? false).ToString().ToLowerInvariant();
                 break;
-            case CustomFieldType.Select:
+            case CustomFieldType.Choice:
                 var combo = new ComboBox { HorizontalAlignment = HorizontalAlignment.Stretch };
                 // Options are pipe-separated and trimmed, with empty entries skipped. For example,
                 // "A| B||C" gives A, B, C.
@@ -253,7 +254,7 @@ public partial class CustomFieldsPanel : UserControl
             });
         }
 
-        return new FieldRow { DefinitionId = definitionId, Container = container, GetValue = get };
+        return new FieldRow { DefinitionId = definitionId, Container = container, GetValue = get, Source = el.Deserialize<CustomFieldRow>(TenantApiClient.Json)! };
     }
 
     private async void OnSaveAll(object? sender, RoutedEventArgs e)

@@ -29,9 +29,9 @@ public sealed class QuoteRow
         QuoteStatus.Draft    => "Brouillon",
         QuoteStatus.Sent     => "Envoyée",
         QuoteStatus.Accepted => "Acceptée",
-        QuoteStatus.Refused  => "Refusée",
+        QuoteStatus.Declined  => "Refusée",
         QuoteStatus.Expired  => "Expirée",
-        QuoteStatus.Converted => "Convertie",
+        QuoteStatus.ConvertedToInvoice => "Convertie",
         _                     => s.ToString(),
     };
 
@@ -41,8 +41,8 @@ public sealed class QuoteRow
     /// </summary>
     public IBrush StatusBrush => Quote.Status switch
     {
-        QuoteStatus.Accepted or QuoteStatus.Converted => Brush.Parse("#27AE60"),
-        QuoteStatus.Refused or QuoteStatus.Expired    => Brush.Parse("#E74C3C"),
+        QuoteStatus.Accepted or QuoteStatus.ConvertedToInvoice => Brush.Parse("#27AE60"),
+        QuoteStatus.Declined or QuoteStatus.Expired    => Brush.Parse("#E74C3C"),
         QuoteStatus.Sent                              => Brush.Parse("#2980B9"),
         _                                              => Brush.Parse("#7F8C8D"),
     };
