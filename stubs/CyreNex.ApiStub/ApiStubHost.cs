@@ -87,6 +87,8 @@ public static class ApiStubHost
             }
         });
 
+        app.MapContactsRoutes(state);
+
         // Generic store: /api/tenant/{resource}[/{id}], the resource may be nested (vendors/{id}/bills).
         var store = state.Store;
         app.MapGet("/api/tenant/{**path}", (string path) =>

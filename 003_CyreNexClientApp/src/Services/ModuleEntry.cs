@@ -31,5 +31,7 @@ public sealed class ModuleEntry : IModule
     /// </summary>
     private static readonly Dictionary<ModuleId, Type> Vues = new()
     {
+        { ModuleId.Customers, typeof(CustomersView) },
+        { ModuleId.Vendors, typeof(VendorsView) },
     };
 }
