@@ -173,9 +173,9 @@ public static class ContactsRoutes
         decimal? croissance = precedents > 0 ? Math.Round((achats12 - precedents) / precedents * 100, 1) : null;
         var retards12 = delais.Count(d => d.Delai > 0 && d.Date >= an);
         var recommandations = new List<string>();
-        if (concentration >= 30) recommandations.Add($"Diversifiez : ce fournisseur pèse {concentration:N1} % de vos achats des 12 derniers mois.");
+        if (concentration >= 30) recommandations.Add($"Diversifiez : ce fournisseur pèse {concentration.ToString("N1", Fr)} % de vos achats des 12 derniers mois.");
         if (retards12 > 0) recommandations.Add($"Payez à temps : {retards12} paiement(s) en retard sur 12 mois nuisent à la relation.");
-        if (croissance >= 20) recommandations.Add($"Négociez une remise de volume : vos achats ont crû de {croissance:N1} %.");
+        if (croissance >= 20) recommandations.Add($"Négociez une remise de volume : vos achats ont crû de {croissance.Value.ToString("N1", Fr)} %.");
         if (delais.Count > 0 && retards12 == 0 && (fournisseur["paymentTermsDays"]?.GetValue<int>() ?? 30) < 60)
             recommandations.Add("Votre historique de paiement est bon : demandez des conditions Net 60 ou Net 90.");
         return new
@@ -195,6 +195,8 @@ public static class ContactsRoutes
             recommendations = recommandations,
         };
     }
+
+    private static readonly System.Globalization.CultureInfo Fr = new("fr-CA");
 
     private static readonly string[] Entites = { "", "Customer", "Vendor", "Invoice", "VendorBill", "Project", "Employee", "Product", "Lead" };
 

@@ -181,7 +181,7 @@ public partial class CustomFieldsPanel : UserControl
                 {
                     Text = value ?? "",
                     FontSize = 13,
-                    Watermark = type switch
+                    PlaceholderText = type switch
                     {
                         CustomFieldType.Url => "https://…",
                         CustomFieldType.Email => "ex@email.com",
@@ -193,7 +193,7 @@ public partial class CustomFieldsPanel : UserControl
                 get = () => string.IsNullOrWhiteSpace(tb.Text) ? null : tb.Text;
                 break;
             case CustomFieldType.Number:
-                var nb = new TextBox { Text = value ?? "", FontSize = 13, Watermark = "0" };
+                var nb = new TextBox { Text = value ?? "", FontSize = 13, PlaceholderText = "0" };
                 control = nb;
                 // The number is sent as the raw text typed. It is not parsed here.
                 get = () => string.IsNullOrWhiteSpace(nb.Text) ? null : nb.Text;
