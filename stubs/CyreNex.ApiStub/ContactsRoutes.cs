@@ -1,11 +1,12 @@
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
+using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.ApiStub;
 
 /// <summary>
 /// Routes calculées des fiches client et fournisseur : dossiers 360°, listes d'un tiers, analyse fournisseur,
-/// lien du portail client (généré, gardé, et son courriel enregistré) et champs personnalisés par entité.
+/// et lien du portail client (généré, gardé, et son courriel enregistré).
 /// </summary>
 public static class ContactsRoutes
 {
@@ -27,9 +28,18 @@ public static class ContactsRoutes
                     o["invoice"] = new JsonObject { ["id"] = fid.ToString(), ["number"] = n };
                 return o;
             }
-            var paiements = Of("payments", "customerId", id).Select(Lie).ToList();
+            // Paiements saisis sur chaque facture (invoices/{id}/payments), et ceux gardés au client.
+            var paiements = factures.SelectMany(f => Items($"invoices/{G(f, "id")}/payments")).Select(p =>
+                {
+                    // Saisis à la facture : date et référence sous leurs noms de paiement reçu.
+                    p["date"] ??= p["paymentDate"]?.DeepClone();
+                    p["transactionId"] ??= p["reference"]?.DeepClone();
+                    p["customerId"] = id.ToString();
+                    return p;
+                })
+                .Concat(Of("payments", "customerId", id)).Select(Lie).ToList();
             var credits = Of("credit-notes", "customerId", id).Select(Lie).ToList();
-            client["overdue"] = factures.Where(f => EnRetard(S(f, "status")) && D(f, "dueDate") < DateTime.Today).Sum(f => M(f, "balanceDue"));
+            client["overdue"] = factures.Where(f => EnRetard(S(f, "status")) && D(f, "dueDate") < DateTime.Today).Sum(f => M(f, "total") - M(f, "amountPaid"));
             client["creditNotes"] = new JsonArray(credits.Select(c => (JsonNode)c.DeepClone()).ToArray());
             return Results.Ok(new JsonObject
             {
@@ -65,14 +75,21 @@ public static class ContactsRoutes
                 return Results.Json(new { error = "Ce client n'a pas d'adresse courriel." }, statusCode: StatusCodes.Status400BadRequest);
             var lien = Of("client-portal/links", "customerId", id).LastOrDefault() ?? NouveauLien(req, id);
             var url = S(lien, "url");
-            // Le service de courriel du serveur : l'envoi est enregistré, rien ne part.
-            store.Add("email/send", new JsonObject
-            {
-                ["to"] = courriel,
-                ["subject"] = "Votre accès au portail client",
-                ["body"] = $"Bonjour {S(client, "name")},\n\nVoici votre lien personnel d'accès au portail : {url}",
-            });
+            Envoyer(courriel!, "Votre accès au portail client",
+                $"Bonjour {S(client, "name")},\n\nVoici votre lien personnel d'accès au portail : {url}", null);
             return Results.Ok(new { mocMemail = false, mailError = (string?)null, url });
+        });
+        // Le service de courriel du serveur : chaque envoi est enregistré (sent-emails), rien ne part.
+        void Envoyer(string a, string sujet, string corps, JsonNode? pieces) => store.Add("sent-emails", new JsonObject
+        {
+            ["to"] = a, ["subject"] = sujet, ["body"] = corps, ["attachments"] = pieces, ["sentAtUtc"] = DateTime.UtcNow,
+        });
+        app.MapPost("/api/tenant/email/send", (JsonObject m) =>
+        {
+            if (string.IsNullOrWhiteSpace(S(m, "to")))
+                return Results.Json(new { error = "Le destinataire est requis." }, statusCode: StatusCodes.Status400BadRequest);
+            Envoyer(S(m, "to")!, S(m, "subject") ?? "", S(m, "body") ?? "", m["attachments"]?.DeepClone());
+            return Results.Ok(new { sentTo = S(m, "to") });
         });
         app.MapGet("/api/settings/mailer", () => Results.Ok(new { host = "enregistreur-local", port = 25, mode = "enregistrement" }));
 
@@ -119,33 +136,6 @@ public static class ContactsRoutes
         app.MapGet("/api/tenant/vendors/{id:guid}/purchase-orders", (Guid id) => Results.Ok(Arr(Of("purchase-orders", "vendorId", id))));
         app.MapGet("/api/tenant/vendors/{id:guid}/insights", (Guid id) =>
             store.Get("vendors", id) is { } f ? Results.Ok(Analyse(f, id, Items("vendor-bills"), Items("vendor-payments"))) : Introuvable("Fournisseur"));
-
-        // Champs personnalisés : les définitions de l'entité (custom-fields) et les valeurs gardées pour ce document.
-        app.MapGet("/api/tenant/custom-fields/values", (string entity, Guid entityId) =>
-        {
-            var valeurs = Of("custom-fields/values", "entityId", entityId);
-            var champs = Items("custom-fields")
-                .Where(d => Entite(d["entity"]) is { } e && (e.Equals(entity, StringComparison.OrdinalIgnoreCase) || Entite(JsonValue.Create(entity)) == e))
-                .Select(d => new
-                {
-                    definitionId = G(d, "id"), label = S(d, "label") ?? "", fieldType = d["fieldType"]?.DeepClone(), options = S(d, "options"),
-                    helpText = S(d, "helpText"), isRequired = d["isRequired"]?.GetValue<bool>() ?? false,
-                    value = valeurs.FirstOrDefault(v => G(v, "definitionId") == G(d, "id")) is { } v ? S(v, "value") : null,
-                });
-            return Results.Ok(champs);
-        });
-        app.MapPut("/api/tenant/custom-fields/values/bulk", (JsonObject body) =>
-        {
-            if (G(body, "entityId") is not { } entityId)
-                return Results.Json(new { error = "Le document (entityId) est requis." }, statusCode: StatusCodes.Status400BadRequest);
-            foreach (var ancienne in Of("custom-fields/values", "entityId", entityId)) store.Remove("custom-fields/values", G(ancienne, "id")!.Value);
-            foreach (var v in body["values"]?.AsArray() ?? new JsonArray())
-                store.Add("custom-fields/values", new JsonObject
-                {
-                    ["entityId"] = entityId.ToString(), ["definitionId"] = v!["definitionId"]?.DeepClone(), ["value"] = v["value"]?.DeepClone(),
-                });
-            return Results.Ok(new { entityId, count = body["values"]?.AsArray().Count ?? 0 });
-        });
     }
 
     /// <summary>
@@ -198,15 +188,9 @@ public static class ContactsRoutes
 
     private static readonly System.Globalization.CultureInfo Fr = new("fr-CA");
 
-    private static readonly string[] Entites = { "", "Customer", "Vendor", "Invoice", "VendorBill", "Project", "Employee", "Product", "Lead" };
-
-    /// <summary>Nom de l'entité d'une définition, qu'elle soit donnée par son nom ou son numéro (CustomFieldEntity).</summary>
-    private static string? Entite(JsonNode? n) =>
-        n is JsonValue v && v.TryGetValue(out int i) ? (i > 0 && i < Entites.Length ? Entites[i] : null)
-        : n is JsonValue s && s.TryGetValue(out string? t) ? (int.TryParse(t, out var k) ? Entite(JsonValue.Create(k)) : t)
-        : null;
-
-    private static bool EnRetard(string? statut) => statut is not ("Draft" or "Paid" or "Cancelled");
+    /// <summary>Une facture émise et pas encore réglée ; le statut vient par son nom ou son numéro.</summary>
+    private static bool EnRetard(string? statut) =>
+        Enum.TryParse<InvoiceStatus>(statut, true, out var s) && s is not (InvoiceStatus.Draft or InvoiceStatus.Paid or InvoiceStatus.Cancelled);
     private static JsonArray Arr(IEnumerable<JsonObject> l) => new(l.Select(o => (JsonNode)o.DeepClone()).ToArray());
     private static string? S(JsonObject o, string k) => o[k] is JsonValue v ? v.ToString() : null;
     private static Guid? G(JsonObject o, string k) => Guid.TryParse(S(o, k), out var g) ? g : null;

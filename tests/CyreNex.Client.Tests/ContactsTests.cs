@@ -39,7 +39,7 @@ public class ContactsTests
     {
         for (var i = 0; i < 250; i++)
         {
-            var sent = await new TenantApiClient(AppState.Current).A2GetAsync<List<JsonElement>>("email/send");
+            var sent = await new TenantApiClient(AppState.Current).A2GetAsync<List<JsonElement>>("sent-emails");
             if (sent!.Any(m => m.GetProperty("to").GetString() == email)) return;
             Dispatcher.UIThread.RunJobs();
             await Task.Delay(20);
@@ -52,8 +52,8 @@ public class ContactsTests
     {
         var url = await StubAsync();
         var c = ApiStubHost.Seed(url, "customers", new { name = "Café Dépassé", email = "depasse@client.test", creditLimit = 1000 });
-        ApiStubHost.Seed(url, "invoices", new { customerId = c, number = "F-901", status = "Sent", invoiceDate = DateTime.Today.AddDays(-60), dueDate = DateTime.Today.AddDays(-30), totalTaxIncluded = 1200, balanceDue = 950 });
-        ApiStubHost.Seed(url, "payments", new { customerId = c, amount = 250, method = "Cheque", date = DateTime.Today.AddDays(-20) });
+        var f = ApiStubHost.Seed(url, "invoices", new { customerId = c, number = "F-901", status = "Sent", issueDate = DateTime.Today.AddDays(-60), dueDate = DateTime.Today.AddDays(-30), total = 1200, amountPaid = 250 });
+        ApiStubHost.Seed(url, $"invoices/{f}/payments", new { invoiceId = f, paymentDate = DateTime.Today.AddDays(-20), amount = 250, method = "Cheque", reference = "CHQ-12" });
         var shell = await SelectAsync(ModuleId.Customers, "Café Dépassé");
 
         var sheet = await Opened<CustomerDetailWindow>(shell);

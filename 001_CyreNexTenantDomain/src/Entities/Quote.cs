@@ -9,5 +9,6 @@ public sealed class Quote
     public QuoteStatus Status { get; set; }
     public DateTime IssueDate { get; set; } = DateTime.Today;
     public DateTime ExpiryDate { get; set; } = DateTime.Today.AddDays(30);
+    public decimal Subtotal { get; set; }
     public decimal Total { get; set; }
 }

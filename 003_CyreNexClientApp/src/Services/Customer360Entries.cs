@@ -25,8 +25,7 @@ public interface PdfPaymentEntry
 public sealed partial record Customer360InvoiceDto : PdfInvoiceEntry
 {
     public Customer360InvoiceDto(Invoice i)
-        : this(i.Id, i.Number, i.InvoiceDate, i.DueDate, i.TotalTaxIncluded,
-               i.TotalTaxIncluded - i.BalanceDue, i.BalanceDue, i.Status.ToString()) { }
+        : this(i.Id, i.Number, i.IssueDate, i.DueDate, i.Total, i.AmountPaid, i.BalanceDue, i.Status.ToString()) { }
 }
 
 /// <summary>Ligne de l'onglet Paiements de la fiche client : paiement saisi ou facture réglée avec un mode de remise.</summary>

@@ -31,7 +31,8 @@ public sealed class ModuleEntry : IModule
     /// </summary>
     private static readonly Dictionary<ModuleId, Type> Vues = new()
     {
-        { ModuleId.Customers, typeof(CustomersView) },
-        { ModuleId.Vendors, typeof(VendorsView) },
+        [ModuleId.Invoicing] = typeof(InvoicesView),
+        [ModuleId.Customers] = typeof(CustomersView),
+        [ModuleId.Vendors] = typeof(VendorsView),
     };
 }

@@ -26,7 +26,7 @@ public static class StatementPdfService
         List<CreditRefund> credits, CompanyProfileDto? profile)
     {
         var emises = invoices.Where(i => i.Status != InvoiceStatus.Draft && i.Status != InvoiceStatus.Cancelled).ToList();
-        var lignes = emises.Select(i => new StatementLine(i.InvoiceDate, $"Facture {i.Number}", i.TotalTaxIncluded, 0m))
+        var lignes = emises.Select(i => new StatementLine(i.IssueDate, $"Facture {i.Number}", i.Total, 0m))
             .Concat(payments.Select(p => new StatementLine(p.Date, $"Paiement ({p.Method.ToQuoteString()})", 0m, p.Amount)))
             .Concat(credits.Select(r => new StatementLine(r.Date, $"Note de crédit {r.DisplayNumber}", 0m, r.Amount)))
             .OrderBy(l => l.Date).ToList();

@@ -37,7 +37,7 @@ public partial class CustomerDetailWindow : Window
         Grid.SetColumn(dateFacture, 1);
         // Bindings resolve against the row's DataContext, so this control only fills in once a
         // data item is assigned to the row.
-        dateFacture.Bind(TextBlock.TextProperty, new Binding("InvoiceDate") { StringFormat = "{0:yyyy-MM-dd}" });
+        dateFacture.Bind(TextBlock.TextProperty, new Binding("IssueDate") { StringFormat = "{0:yyyy-MM-dd}" });
         dateFacture.VerticalAlignment = VerticalAlignment.Center;
         grid.Children.Add(dateFacture);
 
@@ -58,7 +58,7 @@ public partial class CustomerDetailWindow : Window
 
         var total = new TextBlock();
         Grid.SetColumn(total, 4);
-        total.Bind(TextBlock.TextProperty, new Binding("TotalTaxIncluded") { StringFormat = "{0:C2}" });
+        total.Bind(TextBlock.TextProperty, new Binding("Total") { StringFormat = "{0:C2}" });
         total.VerticalAlignment = VerticalAlignment.Center;
         total.HorizontalAlignment = HorizontalAlignment.Right;
         total.FontWeight = FontWeight.Bold;

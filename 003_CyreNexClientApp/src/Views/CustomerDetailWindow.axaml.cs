@@ -80,16 +80,16 @@ public partial class CustomerDetailWindow : Window
         // qu'on saisisse manuellement la réception. Fonctionne rétroactivement aussi.
         var paidInvoices = invList
             .Where(i => (i.Status == InvoiceStatus.Paid
-                         || (i.TotalTaxIncluded > 0 && i.BalanceDue <= 0))
+                         || (i.Total > 0 && i.BalanceDue <= 0))
                      && !string.IsNullOrWhiteSpace(i.CashReceivedMethod))
-            .OrderByDescending(i => i.CashReceivedAt ?? i.InvoiceDate)
+            .OrderByDescending(i => i.CashReceivedAt ?? i.IssueDate)
             .Select(i => new Customer360PaymentDto
             {
                 Id = i.Id,
-                PaymentDate = i.CashReceivedAt ?? i.InvoiceDate,
+                PaymentDate = i.CashReceivedAt ?? i.IssueDate,
                 Method = MethodToLabel(i.CashReceivedMethod),
                 InvoiceNumber = i.Number,
-                Amount = i.TotalTaxIncluded,
+                Amount = i.Total,
                 InvoiceId = i.Id,
             });
 
@@ -135,7 +135,7 @@ public partial class CustomerDetailWindow : Window
         // A limit of exactly zero shows as a dash. A negative limit is still formatted as
         // currency, but the usage panel treats it as having no limit.
         var creditLimit = c.CreditLimit == 0 ? "—" : c.CreditLimit.ToString("C0");
-        var totalInvoices = invList.Sum(i => i.TotalTaxIncluded);
+        var totalInvoices = invList.Sum(i => i.Total);
 
         // Stat "Factures" = nb de factures émises (hors brouillons).
         this.FindControl<TextBlock>("StatTotalInvoices")!.Text =
