@@ -89,6 +89,7 @@ public static class ApiStubHost
 
         // Computed routes of the mobile app (MobileRoutes.cs).
         app.MapMobileRoutes(state);
+        app.MapContactsRoutes(state);
 
         // Generic store: /api/tenant/{resource}[/{id}], the resource may be nested (vendors/{id}/bills).
         var store = state.Store;
