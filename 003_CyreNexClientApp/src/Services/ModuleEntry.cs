@@ -32,6 +32,9 @@ public sealed class ModuleEntry : IModule
     private static readonly Dictionary<ModuleId, Type> Vues = new()
     {
         [ModuleId.ChartOfAccounts] = typeof(ChartOfAccountsView),
+        [ModuleId.Customers] = typeof(CustomersView),
+        [ModuleId.Vendors] = typeof(VendorsView),
+        [ModuleId.Invoicing] = typeof(InvoicesView),
         [ModuleId.AccountsReceivable] = typeof(AgingReportView),
         [ModuleId.ProjectAccounting] = typeof(ProjectCostingView),
         [ModuleId.ExpenseManagement] = typeof(ExpensesView),
