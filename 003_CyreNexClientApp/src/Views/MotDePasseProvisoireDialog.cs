@@ -9,7 +9,7 @@ namespace CyreNex.Client.App.Views;
 /// <summary>Affiche une seule fois le mot de passe provisoire d'un utilisateur créé ou réinitialisé.</summary>
 public sealed class MotDePasseProvisoireDialog : Window
 {
-    public MotDePasseProvisoireDialog(string nomUtilisateur, string courriel, string motDePasse, bool reinitialisation)
+    public MotDePasseProvisoireDialog(string nomUtilisateur, string courriel, string motDePasse, bool reinitialisation = false)
     {
         var pal = AccesUi.P;
         Title = reinitialisation ? "Mot de passe réinitialisé" : "Utilisateur créé";

@@ -131,15 +131,23 @@ public sealed class ShellWindow : Window
             }
         }
 
-        var session = new Grid { ColumnDefinitions = new ColumnDefinitions("280,*") };
+        var session = new Grid { ColumnDefinitions = new ColumnDefinitions("280,*"), RowDefinitions = new RowDefinitions("Auto,*") };
+        // Paramètres ⚙ en haut à droite : le profil de l'entreprise (CompanySetupWizard).
+        var parametres = new Button { Name = "Parametres", Content = "Paramètres ⚙", HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 6, 12, 0) };
+        parametres.Classes.Add("ghost");
+        parametres.Click += async (_, _) => await new CompanySetupWizard().ShowDialog(this);
+        Grid.SetColumn(parametres, 1);
+        session.Children.Add(parametres);
         session.Children.Add(new Border
         {
+            [Grid.RowSpanProperty] = 2,
             Background = AccesUi.Br(AccesUi.P.SurfaceCard),
             BorderBrush = AccesUi.Br(AccesUi.P.Border),
             BorderThickness = new Thickness(0, 0, 1, 0),
             Child = new ScrollViewer { Content = _menu }
         });
         Grid.SetColumn(_vue, 1);
+        Grid.SetRow(_vue, 1);
         session.Children.Add(_vue);
         _racine.Children.Remove(_connexionPanneau);
         _racine.Children.Insert(0, session);
@@ -147,7 +155,18 @@ public sealed class ShellWindow : Window
         if (_modules.Count > 0) Ouvrir(_modules[0]);
         else _vue.Content = AccesUi.Note("Aucun module n'est activé pour cette entreprise.");
 
-        if (etat.MustChangePassword) _ = new ChangerMotDePasseDialog(force: true).ShowDialog(this);
+        _ = DialoguesDeDepartAsync(etat);
+    }
+
+    /// <summary>
+    /// Après l'ouverture, l'un après l'autre : mot de passe provisoire à changer, double authentification exigée,
+    /// puis le profil de l'entreprise (assistant de configuration s'il n'est pas fait).
+    /// </summary>
+    private async Task DialoguesDeDepartAsync(AppState etat)
+    {
+        if (etat.MustChangePassword) await new ChangerMotDePasseDialog(force: true).ShowDialog(this);
+        if (etat.TwoFactorSetupRequired) await new Enrolement2FaDialog().ShowDialog(this);
+        await VerificationEntreprise.ConfigurationFaiteAsync(this);
     }
 
     /// <summary>Ouvre un module activé par le nom de son ModuleId (ex. « PurchaseOrders »).</summary>

@@ -42,8 +42,8 @@ public sealed partial class UtilisateurDialog : Window
         CanResize = false;
         WindowStartupLocation = WindowStartupLocation.CenterOwner;
         Background = AccesUi.Br(c.SurfaceMuted);
-        _nom = new TextBox { FontSize = 14, Watermark = "Prénom Nom", Name = "NomUtilisateur" };
-        _courriel = new TextBox { FontSize = 14, Watermark = "prenom@entreprise.ca", Name = "CourrielUtilisateur" };
+        _nom = new TextBox { FontSize = 14, PlaceholderText = "Prénom Nom", Name = "NomUtilisateur" };
+        _courriel = new TextBox { FontSize = 14, PlaceholderText = "prenom@entreprise.ca", Name = "CourrielUtilisateur" };
         _role = new ComboBox { FontSize = 14, HorizontalAlignment = HorizontalAlignment.Left, Name = "RoleUtilisateur" };
         _role.Items.Add("Utilisateur (accès limité à ses modules)");
         _role.Items.Add("Administrateur (réglages, rapports, utilisateurs)");
@@ -199,7 +199,7 @@ public sealed partial class UtilisateurDialog : Window
         // gabarit proposé pour les prochains utilisateurs.
         _nomGabarit = new TextBox
         {
-            Watermark = "Nom du gabarit de l'entreprise",
+            PlaceholderText = "Nom du gabarit de l'entreprise",
             Width = 260,
             FontSize = 13,
         };

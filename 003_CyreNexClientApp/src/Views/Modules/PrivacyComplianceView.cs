@@ -53,6 +53,12 @@ public sealed class PrivacyComplianceView : UserControl
         var panel = new StackPanel { Margin = new Avalonia.Thickness(32, 24), Spacing = 8, MaxWidth = 1100, HorizontalAlignment = HorizontalAlignment.Stretch };
         panel.Children.Add(A2Ui.Titre("Conformité Loi 25"));
         panel.Children.Add(A2Ui.Note("Aide à la tenue de dossiers (responsable, demandes, portabilité, incidents). Ne remplace pas un avis juridique ; délais et durées à confirmer aux sources officielles (Commission d'accès à l'information)."));
+        // La politique de confidentialité publiée (PrivacyView), dans sa propre fenêtre.
+        panel.Children.Add(A2Ui.Bouton("Politique de confidentialité", (_, _) =>
+        {
+            if (TopLevel.GetTopLevel(this) is Window w)
+                new Window { Title = "Politique de confidentialité", Width = 980, Height = 760, Content = new PrivacyView() }.Show(w);
+        }));
         panel.Children.Add(_statut);
 
         panel.Children.Add(A2Ui.Titre("Responsable de la protection des renseignements personnels"));
@@ -284,19 +290,19 @@ public sealed class PrivacyComplianceView : UserControl
             var harm = En<SeriousHarmAssessment>(r, "seriousHarm");
             // Any value other than SeriousHarm or NotAssessed, including the enum default when the
             // field is missing, reads as "non".
-            string harmTxt = harm switch { SeriousHarmAssessment.SeriousHarm => "préjudice sérieux : OUI", SeriousHarmAssessment.NotAssessed => "préjudice non évalué", _ => "préjudice sérieux : non" };
+            string harmTxt = harm switch { SeriousHarmAssessment.Yes => "préjudice sérieux : OUI", SeriousHarmAssessment.NotAssessed => "préjudice non évalué", _ => "préjudice sérieux : non" };
             var restes = new List<string>();
             // Notices are listed as still to do only for serious-harm incidents, and only while
             // their timestamp is empty.
-            if (harm == SeriousHarmAssessment.SeriousHarm && Txt(r, "caiNotifiedAtUtc") == "") restes.Add("avis CAI à faire");
-            if (harm == SeriousHarmAssessment.SeriousHarm && Txt(r, "individualsNotifiedAtUtc") == "") restes.Add("avis aux personnes à faire");
+            if (harm == SeriousHarmAssessment.Yes && Txt(r, "caiNotifiedAtUtc") == "") restes.Add("avis CAI à faire");
+            if (harm == SeriousHarmAssessment.Yes && Txt(r, "individualsNotifiedAtUtc") == "") restes.Add("avis aux personnes à faire");
 
             var ln = A2Ui.Ligne(new TextBlock { Text = $"{Dt(r, "discoveredAtUtc")} — {Txt(r, "description")} — {harmTxt}{(restes.Count > 0 ? " — " + string.Join(", ", restes) : "")}", VerticalAlignment = VerticalAlignment.Center });
             // Both assessment buttons are always offered, so an incident can be reassessed either
             // way. Notice buttons appear only once harm is serious.
             ln.Children.Add(A2Ui.Bouton("Risque sérieux : oui", async (_, _) => await Evaluer(id, true), false));
             ln.Children.Add(A2Ui.Bouton("Risque sérieux : non", async (_, _) => await Evaluer(id, false), false));
-            if (harm == SeriousHarmAssessment.SeriousHarm)
+            if (harm == SeriousHarmAssessment.Yes)
             {
                 ln.Children.Add(A2Ui.Bouton("Avis CAI envoyé", async (_, _) => await Aviser(id, "cai"), false));
                 ln.Children.Add(A2Ui.Bouton("Personnes avisées", async (_, _) => await Aviser(id, "individuals"), false));

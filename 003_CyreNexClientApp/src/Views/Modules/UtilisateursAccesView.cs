@@ -289,7 +289,7 @@ public sealed partial class UtilisateursAccesView : UserControl
         // If profiles are not loaded, one reload is tried. If it still fails, the error is already
         // shown by ChargerAsync and the dialog is not opened.
         if (_profils == null) { await ChargerAsync(); if (_profils == null) return; }
-        var d = new UtilisateurDialog(_profils);
+        var d = new UtilisateurDialog(_profils, null);
         // The dialog needs an owner window. Without one, the result stays null and nothing is
         // created.
         var res = Parent == null ? null : await d.ShowDialog<object?>(Parent);
