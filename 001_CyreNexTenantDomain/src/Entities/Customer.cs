@@ -2,4 +2,5 @@ namespace CyreNex.Tenant.Domain.Entities;
 
 public sealed class Customer
 {
+    public string Name { get; set; } = "";
 }

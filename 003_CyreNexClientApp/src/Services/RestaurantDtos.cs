@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace CyreNex.Client.App.Services;
 
-public record RestaurantServerStatsDto(string ServerName, int TableCount, decimal Total, decimal Tips);
-public record RestaurantHourStatsDto(string Label, int Start, int End, int OrderCount, decimal Revenue);
 public sealed record RestaurantPaymentStatsDto(string PaymentMethod, int OrderCount, decimal Total, decimal Tips);
 
 /// <summary>

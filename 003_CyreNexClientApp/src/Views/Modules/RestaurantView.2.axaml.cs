@@ -4,10 +4,7 @@ using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using CyreNex.Client.UiKit;
-using CyreNex.Shared.Clients;
 using CyreNex.Tenant.Domain.Entities;
-using CyreNex.Tenant.Domain.Enums;
 
 namespace CyreNex.Client.App.Views.Modules;
 
@@ -18,10 +15,10 @@ public partial class RestaurantView : UserControl
         InitializeComponent();
         Loaded += async (_, _) => await JVerifierAsync();
 
-        SalleGestion.Content = new RestaurantConfigView { ApiClient = App.ApiClient };
+        SalleGestion.Content = new RestaurantConfigView { ApiClient = _api };
 
         TabItem? onglet = null;
-        var tab = App.Localization.T(CyreNex.Client.App.Models.LabelKeys.TabRestaurant, "Salle");
+        var tab = "Salle";
         foreach (var item in MainTabs.Items)
         {
             if (item is TabItem ti && ti.Header?.ToString() == tab) { onglet = ti; break; }

@@ -17,9 +17,6 @@ using Avalonia.Threading;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using CyreNex.Client.App.Services;
-using CyreNex.Client.App.Views.Dialogs;
-using MailKit.Net.Pop3;
-using MimeKit;
 
 namespace CyreNex.Client.App.Views.Modules;
 
