@@ -40,6 +40,7 @@ public partial class RestaurantView
     private ContentControl SalleGestion = null!;
     private Button BtnRafraichir = null!, BtnExporter = null!, BtnRapportZ = null!, BtnContrePasser = null!;
     private RestaurantConfigView? _config => SalleGestion.Content as RestaurantConfigView;
+    private int _chargement;
 
     /// <summary>Le dernier chargement lancé (minuterie de la cuisine, fermeture de l'addition).</summary>
     internal Task LoadedTask { get; private set; } = Task.CompletedTask;
@@ -100,11 +101,14 @@ public partial class RestaurantView
     /// <summary>Recharge tables, commandes et transactions de caisse ; le journal quand son onglet est affiché.</summary>
     private async Task LoadAsync()
     {
+        // Only the latest load fills the lists: an earlier one that answers later would show stale data.
+        var numero = ++_chargement;
         try
         {
             var tables = await _api.A2GetAsync<List<RestaurantTable>>("restaurant/tables") ?? new();
             var commandes = await _api.A2GetAsync<List<RestaurantOrder>>("restaurant/orders") ?? new();
             var caisse = await _api.A2GetAsync<List<PosTransaction>>("pos/transactions") ?? new();
+            if (numero != _chargement) return;
             var ouvertes = commandes.Where(c => c.Status is not (RestaurantOrderStatus.Closed or RestaurantOrderStatus.Voided)).ToList();
             _tables.ItemsSource = tables.OrderBy(t => !t.IsActive).ThenBy(t => t.Code)
                 .Select(t => new TableRow(t, ouvertes.FirstOrDefault(c => c.TableId == t.Id))).ToList();
