@@ -96,6 +96,7 @@ public static class ApiStubHost
         app.MapInvoicingRoutes(store);
         app.MapCustomFieldRoutes(store);
         app.MapRestaurantRoutes(store);
+        app.MapSalonRoutes(store);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {
             var (resource, id) = Split(path);

@@ -263,17 +263,7 @@ public static class MobileRoutes
             store.Add("booking/history", item);
             return Results.Ok(item);
         });
-        app.MapPost("/api/tenant/restaurant/orders/{id:guid}/close", (Guid id, JsonObject body) =>
-        {
-            var order = store.Get("restaurant/orders", id);
-            if (order is null) return Missing();
-            order["total"] = Dec(order, "total") + Dec(body, "tip");
-            order["tip"] = Dec(body, "tip");
-            order["paymentMethod"] = Str(body, "paymentMethod");
-            order["status"] = "Fermée";
-            store.Replace("restaurant/orders", id, order);
-            return Results.Ok(order);
-        });
+        // Closing a restaurant order: RestaurantRoutes (RestaurantMath, journal, register), for both apps.
         app.MapPut("/api/tenant/salon/appointments/{id:guid}", (Guid id, JsonObject body) =>
         {
             // The server answers appointment statuses by their names (SalonAppointmentStatus).

@@ -120,7 +120,8 @@ public static class RestaurantRoutes
         });
         app.MapPost(T + "restaurant/orders/{id:guid}/close", (Guid id, JsonObject b) =>
         {
-            var mode = S(b, "paymentMethod");
+            // The mobile app sends the French label (« Comptant »), the desktop client the code.
+            var mode = S(b, "paymentMethod") switch { "Comptant" => "Cash", "Débit" => "Debit", "Crédit" => "Credit", "Autre" => "Other", var m => m };
             if (!Enum.TryParse<PosPaymentMethod>(mode, out var moyen)) return Err("Mode de paiement inconnu.");
             lock (Verrou)
             {
@@ -309,10 +310,11 @@ public static class RestaurantRoutes
 
     private static string M(decimal d) => d.ToString("0.00", CultureInfo.InvariantCulture);
 
-    private static string S(JsonNode? o, string p) => o?[p] is JsonValue v ? v.ToString() : "";
+    private static string S(JsonNode? o, string p) =>
+        o?[p] is not JsonValue v ? "" : v.GetValueKind() == JsonValueKind.String ? v.Deserialize<string>()! : v.ToJsonString();
 
     private static decimal D(JsonNode? o, string p) =>
-        o?[p] is JsonValue v && decimal.TryParse(v.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out var d) ? d : 0m;
+        decimal.TryParse(S(o, p), NumberStyles.Number, CultureInfo.InvariantCulture, out var d) ? d : 0m;
 
     private static IResult Err(string message, int statut = 400) => Results.Json(new { error = message }, statusCode: statut);
 }

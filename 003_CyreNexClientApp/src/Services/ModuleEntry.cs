@@ -35,5 +35,6 @@ public sealed class ModuleEntry : IModule
         [ModuleId.Customers] = typeof(CustomersView),
         [ModuleId.Vendors] = typeof(VendorsView),
         [ModuleId.Restaurant] = typeof(RestaurantView),
+        [ModuleId.Salon] = typeof(SalonView),
     };
 }

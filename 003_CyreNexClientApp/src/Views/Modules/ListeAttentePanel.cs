@@ -36,7 +36,7 @@ public sealed class ListeAttentePanel : UserControl
         contenu.Children.Add(W.Ligne(_cherche, W.Bouton("Chercher", async (_, _) => await ChercherClientAsync())));
         contenu.Children.Add(W.Ligne(_client, _service, _employe));
         contenu.Children.Add(W.Ligne(_de, _jusqua, _notes));
-        contenu.Children.Add(W.Ligne(W.Bouton("Ajouter à la liste", OnAjouter, principal: true)));
+        contenu.Children.Add(W.Ligne(W.Bouton("Ajouter à la liste", OnAjouter, primaire: true)));
         contenu.Children.Add(W.Titre("En attente et places offertes"));
         contenu.Children.Add(_liste);
 

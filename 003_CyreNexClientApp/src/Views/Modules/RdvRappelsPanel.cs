@@ -35,7 +35,7 @@ public sealed class RdvRappelsPanel : UserControl
         {
             panel.Children.Add(A2Ui.Ligne(
                 A2Ui.Bouton("Enregistrer les réglages", OnEnregistrer),
-                A2Ui.Bouton("Envoyer les rappels dus maintenant", OnTraiter, variant: false)));
+                A2Ui.Bouton("Envoyer les rappels dus maintenant", OnTraiter, primaire: false)));
         }
         else
         {
@@ -99,7 +99,7 @@ public sealed class RdvRappelsPanel : UserControl
                 // The per-appointment button appears only when the server reports canRemind. Its
                 // handler captures this row's id.
                 if (B4Ui.Bool(r, "canRemind"))
-                    ligneRdv.Children.Add(A2Ui.Bouton("Rappeler maintenant", async (_, _) => await Rappeler(id), variant: false));
+                    ligneRdv.Children.Add(A2Ui.Bouton("Rappeler maintenant", async (_, _) => await Rappeler(id), primaire: false));
                 _liste.Children.Add(ligneRdv);
             }
         }

@@ -7,13 +7,11 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using CyreNex.Client.App.Services;
-using CyreNex.Client.App.ViewModels.Modules;
 
 namespace CyreNex.Client.App.Views.Modules;
 
 public partial class SalonView : UserControl
 {
-    public SalonView() => AvaloniaXamlLoader.Load(this);
 
     private partial class XamlClosure_70
     {

@@ -24,7 +24,7 @@ public partial class SalonView : UserControl
             var borderBrush = new StaticResourceExtension("BorderBrush").ProvideValue(serviceProvider);
             // The resource lookup can return a binding instead of a plain value. A binding must go
             // through Bind, because SetValue would store the binding object itself.
-            if (borderBrush is IBinding brushBinding)
+            if (borderBrush is BindingBase brushBinding)
                 row.Bind(Border.BorderBrushProperty, brushBinding);
             else
                 row.SetValue(Border.BorderBrushProperty, borderBrush);
@@ -38,29 +38,29 @@ public partial class SalonView : UserControl
             };
             row.Child = grid;
 
-            var name = AddCell(grid, 0, "Cells.Name");
+            var name = AddCell(grid, 0, "EmployeeName");
             name.FontWeight = FontWeight.SemiBold;
 
-            AddCell(grid, 1, "ClosedAt", "{0:yyyy-MM-dd}");
-            AddCell(grid, 2, "OpenedAt", "{0:yyyy-MM-dd}");
-            AddCell(grid, 3, "Top1");
+            AddCell(grid, 1, "PeriodStart", "{0:yyyy-MM-dd}");
+            AddCell(grid, 2, "PeriodEnd", "{0:yyyy-MM-dd}");
+            AddCell(grid, 3, "AppointmentCount");
 
-            AddAmountCell(grid, 4, "GrossSales");
+            AddAmountCell(grid, 4, "ServicesRevenue");
 
-            var netDue = AddAmountCell(grid, 5, "NetDue");
+            var netDue = AddAmountCell(grid, 5, "CommissionAmount");
             netDue.FontWeight = FontWeight.Bold;
             netDue.Foreground = new ImmutableSolidColorBrush(Color.FromUInt32(4280790624U));
 
-            AddAmountCell(grid, 6, "ExpensesDecimal");
+            AddAmountCell(grid, 6, "TipsTotal");
 
-            // It is disabled so the tick only shows HasClosure and cannot be toggled.
+            // It is disabled so the tick only shows IsPaid and cannot be toggled.
             var hasClosure = new CheckBox
             {
                 IsEnabled = false,
                 VerticalAlignment = VerticalAlignment.Center
             };
             Grid.SetColumn(hasClosure, 7);
-            hasClosure.Bind(CheckBox.IsCheckedProperty, new Binding("HasClosure"));
+            hasClosure.Bind(CheckBox.IsCheckedProperty, new Binding("IsPaid"));
             grid.Children.Add(hasClosure);
 
             return row;
