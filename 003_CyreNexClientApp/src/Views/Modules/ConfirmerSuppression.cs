@@ -10,6 +10,7 @@ internal static class ConfirmerSuppression
 {
     public static async Task<bool> DemanderAsync(Control owner, string titre, string message, string confirmer)
     {
+        if (TopLevel.GetTopLevel(owner) is not Window fenetre) return false;
         var dlg = new Window
         {
             Title = titre, Width = 440, SizeToContent = SizeToContent.Height, ShowInTaskbar = false,
@@ -28,6 +29,6 @@ internal static class ConfirmerSuppression
                 new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right, Children = { non, oui } }
             }
         };
-        return TopLevel.GetTopLevel(owner) is Window fenetre && await dlg.ShowDialog<bool>(fenetre);
+        return await dlg.ShowDialog<bool>(fenetre);
     }
 }
