@@ -24,4 +24,10 @@ public sealed class Invoice
     public bool ChargeGst { get; set; } = true;
     public bool ChargeQst { get; set; } = true;
     public List<InvoiceLine> Lines { get; set; } = new();
+    public decimal Subtotal { get; set; }
+    /// <summary>Solde dû : le total moins ce qui est payé.</summary>
+    public decimal BalanceDue => Total - AmountPaid;
+    /// <summary>Mode de remise de l'argent (nom d'InvoiceCashReceivedMethod) quand la facture a été réglée sans paiement saisi.</summary>
+    public string? CashReceivedMethod { get; set; }
+    public DateTime? CashReceivedAt { get; set; }
 }

@@ -32,5 +32,7 @@ public sealed class ModuleEntry : IModule
     private static readonly Dictionary<ModuleId, Type> Vues = new()
     {
         [ModuleId.Invoicing] = typeof(InvoicesView),
+        [ModuleId.Customers] = typeof(CustomersView),
+        [ModuleId.Vendors] = typeof(VendorsView),
     };
 }
