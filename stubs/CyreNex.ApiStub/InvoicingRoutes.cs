@@ -238,7 +238,7 @@ public static class InvoicingRoutes
         var client = store.Get("customers", clientId);
         f["customer"] = client;
         f["customerName"] = Texte(client, "name");
-        if (string.IsNullOrWhiteSpace(Texte(f, "number"))) f["number"] = ProchainNumero(store);
+        if (string.IsNullOrWhiteSpace(Texte(f, "number"))) f["number"] = Texte(ancien, "number") ?? ProchainNumero(store);
         f["status"] = (int)Statut(f);
         Solder(f);
         if (id is { } existant) store.Replace("invoices", existant, f);
@@ -248,7 +248,7 @@ public static class InvoicingRoutes
 
     private static string ProchainNumero(ResourceStore store) =>
         $"FAC-{store.List("invoices").OfType<JsonObject>().Select(f => Regex.Match(Texte(f, "number") ?? "", @"^FAC-(\d+)$"))
-            .Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).DefaultIfEmpty(0).Max() + 1:D5}";
+            .Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).DefaultIfEmpty(0).Max() + 1:0000}";
 
     /// <summary>Solde et statut suivent le montant payé (une facture annulée garde son statut).</summary>
     private static void Solder(JsonObject f)

@@ -21,25 +21,7 @@ public static class MobileRoutes
     {
         var store = state.Store;
 
-        // ── Invoices ──
-        app.MapPost("/api/tenant/invoices", (JsonObject body) =>
-        {
-            if (ComputeDocument(store, body, "customers", "customer", "unitPrice", paid: 0m) is { } error) return Error(error);
-            body["number"] = NextNumber(store, "invoices", "FAC");
-            store.Add("invoices", body);
-            return Results.Created($"/api/tenant/invoices/{body["id"]}", body);
-        });
-        app.MapPut("/api/tenant/invoices/{id:guid}", (Guid id, JsonObject body) =>
-        {
-            var old = store.Get("invoices", id);
-            if (old is null) return Missing();
-            body["number"] = old["number"]?.DeepClone();
-            if (ComputeDocument(store, body, "customers", "customer", "unitPrice", Dec(old, "amountPaid")) is { } error) return Error(error);
-            store.Replace("invoices", id, body);
-            return Results.Ok(body);
-        });
-        app.MapPost("/api/tenant/invoices/{id:guid}/payments", (Guid id, JsonObject body) =>
-            RecordPayment(store, "invoices", id, body, paidStatus: (int)InvoiceStatus.Paid, partialStatus: (int)InvoiceStatus.PartiallyPaid));
+        // Invoices (create, update, payments) are served by InvoicingRoutes.
 
         // ── Purchase orders ──
         app.MapPost("/api/tenant/purchase-orders", (JsonObject body) =>

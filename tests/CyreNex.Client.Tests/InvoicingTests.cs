@@ -78,7 +78,7 @@ public class InvoicingTests
     }
 
     private static async Task<List<JsonElement>> Courriels(Guid lie) =>
-        (await Api.A2GetAsync<List<JsonElement>>("sent-emails") ?? []).Where(c => c.GetProperty("relatedId").GetString() == lie.ToString()).ToList();
+        (await Api.A2GetAsync<List<JsonElement>>("sent-emails") ?? []).Where(c => c.TryGetProperty("relatedId", out var r) && r.GetString() == lie.ToString()).ToList();
 
     [AvaloniaFact]
     public async Task Liste_recherche_page_suivante_et_filtres()
