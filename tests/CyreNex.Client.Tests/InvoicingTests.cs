@@ -17,7 +17,7 @@ using static CyreNex.Client.Tests.Session;
 
 namespace CyreNex.Client.Tests;
 
-/// <summary>Module Factures : liste, feuille, acomptes, plan de paiement, échéances. Chaque test a son propre client dans le remplaçant partagé.</summary>
+/// <summary>Module Factures ; chaque test a son propre client dans le remplaçant partagé.</summary>
 public class InvoicingTests
 {
     private static TenantApiClient Api => new(AppState.Current);
@@ -33,7 +33,6 @@ public class InvoicingTests
         return (shell, vue, client, nom);
     }
 
-    /// <summary>Cherche (Entrée) et attend que la liste ne montre plus que les factures attendues.</summary>
     private static async Task Chercher(InvoicesView vue, string texte, int nombre, Func<InvoiceRow, bool> attendue)
     {
         var recherche = vue.FindControl<TextBox>("SearchBox")!;
@@ -43,7 +42,7 @@ public class InvoicingTests
         await Until(() => liste.ItemCount == nombre && liste.Items.OfType<InvoiceRow>().All(attendue));
     }
 
-    /// <summary>Enregistre une facture (100 $ + TPS/TVQ = 114,98 $) par le client API, la cherche et l'ouvre dans la feuille.</summary>
+    /// <summary>Une facture de 114,98 $ (100 $ + TPS/TVQ), ouverte dans la feuille.</summary>
     private static async Task<Invoice> FactureOuverteAsync(InvoicesView vue, Guid client, InvoiceStatus statut = InvoiceStatus.Sent)
     {
         var f = await Api.SaveInvoiceAsync(new Invoice { CustomerId = client, Status = statut, Lines = [new InvoiceLine { Description = "Pose", Price = 100m }] });
@@ -70,7 +69,6 @@ public class InvoicingTests
 
     private static string? Statut(Control racine) => racine.FindControl<TextBlock>("StatusText")!.Text;
 
-    /// <summary>Attend un état du serveur (lu sans bloquer le fil de l'interface).</summary>
     private static async Task JusquaAsync(Func<Task<bool>> condition)
     {
         for (var i = 0; i < 500 && !await condition(); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(20); }
@@ -106,13 +104,19 @@ public class InvoicingTests
     [AvaloniaFact]
     public async Task Feuille_client_lignes_taxes_champs_personnalises_et_enregistrement()
     {
-        var (_, vue, client, nom) = await OuvrirAsync();
+        var (shell, vue, client, nom) = await OuvrirAsync();
         ApiStubHost.Seed(await StubAsync(), "custom-fields", new { entity = "Invoice", label = "Chantier " + nom, fieldType = "Text", isRequired = false });
         Cliquer(vue, "+ Nouvelle facture");
         Cliquer(vue, "💾 Enregistrer");
         Assert.Equal("Sélectionnez un client.", Statut(vue));
 
-        await vue.FindControl<PartyPicker>("CustomerPicker")!.SelectByIdAsync(client);
+        var picker = vue.FindControl<PartyPicker>("CustomerPicker")!;
+        Cliquer(vue, "+ Nouveau client");
+        var contact = await DialogueAsync(shell);
+        contact.FindControl<TextBox>("NameBox")!.Text = "Nouveau " + nom;
+        Click(contact.FindControl<Button>("SaveBtn")!);
+        await Until(() => picker.SelectedId is not null);
+        await picker.SelectByIdAsync(client);
         vue.FindControl<DocumentLinesEditor>("LinesEditor")!.SetLines([
             new InvoiceLine { Description = "Pose", Quantity = 2, Price = 100m },
             new InvoiceLine { Kind = DocLineKind.Fee, Description = "Livraison", Price = 20m, IsTaxExempt = true }]);

@@ -319,8 +319,14 @@ public partial class InvoicesView : UserControl
     private void OnOpenCreditNotes(object? s, RoutedEventArgs e) =>
         ShowStatus("Les notes de crédit ne sont pas offertes dans cette version.", true);
 
-    private void OnQuickNewCustomer(object? s, RoutedEventArgs e) =>
-        (TopLevel.GetTopLevel(this) as ShellWindow)?.NavigateToModuleByKey("Customers");
+    /// <summary>Crée le client sans quitter la facture, puis le choisit.</summary>
+    private async void OnQuickNewCustomer(object? s, RoutedEventArgs e)
+    {
+        var dlg = new NewContactDialog();
+        await dlg.ShowDialog(Proprietaire());
+        if (dlg.Saved is not { Kind: "Client" } nouveau) return;
+        await CustomerPicker.SelectByIdAsync(nouveau.Id);
+    }
 
     private async void OnOpenAcomptes(object? s, RoutedEventArgs e)
     {
