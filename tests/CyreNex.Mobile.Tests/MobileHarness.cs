@@ -56,10 +56,13 @@ public static class MobileHarness
         var (view, vm, stub) = await OpenAsync();
         ApiStubHost.EnableModules(stub, modules);
         seed?.Invoke(stub);
-        await view.EnterSessionAsync(new LoginResponse("jeton-test", DateTime.UtcNow.AddHours(1), Guid.NewGuid(), "Atelier Test",
-            LicenseTier.Pro, Array.Empty<ModuleId>(), new UserInfo(Guid.NewGuid(), "test@atelier.ca", new[] { "Owner" })));
+        await view.EnterSessionAsync(Response());
         return (view, vm, stub);
     }
+
+    /// <summary>The server's yes, built by the test (the stand-in's licence check always refuses).</summary>
+    public static LoginResponse Response() => new("jeton-test", DateTime.UtcNow.AddHours(1), Guid.NewGuid(), "Atelier Test",
+        LicenseTier.Pro, Array.Empty<ModuleId>(), new UserInfo(Guid.NewGuid(), "test@atelier.ca", new[] { "Owner" }));
 
     public static T Get<T>(this MainView view, string name) where T : Control => view.FindControl<T>(name)!;
 
@@ -71,12 +74,16 @@ public static class MobileHarness
 
     /// <summary>Clicks the first visible button whose caption (or a text inside it) starts with <paramref name="text"/>.</summary>
     public static void Tap(this MainView view, string text) =>
-        view.GetLogicalDescendantsAndSelf().OfType<Button>().First(b => b.IsEffectivelyVisible &&
+        view.GetLogicalDescendantsAndSelf().OfType<Button>().First(b => Shown(b) &&
             (b.Content is string s ? s.StartsWith(text) : b.GetLogicalDescendantsAndSelf().OfType<TextBlock>().Any(t => t.Text == text))).Press();
 
     /// <summary>Every text shown in a panel (TextBlocks and button captions), joined.</summary>
     public static string Text(this Control panel) => string.Join(" | ",
         panel.GetLogicalDescendantsAndSelf().Select(c => c switch { TextBlock t => t.Text, Button { Content: string s } => s, _ => null }).Where(t => t is not null));
+
+    /// <summary>Visible with every logical parent (screens not yet laid out have no visual parent).</summary>
+    private static bool Shown(Control c) =>
+        c.IsVisible && (Avalonia.LogicalTree.LogicalExtensions.GetLogicalParent(c) is not Control p || Shown(p));
 
     public static List<T> GetLogicalDescendantsOf<T>(this Control c) => c.GetLogicalDescendantsAndSelf().OfType<T>().ToList();
 

@@ -262,7 +262,9 @@ public static class MobileSalesDocClient
             }
             return list;
         }
-        catch { return new List<MobilePO>(); }
+        // An unreachable server is let through, so the cached list loader can fall back to the
+        // offline cache; every other failure gives an empty list.
+        catch (Exception ex) when (ex is not HttpRequestException and not TaskCanceledException) { return new List<MobilePO>(); }
     }
 
     public static async Task<CrudResult<MobilePOFull>> GetPOAsync(Guid id, CancellationToken ct = default)
@@ -417,7 +419,9 @@ public static class MobileSalesDocClient
                 list.Add(ParseProduct(p));
             return list;
         }
-        catch { return new List<MobileProduct>(); }
+        // An unreachable server is let through, so the cached list loader can fall back to the
+        // offline cache; every other failure gives an empty list.
+        catch (Exception ex) when (ex is not HttpRequestException and not TaskCanceledException) { return new List<MobileProduct>(); }
     }
 
     public static async Task<CrudResult<MobileProduct>> CreateOrUpdateProductAsync(
