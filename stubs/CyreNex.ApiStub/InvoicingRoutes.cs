@@ -238,7 +238,7 @@ public static class InvoicingRoutes
         var client = store.Get("customers", clientId);
         f["customer"] = client;
         f["customerName"] = Texte(client, "name");
-        if (string.IsNullOrWhiteSpace(Texte(f, "number"))) f["number"] = ProchainNumero(store);
+        if (string.IsNullOrWhiteSpace(Texte(f, "number"))) f["number"] = Texte(ancien, "number") ?? ProchainNumero(store);
         f["status"] = (int)Statut(f);
         Solder(f);
         if (id is { } existant) store.Replace("invoices", existant, f);

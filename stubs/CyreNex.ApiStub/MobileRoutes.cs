@@ -21,25 +21,7 @@ public static class MobileRoutes
     {
         var store = state.Store;
 
-        // ── Invoices ──
-        app.MapPost("/api/tenant/invoices", (JsonObject body) =>
-        {
-            if (ComputeDocument(store, body, "customers", "customer", "unitPrice", paid: 0m) is { } error) return Error(error);
-            body["number"] = NextNumber(store, "invoices", "FAC");
-            store.Add("invoices", body);
-            return Results.Created($"/api/tenant/invoices/{body["id"]}", body);
-        });
-        app.MapPut("/api/tenant/invoices/{id:guid}", (Guid id, JsonObject body) =>
-        {
-            var old = store.Get("invoices", id);
-            if (old is null) return Missing();
-            body["number"] = old["number"]?.DeepClone();
-            if (ComputeDocument(store, body, "customers", "customer", "unitPrice", Dec(old, "amountPaid")) is { } error) return Error(error);
-            store.Replace("invoices", id, body);
-            return Results.Ok(body);
-        });
-        app.MapPost("/api/tenant/invoices/{id:guid}/payments", (Guid id, JsonObject body) =>
-            RecordPayment(store, "invoices", id, body, paidStatus: (int)InvoiceStatus.Paid, partialStatus: (int)InvoiceStatus.PartiallyPaid));
+        // Invoices and their payments: InvoicingRoutes.cs.
 
         // ── Purchase orders ──
         app.MapPost("/api/tenant/purchase-orders", (JsonObject body) =>
@@ -91,7 +73,7 @@ public static class MobileRoutes
             return Results.Created($"/api/tenant/vendor-bills/{body["id"]}", body);
         });
         app.MapPost("/api/tenant/vendor-bills/{id:guid}/payments", (Guid id, JsonObject body) =>
-            RecordPayment(store, "vendor-bills", id, body, paidStatus: (int)VendorBillStatus.Paid, partialStatus: null));
+            RecordBillPayment(store, id, body));
 
         // ── Reports ──
         app.MapGet("/api/tenant/reports/monthly-trend", () =>
@@ -392,22 +374,22 @@ public static class MobileRoutes
         return store.Add("vendor-bills", bill);
     }
 
-    /// <summary>Records a payment against an invoice or a vendor bill and updates its balance and status.</summary>
-    private static IResult RecordPayment(ResourceStore store, string resource, Guid id, JsonObject payment, int paidStatus, int? partialStatus)
+    /// <summary>Records a payment against a vendor bill and updates its balance and status.</summary>
+    private static IResult RecordBillPayment(ResourceStore store, Guid id, JsonObject payment)
     {
+        const string resource = "vendor-bills";
         var doc = store.Get(resource, id);
         if (doc is null) return Missing();
         var amount = Dec(payment, "amount");
         var balance = Dec(doc, "total") - Dec(doc, "amountPaid");
         if (amount <= 0m) return Error("Le montant doit être supérieur à zéro.");
         if (amount > balance + 0.01m) return Error("Le montant dépasse le solde de la facture.");
-        payment[resource == "invoices" ? "invoiceId" : "vendorBillId"] = id.ToString();
+        payment["vendorBillId"] = id.ToString();
         store.Add($"{resource}/{id}/payments", payment);
         var paid = Dec(doc, "amountPaid") + amount;
         doc["amountPaid"] = paid;
         doc["balance"] = Math.Max(0m, Dec(doc, "total") - paid);
-        if (Dec(doc, "total") - paid <= 0.01m) doc["status"] = paidStatus;
-        else if (partialStatus is { } partial) doc["status"] = partial;
+        if (Dec(doc, "total") - paid <= 0.01m) doc["status"] = (int)VendorBillStatus.Paid;
         store.Replace(resource, id, doc);
         return Results.Created($"/api/tenant/{resource}/{id}/payments/{payment["id"]}", payment);
     }
