@@ -31,8 +31,19 @@ public sealed class ModuleEntry : IModule
     /// </summary>
     private static readonly Dictionary<ModuleId, Type> Vues = new()
     {
-        [ModuleId.Invoicing] = typeof(InvoicesView),
+        [ModuleId.ChartOfAccounts] = typeof(ChartOfAccountsView),
         [ModuleId.Customers] = typeof(CustomersView),
         [ModuleId.Vendors] = typeof(VendorsView),
+        [ModuleId.Invoicing] = typeof(InvoicesView),
+        [ModuleId.AccountsReceivable] = typeof(AgingReportView),
+        [ModuleId.ProjectAccounting] = typeof(ProjectCostingView),
+        [ModuleId.ExpenseManagement] = typeof(ExpensesView),
+        [ModuleId.Depreciation] = typeof(DepreciationView),
+        [ModuleId.BankFeeds] = typeof(BankFeedsView),
+        [ModuleId.MonthEndClose] = typeof(PeriodCloseView),
+        [ModuleId.ApprovalWorkflow] = typeof(ApprovalWorkflowView),
+        [ModuleId.RevenueRecognition] = typeof(RevenueRecognitionView),
+        [ModuleId.Consolidation] = typeof(ConsolidationView),
+        [ModuleId.ScheduledReports] = typeof(ScheduledReportsView),
     };
 }
