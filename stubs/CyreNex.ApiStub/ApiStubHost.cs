@@ -96,6 +96,8 @@ public static class ApiStubHost
         var store = state.Store;
         app.MapInvoicingRoutes(store);
         app.MapCustomFieldRoutes(store);
+        app.MapRestaurantRoutes(store);
+        app.MapSalonRoutes(store);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {
             var (resource, id) = Split(path);

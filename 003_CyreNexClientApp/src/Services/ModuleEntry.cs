@@ -49,5 +49,7 @@ public sealed class ModuleEntry : IModule
         [ModuleId.RevenueRecognition] = typeof(RevenueRecognitionView),
         [ModuleId.Consolidation] = typeof(ConsolidationView),
         [ModuleId.ScheduledReports] = typeof(ScheduledReportsView),
+        [ModuleId.Restaurant] = typeof(RestaurantView),
+        [ModuleId.Salon] = typeof(SalonView),
     };
 }
