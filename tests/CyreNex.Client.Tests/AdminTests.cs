@@ -2,9 +2,11 @@ using System.Text;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using CyreNex.ApiStub;
 using CyreNex.Client.App.Services;
 using CyreNex.Client.App.Views;
+using CyreNex.Client.App.Views.Controls;
 using CyreNex.Client.App.Views.Modules;
 using CyreNex.Shared.Auth;
 using CyreNex.Shared.Licensing;
@@ -22,15 +24,18 @@ public class AdminTests
     private static bool Affiche(Control root, string texte) =>
         root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
 
+    private static bool Montre(Control root, string texte) =>
+        root.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
+
     private static async Task<T> Dialogue<T>(Window shell) where T : Window
     {
         await Until(() => shell.OwnedWindows.OfType<T>().Any());
         return shell.OwnedWindows.OfType<T>().First();
     }
 
-    private static async Task<(ShellWindow, T)> Ouvrir<T>(ModuleId module) where T : Control
+    private static async Task<(ShellWindow, T)> Ouvrir<T>(params ModuleId[] modules) where T : Control
     {
-        var shell = await ShellAsync(module);
+        var shell = await ShellAsync(modules);
         var vue = Find<T>(shell);
         await Until(() => TopLevel.GetTopLevel(vue) is not null);
         return (shell, vue);
@@ -62,7 +67,7 @@ public class AdminTests
         Click(Bouton(mdp, "J'ai transmis le mot de passe"));
 
         var ligne = "Ligne_" + new string(courriel.Where(char.IsLetterOrDigit).ToArray());
-        await Until(() => vue.GetLogicalDescendants().OfType<Grid>().Any(g => g.Name == ligne));
+        await Until(() => Affiche(vue, "Utilisateur Julie Tremblay créé.") && vue.GetLogicalDescendants().OfType<Button>().Any(b => b.Name == "Deux" + ligne));
         Click(Named<Button>(vue, "Deux" + ligne));
         await Until(() => Affiche(vue, "Julie Tremblay : 2FA obligatoire posée."));
         Assert.True(Affiche(Named<Grid>(vue, ligne), "Obligatoire, à configurer"));
@@ -203,5 +208,33 @@ public class AdminTests
 
         Click(Bouton(vue, "Politique de confidentialité"));
         await Until(() => shell.OwnedWindows.Any(w => w.Content is PrivacyView));
+    }
+
+    [AvaloniaFact]
+    public async Task Dashboard_shows_health_kpis_anomalies_chart_top_lists_and_opens_an_action_item()
+    {
+        var url = await StubAsync();
+        var nom = $"Client Tableau {Guid.NewGuid():N}"[..24];
+        var client = ApiStubHost.Seed(url, "customers", new { name = nom });
+        ApiStubHost.Seed(url, "invoices", new { number = "TB-0001", customerId = client, issueDate = DateTime.Today, dueDate = DateTime.Today.AddDays(-90),
+            total = 9_876_543.21m, amountPaid = 0m, status = 1, lines = new[] { new { description = "Produit vedette TB", quantity = 3m, lineSubtotal = 8_000_000m } } });
+        ApiStubHost.Seed(url, "anomaly-alerts", new { kind = 0, status = 0, detectedAtUtc = DateTime.UtcNow, title = "Paiement en double" });
+        var (shell, vue) = await Ouvrir<DashboardView>(ModuleId.BusinessIntelligence, ModuleId.Invoicing);
+        var statut = Named<TextBlock>(vue, "StatusText");
+        await Until(() => statut.Text is { Length: > 0 } t && t != "Chargement...");
+        Assert.Equal("Prêt.", statut.Text);
+        await Until(() => Montre(Named<ItemsControl>(vue, "RecentInvoicesList"), "TB-0001"));
+
+        Assert.EndsWith("/100", Named<TextBlock>(vue, "HealthScoreText").Text);
+        Assert.True(Montre(Named<ItemsControl>(vue, "HealthConcernsList"), "Créances en retard"));
+        Assert.Contains("paiement(s) en double", Named<TextBlock>(vue, "AnomalyBreakdownText").Text);
+        Assert.True(Montre(Named<ItemsControl>(vue, "TopCustomersList"), nom));
+        Assert.True(Montre(Named<ItemsControl>(vue, "TopProductsList"), "Produit vedette TB"));
+        Assert.NotEmpty(Find<Canvas>(Named<BarChart>(vue, "RevenueChart")).Children);
+
+        var actions = Named<ItemsControl>(vue, "ActionItemsList");
+        Assert.True(Montre(actions, $"Relancer {nom}"));
+        Click(actions.GetVisualDescendants().OfType<Button>().First(b => b.Tag as string == "Invoicing"));
+        await Until(() => shell.GetLogicalDescendants().OfType<InvoicesView>().Any());
     }
 }

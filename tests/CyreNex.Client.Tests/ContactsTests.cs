@@ -26,7 +26,7 @@ public class ContactsTests
         var shell = await ShellAsync(ModuleId.Customers, ModuleId.Vendors);
         shell.NavigateToModuleByKey(module.ToString());
         var list = Find<ListBox>(shell);
-        await Until(() => list.Items.Cast<object>().Any(i => Texte(i).Contains(name)));
+        await Until(() => TopLevel.GetTopLevel(list) is not null && list.Items.Cast<object>().Any(i => Texte(i).Contains(name)));
         list.SelectedItem = list.Items.Cast<object>().First(i => Texte(i).Contains(name));
         Click(Named<Button>(shell, "OpenBtn"));
         return shell;

@@ -40,6 +40,7 @@ public sealed class ModuleEntry : IModule
         [ModuleId.ExpenseManagement] = typeof(ExpensesView),
         [ModuleId.Depreciation] = typeof(DepreciationView),
         [ModuleId.BankFeeds] = typeof(BankFeedsView),
+        [ModuleId.BusinessIntelligence] = typeof(DashboardView),
         [ModuleId.TwoFactorAuth] = typeof(UtilisateursAccesView),
         [ModuleId.BackupsRestore] = typeof(BackupsView),
         [ModuleId.PrivacyCompliance] = typeof(PrivacyComplianceView),
