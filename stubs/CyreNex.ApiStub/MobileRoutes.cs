@@ -88,10 +88,11 @@ public static class MobileRoutes
                 expenses = bills.Where(x => InMonth(x, m)).Sum(x => Dec(x, "total")),
             }));
         });
-        app.MapGet("/api/tenant/reports/sales-by-product", () =>
+        app.MapGet("/api/tenant/reports/sales-by-product", (DateTime? from, DateTime? to, int? top) =>
         {
             var products = store.List("products").OfType<JsonObject>().ToList();
             var rows = Billed(store.List("invoices"))
+                .Where(i => (from is null || DateOf(i, "issueDate") >= from.Value.Date) && (to is null || DateOf(i, "issueDate") < to.Value.Date.AddDays(1)))
                 .SelectMany(i => (i["lines"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
                 .GroupBy(l => Str(l, "description").Trim(), StringComparer.OrdinalIgnoreCase)
                 .Select(g => new
@@ -101,7 +102,8 @@ public static class MobileRoutes
                     quantity = g.Sum(l => Dec(l, "quantity")),
                     revenue = g.Sum(l => Dec(l, "lineSubtotal")),
                 })
-                .OrderByDescending(r => r.revenue);
+                .OrderByDescending(r => r.revenue)
+                .Take(top ?? int.MaxValue);
             return Results.Ok(new { rows });
         });
         app.MapGet("/api/tenant/reports/low-stock", () =>

@@ -39,8 +39,9 @@ public sealed class DashboardDataService(TenantApiClient api)
     public async Task<(List<TopCustomer> Clients, List<TopProduct> Produits)> GetTopCardsAsync()
     {
         var clients = await api.A2GetAsync<List<TopCustomer>>("dashboard/top-customers") ?? [];
-        var ventes = await api.A2GetAsync<ProduitsVendus>("reports/sales-by-product");
-        return (clients, ventes?.Rows.Take(5).ToList() ?? []);
+        // Les ventes par produit du mois en cours (du premier du mois à aujourd'hui), les 5 premières.
+        var ventes = await api.A2GetAsync<ProduitsVendus>($"reports/sales-by-product?from={DateTime.Today:yyyy-MM-01}&to={DateTime.Today:yyyy-MM-dd}&top=5");
+        return (clients, ventes?.Rows ?? []);
     }
 
     /// <summary>Les 10 dernières factures (invoices/page), leur solde et leur statut en français.</summary>
