@@ -31,5 +31,6 @@ public sealed class ModuleEntry : IModule
     /// </summary>
     private static readonly Dictionary<ModuleId, Type> Vues = new()
     {
+        [ModuleId.RealEstate] = typeof(RealEstateView),
     };
 }

@@ -7,10 +7,6 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Platform.Storage;
 using CyreNex.Client.App.Services;
-using CyreNex.Client.App.ViewModels;
-using CyreNex.Client.Api;
-using CyreNex.Shared.Contracts.Requests;
-using CyreNex.Shared.Permissions;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Views.Modules

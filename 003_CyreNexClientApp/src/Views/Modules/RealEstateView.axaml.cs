@@ -198,10 +198,10 @@ public partial class RealEstateView : UserControl
     private TabItem BuildPropertiesTab(NameScope names)
     {
         // The row template ignores the bound item and builds an empty row shape; any data display
-        // has to come from bindings inside BuildPropertyRow.
+        // has to come from bindings inside PropertyRowTemplate.Build.
         PropertiesList = Register(names, "PropertiesList", new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildPropertyRow())
+            ItemTemplate = new FuncDataTemplate<object>((_, _) => PropertyRowTemplate.Build(this))
         });
 
         var grid = new Grid { RowDefinitions = new RowDefinitions("Auto,Auto,*") };
@@ -252,7 +252,7 @@ public partial class RealEstateView : UserControl
     {
         DelinquentList = Register(names, "DelinquentList", new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildDelinquentRow())
+            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildOverdueLeaseRow())
         });
 
         // With no toolbar this grid has only two rows, so the header goes in row 0 and the list in

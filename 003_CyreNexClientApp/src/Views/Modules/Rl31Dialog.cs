@@ -6,7 +6,7 @@ using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using System.Net.Http.Json;
 using System.Text.Json;
-using static CyreNex.Client.App.Views.ModuleViewHelper;
+using static CyreNex.Client.App.Views.Modules.ModuleViewHelper;
 
 namespace CyreNex.Client.App.Views.Modules;
 
