@@ -31,6 +31,9 @@ public sealed class ModuleEntry : IModule
     /// </summary>
     private static readonly Dictionary<ModuleId, Type> Vues = new()
     {
+        [ModuleId.Invoicing] = typeof(InvoicesView),
+        [ModuleId.Customers] = typeof(CustomersView),
+        [ModuleId.Vendors] = typeof(VendorsView),
         [ModuleId.RealEstate] = typeof(RealEstateView),
     };
 }

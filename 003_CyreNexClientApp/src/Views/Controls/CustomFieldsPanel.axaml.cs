@@ -38,6 +38,7 @@ public partial class CustomFieldsPanel : UserControl
         public Guid DefinitionId { get; set; }
         public Control Container { get; set; } = null!;
         public Func<string?> GetValue { get; set; } = () => null;
+        public CustomFieldRow Source { get; set; } = null!;
     }
 
     private readonly List<FieldRow> _fields = new();
@@ -180,7 +181,7 @@ public partial class CustomFieldsPanel : UserControl
                 {
                     Text = value ?? "",
                     FontSize = 13,
-                    Watermark = type switch
+                    PlaceholderText = type switch
                     {
                         CustomFieldType.Url => "https://…",
                         CustomFieldType.Email => "ex@email.com",
@@ -192,7 +193,7 @@ public partial class CustomFieldsPanel : UserControl
                 get = () => string.IsNullOrWhiteSpace(tb.Text) ? null : tb.Text;
                 break;
             case CustomFieldType.Number:
-                var nb = new TextBox { Text = value ?? "", FontSize = 13, Watermark = "0" };
+                var nb = new TextBox { Text = value ?? "", FontSize = 13, PlaceholderText = "0" };
                 control = nb;
                 // The number is sent as the raw text typed. It is not parsed here.
                 get = () => string.IsNullOrWhiteSpace(nb.Text) ? null : nb.Text;
@@ -220,7 +221,7 @@ public partial class CustomFieldsPanel : UserControl
                 // "false" for a boolean that had no value.
                 get = () => (cb.IsChecked ?? false).ToString().ToLowerInvariant();
                 break;
-            case CustomFieldType.Select:
+            case CustomFieldType.Choice:
                 var combo = new ComboBox { HorizontalAlignment = HorizontalAlignment.Stretch };
                 // Options are pipe-separated and trimmed, with empty entries skipped. For example,
                 // "A| B||C" gives A, B, C.
@@ -253,7 +254,7 @@ public partial class CustomFieldsPanel : UserControl
             });
         }
 
-        return new FieldRow { DefinitionId = definitionId, Container = container, GetValue = get };
+        return new FieldRow { DefinitionId = definitionId, Container = container, GetValue = get, Source = el.Deserialize<CustomFieldRow>(TenantApiClient.Json)! };
     }
 
     private async void OnSaveAll(object? sender, RoutedEventArgs e)
