@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using Avalonia.Media;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Services;
@@ -42,14 +43,31 @@ public sealed class BodyEstimateSummary
     {
         BodyEstimateStatus.Draft => "Brouillon",
         BodyEstimateStatus.Analyzing => "Analyse en cours",
-        BodyEstimateStatus.ReadyForReview => "À valider",
-        BodyEstimateStatus.Validated => "Validé",
-        BodyEstimateStatus.SubmissionProduced => "Soumission produite",
-        BodyEstimateStatus.Accepted => "Accepté",
-        BodyEstimateStatus.Refused => "Refusé",
+        BodyEstimateStatus.AwaitingReview => "À valider",
+        BodyEstimateStatus.Reviewed => "Validé",
+        BodyEstimateStatus.Quoted => "Soumission produite",
+        BodyEstimateStatus.Approved => "Accepté",
+        BodyEstimateStatus.Declined => "Refusé",
         BodyEstimateStatus.Cancelled => "Annulé",
         _ => Status.ToString()
     };
+
+    /// <summary>Pastille d'état de la liste des dossiers : bleu en cours, ambre à valider, vert validé ou plus loin, gris sinon.</summary>
+    public IBrush StatusBackground => Brush.Parse(Status switch
+    {
+        BodyEstimateStatus.Draft or BodyEstimateStatus.Analyzing => "#FFE8F0F9",
+        BodyEstimateStatus.AwaitingReview => "#FFFEF3C7",
+        BodyEstimateStatus.Reviewed or BodyEstimateStatus.Quoted or BodyEstimateStatus.Approved => "#FFDCFCE7",
+        _ => "#FFF3F4F6"
+    });
+
+    public IBrush StatusForeground => Brush.Parse(Status switch
+    {
+        BodyEstimateStatus.Draft or BodyEstimateStatus.Analyzing => "#FF163A5F",
+        BodyEstimateStatus.AwaitingReview => "#FF92400E",
+        BodyEstimateStatus.Reviewed or BodyEstimateStatus.Quoted or BodyEstimateStatus.Approved => "#FF166534",
+        _ => "#FF5A6675"
+    });
 }
 public sealed class CreateBodyEstimateDto
 {

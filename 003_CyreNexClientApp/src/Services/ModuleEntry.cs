@@ -35,5 +35,8 @@ public sealed class ModuleEntry : IModule
         [ModuleId.Customers] = typeof(CustomersView),
         [ModuleId.Vendors] = typeof(VendorsView),
         [ModuleId.RealEstate] = typeof(RealEstateView),
+        [ModuleId.BodyShopEstimating] = typeof(BodyShopEstimateView),
+        [ModuleId.Daycare] = typeof(DaycareView),
+        [ModuleId.MedicalClinic] = typeof(MedicalClinicView),
     };
 }

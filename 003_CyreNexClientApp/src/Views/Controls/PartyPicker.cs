@@ -9,6 +9,15 @@ namespace CyreNex.Client.App.Views.Controls;
 
 public enum PartyKind { Customer, Vendor }
 
+/// <summary>Tiers donné au sélecteur par l'écran qui l'héberge (voir PartyPicker.Customers).</summary>
+public sealed class PartyOption
+{
+    public Guid Id { get; set; }
+    public string Display { get; set; } = "";
+    public string? Subtitle { get; set; }
+    public PartyKind Kind { get; set; }
+}
+
 public sealed class PartySelectionChangedEventArgs(Guid? newId) : EventArgs
 {
     public Guid? NewId { get; } = newId;
@@ -31,6 +40,22 @@ public sealed class PartyPicker : UserControl
     public Guid? SelectedId => (_box.SelectedItem as PartyItem)?.Id;
     public event EventHandler<PartySelectionChangedEventArgs>? SelectedPartyChanged;
 
+    /// <summary>
+    /// Clinique médicale : seuls les clients sans dossier patient sont proposés. Le sélecteur ne lit alors pas la
+    /// liste du serveur ; l'écran la donne par Customers puis Reload.
+    /// </summary>
+    public bool WithoutMedicalPatient { get; set; }
+
+    public List<PartyOption> Customers { get; set; } = new();
+
+    /// <summary>Affiche la liste donnée par Customers.</summary>
+    public void Reload()
+    {
+        _chargement = Task.CompletedTask;
+        _items = Customers.Select(o => new PartyItem { Id = o.Id, Name = o.Display, Email = o.Subtitle }).ToList();
+        _box.ItemsSource = _items;
+    }
+
     public PartyPicker()
     {
         _box.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -49,7 +74,7 @@ public sealed class PartyPicker : UserControl
             if (!_silence) SelectedPartyChanged?.Invoke(this, new PartySelectionChangedEventArgs(SelectedId));
         };
         Content = _box;
-        AttachedToVisualTree += (_, _) => _chargement ??= LoadAsync();
+        AttachedToVisualTree += (_, _) => _chargement ??= WithoutMedicalPatient ? Task.CompletedTask : LoadAsync();
     }
 
     /// <summary>(Re)lit les clients ou les fournisseurs du serveur ; un échec laisse la liste vide.</summary>

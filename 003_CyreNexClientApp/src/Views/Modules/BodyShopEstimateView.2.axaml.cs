@@ -13,7 +13,6 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using CyreNex.Client.App.Converters;
 using CyreNex.Client.App.Services;
-using CyreNex.Client.App.Views.Tenant;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Views.Modules;
@@ -75,10 +74,10 @@ public partial class BodyShopEstimateView : UserControl
             MaxLines = 3,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        note.Bind(TextBlock.TextProperty, new Binding("Note"));
-        note.Bind(Visual.IsVisibleProperty, new Binding("Note") { Converter = StringConverters.IsNotNullOrEmpty });
+        note.Bind(TextBlock.TextProperty, new Binding("AiObservations"));
+        note.Bind(Visual.IsVisibleProperty, new Binding("AiObservations") { Converter = StringConverters.IsNotNullOrEmpty });
         // The text is trimmed after three lines, so the tooltip shows the full note.
-        note.Bind(ToolTip.TipProperty, new Binding("Note"));
+        note.Bind(ToolTip.TipProperty, new Binding("AiObservations"));
 
         var deleteButton = new Button
         {

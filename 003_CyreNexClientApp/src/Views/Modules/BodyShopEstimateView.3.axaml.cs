@@ -47,7 +47,7 @@ public partial class BodyShopEstimateView : UserControl
             FontWeight = FontWeight.SemiBold,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        produit.Bind(TextBlock.TextProperty, new Binding("Produit"));
+        produit.Bind(TextBlock.TextProperty, new Binding("Description"));
         titres.Children.Add(produit);
 
         var detail = new TextBlock
@@ -56,7 +56,7 @@ public partial class BodyShopEstimateView : UserControl
             Foreground = this.FindResource("TextSecondaryBrush") as IBrush,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        detail.Bind(TextBlock.TextProperty, new Binding("Detail"));
+        detail.Bind(TextBlock.TextProperty, new Binding("PanelCode"));
         titres.Children.Add(detail);
 
         var piece = new TextBlock
@@ -65,10 +65,10 @@ public partial class BodyShopEstimateView : UserControl
             Foreground = new ImmutableSolidColorBrush(0xFF1E7A4Bu),
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        // A null IdPiece hides the catalogue line, so the format text below only ever shows with a
+        // A null PartNumber hides the catalogue line, so the format text below only ever shows with a
         // number.
-        piece.Bind(Visual.IsVisibleProperty, new Binding("IdPiece") { Converter = ObjectConverters.IsNotNull });
-        piece.Bind(TextBlock.TextProperty, new Binding("IdPiece") { StringFormat = "🔧 pièce {0}" });
+        piece.Bind(Visual.IsVisibleProperty, new Binding("PartNumber") { Converter = ObjectConverters.IsNotNull });
+        piece.Bind(TextBlock.TextProperty, new Binding("PartNumber") { StringFormat = "🔧 pièce {0}" });
         titres.Children.Add(piece);
 
         grid.Children.Add(titres);
@@ -108,10 +108,10 @@ public partial class BodyShopEstimateView : UserControl
 
         // Hours range from 0 to 200 in steps of 0.25. "0.##" drops trailing zeros, so 1.50 shows
         // as 1.5.
-        grid.Children.Add(Saisie(2, "Heures", 200m, 0.25m, "0.##"));
-        grid.Children.Add(Saisie(3, "HeuresPeinture", 100m, 0.25m, "0.##"));
+        grid.Children.Add(Saisie(2, "LaborHours", 200m, 0.25m, "0.##"));
+        grid.Children.Add(Saisie(3, "PaintHours", 100m, 0.25m, "0.##"));
         // The price keeps two decimals, from 0 to 1,000,000 in steps of 5.
-        grid.Children.Add(Saisie(4, "PrixPiece", 1000000m, 5m, "0.00"));
+        grid.Children.Add(Saisie(4, "PartUnitPrice", 1000000m, 5m, "0.00"));
 
         // Colonne 5 : total de la ligne
         var total = new TextBlock
@@ -122,13 +122,13 @@ public partial class BodyShopEstimateView : UserControl
         };
         Grid.SetColumn(total, 5);
         // C2 uses the current culture's currency symbol and separators.
-        total.Bind(TextBlock.TextProperty, new Binding("Total") { StringFormat = "{0:C2}" });
+        total.Bind(TextBlock.TextProperty, new Binding("LineTotal") { StringFormat = "{0:C2}" });
         grid.Children.Add(total);
 
         // Colonne 6 : ligne retenue
         var inclus = new CheckBox { VerticalAlignment = VerticalAlignment.Center };
         Grid.SetColumn(inclus, 6);
-        inclus.Bind(CheckBox.IsCheckedProperty, new Binding("Inclus") { Mode = BindingMode.TwoWay });
+        inclus.Bind(CheckBox.IsCheckedProperty, new Binding("!IsExcluded") { Mode = BindingMode.TwoWay });
         inclus.IsCheckedChanged += OnLigneCochee;
         grid.Children.Add(inclus);
 
@@ -158,7 +158,7 @@ public partial class BodyShopEstimateView : UserControl
         }
 
         actions.Children.Add(Bouton("ghost", "🔧", "Chercher la pièce au catalogue",
-            new Thickness(8, 3, 8, 3), OnPickPart, 11));
+            new Thickness(8, 3, 8, 3), OnAttachPart, 11));
         actions.Children.Add(Bouton("primary", "💾", "Enregistrer cette ligne",
             new Thickness(8, 3, 8, 3), OnSaveLine, 11));
         actions.Children.Add(Bouton("ghost", "🗑", "Supprimer cette ligne",

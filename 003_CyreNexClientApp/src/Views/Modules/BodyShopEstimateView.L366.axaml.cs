@@ -79,7 +79,7 @@ public partial class BodyShopEstimateView
 
         var open = new Button { Content = "Ouvrir", Padding = new Thickness(10, 4, 10, 4), FontSize = 11 };
         open.Classes.Add("primary");
-        open.Click += OnOpenEstimate;
+        open.Click += OnPickId;
         // An empty Binding binds Tag to the row's whole DataContext, so the click handler receives
         // the estimate itself rather than a property of it.
         open[!Control.TagProperty] = new Binding();

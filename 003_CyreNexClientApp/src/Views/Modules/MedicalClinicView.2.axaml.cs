@@ -3,18 +3,11 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
-using CyreNex.Client.App.ViewModels.Modules;
 
 namespace CyreNex.Client.App.Views.Modules;
 
 public partial class MedicalClinicView : UserControl
 {
-    public MedicalClinicView()
-    {
-        InitializeComponent();
-        DataContext = new MedicalClinicViewModel();
-    }
-
     /// <summary>Builds one row of the patient list; the delete button carries the row's item in its Tag.</summary>
     private Control BuildPatientRow()
     {
@@ -25,17 +18,17 @@ public partial class MedicalClinicView : UserControl
             ColumnDefinitions = new ColumnDefinitions("2*,160,120,120,70,1.5*,60")
         };
 
-        var name = AddCell(grid, 0, new Binding("Patient.FullName"));
+        var name = AddCell(grid, 0, new Binding("FullName"));
         name.FontWeight = FontWeight.SemiBold;
 
-        var recordNumber = AddCell(grid, 1, new Binding("RecordNumber"));
+        var recordNumber = AddCell(grid, 1, new Binding("RamqNumber"));
         recordNumber.FontFamily = new FontFamily("Consolas, monospace");
 
-        AddCell(grid, 2, new Binding("DateOfBirth") { StringFormat = "{0:yyyy-MM-dd}" });
-        AddCell(grid, 3, new Binding("LastVisit") { StringFormat = "{0:yyyy-MM-dd}" });
-        AddCell(grid, 4, new Binding("Gender"));
+        AddCell(grid, 2, new Binding("RamqExpiryDate") { StringFormat = "{0:yyyy-MM-dd}" });
+        AddCell(grid, 3, new Binding("BirthDate") { StringFormat = "{0:yyyy-MM-dd}" });
+        AddCell(grid, 4, new Binding("Sex"));
 
-        var notes = AddCell(grid, 5, new Binding("Notes"));
+        var notes = AddCell(grid, 5, new Binding("PrimaryDoctorName"));
         // The brush is looked up once when the row is built, so it won't follow later resource
         // changes. A missing or non-brush resource leaves null.
         notes.Foreground = this.FindResource("TextSecondaryBrush") as IBrush;

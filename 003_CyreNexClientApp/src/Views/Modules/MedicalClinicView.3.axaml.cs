@@ -28,7 +28,7 @@ public partial class MedicalClinicView : UserControl
 
         // Adds the text to the grid itself; callers only restyle it. Paths resolve against the
         // row's DataContext.
-        TextBlock Cell(int column, IBinding binding)
+        TextBlock Cell(int column, BindingBase binding)
         {
             var text = new TextBlock
             {
@@ -41,39 +41,39 @@ public partial class MedicalClinicView : UserControl
             return text;
         }
 
-        var numero = Cell(0, new Binding("Numero"));
+        var numero = Cell(0, new Binding("VisitNumber"));
         numero.FontFamily = new FontFamily("Consolas, monospace");
         numero.FontSize = 11;
 
         // A fixed pattern shows the date the same in every culture.
-        Cell(1, new Binding("DateVisite") { StringFormat = "{0:yyyy-MM-dd}" });
+        Cell(1, new Binding("VisitDate") { StringFormat = "{0:yyyy-MM-dd}" });
 
-        var patient = Cell(2, new Binding("Patient.Personne.NomComplet"));
+        var patient = Cell(2, new Binding("PatientName"));
         patient.FontWeight = FontWeight.SemiBold;
 
-        Cell(3, new Binding("Medecin.NomComplet"));
+        Cell(3, new Binding("ProfessionalName"));
 
-        Cell(4, new Binding("Statut")
+        Cell(4, new Binding("Status")
         {
             Converter = this.FindResource("StatutVisiteFr") as IValueConverter
         });
 
-        var payeur = Cell(5, new Binding("Payeur")
+        var payeur = Cell(5, new Binding("PayerKind")
         {
             Converter = this.FindResource("PayeurFr") as IValueConverter
         });
         payeur.Foreground = this.FindResource("TextSecondaryBrush") as IBrush;
 
         // C2 uses the current culture's currency format with two decimals.
-        var total = Cell(6, new Binding("MontantTotal") { StringFormat = "{0:C2}" });
+        var total = Cell(6, new Binding("TotalAmount") { StringFormat = "{0:C2}" });
         total.HorizontalAlignment = HorizontalAlignment.Right;
         total.FontWeight = FontWeight.Bold;
 
-        var partAssureur = Cell(7, new Binding("PartAssureur") { StringFormat = "{0:C2}" });
+        var partAssureur = Cell(7, new Binding("PaidByPayer") { StringFormat = "{0:C2}" });
         partAssureur.HorizontalAlignment = HorizontalAlignment.Right;
         partAssureur.Foreground = new ImmutableSolidColorBrush(Color.FromUInt32(0xFF27AE60));
 
-        var partPatient = Cell(8, new Binding("PartPatient") { StringFormat = "{0:C2}" });
+        var partPatient = Cell(8, new Binding("PaidByPatient") { StringFormat = "{0:C2}" });
         partPatient.HorizontalAlignment = HorizontalAlignment.Right;
         partPatient.Foreground = new ImmutableSolidColorBrush(Color.FromUInt32(0xFF2E86DE));
 

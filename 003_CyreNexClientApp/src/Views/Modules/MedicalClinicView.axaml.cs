@@ -22,16 +22,16 @@ namespace CyreNex.Client.App.Views.Modules;
 
 public partial class MedicalClinicView : UserControl
 {
-    private MainWindow? _window;
+    private TenantApiClient? _window;
 
     public MedicalClinicView()
     {
         InitializeComponent();
-        // The window is found only once the control is in the visual tree; before Loaded there is
-        // no ancestor, and every later call on _window relies on this having run.
+        // The API client is made once the control is loaded; every later call on _window relies on
+        // this having run.
         AddHandler(Control.LoadedEvent, (_, _) =>
         {
-            _window = this.FindAncestorOfType<MainWindow>();
+            _window = new TenantApiClient(AppState.Current);
             Refresh();
         }, Avalonia.Interactivity.RoutingStrategies.Direct);
     }
@@ -184,7 +184,7 @@ public partial class MedicalClinicView : UserControl
 
         tab.Children.Add(ListCard(1, "140,100,2*,1.5*,120,120,100,120,120",
             new[] { "N°", "DATE", "PATIENT", "PROFESSIONNEL", "STATUT", "PAYEUR", "TOTAL", "PAYÉ — PAYEUR", "PAYÉ — PATIENT" },
-            Named(names, "VisitsList", new ItemsControl { ItemTemplate = new FuncDataTemplate<MedicalVisit>((_, _) => BuildVisitRow()) }),
+            Named(names, "VisitsList", new ItemsControl { ItemTemplate = new FuncDataTemplate<MedicalVisit>((_, _) => BuildVisiteRow()) }),
             6, 7, 8));
         return tab;
     }

@@ -10,11 +10,6 @@ namespace CyreNex.Client.App.Views.Modules;
 
 public partial class MedicalClinicView : UserControl
 {
-    public MedicalClinicView()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Builds one act code row; every binding path is relative, so values come from whatever item
     /// becomes the row's DataContext.
@@ -45,7 +40,7 @@ public partial class MedicalClinicView : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis
         };
         Grid.SetColumn(description, 1);
-        description.Bind(TextBlock.TextProperty, new Binding("Description"));
+        description.Bind(TextBlock.TextProperty, new Binding("Name"));
         grid.Children.Add(description);
 
         var category = new TextBlock
@@ -55,7 +50,7 @@ public partial class MedicalClinicView : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis
         };
         Grid.SetColumn(category, 2);
-        category.Bind(TextBlock.TextProperty, new Binding("Category"));
+        category.Bind(TextBlock.TextProperty, new Binding("Specialty"));
         grid.Children.Add(category);
 
         var price = new TextBlock
@@ -67,7 +62,7 @@ public partial class MedicalClinicView : UserControl
         Grid.SetColumn(price, 3);
         // C2 follows the current culture's currency, with two decimals: 12.5 shows as $12.50 under
         // en-US.
-        price.Bind(TextBlock.TextProperty, new Binding("Price") { StringFormat = "{0:C2}" });
+        price.Bind(TextBlock.TextProperty, new Binding("RamqRate") { StringFormat = "{0:C2}" });
         grid.Children.Add(price);
 
         var insurancePrice = new TextBlock
@@ -77,7 +72,7 @@ public partial class MedicalClinicView : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis
         };
         Grid.SetColumn(insurancePrice, 4);
-        insurancePrice.Bind(TextBlock.TextProperty, new Binding("InsurancePrice") { StringFormat = "{0:C2}" });
+        insurancePrice.Bind(TextBlock.TextProperty, new Binding("PrivateInsuranceRate") { StringFormat = "{0:C2}" });
         grid.Children.Add(insurancePrice);
 
         var duration = new TextBlock
@@ -88,7 +83,7 @@ public partial class MedicalClinicView : UserControl
         };
         Grid.SetColumn(duration, 5);
         // 30 shows as "30 min".
-        duration.Bind(TextBlock.TextProperty, new Binding("DurationMinutes") { StringFormat = "{0} min" });
+        duration.Bind(TextBlock.TextProperty, new Binding("DefaultDurationMinutes") { StringFormat = "{0} min" });
         grid.Children.Add(duration);
 
         var deleteButton = new Button
