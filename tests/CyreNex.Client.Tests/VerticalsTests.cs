@@ -6,8 +6,10 @@ using Avalonia.LogicalTree;
 using CyreNex.ApiStub;
 using CyreNex.Client.App.Services;
 using CyreNex.Client.App.Views;
+using CyreNex.Client.App.Views.Controls;
 using CyreNex.Client.App.Views.Modules;
 using CyreNex.Shared.Modules;
+using CyreNex.Tenant.Domain.Entities;
 using Xunit;
 using static CyreNex.Client.Tests.Session;
 
@@ -121,7 +123,7 @@ public class VerticalsTests
         Click(Bouton(vue, "+ Inscrire l'enfant"));
         await Until(() => Named<TextBlock>(vue, "StatusText").Text!.StartsWith("Inscription refusée : Le parent payeur"));
 
-        await Named<CyreNex.Client.App.Views.Controls.PartyPicker>(vue, "ParentPicker").SelectByIdAsync(parent);
+        await Named<PartyPicker>(vue, "ParentPicker").SelectByIdAsync(parent);
         Named<TextBox>(vue, "FirstNameBox").Text = "Léa";
         Click(Bouton(vue, "+ Inscrire l'enfant"));
         await Until(() => Lignes<DaycareAttendanceRow>(vue, "AttendanceEntryList").Any(r => r.Title == "Léa Gagnon"));
@@ -141,5 +143,103 @@ public class VerticalsTests
         var releve = Lignes<DaycareChildSummaryDto>(vue, "SummaryList").Single(c => c.DisplayName == "Léa Gagnon");
         Assert.Equal((1, 40m, true), (releve.Days, releve.Total, releve.MissingSin));
         Assert.Contains("Léa Gagnon", Named<TextBlock>(vue, "MissingSinText").Text);
+    }
+
+    [AvaloniaFact]
+    public async Task Medical_clinic_adds_a_patient_and_a_visit_then_sums_revenue_by_payer()
+    {
+        var url = await StubAsync();
+        var client = ApiStubHost.Seed(url, "customers", new { name = "Paul Côté", email = "paul@exemple.ca" });
+        ApiStubHost.Seed(url, "payroll/employees", new { firstName = "Hélène", lastName = "Dupuis", status = "Active" });
+        ApiStubHost.Seed(url, "medical/visits", new { visitNumber = "V-SAAQ", visitDate = DateTime.Today.ToString("yyyy-MM-dd"), payerKind = "Saaq", status = "Billed", totalAmount = 120m, paidByPayer = 100m });
+        var (_, vue) = await OuvrirAsync<MedicalClinicView>(ModuleId.MedicalClinic);
+        var etat = Named<TextBlock>(vue, "StatusText");
+        await Until(() => etat.Text?.Contains("patient(s)") == true);
+        Assert.Contains(Lignes<MedicalActCode>(vue, "ActCodesList"), c => c.Code == "9162");
+
+        await Named<PartyPicker>(vue, "PatientCustomerPicker").SelectByIdAsync(client);
+        Named<TextBox>(vue, "RamqNumberBox").Text = "COTP12345678";
+        Click(Bouton(vue, "+ Ajouter patient"));
+        await Until(() => Lignes<MedicalPatient>(vue, "PatientsList").Any(p => p.FullName == "Paul Côté"));
+
+        Click(Bouton(vue, "+ Créer visite"));
+        Assert.Equal("Patient et professionnel requis.", etat.Text);
+        var refus = await new TenantApiClient(AppState.Current).SendJsonAsync(HttpMethod.Post, "/api/MedicalVisits", "{\"payerKind\":\"Ramq\"}");
+        Assert.Contains("Choisissez le patient", await refus!.Content.ReadAsStringAsync());
+
+        foreach (var (liste, texte) in new[] { ("VisitPatientCombo", "Paul Côté"), ("VisitProfessionalCombo", "Hélène Dupuis") })
+        {
+            var combo = Named<ComboBox>(vue, liste);
+            combo.SelectedIndex = combo.Items.Cast<object>().ToList().FindIndex(o => o.ToString()!.Contains(texte));
+        }
+        Named<ComboBox>(vue, "VisitPayerCombo").SelectedIndex = 3;
+        Click(Bouton(vue, "+ Créer visite"));
+        await Until(() => Lignes<MedicalVisit>(vue, "VisitsList").Any(v => v.PatientName == "Paul Côté" && v.ProfessionalName == "Hélène Dupuis"
+            && v.PayerKind == MedicalPayerType.WorkersComp));
+
+        Click(Bouton(vue, "📊 Calculer les revenus"));
+        await Until(() => Tous<TextBlock>(Named<StackPanel>(vue, "RevenueDetailPanel")).Any(t => t.Text!.StartsWith("SAAQ : 1 visite(s)")));
+        Assert.StartsWith("CNESST : 1 visite(s)", Tous<TextBlock>(Named<StackPanel>(vue, "RevenueDetailPanel"))[0].Text);
+    }
+
+    [AvaloniaFact]
+    public async Task Body_shop_estimate_decoded_created_analysed_with_a_part_reviewed_and_quoted()
+    {
+        var url = await StubAsync();
+        var client = ApiStubHost.Seed(url, "customers", new { name = "Carrosserie client", email = "client@exemple.ca" });
+        var (shell, vue) = await OuvrirAsync<BodyShopEstimateView>(ModuleId.BodyShopEstimating);
+        Named<TextBox>(vue, "VinBox").Text = "2HGFC2F59KH000001";
+        Click(Named<Button>(vue, "DecodeVinBtn"));
+        await Until(() => Named<TextBox>(vue, "MakeBox").Text == "Honda" && Named<NumericUpDown>(vue, "YearBox").Value == 2019);
+        Named<TextBox>(vue, "ModelBox").Text = "Civic";
+        await Named<PartyPicker>(vue, "CustomerPicker").SelectByIdAsync(client);
+        Click(Bouton(vue, "+ Créer le dossier"));
+        await Until(() => Named<TextBlock>(vue, "ActiveVehicleText").Text!.EndsWith("2019 Honda Civic"));
+
+        var api = new TenantApiClient(AppState.Current);
+        var id = (await api.ListBodyEstimatesAsync()).First(e => e.Vin == "2HGFC2F59KH000001" && e.Status == BodyEstimateStatus.Draft).Id;
+        var envoi = await api.UploadBodyPhotosAsync(id, [("aile-avant.jpg", new byte[] { 1, 2, 3 }), ("devis.pdf", new byte[] { 4 })]);
+        Assert.Equal((1, 1), (envoi!.Uploaded, envoi.Skipped!.Count));
+        Click(Named<Button>(vue, "AnalyzeBtn"));
+        await Until(() => Tous<Button>(vue).Any(b => b.Content as string == "🔧"));
+
+        Click(Tous<Button>(vue).First(b => b.Content as string == "🔧"));
+        var boite = await BoiteAsync(shell);
+        Tous<TextBox>(boite)[0].Text = "71101-TBA-A00";
+        Tous<TextBox>(boite)[2].Text = "200";
+        Click(Bouton(boite, "Rattacher la pièce"));
+        await Until(() => Lignes<EstimateLine>(vue, "LinesList").Any(l => l.PartNumber == "71101-TBA-A00"));
+
+        Click(Named<Button>(vue, "ReviewAllBtn"));
+        await Until(() => Lignes<EstimateLine>(vue, "LinesList").All(l => l.IsReviewed));
+        Click(Named<Button>(vue, "QuoteBtn"));
+        await Until(() => Named<TextBlock>(vue, "StatusText").Text?.StartsWith("Soumission SOU-") == true);
+        // 1 h × 95 $ + pièce 200 $ majorée de 25 % = 345 $ ; TPS 4,75 + 12,50 et TVQ 9,48 + 24,94, arrondies ligne par ligne.
+        var soumission = (await api.A2GetAsync<List<JsonElement>>("quotes"))!.Last(q => q.GetProperty("bodyEstimateId").GetString() == id.ToString());
+        Assert.Equal((345m, 396.67m), (soumission.GetProperty("subtotal").GetDecimal(), soumission.GetProperty("total").GetDecimal()));
+    }
+
+    [AvaloniaFact]
+    public async Task Stand_in_refuses_a_lease_ending_before_it_starts_and_a_quote_without_an_included_line()
+    {
+        var url = await StubAsync();
+        await ShellAsync(ModuleId.RealEstate);
+        var api = new TenantApiClient(AppState.Current);
+        var propriete = ApiStubHost.Seed(url, "real-estate/properties", new { code = "ER-1", name = "Plex", addressLine1 = "1 rue A", city = "Québec" });
+        var bail = await Assert.ThrowsAsync<ApiRefusException>(() => api.A2SendAsync<JsonElement>(HttpMethod.Post, "real-estate/leases", new
+        {
+            propertyId = propriete, tenantCustomerId = Guid.NewGuid(), monthlyRent = 800, startDate = new DateTime(2026, 7, 1), endDate = new DateTime(2026, 6, 30)
+        }));
+        Assert.Equal("La date de fin du bail précède sa date de début.", bail.Message);
+
+        var dossier = await api.CreateBodyEstimateAsync(new CreateBodyEstimateDto { CustomerId = Guid.NewGuid(), VehicleMake = "Mazda", VehicleModel = "3", VehicleYear = 2020 });
+        await api.AddBodyLineAsync(dossier.Id, new UpsertBodyLineDto { Description = "Pare-chocs", LaborHours = 2, PaintHours = 1, PartUnitPrice = 100, IsReviewed = true });
+        var ligne = (await api.GetBodyEstimateAsync(dossier.Id)).Lines.Single();
+        // 2 h × 95 + peinture 1 h × 95 + matériaux 1 h × 42 + pièce 100 × 1,25 = 452 $.
+        Assert.Equal((452m, 125m), (ligne.LineTotal, ligne.PartsCost));
+        await api.UpdateBodyLineAsync(dossier.Id, ligne.Id, new UpsertBodyLineDto { Description = "Pare-chocs", IsExcluded = true });
+        Assert.Equal(0m, (await api.GetBodyEstimateAsync(dossier.Id)).Total);
+        var soumission = await Assert.ThrowsAsync<ApiRefusException>(() => api.GenerateBodyQuoteAsync(dossier.Id, true));
+        Assert.Equal("Aucune ligne retenue : la soumission ne peut pas être vide.", soumission.Message);
     }
 }
