@@ -34,7 +34,7 @@ public class InvoiceTests
 
         view.Get<Button>("SaveInvoiceBtn").Press();
         await Until(() => vm.CurrentScreen == "invoice-detail", "détail");
-        Assert.Equal("FAC-00001", vm.SelectedInvoice!.Number);
+        Assert.Equal("FAC-0001", vm.SelectedInvoice!.Number);
         Assert.Equal(114.98m, vm.SelectedInvoice.Total);
 
         view.Tap("✏ Modifier");
@@ -42,7 +42,7 @@ public class InvoiceTests
         view.Get<StackPanel>("InvLinesPanel").GetLogicalDescendantsOf<TextBox>()[1].Text = "3";
         view.Get<Button>("SaveInvoiceBtn").Press();
         await Until(() => vm.CurrentScreen == "invoice-detail" && vm.SelectedInvoice!.Subtotal == 150m, "modifiée");
-        Assert.Contains("FAC-00001", view.Get<StackPanel>("InvoiceDetailPanel").Text());
+        Assert.Contains("FAC-0001", view.Get<StackPanel>("InvoiceDetailPanel").Text());
     }
 
     [AvaloniaFact]
@@ -56,12 +56,12 @@ public class InvoiceTests
 
         view.Tap("Factures");
         var list = view.Get<StackPanel>("InvoicesList");
-        await Until(() => list.Text().Contains("FAC-00002"), "liste");
+        await Until(() => list.Text().Contains("FAC-0002"), "liste");
         view.Tap("Payée");
-        Assert.Contains("FAC-00001", list.Text());
-        Assert.DoesNotContain("FAC-00002", list.Text());
+        Assert.Contains("FAC-0001", list.Text());
+        Assert.DoesNotContain("FAC-0002", list.Text());
 
-        view.Tap("FAC-00001");
+        view.Tap("FAC-0001");
         await Until(() => view.Get<StackPanel>("InvoicePaymentsListPanel").Text().Contains("Réf : INT-77"), "paiements");
         Assert.Contains("Virement Interac", view.Get<StackPanel>("InvoicePaymentsListPanel").Text());
         Assert.Equal(0m, vm.SelectedInvoice!.Balance);

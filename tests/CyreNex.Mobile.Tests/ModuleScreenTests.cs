@@ -17,7 +17,7 @@ public class ModuleScreenTests
             Seed(s, "booking/inbox", new { code = "R-17", customerName = "M. Côté", startUtc = DateTime.UtcNow, status = "En attente", amount = 60m });
             Seed(s, "salon/appointments", new { customerName = "Léa", serviceName = "Coupe", startUtc = DateTime.UtcNow, status = "Confirmed", price = 45m });
             Seed(s, "restaurant/tables", new { name = "T4", seats = 4, status = "Occupée" });
-            Seed(s, "restaurant/orders", new { tableName = "T4", total = 82.5m, status = "Ouverte", openedAt = DateTime.UtcNow });
+            Seed(s, "restaurant/orders", new { tableName = "T4", total = 82.5m, status = "Open", openedAt = DateTime.UtcNow, items = new[] { new { lineNumber = 1, description = "Table d'hôte", quantity = 1m, unitPrice = 82.5m } } });
             Seed(s, "ccq/trades", new { name = "Charpentier-menuisier" });
             Seed(s, "real-estate/properties", new { address = "12 rue Principale", city = "Lévis", units = 6, monthlyRent = 5400m });
             Seed(s, "daycare/children", new { fullName = "Emma Roy", birthDate = new DateTime(2022, 3, 1), parentName = "Julie Roy" });
@@ -38,7 +38,7 @@ public class ModuleScreenTests
         view.Tap("Plus"); view.Tap("🍽 Restaurant");
         await Until(() => view.Get<StackPanel>("RestaurantPanel").Text().Contains("T4 — "), "restaurant");
         view.Tap("💳 Fermer");
-        await Until(() => view.Get<StackPanel>("RestaurantPanel").Text().Contains("Fermée"), "fermée");
+        await Until(() => view.Get<StackPanel>("RestaurantPanel").Text().Contains("Closed"), "fermée");
 
         view.Tap("Plus"); view.Tap("🏗 Construction CCQ");
         await Until(() => view.Get<StackPanel>("CcqPanel").GetLogicalDescendantsOf<ComboBox>().FirstOrDefault()?.ItemCount == 1, "métiers");
