@@ -4,7 +4,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using CyreNex.Shared.Services;
 using System;
 
 namespace CyreNex.Client.App.Views.Modules;
@@ -56,6 +55,7 @@ public partial class CcqView : UserControl
     public CcqView()
     {
         InitializeLayout();
+        _ = LoadAsync();
     }
 
     private void InitializeLayout()
@@ -170,7 +170,7 @@ public partial class CcqView : UserControl
         form.Children.Add(CreateField("Secteur", 170, TradeSectorCombo));
         form.Children.Add(CreateField("Taux horaire ($/h)", 140, TradeRateBox));
         form.Children.Add(CreateField("Cotisation (0,18 = 18 %)", 170, TradeContribBox));
-        form.Children.Add(CreateButtonField(CreatePrimaryButton("+ Ajouter métier", OnAddTrade)));
+        form.Children.Add(CreateButtonField(CreatePrimaryButton("+ Ajouter métier", AjouterMetier_Click)));
 
         TradesList.ItemTemplate = BuildTradeRowTemplate();
         // The column string must line up with the header cell indices and with the row template
@@ -220,7 +220,7 @@ public partial class CcqView : UserControl
         // The label states that overtime counts at 1.5 times the rate: 2 overtime hours at 42.50
         // $/h are worth 127.50 $.
         form.Children.Add(CreateField("Heures sup. (x 1,5)", 130, EntryOTHoursBox));
-        form.Children.Add(CreateButtonField(CreatePrimaryButton("+ Saisir heures", OnAddEntry)));
+        form.Children.Add(CreateButtonField(CreatePrimaryButton("+ Saisir heures", Saisir_Click)));
 
         EntriesList.ItemTemplate = BuildEntryRowTemplate();
         // Eight columns, 0 to 7, which must match BuildEntryRowTemplate. The numeric columns are

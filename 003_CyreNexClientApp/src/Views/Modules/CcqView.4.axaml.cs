@@ -57,7 +57,7 @@ public partial class CcqView : UserControl
         deleteButton.Classes.Add("ghost");
         // The entry Id travels in Tag so the shared click handler can tell which row was pressed.
         deleteButton.Bind(Control.TagProperty, new Binding("Id"));
-        deleteButton.Click += OnDeleteEntry;
+        deleteButton.Click += SupprimerEntree_Click;
         grid.Children.Add(deleteButton);
 
         return row;

@@ -71,7 +71,7 @@ namespace CyreNex.Client.App.Views.Modules
             };
             deleteBtn.Classes.Add("ghost");
             deleteBtn.Bind(Control.TagProperty, new ReflectionBinding("Id"));
-            deleteBtn.Click += OnDeleteTrade;
+            deleteBtn.Click += SupprimerMetier_Click;
             Grid.SetColumn(deleteBtn, 5);
             grid.Children.Add(deleteBtn);
 

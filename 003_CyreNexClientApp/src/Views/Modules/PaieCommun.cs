@@ -115,4 +115,24 @@ internal static class PaieCommun {
         // réseau coupé → "serveur injoignable" ; plus de chaîne brute exposée.
         return ModuleFormParts.Friendly(ex);
     }
+
+    // Contrôles de format des réglages de paie (numéros d'employeur, taux, coordonnées bancaires).
+    public static bool NumEffectif(string? t) => !string.IsNullOrWhiteSpace(t);
+
+    public static bool NeqValide(string? t) => Chiffres(t, 10, 10);
+
+    // Taux en pourcentage entre 0 et 100, sinon null.
+    public static decimal? TauxOptionnel(string? t) =>
+        ModuleFormParts.TryParseDecimal(t, out var v) && v >= 0 && v <= 100 ? v : null;
+
+    public static bool InstitutionValide(string? t) => Chiffres(t, 3, 3);
+
+    public static bool TransitValide(string? t) => Chiffres(t, 5, 5);
+
+    public static bool CompteValide(string? t) => Chiffres(t, 7, 12);
+
+    private static bool Chiffres(string? t, int min, int max) {
+        var s = (t ?? "").Trim();
+        return s.Length >= min && s.Length <= max && s.All(char.IsAsciiDigit);
+    }
 }

@@ -2,7 +2,6 @@ using System.Net.Http.Json;
 using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Styling;
-using CyreNex.Client.App.Views.Desks;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Views.Modules;
@@ -145,10 +144,10 @@ public sealed partial class PayrollCompleteView : UserControl
         var first = new TextBox { Text = emp.FirstName };
         var last = new TextBox { Text = emp.LastName };
         var email = new TextBox { Text = emp.Email, PlaceholderText = "Courriel" };
-        var status = EnumCombo(new[] { PayrollEmployeeStatus.Active, PayrollEmployeeStatus.LeaveOfAbsence, PayrollEmployeeStatus.EmploymentEnded },
+        var status = EnumCombo(new[] { PayrollEmployeeStatus.Active, PayrollEmployeeStatus.OnLeave, PayrollEmployeeStatus.Terminated },
             EmployeeStatusLabel, emp.Status);
         var term = new DatePicker { SelectedDate = ModuleFormParts.ToOffset(emp.TerminationDate) };
-        var juris = EnumCombo(new[] { TaxJurisdiction.Quebec, TaxJurisdiction.CanadaOther },
+        var juris = EnumCombo(new[] { TaxJurisdiction.Quebec, TaxJurisdiction.OtherCanada },
             j => j == TaxJurisdiction.Quebec ? "Québec" : "Autre province ou territoire", emp.Jurisdiction);
         // A zero rate or salary shows as an empty box, matching the hint to fill only one of the
         // two.

@@ -40,7 +40,7 @@ public sealed partial class PayrollCompleteView : UserControl
         // selected.
         freqCombo.SelectedIndex = Array.IndexOf(PayFrequencies,
             _employees.Where(x => x.IsActive).GroupBy(x => x.Frequency)
-                .OrderByDescending(g => g.Count()).Select(g => g.Key).FirstOrDefault(PayFrequency.Biweekly));
+                .OrderByDescending(g => g.Count()).Select(g => g.Key).FirstOrDefault(PayFrequency.BiWeekly));
 
         var startPicker = new DatePicker();
         var endPicker = new DatePicker();

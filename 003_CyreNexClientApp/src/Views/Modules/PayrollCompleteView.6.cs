@@ -43,7 +43,7 @@ public sealed partial class PayrollCompleteView : UserControl
         var rs = Champ("quebecPayrollAccountNumber", "1234567890RS0001", 16);
         var neq = Champ("quebecEnterpriseNumber", "10 chiffres", 10);
         // Rates travel as fractions but are edited as percentages: a stored 0.0165 shows as 1,65
-        // here, and the save path sends the parsed text on without dividing it back.
+        // here, and the save path divides the parsed text back into a fraction.
         var fss = new TextBox { Text = Num(Dec(s, "healthServicesFundRate") * 100), PlaceholderText = "1,65" };
         var cnesst = new TextBox { Text = Num(Dec(s, "cnesstRate") * 100), PlaceholderText = "2,20" };
         var wsdrf = new CheckBox { Content = "Cotisation à la formation de la main-d'œuvre (1 %) : masse salariale de plus de 2 M$", IsChecked = Bool(s, "wsdrfRequired") };
@@ -148,7 +148,7 @@ public sealed partial class PayrollCompleteView : UserControl
                     new
                     {
                         federalBusinessNumber = rp.Text.EmNull(), quebecPayrollAccountNumber = rs.Text.EmNull(), quebecEnterpriseNumber = neq.Text,
-                        healthServicesFundRate = taux.Value, cnesstRate = taux2, wsdrfRequired = wsdrf!.IsChecked == true,
+                        healthServicesFundRate = taux.Value / 100, cnesstRate = taux2 / 100, wsdrfRequired = wsdrf!.IsChecked == true,
                         defaultFrequency = PayFrequencies[defFreq!.SelectedIndex],
                         originatorInstitution = oInst.Text, originatorTransit = oTransit.Text, originatorAccount = oAccount.Text.EmNull(),
                         originatorShortName = oShort.Text.EmNull(), originatorLongName = oLong.Text.EmNull(),

@@ -1,7 +1,6 @@
 using System.Net.Http.Json;
 using Avalonia.Controls;
 using CyreNex.Client.App.Services;
-using CyreNex.Shared.Contracts;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Views.Modules;
