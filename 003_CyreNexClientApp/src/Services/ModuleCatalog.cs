@@ -49,6 +49,7 @@ public static class ModuleCatalog
         new() { Id = ModuleId.MultiCompany,        DisplayFr = "Multi-entreprises",      DisplayEn = "Multi-company",        Category = "Fiscalité",    Icon = "🏛", SortOrder = 4 },
 
         // ═══ Paie & RH ═══
+        new() { Id = ModuleId.Payroll,             DisplayFr = "Paie",                   DisplayEn = "Payroll",              Category = "Paie & RH",    Icon = "💵", SortOrder = 1 },
         new() { Id = ModuleId.TimeTracking,        DisplayFr = "Suivi du temps",         DisplayEn = "Time tracking",        Category = "Paie & RH",    Icon = "⏱", SortOrder = 2 },
         new() { Id = ModuleId.Hr,      DisplayFr = "Ressources humaines",    DisplayEn = "HR",                   Category = "Paie & RH",    Icon = "👤", SortOrder = 3 },
         new() { Id = ModuleId.VacationTracking,    DisplayFr = "Vacances et congés",     DisplayEn = "Vacation tracking",    Category = "Paie & RH",    Icon = "🏖", SortOrder = 4 },

@@ -31,5 +31,10 @@ public sealed class ModuleEntry : IModule
     /// </summary>
     private static readonly Dictionary<ModuleId, Type> Vues = new()
     {
+        [ModuleId.Payroll] = typeof(PayrollView),
+        [ModuleId.Hr] = typeof(HrView),
+        [ModuleId.ConstructionCcq] = typeof(CcqView),
+        [ModuleId.PayrollComplete] = typeof(PayrollCompleteView),
+        [ModuleId.PayEquity] = typeof(PayEquityView),
     };
 }

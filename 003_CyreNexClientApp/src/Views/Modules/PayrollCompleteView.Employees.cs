@@ -327,8 +327,6 @@ public sealed partial class PayrollCompleteView : UserControl
         };
         list.Styles.Add(ModuleViewHelper.LightListSelectionStyle);
         stack.Children.Add(list);
-        // Changing the period rebuilds the employee rows for that period's frequency.
-        if (periodCombo != null) periodCombo.SelectionChanged += (_, _) => Rebuild();
 
         var error = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap };
         stack.Children.Add(error);
@@ -391,6 +389,8 @@ public sealed partial class PayrollCompleteView : UserControl
             ok.IsEnabled = aSaisir.Count > 0;
         }
 
+        // Changing the period rebuilds the employee rows for that period's frequency.
+        if (periodCombo != null) periodCombo.SelectionChanged += (_, _) => Rebuild();
         Rebuild();
         await dlg.ShowDialog(this.TopLevel());
     }
