@@ -285,7 +285,7 @@ public sealed partial class PayrollCompleteView
         public PayFrequency Frequency { get; set; }
         [JsonPropertyName("periodStart")] public DateTime Start { get; set; }
         [JsonPropertyName("periodEnd")] public DateTime End { get; set; }
-        public DateTime PeriodEnd => End;
+        [JsonIgnore] public DateTime PeriodEnd => End;
         public DateTime PayDate { get; set; }
         public PayPeriodStatus Status { get; set; }
         public decimal? GrossTotal { get; set; }
