@@ -87,9 +87,15 @@ public static class ApiStubHost
             }
         });
 
+        // Computed routes of the mobile app (MobileRoutes.cs).
+        app.MapMobileRoutes(state);
+        app.MapContactsRoutes(state);
+
         // Generic store: /api/tenant/{resource}[/{id}], the resource may be nested (vendors/{id}/bills).
         var store = state.Store;
         app.MapPayrollRoutes(store);
+        app.MapInvoicingRoutes(store);
+        app.MapCustomFieldRoutes(store);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {
             var (resource, id) = Split(path);
