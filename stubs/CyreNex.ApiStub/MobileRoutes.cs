@@ -283,7 +283,7 @@ public static class MobileRoutes
         });
         app.MapPost("/api/tenant/ccq/entries", (JsonObject body) =>
         {
-            var trade = Guid.TryParse(Str(body, "tradeId"), out var tid) ? store.Get("ccq/trades", tid) : null;
+            var trade = Guid.TryParse(Str(body, "tradeId") is { Length: > 0 } t ? t : Str(body, "tradeClassificationId"), out var tid) ? store.Get("ccq/trades", tid) : null;
             if (trade is null) return Error("Métier CCQ inconnu.");
             body["tradeName"] = Str(trade, "name");
             body["grossPay"] = Math.Round(Dec(body, "hours") * Dec(body, "hourlyRate"), 2, MidpointRounding.AwayFromZero);

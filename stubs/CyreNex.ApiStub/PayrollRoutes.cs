@@ -249,7 +249,9 @@ public static class PayrollRoutes
         });
 
         // ---- CCQ: hours × trade rate (overtime × 1.5), contribution = gross × trade rate ----
-        app.MapGet(T + "ccq/entries", (DateTime? from, DateTime? to) => Results.Ok(EntreesCcq(store, from, to)));
+        // Without a period (the mobile app's list) the stored entries are answered as kept.
+        app.MapGet(T + "ccq/entries", (DateTime? from, DateTime? to) =>
+            from is null && to is null ? Results.Ok(store.List("ccq/entries")) : Results.Ok(EntreesCcq(store, from, to)));
         app.MapGet(T + "ccq/remittance", (DateTime from, DateTime to) =>
         {
             var e = EntreesCcq(store, from, to);
@@ -374,13 +376,15 @@ public static class PayrollRoutes
     {
         var metiers = store.List("ccq/trades");
         var employes = store.List("payroll/employees");
-        return store.List("ccq/entries").Where(e => Dt(e, "date") is { } d && (from is null || d >= from) && (to is null || d <= to)).Select(e =>
+        // The mobile app keeps weekly entries (weekOf, tradeId, hours) beside the desktop's daily ones.
+        DateTime? Quand(JsonNode? e) => Dt(e, "date") ?? Dt(e, "weekOf");
+        return store.List("ccq/entries").Where(e => Quand(e) is { } d && (from is null || d >= from) && (to is null || d <= to)).Select(e =>
         {
-            var m = metiers.FirstOrDefault(t => G(t, "id") == G(e, "tradeClassificationId"));
+            var m = metiers.FirstOrDefault(t => G(t, "id") == (G(e, "tradeClassificationId") ?? G(e, "tradeId")));
             var emp = employes.FirstOrDefault(x => G(x, "id") == G(e, "employeeProfileId"));
-            var (reg, sup) = (D(e, "regularHours"), D(e, "overtimeHours"));
+            var (reg, sup) = (D(e, "regularHours") + D(e, "hours"), D(e, "overtimeHours"));
             var brut = Math.Round((reg + sup * 1.5m) * D(m, "baseRate"), 2, MidpointRounding.AwayFromZero);
-            return new EntreeCcq(G(e, "id")!.Value, Dt(e, "date")!.Value, $"{S(emp, "firstName")} {S(emp, "lastName")}".Trim(), S(m, "code"), S(m, "name"),
+            return new EntreeCcq(G(e, "id")!.Value, Quand(e)!.Value, $"{S(emp, "firstName")} {S(emp, "lastName")}".Trim(), S(m, "code"), S(m, "name"),
                 reg, sup, brut, Math.Round(brut * D(m, "contribution"), 2, MidpointRounding.AwayFromZero));
         }).OrderBy(e => e.WorkDate).ToList();
     }
