@@ -5,6 +5,7 @@ using Avalonia.LogicalTree;
 using CyreNex.ApiStub;
 using CyreNex.Client.App.Views.Modules;
 using CyreNex.Shared.Modules;
+using CyreNex.Tenant.Domain.Entities;
 using Xunit;
 using static CyreNex.Client.Tests.Session;
 
@@ -43,7 +44,7 @@ public class PayrollTests
         var v = Find<PayrollView>(await ShellAsync(ModuleId.Payroll));
         v.FirstNameBox.Text = "Léa"; v.LastNameBox.Text = "Tremblay";
         Press(v, "+ Ajouter");
-        await Until(() => v.StatusText.Text?.Contains("(1 employés") == true);
+        await Until(() => (v.EmployeesList.ItemsSource as IEnumerable<Employee>)?.Any(e => e.FullName == "Léa Tremblay") == true);
     }
 
     [AvaloniaFact]
