@@ -86,7 +86,7 @@ public class PayrollTests
         Press(v, "Relevé d'emploi");
         var d = await Dialog(shell, "Relevé d'emploi");
         var emps = Find<ComboBox>(d);
-        await Until(() => emps.ItemCount > 0);
+        await Until(() => All<ComboBox>(d).All(c => c.ItemCount > 0));
         emps.SelectedIndex = emps.Items.Cast<string>().ToList().FindIndex(n => n.StartsWith("E9"));
         Box(d, "AAAA-MM-JJ").Text = "2026-02-14";
         Press(d, "Calculer et valider");
