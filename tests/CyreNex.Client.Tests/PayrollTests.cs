@@ -42,6 +42,7 @@ public class PayrollTests
     public async Task Payroll_adds_an_employee()
     {
         var v = Find<PayrollView>(await ShellAsync(ModuleId.Payroll));
+        await Until(() => v.StatusText.Text?.StartsWith("(") == true);
         v.FirstNameBox.Text = "Léa"; v.LastNameBox.Text = "Tremblay";
         Press(v, "+ Ajouter");
         await Until(() => (v.EmployeesList.ItemsSource as IEnumerable<Employee>)?.Any(e => e.FullName == "Léa Tremblay") == true);
@@ -144,6 +145,7 @@ public class PayrollTests
     public async Task Pay_equity_compares_with_a_male_category_and_proposes_the_gap()
     {
         var v = Find<PayEquityView>(await ShellAsync(ModuleId.PayEquity));
+        await Shows(v, "employés actifs");
         async Task Categorie(string nom, string f, string h, string salaire)
         {
             Box(v, "Catégorie d'emplois *").Text = nom; Box(v, "Femmes").Text = f; Box(v, "Hommes").Text = h; Box(v, "Salaire annuel moyen").Text = salaire;
