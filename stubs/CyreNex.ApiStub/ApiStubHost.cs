@@ -93,6 +93,7 @@ public static class ApiStubHost
 
         // Generic store: /api/tenant/{resource}[/{id}], the resource may be nested (vendors/{id}/bills).
         var store = state.Store;
+        app.MapPayrollRoutes(store);
         app.MapInvoicingRoutes(store);
         app.MapCustomFieldRoutes(store);
         app.MapRestaurantRoutes(store);
