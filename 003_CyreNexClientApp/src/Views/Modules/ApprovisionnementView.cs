@@ -39,7 +39,7 @@ public sealed class ApprovisionnementView : UserControl
 
         page.Children.Add(A2Ui.Titre("Demandes d'achat"));
         page.Children.Add(A2Ui.Ligne(_desc, _qte, _cout, _just,
-            A2Ui.Bouton("Créer la demande", OnDemande, principal: true)));
+            A2Ui.Bouton("Créer la demande", OnDemande, primaire: true)));
         page.Children.Add(A2Ui.Ligne(B4Ui.Texte("Fournisseur pour la conversion :"), _fournisseur));
         page.Children.Add(_demandes);
 
@@ -50,7 +50,7 @@ public sealed class ApprovisionnementView : UserControl
 
         page.Children.Add(A2Ui.Titre("Rapprochement trois voies"));
         page.Children.Add(A2Ui.Ligne(B4Ui.Texte("Bon de commande ci-dessus,"), B4Ui.Texte("facture fournisseur :"), _facture,
-            A2Ui.Bouton("Rapprocher", OnRapprocher, principal: true)));
+            A2Ui.Bouton("Rapprocher", OnRapprocher, primaire: true)));
         page.Children.Add(_resultat);
 
         Content = new ScrollViewer { Content = page };
@@ -98,14 +98,14 @@ public sealed class ApprovisionnementView : UserControl
                 {
                     ligne.Children.Add(A2Ui.Bouton("Approuver", async (_, _) =>
                         await Appel(HttpMethod.Post, $"procurement/requisitions/{id}/approve", new { comment = (string?)null }),
-                        principal: true));
+                        primaire: true));
                     ligne.Children.Add(A2Ui.Bouton("Refuser", async (_, _) =>
                         await Appel(HttpMethod.Post, $"procurement/requisitions/{id}/reject", new { comment = (string?)null })));
                 }
                 if (statut == "Approuvée") ligne.Children.Add(A2Ui.Bouton("Créer le bon de commande", async (_, _) =>
                     await Appel(HttpMethod.Post, $"procurement/requisitions/{id}/convert-to-po",
                         new { vendorId = _fournisseur.SelectedIndex >= 0 && _fournisseur.SelectedIndex < _vendors.Count ? B4Ui.Id(_vendors[_fournisseur.SelectedIndex], "id") : (Guid?)null }),
-                    principal: true));
+                    primaire: true));
                 _demandes.Children.Add(ligne);
             }
         }
@@ -171,7 +171,7 @@ public sealed class ApprovisionnementView : UserControl
                     await ChargerReceptionAsync();
                 }
                 catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
-            }, principal: true)));
+            }, primaire: true)));
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }
@@ -193,7 +193,7 @@ public sealed class ApprovisionnementView : UserControl
             _resultat.Children.Add(B4Ui.Texte(
                 $"Résultat : {statut} — écart total {PaiementsFmt.Argent(B4Ui.Nb(resultat, "totalVariance"))}", statut == "En écart"));
             foreach (var v in resultat.GetProperty("variances").EnumerateArray())
-                _resultat.Children.Add(B4Ui.Texte($"   • {B4Ui.Txt(v, "message")}", estErreur: true));
+                _resultat.Children.Add(B4Ui.Texte($"   • {B4Ui.Txt(v, "message")}", alerte: true));
             if (statut == "En écart")
             {
                 // The override targets the match record returned by this evaluation, not the order
