@@ -90,6 +90,7 @@ public static class ApiStubHost
         // Computed routes of the mobile app (MobileRoutes.cs).
         app.MapMobileRoutes(state);
         app.MapContactsRoutes(state);
+        app.MapPurchasingRoutes(state.Store);
 
         // Generic store: /api/tenant/{resource}[/{id}], the resource may be nested (vendors/{id}/bills).
         var store = state.Store;

@@ -467,7 +467,7 @@ public static class InvoicingRoutes
         yield return $"TOTAL : {Argent(Dec(f, "total"))}";
     }
 
-    private static byte[] Pdf(IEnumerable<string> lignes)
+    internal static byte[] Pdf(IEnumerable<string> lignes)
     {
         var latin = Encoding.Latin1;
         var texte = new StringBuilder("BT /F1 11 Tf 50 800 Td 15 TL\n");

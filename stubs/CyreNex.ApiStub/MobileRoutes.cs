@@ -80,18 +80,22 @@ public static class MobileRoutes
                 }).ToArray()),
             };
             var billId = AddVendorBill(store, bill);
+            // The order is converted once received: it is marked so.
+            po["status"] = (int)PurchaseOrderStatus.Received;
+            store.Replace("purchase-orders", id, po);
             return Results.Ok(new { id = billId });
         });
 
         // ── Vendor bills ──
-        app.MapPost("/api/tenant/vendor-bills", (JsonObject body) =>
+        app.MapPost("/api/tenant/vendor-bills", (JsonObject body, bool? acceptDuplicate) =>
         {
             if (ComputeDocument(store, body, "vendors", "vendor", "unitPrice", 0m) is { } error) return Error(error);
+            if (acceptDuplicate != true && PurchasingRoutes.Doublon(store, body, null) is { } duplicate) return duplicate;
             AddVendorBill(store, body);
             return Results.Created($"/api/tenant/vendor-bills/{body["id"]}", body);
         });
         app.MapPost("/api/tenant/vendor-bills/{id:guid}/payments", (Guid id, JsonObject body) =>
-            RecordPayment(store, "vendor-bills", id, body, paidStatus: (int)VendorBillStatus.Paid, partialStatus: null));
+            PurchasingRoutes.Payer(store, id, body));
 
         // ── Reports ──
         app.MapGet("/api/tenant/reports/monthly-trend", () =>
@@ -329,18 +333,18 @@ public static class MobileRoutes
     /// <summary>One line of a stored document, as the domain's line math sees it.</summary>
     private sealed class Line : IDocumentLine
     {
-        public DocLineKind Kind => DocLineKind.Item;
+        public DocLineKind Kind { get; init; }
         public Guid? TaxCodeId => null;
         public string Description { get; init; } = "";
         public string? ItemCode => null;
         public string? Unit => null;
         public string? Details => null;
         public decimal Quantity { get; init; }
-        public DocPriceMode PriceMode => DocPriceMode.PerUnit;
+        public DocPriceMode PriceMode { get; init; }
         public decimal Price { get; init; }
-        public decimal? DiscountPercent => null;
+        public decimal? DiscountPercent { get; init; }
         public decimal Discount { get; set; }
-        public bool IsTaxExempt => false;
+        public bool IsTaxExempt { get; init; }
         public decimal LineSubtotal { get; set; }
         public decimal LineTax { get; set; }
         public decimal LineTotal { get; set; }
@@ -351,13 +355,17 @@ public static class MobileRoutes
     /// when <paramref name="paid"/> is given, its amount paid and balance. Returns the domain's
     /// validation message when a line is refused.
     /// </summary>
-    private static string? ComputeDocument(ResourceStore store, JsonObject doc, string partyResource, string partyKey, string priceKey, decimal? paid)
+    internal static string? ComputeDocument(ResourceStore store, JsonObject doc, string partyResource, string partyKey, string priceKey, decimal? paid)
     {
         var lines = (doc["lines"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().ToList();
         var math = lines.Select(l => new Line
         {
             Description = Str(l, "description"), Quantity = Dec(l, "quantity"), Price = Dec(l, priceKey),
             Discount = Dec(l, "discount"), LineTax = Dec(l, "lineTax"),
+            // The desktop documents also send the line kind, price mode, discount percent and exemption (name or value).
+            Kind = Enum.TryParse<DocLineKind>(Str(l, "kind"), true, out var kind) ? kind : DocLineKind.Item,
+            PriceMode = Enum.TryParse<DocPriceMode>(Str(l, "priceMode"), true, out var mode) ? mode : DocPriceMode.PerUnit,
+            DiscountPercent = l["discountPercent"] is null ? null : Dec(l, "discountPercent"), IsTaxExempt = Str(l, "isTaxExempt") == "true",
         }).ToList();
         if (DocumentMath.Validate(math) is { } error) return error;
         for (int i = 0; i < lines.Count; i++)
@@ -388,7 +396,7 @@ public static class MobileRoutes
     private static Guid AddVendorBill(ResourceStore store, JsonObject bill)
     {
         if (bill["subtotal"] is null) ComputeDocument(store, bill, "vendors", "vendor", "unitPrice", 0m);
-        bill["number"] = NextNumber(store, "vendor-bills", "FF");
+        if (string.IsNullOrWhiteSpace(Str(bill, "number"))) bill["number"] = NextNumber(store, "vendor-bills", "FF");
         return store.Add("vendor-bills", bill);
     }
 
@@ -463,7 +471,7 @@ public static class MobileRoutes
     private static bool InMonth(JsonObject doc, DateTime month) =>
         DateOf(doc, "issueDate") is { } d && d.Year == month.Year && d.Month == month.Month;
 
-    private static string NextNumber(ResourceStore store, string resource, string prefix)
+    internal static string NextNumber(ResourceStore store, string resource, string prefix)
     {
         var max = store.List(resource).OfType<JsonObject>()
             .Select(d => Str(d, "number")).Where(n => n.StartsWith(prefix + "-"))
