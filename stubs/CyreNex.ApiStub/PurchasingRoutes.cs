@@ -60,6 +60,40 @@ public static class PurchasingRoutes
         });
         app.MapGet("/api/tenant/vendor-bills/aging", () => Results.Ok(Vieillissement(store, DateTime.Today)));
 
+        // ── Factures récurrentes : chaque modèle dont la date est venue donne sa facture et avance d'une période ──
+        app.MapGet("/api/tenant/recurring-vendor-bills", () => Results.Ok(Items("recurring-vendor-bills").Select(m =>
+        {
+            m["vendorName"] = S(G(m, "vendorId") is { } v ? store.Get("vendors", v) : null, "name");
+            return m;
+        })));
+        app.MapPost("/api/tenant/recurring-vendor-bills/generate", () =>
+        {
+            var n = 0;
+            foreach (var m in Items("recurring-vendor-bills"))
+            {
+                while (D(m, "nextDate") is { } date && date.Date <= DateTime.Today)
+                {
+                    var f = new JsonObject
+                    {
+                        ["vendorId"] = S(m, "vendorId"), ["issueDate"] = date.Date, ["dueDate"] = date.Date.AddDays(30), ["currency"] = "CAD",
+                        ["status"] = (int)VendorBillStatus.Pending, ["notes"] = $"Facture récurrente : {S(m, "description")}",
+                        ["lines"] = new JsonArray(new JsonObject { ["lineNumber"] = 1, ["description"] = S(m, "description"), ["quantity"] = 1, ["unitPrice"] = M(m, "amount") }),
+                    };
+                    MobileRoutes.ComputeDocument(store, f, "vendors", "vendor", "unitPrice", 0m);
+                    f["number"] = Numero(store, "vendor-bills", "FF");
+                    store.Add("vendor-bills", f);
+                    m["nextDate"] = E(m["frequency"], RecurringFrequency.Monthly) switch
+                    {
+                        RecurringFrequency.Weekly => date.AddDays(7), RecurringFrequency.Biweekly => date.AddDays(14),
+                        RecurringFrequency.Quarterly => date.AddMonths(3), RecurringFrequency.Yearly => date.AddYears(1), _ => date.AddMonths(1),
+                    };
+                    n++;
+                }
+                store.Replace("recurring-vendor-bills", G(m, "id")!.Value, m);
+            }
+            return Results.Ok(new { created = n });
+        });
+
         // ── Bons de commande : PDF et envoi au fournisseur ──
         app.MapGet("/api/tenant/purchase-orders/{id:guid}/pdf", (Guid id) => store.Get("purchase-orders", id) is { } bc
             ? Results.File(InvoicingRoutes.Pdf(LignesPdf(bc)), "application/pdf", $"bon-{S(bc, "number")}.pdf")

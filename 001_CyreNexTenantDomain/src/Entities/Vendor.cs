@@ -9,4 +9,5 @@ public sealed class Vendor : Party
     public string Currency { get; set; } = "CAD";
     public int PaymentTermsDays { get; set; } = 30;
     public string? Notes { get; set; }
+    public string? TaxNumber { get; set; }
 }

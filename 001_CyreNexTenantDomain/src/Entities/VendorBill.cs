@@ -17,6 +17,7 @@ public sealed class VendorBill
     public string? Notes { get; set; }
     /// <summary>Document du fournisseur importé avec la facture (PDF, CSV, image), chemin local.</summary>
     public string? PdfPath { get; set; }
+    public List<VendorBillLine>? Lines { get; set; }
     /// <summary>Couleur de la pastille de statut dans les listes.</summary>
     public string StatusColor => Status switch
     {
@@ -26,4 +27,14 @@ public sealed class VendorBill
         VendorBillStatus.Disputed => "#E74C3C",
         _ => "#7F8C8D",
     };
+}
+
+/// <summary>Ligne d'une facture fournisseur : quantité × prix unitaire.</summary>
+public sealed class VendorBillLine
+{
+    public int LineNumber { get; set; }
+    public string Description { get; set; } = "";
+    public decimal Quantity { get; set; }
+    public decimal UnitPrice { get; set; }
+    public decimal LineTotal { get; set; }
 }

@@ -78,11 +78,6 @@ public partial class VendorBillsView : UserControl
     private TextBox NotesBox;
     private TextBlock StatusText;
 
-    public VendorBillsView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds the whole visual tree in code. The name scope is attached to the view and completed
     /// only after every Named call has run; registering a name after Complete is not allowed, so
@@ -286,8 +281,8 @@ public partial class VendorBillsView : UserControl
         // The list mixes vendor header rows and bill rows; each item type picks its own template
         // by its runtime type, so a new row type needs its own template here or it falls back to
         // default rendering.
-        BillsList.DataTemplates.Add(new FuncDataTemplate<VendorHeaderItem>((_, _) => BuildHeaderItemTemplate()));
-        BillsList.DataTemplates.Add(new FuncDataTemplate<VendorBillItem>((_, _) => BuildBillItemTemplate()));
+        BillsList.DataTemplates.Add(new FuncDataTemplate<VendorHeaderItem>((_, _) => BuildGroupHeader()));
+        BillsList.DataTemplates.Add(new FuncDataTemplate<VendorBillItem>((_, _) => BuildBillRow()));
 
         // The ListBox is wrapped in a ScrollViewer that fills the star row under the 36-unit
         // header, so the header stays fixed while bills scroll.
@@ -636,7 +631,7 @@ public partial class VendorBillsView : UserControl
         // so a long bill grows the page and the outer sheet scroller handles it.
         LinesItems = Named(scope, "LinesItems", new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<VendorBillLineRow>((_, _) => BuildLineRowTemplate())
+            ItemTemplate = new FuncDataTemplate<VendorBillLineRow>((line, scope) => BuildLineRow(line, scope))
         });
         Grid.SetRow(LinesItems, 1);
 

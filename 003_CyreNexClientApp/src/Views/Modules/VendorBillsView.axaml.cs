@@ -13,7 +13,6 @@ using Avalonia.Media.Imaging;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using CyreNex.Client.App.Services;
-using CyreNex.Client.App.ViewModels;
 using CyreNex.Client.App.Views;
 using CyreNex.Client.App.Views.Controls;
 using CyreNex.Tenant.Domain.Entities;
@@ -31,14 +30,14 @@ namespace CyreNex.Client.App.Views.Modules
             DueDatePicker.SelectedDate = bill.DueDate;
             NotesBox.Text = bill.Notes;
             CurrencyChoice.Show(CurrencyBox, bill.Currency);
-            // Any status not listed falls back to the Open entry.
+            // Any status not listed falls back to the Pending entry.
             StatusCombo.SelectedIndex = bill.Status switch
             {
                 VendorBillStatus.Draft => 0,
-                VendorBillStatus.Open => 1,
+                VendorBillStatus.Pending => 1,
                 VendorBillStatus.Approved => 2,
                 VendorBillStatus.Paid => 3,
-                VendorBillStatus.Cancelled => 4,
+                VendorBillStatus.Disputed => 4,
                 _ => 1,
             };
             _ = VendorPicker.SelectByIdAsync(bill.VendorId, false);
@@ -181,16 +180,16 @@ namespace CyreNex.Client.App.Views.Modules
             _current.Notes = NotesBox.Text;
 
             // The combo item's Tag must be an exact VendorBillStatus name, or Enum.Parse throws.
-            // With no item selected, Open is used.
+            // With no item selected, Pending is used.
             VendorBillStatus requested = StatusCombo.SelectedItem is ComboBoxItem item && item.Tag is string tag
-                ? Enum.Parse<VendorBillStatus>(tag) : VendorBillStatus.Open;
+                ? Enum.Parse<VendorBillStatus>(tag) : VendorBillStatus.Pending;
             // « Approuvée » / « Payée » = la facture doit devenir une écriture comptable ; toute autre valeur ne fait que
             // changer un statut sans écriture. Le statut vient uniquement de l'action nommée.
             bool veutComptabiliser = requested is VendorBillStatus.Approved or VendorBillStatus.Paid;
             bool dejaComptabilisee = previousStatus is VendorBillStatus.Approved or VendorBillStatus.Paid;
-            // Approved or Paid on a bill not yet posted is saved as Open first. Only the approve
+            // Approved or Paid on a bill not yet posted is saved as Pending first. Only the approve
             // call below may post it, so Paid is never stored directly from the combo.
-            _current.Status = veutComptabiliser && !dejaComptabilisee ? VendorBillStatus.Open : requested;
+            _current.Status = veutComptabiliser && !dejaComptabilisee ? VendorBillStatus.Pending : requested;
 
             var subtotal = _lines.Sum(r => r.Line.LineTotal);
             // Zero or negative subtotals are rejected before any call, so nothing is sent to the
@@ -223,7 +222,7 @@ namespace CyreNex.Client.App.Views.Modules
 
                 // La réponse du serveur sert de base.
                 _current = saved;
-                // A failed approval leaves the bill saved as Open. The list is reloaded and the
+                // A failed approval leaves the bill saved as Pending. The list is reloaded and the
                 // user is asked to approve again.
                 if (veutComptabiliser && !dejaComptabilisee)
                 {

@@ -8,7 +8,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using CyreNex.Client.App.Services;
-using CyreNex.Tenant.Domain.Invoices;
 
 namespace CyreNex.Client.App.Views.Modules;
 
@@ -51,7 +50,7 @@ public partial class VendorBillsView : UserControl
             PlaceholderText = "Description du service ou produit…",
         };
         Grid.SetColumn(descriptionBox, 0);
-        descriptionBox.Bind(TextBox.TextProperty, new Binding("Description", BindingMode.TwoWay));
+        descriptionBox.Bind(TextBox.TextProperty, new Binding("Description") { Mode = BindingMode.TwoWay });
         grid.Children.Add(descriptionBox);
 
         // Quantity
@@ -65,7 +64,7 @@ public partial class VendorBillsView : UserControl
             VerticalContentAlignment = VerticalAlignment.Center,
         };
         Grid.SetColumn(quantityBox, 1);
-        quantityBox.Bind(TextBox.TextProperty, new Binding("Quantity", BindingMode.TwoWay));
+        quantityBox.Bind(TextBox.TextProperty, new Binding("Quantity") { Mode = BindingMode.TwoWay });
         grid.Children.Add(quantityBox);
 
         // Unit price
@@ -79,7 +78,7 @@ public partial class VendorBillsView : UserControl
             VerticalContentAlignment = VerticalAlignment.Center,
         };
         Grid.SetColumn(unitPriceBox, 2);
-        unitPriceBox.Bind(TextBox.TextProperty, new Binding("UnitPrice", BindingMode.TwoWay));
+        unitPriceBox.Bind(TextBox.TextProperty, new Binding("UnitPrice") { Mode = BindingMode.TwoWay });
         grid.Children.Add(unitPriceBox);
 
         // Line total

@@ -19,11 +19,18 @@ public class VendorHeaderItem : BillListItem
     public string VendorName { get; set; } = "";
     public int BillCount { get; set; }
     public decimal TotalBalance { get; set; }
+    public string Label => $"{VendorName} ({BillCount})";
+    public string Total => TotalBalance.ToString("C2");
 }
 
 public class VendorBillItem : BillListItem
 {
     public VendorBill Bill { get; set; } = null!;
+    public string Number => Bill.Number;
+    public string Date => Bill.IssueDate.ToString("yyyy-MM-dd");
+    public string Amount => Bill.Total.ToString("C2");
+    public string Status => VendorBillsView.StatutFr(Bill.Status);
+    public IBrush StatusBrush => Brush.Parse(Bill.StatusColor);
 }
 
 /// <summary>Module Factures fournisseurs — vedette principale, layout split pleine largeur (style Odoo).</summary>
@@ -78,7 +85,7 @@ public partial class VendorBillsView : UserControl
         }
         catch (Exception ex)
         {
-            ShowStatus($"Erreur init : {ex.Message}", error: true);
+            ShowStatus($"Erreur init : {ex.Message}", isError: true);
         }
     }
 
@@ -124,7 +131,7 @@ public partial class VendorBillsView : UserControl
         }
         catch (Exception ex)
         {
-            ShowStatus($"Chargement échoué : {ex.Message}", error: true);
+            ShowStatus($"Chargement échoué : {ex.Message}", isError: true);
         }
     }
 
@@ -148,7 +155,7 @@ public partial class VendorBillsView : UserControl
     {
         IEnumerable<VendorBill> query = _activeFilter switch
         {
-            "pending" => _allBills.Where(b => b.Status == VendorBillStatus.Draft || b.Status == VendorBillStatus.Submitted),
+            "pending" => _allBills.Where(b => b.Status == VendorBillStatus.Draft || b.Status == VendorBillStatus.Pending),
             "overdue" => _allBills.Where(EstEnRetard),
             "paid" => _allBills.Where(b => b.Status == VendorBillStatus.Paid),
             _ => _allBills
@@ -161,7 +168,7 @@ public partial class VendorBillsView : UserControl
     internal static string StatutFr(VendorBillStatus s) => s switch
     {
         VendorBillStatus.Draft => "Brouillon",
-        VendorBillStatus.Submitted => "À approuver",
+        VendorBillStatus.Pending => "À approuver",
         VendorBillStatus.Approved => "Approuvée",
         VendorBillStatus.Paid => "Payée",
         VendorBillStatus.Disputed => "Contestée",
@@ -248,7 +255,7 @@ public partial class VendorBillsView : UserControl
             LoadBill(item.Bill);
             // The lines load without waiting, after the header fields have been filled by
             // LoadBill.
-            _ = ChargerLignesAsync(item.Bill.Id);
+            _ = HydrateBillLinesAsync(item.Bill.Id);
         }
     }
 
@@ -261,7 +268,7 @@ public partial class VendorBillsView : UserControl
             IssueDate = DateTime.Today,
             DueDate = DateTime.Today.AddDays(30),
             Currency = "CAD",
-            Status = VendorBillStatus.Submitted,
+            Status = VendorBillStatus.Pending,
         };
 
         NumberBox.Text = "";
