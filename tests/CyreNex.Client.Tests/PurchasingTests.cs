@@ -18,9 +18,10 @@ public class PurchasingTests
 {
     private static TenantApiClient Api => new(AppState.Current);
 
-    private static async Task<(ShellWindow Shell, T View)> OpenAsync<T>(ModuleId module) where T : Control
+    private static async Task<(ShellWindow Shell, T View)> OpenAsync<T>(ModuleId module, Action? avant = null) where T : Control
     {
         var shell = await ShellAsync(module);
+        avant?.Invoke();
         shell.NavigateToModuleByKey(module.ToString());
         return (shell, Find<T>(shell));
     }
@@ -76,5 +77,33 @@ public class PurchasingTests
         Click(Named<Button>(paiement, "SaveBtn"));
         await UntilStored(async () => (await Api.ListVendorBillsAsync(v)).Any(b => b.Status == VendorBillStatus.Paid && b.Balance == 0m));
         paiement.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task Purchase_order_for_the_vendor_handed_by_the_vendor_sheet_is_saved_sent_printed_and_converted_to_a_bill()
+    {
+        var url = await StubAsync();
+        var v = ApiStubHost.Seed(url, "vendors", new { name = "Béton Commande", email = "beton@fournisseur.test" });
+        var (shell, view) = await OpenAsync<PurchaseOrdersView>(ModuleId.PurchaseOrders, () => AppState.Current.PendingNewPurchaseOrderVendorId = v);
+        await Until(() => Named<PartyPicker>(view, "VendorPicker").SelectedId == v);
+        Named<DocumentLinesEditor>(view, "LinesEditor").SetLines([new PurchaseOrderLine { Description = "Béton 30 MPa", Quantity = 4, UnitCost = 180 }]);
+        Assert.Equal(827.82m.ToString("C2"), Named<TextBlock>(view, "TotalText").Text);
+
+        Click(Bouton(view, "💾 Enregistrer"));
+        await Until(() => Named<TextBlock>(view, "StatusText").Text?.StartsWith("Enregistré : BC-") == true);
+        var bc = (await Stored($"vendors/{v}/purchase-orders")).Single();
+        Assert.Equal(827.82m, bc.GetProperty("total").GetDecimal());
+
+        Click(Bouton(view, "✉ Envoyer"));
+        await Until(() => Named<TextBlock>(view, "StatusText").Text == "Envoyé à beton@fournisseur.test");
+        Click(Bouton(view, "📄 PDF"));
+        await Until(() => shell.OwnedWindows.OfType<PdfViewerWindow>().Any());
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(shell.OwnedWindows.OfType<PdfViewerWindow>().Single().Model.Bytes, 0, 4));
+
+        Click(Bouton(view, "→ Facture fournisseur"));
+        await Until(() => Named<TextBlock>(view, "StatusText").Text?.StartsWith("Facture fournisseur créée") == true);
+        Assert.Equal(720m, (await Api.ListVendorBillsAsync(v)).Single().Subtotal);
+        Click(Named<Button>(view, "FilterReceivedBtn"));
+        Assert.Single(Named<ListBox>(view, "POList").Items);
     }
 }

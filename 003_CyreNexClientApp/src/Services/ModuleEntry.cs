@@ -34,6 +34,7 @@ public sealed class ModuleEntry : IModule
         [ModuleId.Invoicing] = typeof(InvoicesView),
         [ModuleId.Customers] = typeof(CustomersView),
         [ModuleId.Vendors] = typeof(VendorsView),
+        [ModuleId.PurchaseOrders] = typeof(PurchaseOrdersView),
         [ModuleId.AccountsPayable] = typeof(VendorBillsView),
         [ModuleId.QualityManagement] = typeof(QualiteCapaciteView),
         [ModuleId.ProcurementFlow] = typeof(ApprovisionnementView),

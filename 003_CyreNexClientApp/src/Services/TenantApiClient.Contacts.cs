@@ -11,10 +11,15 @@ public partial class TenantApiClient
             ? A2SendAsync<Customer?>(HttpMethod.Post, "customers", c)
             : A2SendAsync<Customer?>(HttpMethod.Put, $"customers/{c.Id}", c);
 
-    public Task<Vendor?> SaveVendorAsync(Vendor v)
-        => v.Id == Guid.Empty
-            ? A2SendAsync<Vendor?>(HttpMethod.Post, "vendors", v)
-            : A2SendAsync<Vendor?>(HttpMethod.Put, $"vendors/{v.Id}", v);
+    /// <summary>Crée ou remplace le fournisseur, puis l'annonce aux écrans qui listent les fournisseurs (MasterDataBus).</summary>
+    public async Task<Vendor?> SaveVendorAsync(Vendor v)
+    {
+        var saved = v.Id == Guid.Empty
+            ? await A2SendAsync<Vendor?>(HttpMethod.Post, "vendors", v)
+            : await A2SendAsync<Vendor?>(HttpMethod.Put, $"vendors/{v.Id}", v);
+        MasterDataBus.RaiseVendorsChanged();
+        return saved;
+    }
 
     /// <summary>Factures fournisseurs : toutes, ou celles d'un fournisseur.</summary>
     public async Task<List<VendorBill>> ListVendorBillsAsync(Guid? vendorId = null)

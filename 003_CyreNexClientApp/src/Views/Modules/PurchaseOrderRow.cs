@@ -1,3 +1,4 @@
+using Avalonia.Media;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Views.Modules;
@@ -26,4 +27,9 @@ public sealed class PurchaseOrderRow(PurchaseOrder po)
         PurchaseOrderStatus.Cancelled => "#E74C3C",
         _ => "#7F8C8D",
     };
+    public string OrderDateText => Date.ToString("yyyy-MM-dd");
+    public string StatusFr => Status;
+    public IBrush StatusBrush => Brush.Parse(StatusColor);
+    public string SupplierName => Order.Vendor?.Name ?? "";
+    public string TotalText => Amount.ToString("C2");
 }

@@ -7,24 +7,12 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using CyreNex.Client.Services.Sales;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Views.Modules;
 
 public partial class PurchaseOrdersView : UserControl
 {
-    public PurchaseOrdersView()
-    {
-        InitializeComponent();
-        // Reloads every time a PurchaseOrdersViewModel is assigned as DataContext; any other
-        // DataContext type is ignored.
-        DataContextChanged += async (_, _) =>
-        {
-            if (DataContext is PurchaseOrdersViewModel vm) await vm.RefreshAsync();
-        };
-    }
-
     /// <summary>
     /// Builds one list row in code, bound by property name to the row's DataContext, so renaming
     /// Number, OrderDateText, StatusFr, StatusBrush, SupplierName or TotalText breaks the display

@@ -5,7 +5,6 @@ using Avalonia.Platform.Storage;
 using CyreNex.Client.App.Services;
 using CyreNex.Shared.Contracts.DTOs.Finance;
 using System;
-using CyreNex.Tenant.Domain.Documents;
 
 namespace CyreNex.Client.App.Views.Modules;
 
@@ -22,13 +21,19 @@ public partial class PurchaseOrdersView : UserControl
 
     public PurchaseOrdersView()
     {
-        AvaloniaXamlLoader.Load(this);
+        InitializeComponent();
+        POList.ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<PurchaseOrderRow>((_, _) => BuildOrderRow());
+        LinesEditor.LinesChanged += (_, _) => RecomputeTotals();
+        ApplyGstBox.IsCheckedChanged += (_, _) => RecomputeTotals();
+        ApplyQstBox.IsCheckedChanged += (_, _) => RecomputeTotals();
+        VendorPicker.SelectedPartyChanged += async (_, e) => _vendor = e.NewId is { } id ? await _service.GetVendorAsync(id) : null;
         // Reload the vendor list whenever a vendor is edited/created elsewhere
         // in the app, so the picker dropdown stays fresh.
         MasterDataBus.VendorsChanged += OnVendorsChanged;
         // Runs the same reset as the "+ Nouveau" button so the sheet opens as a blank order; it
         // must follow Load so the named controls exist.
         OnNew(this, new RoutedEventArgs());
+        _ = LoadAsync();
     }
 
     private void OnVendorsChanged(object? sender, EventArgs e)
