@@ -1,6 +1,7 @@
 using System.Text.Json;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using CyreNex.ApiStub;
 using CyreNex.Client.App.Services;
@@ -27,6 +28,16 @@ public class PurchasingTests
     }
 
     private static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
+
+    private static T Pose<T>(Control root, string indice, string texte) where T : Control
+    {
+        var c = Find<T>(root, x => (x as TextBox)?.PlaceholderText == indice || (x as ComboBox)?.PlaceholderText == indice);
+        if (c is TextBox t) t.Text = texte;
+        if (c is ComboBox b) b.SelectedIndex = b.Items.Cast<object>().ToList().FindIndex(i => i!.ToString()!.Contains(texte));
+        return c;
+    }
+
+    private static bool Affiche(Control root, string texte) => root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
 
     private static async Task<List<JsonElement>> Stored(string resource) => await Api.A2GetAsync<List<JsonElement>>(resource) ?? new();
 
@@ -105,5 +116,67 @@ public class PurchasingTests
         Assert.Equal(720m, (await Api.ListVendorBillsAsync(v)).Single().Subtotal);
         Click(Named<Button>(view, "FilterReceivedBtn"));
         Assert.Single(Named<ListBox>(view, "POList").Items);
+    }
+
+    [AvaloniaFact]
+    public async Task Requisition_is_submitted_approved_and_converted_to_an_order_which_is_received_in_part()
+    {
+        var url = await StubAsync();
+        ApiStubHost.Seed(url, "vendors", new { name = "Acier Demande" });
+        var (_, view) = await OpenAsync<ApprovisionnementView>(ModuleId.ProcurementFlow);
+        Pose<TextBox>(view, "Article demandé *", "Cornières 2 po");
+        Pose<TextBox>(view, "Quantité *", "10");
+        Pose<TextBox>(view, "Coût estimé", "2,50");
+        Click(Bouton(view, "Créer la demande"));
+        foreach (var etape in new[] { "Soumettre", "Approuver" })
+        {
+            await Until(() => view.GetLogicalDescendants().OfType<Button>().Any(b => b.Content as string == etape));
+            Click(Bouton(view, etape));
+        }
+        await Until(() => Affiche(view, "25,00 $ — Approuvée"));
+        Pose<ComboBox>(view, "Choisir le fournisseur…", "Acier Demande");
+        Click(Bouton(view, "Créer le bon de commande"));
+        await Until(() => Affiche(view, "Convertie en bon de commande"));
+
+        await Until(() => Find<ComboBox>(view, c => c.PlaceholderText == "Choisir un bon de commande…").ItemCount > 0);
+        var bc = (await Stored("purchase-orders")).Last(p => p.GetProperty("notes").GetString()!.Contains("demande d'achat"));
+        Pose<ComboBox>(view, "Choisir un bon de commande…", bc.GetProperty("number").GetString()!);
+        Click(Bouton(view, "Afficher les lignes"));
+        await Until(() => Affiche(view, "commandé 10, déjà reçu 0, reste 10"));
+        Pose<TextBox>(view, "Reçu maintenant", "12");
+        Click(Bouton(view, "Enregistrer la réception"));
+        await Until(() => Affiche(view, "reçu 12 pour 10 commandés"));
+        Pose<TextBox>(view, "Reçu maintenant", "4");
+        Click(Bouton(view, "Enregistrer la réception"));
+        await Until(() => Affiche(view, "commandé 10, déjà reçu 4, reste 6"));
+        var recu = await Api.A2GetAsync<PurchaseOrder>($"purchase-orders/{bc.GetProperty("id").GetString()}");
+        Assert.Equal(PurchaseOrderStatus.PartiallyReceived, recu!.Status);
+    }
+
+    [AvaloniaFact]
+    public async Task Three_way_match_outside_tolerance_blocks_the_payment_until_an_administrator_accepts_the_variance()
+    {
+        var url = await StubAsync();
+        var v = ApiStubHost.Seed(url, "vendors", new { name = "Rapprochement Inc" });
+        var ligne = Guid.NewGuid();
+        ApiStubHost.Seed(url, "purchase-orders", new { number = "BC-R1", vendorId = v, status = 3, issueDate = DateTime.Today,
+            lines = new[] { new { id = ligne, description = "Élingue 2t", quantity = 10, unitCost = 20, quantityReceived = 10 } } });
+        var f = ApiStubHost.Seed(url, "vendor-bills", new { number = "FR-1", vendorId = v, status = 2, subtotal = 250, total = 250, balance = 250,
+            lines = new[] { new { description = "elingue 2T", quantity = 10, unitPrice = 25 } } });
+        var (_, view) = await OpenAsync<ApprovisionnementView>(ModuleId.ProcurementFlow);
+        await Until(() => Find<ComboBox>(view, c => c.PlaceholderText == "Choisir une facture…").ItemCount > 0);
+        Pose<ComboBox>(view, "Choisir un bon de commande…", "BC-R1");
+        Pose<ComboBox>(view, "Choisir une facture…", "FR-1");
+        Click(Bouton(view, "Rapprocher"));
+        await Until(() => Affiche(view, "Résultat : En écart — écart total 50,00 $"));
+        Assert.True(Affiche(view, "prix facturé 25.00 $ contre 20.00 $ commandé"));
+
+        var refus = await Assert.ThrowsAsync<ApiRefusException>(() => Api.RecordVendorBillPaymentAsync(f, 250, PaymentMethod.Cheque, DateTime.Today, null));
+        Assert.Equal((409, "RAPPROCHEMENT_EN_ECART"), (refus.Status, refus.Code));
+        Pose<TextBox>(view, "Pourquoi accepter cet écart *", "Hausse du prix de l'acier acceptée");
+        Click(Bouton(view, "Accepter l'écart (administrateur)"));
+        await Until(() => Affiche(view, "Écart accepté et consigné."));
+        await Api.RecordVendorBillPaymentAsync(f, 250, PaymentMethod.Cheque, DateTime.Today, null);
+        Assert.Equal(VendorBillStatus.Paid, (await Api.GetVendorBillAsync(f))!.Status);
     }
 }
