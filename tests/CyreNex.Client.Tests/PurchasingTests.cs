@@ -179,4 +179,46 @@ public class PurchasingTests
         await Api.RecordVendorBillPaymentAsync(f, 250, PaymentMethod.Cheque, DateTime.Today, null);
         Assert.Equal(VendorBillStatus.Paid, (await Api.GetVendorBillAsync(f))!.Status);
     }
+
+    [AvaloniaFact]
+    public async Task Production_order_runs_from_its_bill_of_materials_and_the_MRP_shortage_becomes_an_order()
+    {
+        var url = await StubAsync();
+        Guid Produit(string nom, decimal stock) => ApiStubHost.Seed(url, "products", new { sku = nom[..3].ToUpper(), name = nom, quantityOnHand = stock });
+        var (table, plateau, vis, bois) = (Produit("Table MRP", 0), Produit("Plateau MRP", 0), Produit("Vis MRP", 50), Produit("Bois MRP", 100));
+        ApiStubHost.Seed(url, "mfg/boms", new { productId = table, name = "Table", components = new[] { new { productId = plateau, quantity = 1 }, new { productId = vis, quantity = 8 } } });
+        ApiStubHost.Seed(url, "mfg/boms", new { productId = plateau, name = "Plateau", components = new[] { new { productId = bois, quantity = 2 } } });
+        var (_, view) = await OpenAsync<ManufacturingMrpView>(ModuleId.ManufacturingMrp);
+        var boms = Named<ComboBox>(view, "BomCombo");
+
+        async Task CreerAsync(string produit, decimal qte)
+        {
+            await Until(() => boms.Items.Cast<string>().Any(i => i.StartsWith(produit)));
+            boms.SelectedIndex = boms.Items.Cast<string>().ToList().FindIndex(i => i.StartsWith(produit));
+            Named<NumericUpDown>(view, "QtyBox").Value = qte;
+            Click(Bouton(view, "+ Créer l'OF"));
+            await Until(() => Named<TextBlock>(view, "NoticeText").Text?.EndsWith("créé (brouillon).") == true);
+        }
+        await CreerAsync("Plateau MRP", 3);
+        foreach (var action in new[] { "▶ Confirmer", "▶ Démarrer", "✓ Terminer" })
+        {
+            await Until(() => view.GetLogicalDescendants().OfType<Button>().Any(b => b.Content as string == action && b.IsVisible));
+            Click(Find<Button>(view, b => b.Content as string == action && b.IsVisible));
+        }
+        await Until(() => Named<TextBlock>(view, "NoticeText").Text?.EndsWith(": terminé.") == true);
+        var stock = (await Stored("products")).ToDictionary(p => p.GetProperty("name").GetString()!, p => p.GetProperty("quantityOnHand").GetDecimal());
+        Assert.Equal((3m, 94m), (stock["Plateau MRP"], stock["Bois MRP"]));
+
+        await CreerAsync("Table MRP", 5);
+        Click(Named<Button>(view, "RunMrpButton"));
+        await Until(() => Named<ItemsControl>(view, "MrpList").Items.OfType<MrpProposalRow>().Any(p => p.Proposal.ProductName == "Plateau MRP"));
+        var manque = Named<ItemsControl>(view, "MrpList").Items.OfType<MrpProposalRow>().Single(p => p.Proposal.ProductName == "Plateau MRP");
+        Assert.Equal(("2", "Fabriquer"), (manque.ShortageText, manque.TypeText));
+        Assert.DoesNotContain(Named<ItemsControl>(view, "MrpList").Items.OfType<MrpProposalRow>(), p => p.Proposal.ProductName == "Vis MRP");
+        Named<TabControl>(view, "Tabs").SelectedIndex = 2;
+        await Until(() => view.GetLogicalDescendants().OfType<Button>().Any(b => b.Tag == manque));
+        Click(Find<Button>(view, b => b.Tag == manque));
+        await Until(() => Named<TextBlock>(view, "NoticeText").Text?.EndsWith("× Plateau MRP.") == true);
+        Assert.Contains(await Api.A2GetAsync<List<ManufacturingOrder>>("mfg/orders") ?? new(), o => o.Product?.Name == "Plateau MRP" && o.QuantityToProduce == 2m);
+    }
 }

@@ -1,6 +1,5 @@
 using System.Net.Http;
 using System.Net.Http.Json;
-using CyreNex.Shared.Contracts.Dtos.Reports;
 
 namespace CyreNex.Client.App.Services;
 

@@ -36,6 +36,7 @@ public sealed class ModuleEntry : IModule
         [ModuleId.Vendors] = typeof(VendorsView),
         [ModuleId.PurchaseOrders] = typeof(PurchaseOrdersView),
         [ModuleId.AccountsPayable] = typeof(VendorBillsView),
+        [ModuleId.ManufacturingMrp] = typeof(ManufacturingMrpView),
         [ModuleId.QualityManagement] = typeof(QualiteCapaciteView),
         [ModuleId.ProcurementFlow] = typeof(ApprovisionnementView),
     };

@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
-using CyreNex.Shared.Documents;
 using CyreNex.Tenant.Domain.Entities;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -13,6 +12,7 @@ public partial class ManufacturingMrpView : UserControl
     public ManufacturingMrpView()
     {
         InitializeComponent();
+        StatusFilter.SelectionChanged += (_, _) => AfficherOrdres();
         // Select the first filter entry, open orders, before the first refresh runs.
         Loaded += async (_, __) => { StatusFilter.SelectedIndex = 0; await RefreshAsync(); };
     }

@@ -60,6 +60,11 @@ public sealed class MfgOrderRow
     /// Cancel stays available for every status except the two terminal ones, including InProgress.
     /// </summary>
     public bool CanCancel => Order.Status is not (WorkOrderStatus.Completed or WorkOrderStatus.Cancelled);
+    public bool CanConfirm => Order.Status == WorkOrderStatus.Draft;
+    public IBrush StatusBackground => new SolidColorBrush(((ISolidColorBrush)StatusBrush).Color, 0.15);
+    public string CancelTooltip => Order.Status == WorkOrderStatus.InProgress
+        ? "Annuler l'ordre en cours : rien n'entre en stock et les composants n'en sortent pas."
+        : "Annuler l'ordre de fabrication.";
 }
 
 public sealed class MrpProposalRow
@@ -95,4 +100,11 @@ public sealed class MrpProposalRow
     /// converted.
     /// </summary>
     public bool CanCreateOrder => Proposal.ProposalType == "produce" && Proposal.BomId.HasValue;
+    /// <summary>L'ordre se crée une seule fois : la proposition doit être encore à traiter.</summary>
+    public bool HasAction => CanCreateOrder && Proposal.Status == "pending";
+    public string ActionLabel => "+ Créer l'OF";
+    /// <summary>Une proposition déjà changée en ordre de fabrication.</summary>
+    public bool InProgress => Proposal.Status == "converted";
+    public IBrush StatusForeground => new SolidColorBrush(Color.Parse(Proposal.Status == "pending" ? "#E67E22" : "#27AE60"));
+    public IBrush StatusBackground => new SolidColorBrush(((ISolidColorBrush)StatusForeground).Color, 0.15);
 }

@@ -7,7 +7,6 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using CyreNex.Client.App.Services;
-using CyreNex.Client.App.ViewModels.Modules;
 
 namespace CyreNex.Client.App.Views.Modules;
 
@@ -50,11 +49,11 @@ public partial class ManufacturingMrpView : UserControl
         number.Margin = new Thickness(14, 0, 14, 0);
         number.FontFamily = new FontFamily("Consolas, monospace");
 
-        var product = AddText(1, "ProductName");
+        var product = AddText(1, "ProductText");
         product.FontWeight = FontWeight.SemiBold;
         product.TextTrimming = TextTrimming.CharacterEllipsis;
 
-        var quantity = AddText(2, "QuantityText");
+        var quantity = AddText(2, "PlannedText");
         quantity.Margin = new Thickness(0, 0, 10, 0);
         quantity.HorizontalAlignment = HorizontalAlignment.Right;
 
@@ -62,15 +61,15 @@ public partial class ManufacturingMrpView : UserControl
         produced.Margin = new Thickness(0, 0, 10, 0);
         produced.HorizontalAlignment = HorizontalAlignment.Right;
 
-        var status = AddText(4, "StatusLabel");
+        var status = AddText(4, "StatusFr");
         status.FontWeight = FontWeight.SemiBold;
         // Status colour comes from the bound brush rather than a fixed Foreground, so it follows
         // the order's state.
         status.Bind(TextBlock.ForegroundProperty, new Binding("StatusBrush"));
 
-        AddText(5, "PlannedDateText");
+        AddText(5, "ScheduledText");
         AddText(6, "StartedText");
-        AddText(7, "CompletedText");
+        AddText(7, "EndedText");
 
         var actions = new StackPanel
         {
