@@ -209,6 +209,11 @@ public class PurchasingTests
         var stock = (await Stored("products")).ToDictionary(p => p.GetProperty("name").GetString()!, p => p.GetProperty("quantityOnHand").GetDecimal());
         Assert.Equal((3m, 94m), (stock["Plateau MRP"], stock["Bois MRP"]));
 
+        Named<TextBox>(view, "WcCodeBox").Text = "ASSEMB";
+        Named<TextBox>(view, "WcNameBox").Text = "Assemblage";
+        Click(Bouton(view, "+ Ajouter"));
+        await Until(() => Named<ItemsControl>(view, "WorkCentersList").Items.OfType<WorkCenter>().Any(w => w.Code == "ASSEMB" && w.CapacityMinutesPerDay == 480m));
+
         await CreerAsync("Table MRP", 5);
         Click(Named<Button>(view, "RunMrpButton"));
         await Until(() => Named<ItemsControl>(view, "MrpList").Items.OfType<MrpProposalRow>().Any(p => p.Proposal.ProductName == "Plateau MRP"));
@@ -220,5 +225,51 @@ public class PurchasingTests
         Click(Find<Button>(view, b => b.Tag == manque));
         await Until(() => Named<TextBlock>(view, "NoticeText").Text?.EndsWith("× Plateau MRP.") == true);
         Assert.Contains(await Api.A2GetAsync<List<ManufacturingOrder>>("mfg/orders") ?? new(), o => o.Product?.Name == "Plateau MRP" && o.QuantityToProduce == 2m);
+    }
+
+    [AvaloniaFact]
+    public async Task Replenishment_rule_and_supplier_turn_a_product_under_its_threshold_into_a_draft_order()
+    {
+        var url = await StubAsync();
+        var v = ApiStubHost.Seed(url, "vendors", new { name = "Visserie Réappro" });
+        ApiStubHost.Seed(url, "products", new { sku = "VR-1", name = "Vis réappro", quantityOnHand = 2, reorderLevel = 5, costPrice = 4 });
+        var (_, view) = await OpenAsync<ApprovisionnementView>(ModuleId.ProcurementFlow);
+        var panneau = Find<ReapprovisionnementPanel>(view);
+        await Until(() => Affiche(panneau, "Sans fournisseur : VR-1 Vis réappro (stock 2, seuil 5)"));
+        ComboBox Liste(string texte) => Find<ComboBox>(panneau, c => c.Items.Cast<object>().Any(i => i!.ToString()!.Contains(texte)));
+        Liste("VR-1 — Vis réappro").SelectedItem = "VR-1 — Vis réappro";
+        Pose<TextBox>(panneau, "Stock cible (0 = auto)", "20");
+        Click(Bouton(panneau, "Enregistrer la règle"));
+        await Until(() => Affiche(panneau, "Enregistré."));
+        Liste("Visserie Réappro").SelectedItem = "Visserie Réappro";
+        Pose<TextBox>(panneau, "Coût unitaire $", "3");
+        Pose<TextBox>(panneau, "Multiple", "5");
+        Click(Bouton(panneau, "Enregistrer le fournisseur"));
+        await Until(() => Affiche(panneau, "VR-1 Vis réappro : commander 20 (stock 2, en commande 0, seuil 5, cible 20) — 60.00 $"));
+
+        Click(Bouton(panneau, "Créer les bons de commande brouillons"));
+        await Until(() => Affiche(panneau, "1 bon(s) de commande brouillon créé(s)."));
+        var bc = await Api.ListPOsByVendorAsync(v);
+        Assert.Equal((PurchaseOrderStatus.Draft, 20m, 60m), (bc.Single().Status, bc.Single().Lines.Single().Quantity, bc.Single().Subtotal));
+        Assert.False(Affiche(panneau, "commander 20"));
+    }
+
+    [AvaloniaFact]
+    public async Task Failed_inspection_opens_a_critical_nonconformity_that_cannot_close_without_its_root_cause_and_capacity_flags_overload()
+    {
+        var url = await StubAsync();
+        var poste = ApiStubHost.Seed(url, "mfg/work-centers", new { code = "SOUD", name = "Soudure", capacityMinutesPerDay = 480 });
+        var bom = ApiStubHost.Seed(url, "mfg/boms", new { name = "Cadre soudé", workCenterId = poste, minutesPerUnit = 60, components = Array.Empty<object>() });
+        ApiStubHost.Seed(url, "mfg/orders", new { number = "OF-CAP", bomId = bom, status = "Confirmed", quantityToProduce = 50, scheduledStartUtc = DateTime.Today });
+        var (_, view) = await OpenAsync<QualiteCapaciteView>(ModuleId.QualityManagement);
+        await Until(() => Affiche(view, "SOUD Soudure : 125%  0%") && Affiche(view, "SURCHARGE"));
+
+        Pose<TextBox>(view, "Inspecteur *", "Lise");
+        Pose<TextBox>(view, "Défauts *", "5");
+        Pose<TextBox>(view, "Max accepté", "1");
+        Click(Bouton(view, "Enregistrer l'inspection"));
+        await Until(() => Affiche(view, "— Critique — Ouverte — Inspection INS-"));
+        Click(Bouton(view, "Fermer la non-conformité"));
+        await Until(() => Affiche(view, "Indiquez la cause racine avant de fermer une non-conformité majeure ou critique."));
     }
 }
