@@ -251,7 +251,7 @@ public class PurchasingTests
         await Until(() => Affiche(panneau, "1 bon(s) de commande brouillon créé(s)."));
         var bc = await Api.ListPOsByVendorAsync(v);
         Assert.Equal((PurchaseOrderStatus.Draft, 20m, 60m), (bc.Single().Status, bc.Single().Lines.Single().Quantity, bc.Single().Subtotal));
-        Assert.False(Affiche(panneau, "commander 20"));
+        await Until(() => !Affiche(panneau, "commander 20"));
     }
 
     [AvaloniaFact]
