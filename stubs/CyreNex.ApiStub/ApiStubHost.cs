@@ -96,6 +96,9 @@ public static class ApiStubHost
         var store = state.Store;
         app.MapInvoicingRoutes(store);
         app.MapCustomFieldRoutes(store);
+        app.MapRestaurantRoutes(store);
+        app.MapSalonRoutes(store);
+        app.MapVerticalsRoutes(store);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {
             var (resource, id) = Split(path);
@@ -120,6 +123,7 @@ public static class ApiStubHost
             return id is not null && store.Remove(resource, id.Value) ? Results.NoContent() : NotFound(resource);
         });
 
+        app.MapFinanceRoutes(store);
         app.MapFallback(() => Results.Json(new { error = "Route inconnue du serveur." }, statusCode: StatusCodes.Status404NotFound));
         return app;
     }

@@ -31,13 +31,30 @@ public sealed class ModuleEntry : IModule
     /// </summary>
     private static readonly Dictionary<ModuleId, Type> Vues = new()
     {
-        [ModuleId.Invoicing] = typeof(InvoicesView),
+        [ModuleId.ChartOfAccounts] = typeof(ChartOfAccountsView),
         [ModuleId.Customers] = typeof(CustomersView),
         [ModuleId.Vendors] = typeof(VendorsView),
+        [ModuleId.Invoicing] = typeof(InvoicesView),
         [ModuleId.PurchaseOrders] = typeof(PurchaseOrdersView),
+        [ModuleId.AccountsReceivable] = typeof(AgingReportView),
         [ModuleId.AccountsPayable] = typeof(VendorBillsView),
+        [ModuleId.ProjectAccounting] = typeof(ProjectCostingView),
+        [ModuleId.ExpenseManagement] = typeof(ExpensesView),
+        [ModuleId.Depreciation] = typeof(DepreciationView),
+        [ModuleId.BankFeeds] = typeof(BankFeedsView),
+        [ModuleId.MonthEndClose] = typeof(PeriodCloseView),
+        [ModuleId.ApprovalWorkflow] = typeof(ApprovalWorkflowView),
+        [ModuleId.RevenueRecognition] = typeof(RevenueRecognitionView),
+        [ModuleId.Consolidation] = typeof(ConsolidationView),
         [ModuleId.ManufacturingMrp] = typeof(ManufacturingMrpView),
         [ModuleId.QualityManagement] = typeof(QualiteCapaciteView),
         [ModuleId.ProcurementFlow] = typeof(ApprovisionnementView),
+        [ModuleId.ScheduledReports] = typeof(ScheduledReportsView),
+        [ModuleId.Restaurant] = typeof(RestaurantView),
+        [ModuleId.Salon] = typeof(SalonView),
+        [ModuleId.RealEstate] = typeof(RealEstateView),
+        [ModuleId.BodyShopEstimating] = typeof(BodyShopEstimateView),
+        [ModuleId.Daycare] = typeof(DaycareView),
+        [ModuleId.MedicalClinic] = typeof(MedicalClinicView),
     };
 }
