@@ -47,5 +47,8 @@ public sealed class ModuleEntry : IModule
         [ModuleId.ScheduledReports] = typeof(ScheduledReportsView),
         [ModuleId.Restaurant] = typeof(RestaurantView),
         [ModuleId.Salon] = typeof(SalonView),
+        [ModuleId.EftPayments] = typeof(EftPaymentsView),
+        [ModuleId.OnlinePayments] = typeof(OnlinePaymentsView),
+        [ModuleId.PeppolInvoice] = typeof(PeppolInvoiceView),
     };
 }

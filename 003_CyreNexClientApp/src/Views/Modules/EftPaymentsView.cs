@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -70,13 +71,13 @@ public sealed class EftPaymentsView : UserControl
         root.Children.Add(A2Ui.Ligne(Etiquette("ID d'expéditeur (fourni par la banque)", _orig), Etiquette("Centre de destination", _dest), Etiquette("Centre de l'expéditeur", _centre)));
         root.Children.Add(A2Ui.Ligne(Etiquette("Nom court", _court), Etiquette("Nom long", _long), Etiquette("ID utilisateur", _user), Etiquette("Devise", _devise)));
         root.Children.Add(A2Ui.Ligne(Etiquette("Institution de retour", _instRet), Etiquette("Compte de retour", _cptRet),
-            A2Ui.Bouton("Enregistrer les paramètres", OnSaveSettings, accent: true)));
+            A2Ui.Bouton("Enregistrer les paramètres", OnSaveSettings, primaire: true)));
 
         root.Children.Add(A2Ui.Titre("Nouveau fichier"));
         root.Children.Add(A2Ui.Ligne(_type, _fonds,
             A2Ui.Bouton("Afficher les éléments à payer", OnCandidats),
             A2Ui.Bouton("Valider la sélection", OnPreview),
-            A2Ui.Bouton("Générer le fichier", OnCreate, accent: true)));
+            A2Ui.Bouton("Générer le fichier", OnCreate, primaire: true)));
         root.Children.Add(_candidats);
         root.Children.Add(_resultat);
 
@@ -87,7 +88,7 @@ public sealed class EftPaymentsView : UserControl
         root.Children.Add(A2Ui.Titre("Coordonnées bancaires des fournisseurs"));
         root.Children.Add(A2Ui.Note("Toute nouvelle coordonnée ou tout changement doit être approuvé par DEUX administrateurs différents (jamais celui qui l'a saisie) avant d'être utilisée. Le numéro de compte n'est jamais réaffiché en entier."));
         root.Children.Add(A2Ui.Ligne(_fournisseur, _inst, _transit, _compte,
-            A2Ui.Bouton("Proposer ces coordonnées", OnPropose, accent: true)));
+            A2Ui.Bouton("Proposer ces coordonnées", OnPropose, primaire: true)));
         root.Children.Add(_alertes);
 
         Content = new ScrollViewer { Content = root };
@@ -282,7 +283,7 @@ public sealed class EftPaymentsView : UserControl
             if (statut == "Generated")
             {
                 // Bills are marked paid only through this confirmation, never at generation.
-                ligne.Children.Add(A2Ui.Bouton("Confirmer l'envoi à la banque", async (_, _) => await Appeler($"eft/batches/{id}/mark-sent", null, "Envoi confirmé : les factures fournisseurs sont payées et comptabilisées."), accent: true));
+                ligne.Children.Add(A2Ui.Bouton("Confirmer l'envoi à la banque", async (_, _) => await Appeler($"eft/batches/{id}/mark-sent", null, "Envoi confirmé : les factures fournisseurs sont payées et comptabilisées."), primaire: true));
                 // The reason is read from the shared _raison box when the button is clicked, not
                 // when the row is built.
                 ligne.Children.Add(A2Ui.Bouton("Annuler le fichier", async (_, _) => await Appeler($"eft/batches/{id}/cancel", new { reason = _raison.Text }, "Fichier annulé : les éléments peuvent être inclus dans un autre fichier.")));
@@ -348,7 +349,7 @@ public sealed class EftPaymentsView : UserControl
             // flag is compared as the text "True".
             if (Txt(a, "isChange") == "True") texte.Foreground = Brushes.Firebrick;
             var ligne = A2Ui.Ligne(new Control[] { texte });
-            ligne.Children.Add(A2Ui.Bouton("Approuver", async (_, _) => await Appeler($"vendor-bank/{id}/approve", null, "Approbation enregistrée."), accent: true));
+            ligne.Children.Add(A2Ui.Bouton("Approuver", async (_, _) => await Appeler($"vendor-bank/{id}/approve", null, "Approbation enregistrée."), primaire: true));
             ligne.Children.Add(A2Ui.Bouton("Refuser", async (_, _) => await Appeler($"vendor-bank/{id}/reject", new { reason = _raison.Text }, "Coordonnées refusées.")));
             _alertes.Children.Add(ligne);
         }
