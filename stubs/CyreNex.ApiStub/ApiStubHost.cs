@@ -49,6 +49,9 @@ public static class ApiStubHost
         lock (state) state.Paid = paid;
     }
 
+    /// <summary>Test call: the online-payment provider reports that request paid (PaymentsRoutes.Paid).</summary>
+    public static void MarkOnlinePaymentPaid(string baseAddress, Guid requestId) => PaymentsRoutes.Paid(Running[baseAddress].Store, requestId);
+
     /// <summary>Test call: puts an object into a resource (e.g. "customers") as a POST would; returns its new id.</summary>
     public static Guid Seed(string baseAddress, string resource, object item) =>
         Running[baseAddress].Store.Add(resource, JsonSerializer.SerializeToNode(item, Json)!.AsObject());
@@ -97,6 +100,7 @@ public static class ApiStubHost
         app.MapCustomFieldRoutes(store);
         app.MapRestaurantRoutes(store);
         app.MapSalonRoutes(store);
+        app.MapPaymentsRoutes(store);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {
             var (resource, id) = Split(path);

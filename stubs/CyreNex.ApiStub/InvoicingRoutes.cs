@@ -262,7 +262,7 @@ public static class InvoicingRoutes
         f["status"] = (int)s;
     }
 
-    private static void Encaisser(ResourceStore store, Guid id, JsonObject f, decimal montant)
+    internal static void Encaisser(ResourceStore store, Guid id, JsonObject f, decimal montant)
     {
         f["amountPaid"] = Dec(f, "amountPaid") + montant;
         Solder(f);

@@ -137,7 +137,7 @@ public static class RestaurantRoutes
                 var facture = $"FR-{store.List("invoices").Count + 1:000000}";
                 var factureId = store.Add("invoices", new JsonObject
                 {
-                    ["number"] = facture, ["issueDate"] = DateTime.UtcNow, ["status"] = "Paid", ["subtotal"] = o.Subtotal - o.Discount,
+                    ["number"] = facture, ["customerId"] = Guid.Empty, ["issueDate"] = DateTime.UtcNow, ["status"] = "Paid", ["subtotal"] = o.Subtotal - o.Discount,
                     ["taxTotal"] = o.TaxTotal, ["total"] = o.Total - o.Tip, ["balance"] = 0m, ["notes"] = "Restaurant — commande " + o.OrderNumber
                 });
                 store.Replace("restaurant/orders", id, Ecrire(o, j, new JsonObject { ["closedAtUtc"] = DateTime.UtcNow, ["invoiceNumber"] = facture }));

@@ -268,7 +268,7 @@ public class FinanceTests
     {
         var projet = await Seed("projects", new { code = "P-ESSAI", name = "Projet essai", budget = 1000m, budgetHours = 20m, status = "Active" });
         await Seed("time-entries", new { projectId = projet, hours = 8m, costRate = 50m });
-        await Seed("invoices", new { projectId = projet, number = "F-P1", subtotal = 900m, status = "Sent" });
+        await Seed("invoices", new { projectId = projet, customerId = Guid.NewGuid(), number = "F-P1", subtotal = 900m, status = "Sent" });
         var (_, vue) = await Ouvrir<ProjectCostingView>(ModuleId.ProjectAccounting);
         var liste = Named<ItemsControl>(vue, "ProjectsList");
         await Until(() => liste.Items.OfType<ProjectCosting>().Any(p => p.Code == "P-ESSAI") && Named<ComboBox>(vue, "BudgetProjet").ItemCount > 0);

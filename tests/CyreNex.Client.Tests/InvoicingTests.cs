@@ -81,11 +81,11 @@ public class InvoicingTests
     [AvaloniaFact]
     public async Task Liste_recherche_page_suivante_et_filtres()
     {
-        var (_, vue, _, nom) = await OuvrirAsync();
+        var (_, vue, client, nom) = await OuvrirAsync();
         for (var i = 1; i <= 52; i++)
             ApiStubHost.Seed(await StubAsync(), "invoices", new
             {
-                number = $"T-{i:D3}", status = i == 51 ? 3 : i == 52 ? 1 : 0, customerName = nom,
+                number = $"T-{i:D3}", status = i == 51 ? 3 : i == 52 ? 1 : 0, customerId = client, customerName = nom,
                 issueDate = DateTime.Today, dueDate = DateTime.Today.AddDays(i == 52 ? -5 : 30), total = 10m, balance = i == 51 ? 0m : 10m,
             });
         var liste = vue.FindControl<ListBox>("InvoicesList")!;
