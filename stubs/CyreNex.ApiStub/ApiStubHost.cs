@@ -101,6 +101,7 @@ public static class ApiStubHost
         app.MapRestaurantRoutes(store);
         app.MapSalonRoutes(store);
         app.MapPaymentsRoutes(store);
+        app.MapVerticalsRoutes(store);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {
             var (resource, id) = Split(path);

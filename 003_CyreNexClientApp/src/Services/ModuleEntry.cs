@@ -50,5 +50,9 @@ public sealed class ModuleEntry : IModule
         [ModuleId.EftPayments] = typeof(EftPaymentsView),
         [ModuleId.OnlinePayments] = typeof(OnlinePaymentsView),
         [ModuleId.PeppolInvoice] = typeof(PeppolInvoiceView),
+        [ModuleId.RealEstate] = typeof(RealEstateView),
+        [ModuleId.BodyShopEstimating] = typeof(BodyShopEstimateView),
+        [ModuleId.Daycare] = typeof(DaycareView),
+        [ModuleId.MedicalClinic] = typeof(MedicalClinicView),
     };
 }
