@@ -42,6 +42,13 @@ public static class ApiStubHost
         lock (state) state.EnabledModules.UnionWith(moduleIds);
     }
 
+    /// <summary>Test call: disables these modules (server ids) again for the stand-in at that address.</summary>
+    public static void DisableModules(string baseAddress, params string[] moduleIds)
+    {
+        var state = Running[baseAddress];
+        lock (state) state.EnabledModules.ExceptWith(moduleIds);
+    }
+
     /// <summary>Test call: marks the subscriptions of the stand-in at that address paid (or unpaid).</summary>
     public static void SetPaid(string baseAddress, bool paid)
     {
@@ -97,6 +104,7 @@ public static class ApiStubHost
         app.MapCustomFieldRoutes(store);
         app.MapRestaurantRoutes(store);
         app.MapSalonRoutes(store);
+        app.MapForgeronRoutes(state);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {
             var (resource, id) = Split(path);

@@ -411,7 +411,7 @@ public static class MobileRoutes
     private static decimal? Num(string s) =>
         decimal.TryParse(s.Replace("$", "").Replace(" ", ""), NumberStyles.Number, CultureInfo.InvariantCulture, out var v) ? v : null;
 
-    private static string ForgeronReply(ResourceStore store, string message)
+    internal static string ForgeronReply(ResourceStore store, string message)
     {
         var m = message.ToLowerInvariant();
         var parts = new List<string>();

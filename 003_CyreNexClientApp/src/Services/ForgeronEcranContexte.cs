@@ -33,7 +33,7 @@ public static class ForgeronEcranContexte
     /// <summary>Capture le contexte d'une vue. <paramref name="vue"/> = contenu de l'onglet actif.</summary>
     public static ForgeronEcran Capturer(Control? vue, ModuleEntry? module)
     {
-        var ctx = new ForgeronEcran(module is null ? null : (int?)module.Id, module?.DisplayFr);
+        var ctx = new ForgeronEcran(module is null ? null : (int?)module.Id, module?.DisplayFr, null, null, null, null, null);
         if (vue is null) return ctx;
         try
         {
@@ -62,7 +62,7 @@ public static class ForgeronEcranContexte
             // even checked.
             foreach (var t in controles.OfType<TextBox>().Where(t => !string.IsNullOrWhiteSpace(t.Text) && !t.AcceptsReturn && t.PasswordChar == '\0'))
             {
-                var nom = Nom(t, t.Watermark);
+                var nom = Nom(t, t.PlaceholderText);
                 // At most 8 entries overall; text boxes are taken first, so a busy form can leave
                 // no room for combo choices. A repeated label overwrites the earlier value.
                 if (nom.Length > 0 && !Sensible.IsMatch(nom) && valeurs.Count < 8) valeurs[nom] = t.Text!.Trim();

@@ -47,5 +47,9 @@ public sealed class ModuleEntry : IModule
         [ModuleId.ScheduledReports] = typeof(ScheduledReportsView),
         [ModuleId.Restaurant] = typeof(RestaurantView),
         [ModuleId.Salon] = typeof(SalonView),
+        [ModuleId.ForgeronIa] = typeof(ForgeronIaView),
+        [ModuleId.SupportChat] = typeof(HelpView),
+        [ModuleId.McpServer] = typeof(McpAssistantsView),
+        [ModuleId.AgentStudio] = typeof(AgentsStudioView),
     };
 }

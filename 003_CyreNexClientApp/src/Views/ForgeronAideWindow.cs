@@ -164,7 +164,7 @@ public sealed partial class ForgeronAideWindow : Window
                 reponse.Text = "⚠ " + (ForgeronAideClient.LastError ?? "Forgeron n'est pas disponible pour l'instant.");
                 return;
             }
-            _jobId = demarre.Value.JobId;
+            _jobId = demarre.Value.jobId;
 
             int tentativesPerdues = 0;
             while (!jeton.IsCancellationRequested)
@@ -229,7 +229,7 @@ public sealed partial class ForgeronAideWindow : Window
     /// Builds the card for a proposed change. Lines starting with "+ " or "− " are coloured and set
     /// in a monospace font; other lines are plain text.
     /// </summary>
-    private Control CarteProposition(ForgeronAideProposal p)
+    internal static Control CarteProposition(ForgeronAideProposal p)
     {
         var lignes = new StackPanel { Spacing = 2 };
         foreach (string ligne in p.Lines)

@@ -31,6 +31,8 @@ public sealed class ShellWindow : Window
     private readonly StackPanel _menu = new() { Spacing = 2, Margin = new Thickness(12) };
     private readonly ContentControl _vue = new();
     private List<ModuleEntry> _modules = new();
+    /// <summary>Le module affiché ; null quand la vue vient de la barre supérieure.</summary>
+    private ModuleEntry? _courant;
 
     public ShellWindow()
     {
@@ -139,8 +141,13 @@ public sealed class ShellWindow : Window
             BorderThickness = new Thickness(0, 0, 1, 0),
             Child = new ScrollViewer { Content = _menu }
         });
-        Grid.SetColumn(_vue, 1);
-        session.Children.Add(_vue);
+        var droite = new DockPanel();
+        Grid.SetColumn(droite, 1);
+        var barre = BarreSuperieure();
+        DockPanel.SetDock(barre, Dock.Top);
+        droite.Children.Add(barre);
+        droite.Children.Add(_vue);
+        session.Children.Add(droite);
         _racine.Children.Remove(_connexionPanneau);
         _racine.Children.Insert(0, session);
 
@@ -157,8 +164,29 @@ public sealed class ShellWindow : Window
         if (m is not null) Ouvrir(m);
     }
 
+    /// <summary>
+    /// Barre supérieure : 🤖 Automatisation ouvre le centre d'automatisation ; 🔨 Forgeron ouvre l'aide sur l'écran
+    /// affiché (module, sélection et filtres, ou le contexte que l'écran donne lui-même).
+    /// </summary>
+    private Control BarreSuperieure()
+    {
+        var automatisation = new Button { Name = "Automatisation", Content = "🤖 Automatisation" };
+        automatisation.Click += (_, _) => { _courant = null; _vue.Content = new Modules.AutomationCenterView(); };
+        var forgeron = new Button { Name = "ForgeronAide", Content = "🔨 Forgeron" };
+        forgeron.Click += (_, _) => new ForgeronAideWindow(ForgeronEcranContexte.Capturer(_vue.Content as Control, _courant)).Show(this);
+        return new StackPanel
+        {
+            Orientation = Orientation.Horizontal,
+            HorizontalAlignment = HorizontalAlignment.Right,
+            Spacing = 8,
+            Margin = new Thickness(12, 8),
+            Children = { automatisation, forgeron },
+        };
+    }
+
     private void Ouvrir(ModuleEntry m)
     {
+        _courant = m;
         var type = m.MainViewType;
         _vue.Content = type.GetConstructor(new[] { typeof(ModuleEntry) }) is not null
             ? Activator.CreateInstance(type, m)

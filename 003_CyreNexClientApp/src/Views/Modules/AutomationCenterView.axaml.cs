@@ -6,8 +6,7 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using CyreNex.Client.Services.Api;
-using CyreNex.Client.Services.Diagnostics;
+using CyreNex.Client.App.Services;
 using CyreNex.Shared.Dtos.Automations;
 using CyreNex.Shared.Dtos.EmailScans;
 
@@ -112,14 +111,6 @@ public partial class AutomationCenterView : UserControl
         public string Severity { get; }
         public string Description { get; }
         public string SuggestedFix { get; }
-    }
-
-    public AutomationCenterView()
-    {
-        InitializeComponent();
-        // Reloads on every Loaded, so re-attaching the view to the visual tree pulls fresh server
-        // state each time.
-        Loaded += async (_, _) => await ReloadAsync();
     }
 
     /// <summary>
@@ -476,7 +467,7 @@ public partial class AutomationCenterView : UserControl
             [Grid.ColumnProperty] = 1,
             Width = 320,
             HorizontalAlignment = HorizontalAlignment.Left,
-            Watermark = "comptable@exemple.com",
+            PlaceholderText = "comptable@exemple.com",
         }));
         businessPanel.Children.Add(scheduleGrid);
         body.Children.Add(CreateCard(businessPanel));
@@ -680,7 +671,7 @@ public partial class AutomationCenterView : UserControl
         try
         {
             // A failed load is not fatal here; the dialog then opens on a default config.
-            current = await AppRuntime.Api.GetAutomationConfigAsync();
+            current = await _api.GetAutomationConfigAsync();
         }
         catch
         {
@@ -762,7 +753,7 @@ public partial class AutomationCenterView : UserControl
         // whatever the server actually holds.
         try
         {
-            await AppRuntime.Api.UpdateAutomationConfigAsync(merged);
+            await _api.UpdateAutomationConfigAsync(merged);
         }
         catch
         {
@@ -816,7 +807,7 @@ public partial class AutomationCenterView : UserControl
         try
         {
             // force: true asks for a run even outside the scheduled hour.
-            var replay = await AppRuntime.Api.RunAutomationJobNowAsync(job.Name, force: true);
+            var replay = await _api.RunAutomationJobNowAsync(job.Name, force: true);
             // Shows the server-reported duration, for example "✓ 412 ms".
             btn.Content = "✓ " + replay.DurationMs + " ms";
             // Deliberately not awaited, so the reload below does not wait for the label to reset.
@@ -829,7 +820,7 @@ public partial class AutomationCenterView : UserControl
             _ = HideAfterTimeoutAsync(btn, previous);
             // The failure is recorded rather than rethrown. An async void handler has no caller to
             // catch it.
-            AppDiagnostics.RecordHandledException($"Run job {job.Name}", ex);
+            CrashGuard.Log($"Run job {job.Name}", ex);
         }
     }
 
@@ -918,7 +909,7 @@ public partial class AutomationCenterView : UserControl
 
             // The config the server returns, not the local DTO, is cached and then reloaded, so
             // values the server normalizes are what the app uses.
-            var updated = await AppRuntime.Api.UpdateAutomationConfigAsync(dto);
+            var updated = await _api.UpdateAutomationConfigAsync(dto);
             CyreNex.Client.App.Services.AutomationConfigCache.Set(updated);
             await ReloadAsync();
         }

@@ -8,8 +8,6 @@ using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using CyreNex.Client.App.ViewModels;
-using CyreNex.Client.App.ViewModels.Modules;
 
 namespace CyreNex.Client.App.Views.Modules;
 

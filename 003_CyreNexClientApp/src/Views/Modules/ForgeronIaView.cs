@@ -81,7 +81,7 @@ public partial class ForgeronIaView : UserControl
         var box = new TextBox
         {
             Text = initial,
-            Watermark = "Nom de la conversation",
+            PlaceholderText = "Nom de la conversation",
             FontSize = 14,
             Margin = new Thickness(0, 10, 0, 14),
         };

@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace CyreNex.Client.App.Views;
+
+public sealed partial class ForgeronAideWindow
+{
+    private readonly Button _send;
+}
