@@ -27,7 +27,7 @@ namespace CyreNex.ApiStub;
 public static class ForgeronRoutes
 {
     private const string T = "/api/tenant/";
-    private const string Stub = "*Substitut du modèle d'IA : réponse tirée de votre question et de vos données, sans modèle.*";
+    private const string Stub = "Substitut du modèle d'IA : réponse tirée de votre question et de vos données, sans modèle.";
     private static readonly Regex CreerClient = new(@"^\s*cr[ée]{1,2}r?\s+(?:le|un|une)\s+client\s+(?<nom>.+?)(?:\s+à\s+(?<ville>[^.]+?))?\s*\.?\s*$",
         RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
@@ -166,7 +166,7 @@ public static class ForgeronRoutes
     {
         var parts = new List<string> { Stub };
         if (ecran is not null)
-            parts.Add($"Écran : **{(S(ecran, "moduleLabel") is { Length: > 0 } m ? m : "—")}**" + (S(ecran, "recordLabel") is { Length: > 0 } r ? $", sélection : **{r}**" : "") + ".");
+            parts.Add($"Écran : {(S(ecran, "moduleLabel") is { Length: > 0 } m ? m : "—")}" + (S(ecran, "recordLabel") is { Length: > 0 } r ? $", sélection : {r}" : "") + ".");
         if (images > 0) parts.Add($"{images} image(s) reçue(s).");
         var demande = CreerClient.Match(question);
         if (!demande.Success)
