@@ -105,6 +105,7 @@ public static class ApiStubHost
         app.MapRestaurantRoutes(store);
         app.MapSalonRoutes(store);
         app.MapForgeronRoutes(state);
+        app.MapVerticalsRoutes(store);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {
             var (resource, id) = Split(path);
