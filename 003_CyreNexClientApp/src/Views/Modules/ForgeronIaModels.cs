@@ -26,7 +26,6 @@ public sealed class ProfileDto
     public string Icon { get; set; } = "";
     public string Label { get; set; } = "";
     public string Model { get; set; } = "";
-    public string Description { get; set; } = "";
     public bool Installed { get; set; }
     public bool Loaded { get; set; }
 

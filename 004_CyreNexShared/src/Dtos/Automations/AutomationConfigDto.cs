@@ -76,4 +76,4 @@ public sealed class AutomationJobInfoDto
 }
 
 /// <summary>Résultat d'une exécution à la demande.</summary>
-public sealed record AutomationJobRunDto(string Name, long DurationMs, int ItemsProcessed);
+public sealed record AutomationJobRunDto(long DurationMs);
