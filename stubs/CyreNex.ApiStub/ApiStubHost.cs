@@ -42,6 +42,13 @@ public static class ApiStubHost
         lock (state) state.EnabledModules.UnionWith(moduleIds);
     }
 
+    /// <summary>Test call: disables these modules (server ids) again for the stand-in at that address.</summary>
+    public static void DisableModules(string baseAddress, params string[] moduleIds)
+    {
+        var state = Running[baseAddress];
+        lock (state) state.EnabledModules.ExceptWith(moduleIds);
+    }
+
     /// <summary>Test call: marks the subscriptions of the stand-in at that address paid (or unpaid).</summary>
     public static void SetPaid(string baseAddress, bool paid)
     {
@@ -103,6 +110,7 @@ public static class ApiStubHost
         app.MapRestaurantRoutes(store);
         app.MapSalonRoutes(store);
         app.MapPaymentsRoutes(store);
+        app.MapForgeronRoutes(state);
         app.MapVerticalsRoutes(store);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {

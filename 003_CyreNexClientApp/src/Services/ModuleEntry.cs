@@ -64,5 +64,9 @@ public sealed class ModuleEntry : IModule
         [ModuleId.ConstructionCcq] = typeof(CcqView),
         [ModuleId.PayrollComplete] = typeof(PayrollCompleteView),
         [ModuleId.PayEquity] = typeof(PayEquityView),
+        [ModuleId.ForgeronIa] = typeof(ForgeronIaView),
+        [ModuleId.SupportChat] = typeof(HelpView),
+        [ModuleId.McpServer] = typeof(McpAssistantsView),
+        [ModuleId.AgentStudio] = typeof(AgentsStudioView),
     };
 }
