@@ -97,6 +97,7 @@ public static class ApiStubHost
         app.MapCustomFieldRoutes(store);
         app.MapRestaurantRoutes(store);
         app.MapSalonRoutes(store);
+        app.MapMarketingRoutes(store);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {
             var (resource, id) = Split(path);

@@ -197,7 +197,7 @@ public static class InvoicingRoutes
     // ── Factures : calcul, solde, numéro ──
 
     /// <summary>Valide et calcule la facture (lignes, TPS/TVQ, totaux), puis l'enregistre ; rend l'objet ou le refus.</summary>
-    private static object Enregistrer(ResourceStore store, JsonObject f, Guid? id)
+    internal static object Enregistrer(ResourceStore store, JsonObject f, Guid? id)
     {
         var ancien = id is { } i ? store.Get("invoices", i) : null;
         if (id is not null && ancien is null) return "Facture introuvable.";

@@ -15,4 +15,8 @@ public sealed class Customer : Party
     /// <summary>Cote de crédit saisie (« Bon risque », « Contentieux »…) ; vide, la fiche la calcule.</summary>
     public string? CreditStatus { get; set; }
     public List<CreditRefund> CreditNotes { get; set; } = new();
+    /// <summary>Opérateur du cellulaire (Mobile), pour la passerelle courriel→texto.</summary>
+    public SmsCarrier SmsCarrier { get; set; }
+    /// <summary>Le client a demandé à ne plus recevoir de textos.</summary>
+    public bool SmsOptOut { get; set; }
 }

@@ -47,5 +47,11 @@ public sealed class ModuleEntry : IModule
         [ModuleId.ScheduledReports] = typeof(ScheduledReportsView),
         [ModuleId.Restaurant] = typeof(RestaurantView),
         [ModuleId.Salon] = typeof(SalonView),
+        [ModuleId.EcommerceIntegration] = typeof(EcommerceView),
+        [ModuleId.ServiceManagement] = typeof(ServiceTicketsView),
+        [ModuleId.Crm] = typeof(CrmView),
+        [ModuleId.Marketing] = typeof(CampaignsView),
+        [ModuleId.Sms] = typeof(SmsView),
+        [ModuleId.SocialMedia] = typeof(SocialMediaView),
     };
 }

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
+using Avalonia.Threading;
 
 namespace CyreNex.Client.App.Views;
 
@@ -34,5 +35,18 @@ public sealed class ConfirmDialog : Window
                 },
             },
         };
+    }
+
+    /// <summary>La même demande, attendue sur place : vrai sur le bouton d'action ; faux sinon, ou sans fenêtre parente.</summary>
+    public static bool Show(Control owner, string titre, string message, string ok, string annuler) =>
+        TopLevel.GetTopLevel(owner) is Window fenetre && Attendre(new ConfirmDialog(titre, message, ok, annuler).ShowDialog<bool>(fenetre));
+
+    /// <summary>Fait tourner la boucle de l'interface jusqu'à la fin de la tâche (une boîte modale), puis rend son résultat.</summary>
+    internal static T Attendre<T>(Task<T> tache)
+    {
+        var cadre = new DispatcherFrame();
+        tache.ContinueWith(_ => Dispatcher.UIThread.Post(() => cadre.Continue = false), TaskScheduler.Default);
+        Dispatcher.UIThread.PushFrame(cadre);
+        return tache.GetAwaiter().GetResult();
     }
 }

@@ -3,9 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
-using CyreNex.Client.App.ViewModels;
 using CyreNex.Client.App.Services;
-using CyreNex.Client.App.Views.Components;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Views.Modules;
@@ -48,7 +46,7 @@ public sealed class CrmLeadRow(Lead lead)
         {
             LeadStatus.Contacted => ContactedBrush,
             LeadStatus.Qualified => QualifiedBrush,
-            LeadStatus.ProposalSent => ProposalBrush,
+            LeadStatus.Proposal => ProposalBrush,
             LeadStatus.Won => WonBrush,
             LeadStatus.Lost => LostBrush,
             _ => NewBrush
@@ -79,8 +77,8 @@ public sealed class CrmLeadRow(Lead lead)
     {
         LeadStatus.New => LeadStatus.Contacted,
         LeadStatus.Contacted => LeadStatus.Qualified,
-        LeadStatus.Qualified => LeadStatus.ProposalSent,
-        LeadStatus.ProposalSent => LeadStatus.Won,
+        LeadStatus.Qualified => LeadStatus.Proposal,
+        LeadStatus.Proposal => LeadStatus.Won,
         _ => null
     };
 

@@ -37,9 +37,9 @@ public partial class EcommerceView : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis
         };
         Grid.SetColumn(orderNumber, 0);
-        orderNumber.Bind(TextBlock.TextProperty, new Binding("OrderNumber"));
+        orderNumber.Bind(TextBlock.TextProperty, new Binding("ExternalOrderRef"));
         // The tooltip repeats the reference so it can be read in full when it is trimmed.
-        orderNumber.Bind(ToolTip.TipProperty, new Binding("OrderNumber"));
+        orderNumber.Bind(ToolTip.TipProperty, new Binding("ExternalOrderRef"));
         grid.Children.Add(orderNumber);
 
         var date = new TextBlock
@@ -48,7 +48,7 @@ public partial class EcommerceView : UserControl
             FontSize = 12
         };
         Grid.SetColumn(date, 1);
-        date.Bind(TextBlock.TextProperty, new Binding("DateDisplay"));
+        date.Bind(TextBlock.TextProperty, new Binding("OccurredAt"));
         grid.Children.Add(date);
 
         var customer = new StackPanel
@@ -64,7 +64,7 @@ public partial class EcommerceView : UserControl
         {
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        customerName.Bind(TextBlock.TextProperty, new Binding("CustomerName"));
+        customerName.Bind(TextBlock.TextProperty, new Binding("ClientLabel"));
         customer.Children.Add(customerName);
 
         var customerEmail = new TextBlock
@@ -85,7 +85,7 @@ public partial class EcommerceView : UserControl
             Margin = new Thickness(0, 0, 8, 0)
         };
         Grid.SetColumn(items, 3);
-        items.Bind(TextBlock.TextProperty, new Binding("ItemsSummary"));
+        items.Bind(TextBlock.TextProperty, new Binding("Store"));
         grid.Children.Add(items);
 
         var statusBadge = new Border
@@ -104,7 +104,7 @@ public partial class EcommerceView : UserControl
             FontSize = 11,
             FontWeight = FontWeight.SemiBold
         };
-        statusLabel.Bind(TextBlock.TextProperty, new Binding("StatusLabel"));
+        statusLabel.Bind(TextBlock.TextProperty, new Binding("OrderStatus"));
         statusLabel.Bind(TextBlock.ForegroundProperty, new Binding("StatusForeground"));
         statusBadge.Child = statusLabel;
 
@@ -115,7 +115,7 @@ public partial class EcommerceView : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis
         };
         Grid.SetColumn(payment, 5);
-        payment.Bind(TextBlock.TextProperty, new Binding("PaymentMethod"));
+        payment.Bind(TextBlock.TextProperty, new Binding("PaymentStatus"));
         grid.Children.Add(payment);
 
         // This grid has no rows or columns, so its three children share one cell. Only their
@@ -133,7 +133,7 @@ public partial class EcommerceView : UserControl
             FontWeight = FontWeight.SemiBold,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        invoiceNumber.Bind(TextBlock.TextProperty, new Binding("InvoiceNumber"));
+        invoiceNumber.Bind(TextBlock.TextProperty, new Binding("InvoiceLabel"));
         invoiceNumber.Bind(Visual.IsVisibleProperty, new Binding("HasInvoice"));
         invoice.Children.Add(invoiceNumber);
 
@@ -168,7 +168,7 @@ public partial class EcommerceView : UserControl
             Margin = new Thickness(0, 0, 12, 0)
         };
         Grid.SetColumn(total, 7);
-        total.Bind(TextBlock.TextProperty, new Binding("TotalDisplay"));
+        total.Bind(TextBlock.TextProperty, new Binding("TotalLabel"));
         grid.Children.Add(total);
 
         var warning = new TextBlock

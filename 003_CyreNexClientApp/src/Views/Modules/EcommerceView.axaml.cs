@@ -14,6 +14,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
 using CyreNex.Client.App.Localization;
+using CyreNex.Shared.Ecommerce;
 using CyreNex.Tenant.Domain.Marketing;
 
 namespace CyreNex.Client.App.Views.Modules;
@@ -123,10 +124,12 @@ public partial class EcommerceView : UserControl
         // in the primary currency, whatever currency each store uses.
         MonthRevenueText.Text = FormatMoney(monthRevenue, CurrencyHelper.PrimaryCode());
 
+        // The selection is read before the new rows replace the old ones, which clears it.
+        var selectedBefore = StoreFilter.SelectedItem;
         StoreFilter.ItemsSource = rows;
         // With no current selection, the first store is picked, or the index is set to -1 when the
         // list is empty.
-        if (StoreFilter.SelectedItem is not EcommerceStoreRow selectedStore)
+        if (selectedBefore is not EcommerceStoreRow selectedStore)
         {
             StoreFilter.SelectedIndex = rows.Count == 0 ? -1 : 0;
         }
@@ -136,7 +139,7 @@ public partial class EcommerceView : UserControl
             // resynchronise la sélection sur le même store.
             var refreshedSelection = rows.Find(r => r.Id == selectedStore.Id);
             // If the previously selected store is no longer returned, no match is found and the
-            // selection is left unchanged.
+            // filter is left without a selection (all stores).
             if (refreshedSelection is not null)
             {
                 StoreFilter.SelectedItem = refreshedSelection;
@@ -207,6 +210,7 @@ public partial class EcommerceView : UserControl
         var rows = new List<EcommerceOrderRow>();
         foreach (var order in payload?.Items ?? Array.Empty<EcommerceOrderDto>())
         {
+            if (UninvoicedCheck.IsChecked == true && order.InvoiceId is not null) continue;
             rows.Add(EcommerceOrderRow.From(order));
         }
 
@@ -234,7 +238,7 @@ public partial class EcommerceView : UserControl
         // Forme stable : { total, items }. La vue ne lit que items.
         var payload = await response.Content.ReadFromJsonAsync<EcommerceRunsResponse>();
         var rows = new List<EcommerceRunRow>();
-        foreach (var run in payload?.Items ?? Array.Empty<EcommerceRunDto>())
+        foreach (var run in payload?.Items ?? Array.Empty<EcommerceSyncRunDto>())
         {
             rows.Add(EcommerceRunRow.From(run));
         }
@@ -600,7 +604,7 @@ public partial class EcommerceView : UserControl
                 || string.IsNullOrWhiteSpace(clientSecret)
                     ? null
                     : (ShopifyStoreInput?)new ShopifyStoreInput(
-                        domain.ToLowerInvariant(), clientId, clientSecret, graphqlVersion, fallbackTaxRate, IsReconnect: false),
+                        domain.ToLowerInvariant(), clientId, clientSecret, fallbackTaxRate, graphqlVersion, IsReconnect: false),
             "woocommerce" => string.IsNullOrWhiteSpace(apiBaseUrl)
                 || (isWordPressLogin
                     ? string.IsNullOrWhiteSpace(wpAppPassword)

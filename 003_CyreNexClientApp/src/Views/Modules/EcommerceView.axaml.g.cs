@@ -4,6 +4,7 @@ namespace CyreNex.Client.App.Views.Modules {
     using Avalonia;
     using Avalonia.Controls;
     using Avalonia.Data;
+    using Avalonia.Input;
     using Avalonia.Layout;
     using Avalonia.Media;
     using Avalonia.Media.Immutable;
@@ -53,15 +54,15 @@ namespace CyreNex.Client.App.Views.Modules {
             grid.Children.Add(namePanel);
 
             TextBlock storeNameText = new TextBlock();
-            storeNameText.Bind(TextBlock.TextProperty, new Binding("StoreName"));
+            storeNameText.Bind(TextBlock.TextProperty, new Binding("Host"));
             storeNameText.FontWeight = FontWeight.SemiBold;
             storeNameText.TextWrapping = TextWrapping.Wrap;
             storeNameText.MaxLines = 2;
-            storeNameText.Bind(ToolTip.TipProperty, new Binding("StoreName"));
+            storeNameText.Bind(ToolTip.TipProperty, new Binding("Host"));
             namePanel.Children.Add(storeNameText);
 
             TextBlock metaText = new TextBlock();
-            metaText.Bind(TextBlock.TextProperty, new Binding("DisplayMeta"));
+            metaText.Bind(TextBlock.TextProperty, new Binding("Url"));
             metaText.FontSize = 11D;
             metaText.Foreground = this.FindResource("TextSecondaryBrush") as IBrush;
             metaText.TextTrimming = TextTrimming.CharacterEllipsis;
@@ -76,14 +77,14 @@ namespace CyreNex.Client.App.Views.Modules {
             grid.Children.Add(emailPanel);
 
             TextBlock emailText = new TextBlock();
-            emailText.Bind(TextBlock.TextProperty, new Binding("EmailSummary"));
+            emailText.Bind(TextBlock.TextProperty, new Binding("Account"));
             emailText.TextWrapping = TextWrapping.Wrap;
             emailText.MaxLines = 2;
-            emailText.Bind(ToolTip.TipProperty, new Binding("EmailSummary"));
+            emailText.Bind(ToolTip.TipProperty, new Binding("Account"));
             emailPanel.Children.Add(emailText);
 
             TextBlock smtpText = new TextBlock();
-            smtpText.Bind(TextBlock.TextProperty, new Binding("SmtpLine"));
+            smtpText.Bind(TextBlock.TextProperty, new Binding("CredentialKind"));
             smtpText.FontSize = 11D;
             smtpText.Bind(TextBlock.ForegroundProperty, new Binding("SmtpBrush"));
             smtpText.TextWrapping = TextWrapping.Wrap;
@@ -92,7 +93,7 @@ namespace CyreNex.Client.App.Views.Modules {
             // Colonne 2 : lien public
             TextBlock publicLinkText = new TextBlock();
             Grid.SetColumn(publicLinkText, 2);
-            publicLinkText.Bind(TextBlock.TextProperty, new Binding("PublicLinkDisplay"));
+            publicLinkText.Bind(TextBlock.TextProperty, new Binding("Location"));
             publicLinkText.VerticalAlignment = VerticalAlignment.Center;
             publicLinkText.FontSize = 12D;
             publicLinkText.TextWrapping = TextWrapping.Wrap;
@@ -102,7 +103,7 @@ namespace CyreNex.Client.App.Views.Modules {
             // Colonne 3 : dernière actualisation
             TextBlock refreshedText = new TextBlock();
             Grid.SetColumn(refreshedText, 3);
-            refreshedText.Bind(TextBlock.TextProperty, new Binding("RefreshedDisplay"));
+            refreshedText.Bind(TextBlock.TextProperty, new Binding("LastSync"));
             refreshedText.VerticalAlignment = VerticalAlignment.Center;
             refreshedText.FontSize = 12D;
             grid.Children.Add(refreshedText);
@@ -122,7 +123,7 @@ namespace CyreNex.Client.App.Views.Modules {
             accessPanel.Children.Add(accessPill);
 
             TextBlock accessPillText = new TextBlock();
-            accessPillText.Bind(TextBlock.TextProperty, new Binding("AccessPillText"));
+            accessPillText.Bind(TextBlock.TextProperty, new Binding("StatusLabel"));
             accessPillText.FontSize = 11D;
             accessPillText.FontWeight = FontWeight.SemiBold;
             accessPillText.Bind(TextBlock.ForegroundProperty, new Binding("AccessPillForegroundBrush"));
@@ -147,7 +148,7 @@ namespace CyreNex.Client.App.Views.Modules {
             grid.Children.Add(salesPanel);
 
             TextBlock salesText = new TextBlock();
-            salesText.Bind(TextBlock.TextProperty, new Binding("SalesLine"));
+            salesText.Bind(TextBlock.TextProperty, new Binding("OrdersThirtyDays"));
             salesPanel.Children.Add(salesText);
 
             TextBlock betaText = new TextBlock();
@@ -181,7 +182,7 @@ namespace CyreNex.Client.App.Views.Modules {
             syncButton.Classes.Add("primary");
             syncButton.Content = "↻ Synchroniser";
             syncButton.Click += OnSyncStore;
-            syncButton.Bind(Control.TagProperty, new Binding());
+            syncButton.Bind(Control.TagProperty, new Binding("Id"));
             syncButton.Padding = new Thickness(8D, 4D, 8D, 4D);
             syncButton.FontSize = 11D;
             syncButton.Bind(InputElement.IsEnabledProperty, new Binding("CanEdit"));

@@ -7,38 +7,23 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using CyreNex.Client.App.Services;
-using CyreNex.Client.App.ViewModels;
 
 namespace CyreNex.Client.App.Views.Modules;
 
 public partial class SmsView : UserControl
 {
-    /// <summary>
-    /// The handlers below all go through the static AppViewModel.Sms, not this view's DataContext.
-    /// </summary>
-    private void OnBodyChanged(object? sender, TextChangedEventArgs e) => AppViewModel.Sms.NotifyBodyChangedPublic();
+    private void OnBodyChanged(object? sender, TextChangedEventArgs e) => UpdateCounter();
     /// <summary>
     /// Customer and carrier pickers share this handler, so either change refreshes the recipient
     /// state.
     /// </summary>
-    private void OnRecipientChanged(object? sender, SelectionChangedEventArgs e) => AppViewModel.Sms.NotifyRecipientChangedPublic();
-    private void OnTplBodyChanged(object? sender, TextChangedEventArgs e) => AppViewModel.Sms.NotifyTplBodyChangedPublic();
-    private void OnBulkBodyChanged(object? sender, TextChangedEventArgs e) => AppViewModel.Sms.NotifyBulkBodyChangedPublic();
-    private void OnBulkTemplatePicked(object? sender, SelectionChangedEventArgs e) => AppViewModel.Sms.PickBulkTemplatePublic();
+    private void OnRecipientChanged(object? sender, SelectionChangedEventArgs e) => RenderRecipient();
 
     /// <summary>
     /// Fires on every template selection, including one made from code, so the composer body may be
     /// replaced.
     /// </summary>
-    private void OnTemplatePicked(object? sender, SelectionChangedEventArgs e) => AppViewModel.Sms.ApplyTemplateToComposerPublic();
-    private void OnSearchKey(object? sender, KeyEventArgs e)
-    {
-        // Only Return runs the search, so typing does not query the journal on each key.
-        if (e.Key == Key.Return) AppViewModel.Sms.RefreshJournal();
-    }
-    private void OnFilterChanged(object? sender, SelectionChangedEventArgs e) => AppViewModel.Sms.RefreshJournal();
-    private void OnBulkAll(object? sender, RoutedEventArgs e) => AppViewModel.Sms.BulkSelectAll(true);
-    private void OnBulkNone(object? sender, RoutedEventArgs e) => AppViewModel.Sms.BulkSelectAll(false);
+    private void OnTemplatePicked(object? sender, SelectionChangedEventArgs e) => ApplyTemplateToComposer();
 
     public SmsView()
     {
@@ -365,7 +350,7 @@ public partial class SmsView : UserControl
                                             Content = Named(new ItemsControl
                                             {
                                                 Name = "SmsList",
-                                                ItemTemplate = new FuncDataTemplate<SmsRow>((_, _) => BuildSmsRowTemplate())
+                                                ItemTemplate = new FuncDataTemplate<SmsRow>((_, _) => BuildRow())
                                             })
                                         },
                                         Named(new TextBlock
@@ -454,7 +439,7 @@ public partial class SmsView : UserControl
                                     Content = Named(new ItemsControl
                                     {
                                         Name = "BulkList",
-                                        ItemTemplate = new FuncDataTemplate<BulkRow>((_, _) => BuildBulkRowTemplate())
+                                        ItemTemplate = new FuncDataTemplate<BulkRow>((_, _) => BuildBulkItem())
                                     })
                                 },
                                 Named(new TextBlock
@@ -732,30 +717,6 @@ public partial class SmsView : UserControl
         scope.Complete();
     }
 
-    /// <summary>
-    /// Hands the view model's collections to the lists when the data context arrives; until it is
-    /// an AppViewModel the lists stay empty, and a later context rebinds them.
-    /// </summary>
-    protected override void OnDataContextChanged(System.EventArgs e)
-    {
-        base.OnDataContextChanged(e);
-        if (DataContext is AppViewModel app)
-        {
-            FindControl<ItemsControl>("SmsList")!.ItemsSource = app.Sms.Rows;
-            FindControl<ItemsControl>("BulkList")!.ItemsSource = app.Sms.BulkRows;
-            FindControl<Avalonia.Controls.ListBox>("TemplateList")!.ItemsSource = app.Sms.Templates;
-        }
-    }
-    private void OnRefresh(object? sender, RoutedEventArgs e) => AppViewModel.Sms.RefreshJournal();
-    private void OnSend(object? sender, RoutedEventArgs e) => AppViewModel.Sms.Send();
-    private void OnBulkSend(object? sender, RoutedEventArgs e) => AppViewModel.Sms.BulkSend();
-    private void OnCfgSave(object? sender, RoutedEventArgs e) => AppViewModel.Sms.SaveConfig();
-    private void OnTplSave(object? sender, RoutedEventArgs e) => AppViewModel.Sms.SaveTemplate();
-    private void OnTplNew(object? sender, RoutedEventArgs e) => AppViewModel.Sms.NewTemplate();
-    private void OnTplDelete(object? sender, RoutedEventArgs e) => AppViewModel.Sms.DeleteTemplate();
-    /// <summary>
-    /// The sender is always the TemplateList box; a cleared selection passes null.
-    /// </summary>
-    private void OnTemplateSelected(object? sender, SelectionChangedEventArgs e) =>
-        AppViewModel.Sms.SelectTemplate(((Avalonia.Controls.ListBox)sender!).SelectedItem as TemplateRow);
+    private async void OnRefresh(object? sender, RoutedEventArgs e) => await LoadAllAsync();
+    private void OnSend(object? sender, RoutedEventArgs e) => OnSendClick(sender, e);
 }

@@ -23,7 +23,7 @@ namespace CyreNex.Client.App.Views.Modules;
 /// </summary>
 public partial class SmsView : UserControl
 {
-	private async Task LoadAsync()
+	private async Task LoadJournalAsync()
 	{
 		string? status = (StatusFilter.SelectedItem as ComboBoxItem)?.Tag?.ToString();
 		// An empty filter tag means every status, so it is sent as null rather than "".
@@ -78,7 +78,7 @@ public partial class SmsView : UserControl
 		}
 		var template = (TemplateCombo.SelectedItem as ComboBoxItem)?.Tag as SmsTemplate;
 		var request = new SmsSendRequest(
-			To: customer is null ? ToBox.Text!.Trim() : null,
+			ToNumber: customer is null ? ToBox.Text!.Trim() : null,
 			CustomerId: customer?.Id,
 			Carrier: string.IsNullOrEmpty(carrier) ? null : carrier,
 			Body: message,
@@ -143,7 +143,7 @@ public partial class SmsView : UserControl
 	private async void OnBulkSend(object? sender, RoutedEventArgs e)
 	{
 		if (_busy) return;
-		var carrierIds = _bulk.Where(b => b.Selected).Select(b => b.Customer.Id).ToList();
+		var carrierIds = _bulk.Where(b => b.Selected).Select(b => b.CustomerId).ToList();
 		string message = BulkBodyBox.Text?.Trim() ?? "";
 		if (carrierIds.Count == 0) { Show(BulkResultText, "Cochez au moins un client.", Bad); return; }
 		if (carrierIds.Count > BulkMax)
@@ -155,7 +155,7 @@ public partial class SmsView : UserControl
 		// Garde-fou de coût : confirmation toujours, avec le plafond restant affiché.
 		int remaining = _status?.RemainingToday ?? 0;
 		// If _status is not loaded, the remaining cap shows 0.
-		if (!await ConfirmerEnvoi($"Envoyer ce texto à {carrierIds.Count} client(s) ?\n\n"
+		if (!await DemanderConfirmation($"Envoyer ce texto à {carrierIds.Count} client(s) ?\n\n"
 			+ $"Plafond restant aujourd'hui : {remaining}.\n"
 			+ $"Le texto part par la passerelle de l'opérateur de chacun ; aucun accusé de réception n'existe."))
 			return;

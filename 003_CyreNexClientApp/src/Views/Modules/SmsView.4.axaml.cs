@@ -131,9 +131,9 @@ public partial class SmsView : UserControl
         {
             Margin = new Thickness(0, 2, 0, 2)
         };
-        // TwoWay writes each tick back to IsSelected, so the bulk send reads the selection from
+        // TwoWay writes each tick back to Selected, so the bulk send reads the selection from
         // the items and not from the checkboxes.
-        check.Bind(CheckBox.IsCheckedProperty, new Binding("IsSelected") { Mode = BindingMode.TwoWay });
+        check.Bind(CheckBox.IsCheckedProperty, new Binding("Selected") { Mode = BindingMode.TwoWay });
         check.Bind(CheckBox.ContentProperty, new Binding("Label"));
         // CheckBox derives from Button, so the Click event fires on each user toggle.
         check.AddHandler(Button.ClickEvent, OnBulkToggled);

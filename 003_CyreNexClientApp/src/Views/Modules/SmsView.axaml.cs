@@ -75,15 +75,15 @@ public partial class SmsView : UserControl
         var keep = _bulk.Where(b => b.Selected).Select(b => b.CustomerId).ToHashSet();
         // A customer is listed only with a non-blank mobile number, a number that passes the
         // carrier check, and no opt-out; everyone else is counted in the ignored message below.
-        var eligible = _customers.Where(c => !string.IsNullOrWhiteSpace(c.MobilePhone)
-                                             && !IsCarrier(c.MobilePhone)
+        var eligible = _customers.Where(c => !string.IsNullOrWhiteSpace(c.Mobile)
+                                             && !IsCarrier(c.Mobile)
                                              && !c.SmsOptOut).ToList();
         _bulk = eligible.Select(c => new BulkRow
         {
             Selected = keep.Contains(c.Id),
             CustomerId = c.Id,
-            Name = c.DisplayName,
-            Phone = c.MobilePhone ?? ""
+            Name = c.Name,
+            Phone = c.Mobile ?? ""
         }).ToList();
         BulkList.ItemsSource = _bulk;
         // Counts the customers excluded by the filter above, e.g. 120 customers with 95 eligible
@@ -145,63 +145,6 @@ public partial class SmsView : UserControl
         if (owner is null) return false;
         var dlg = new ConfirmDialog("Envoi groupé", message, "Envoyer", "Annuler");
         return await dlg.ShowDialog<bool>(owner);
-    }
-
-    /// <summary>
-    /// Checks run in this order: a selection, the per-send limit, a non-empty trimmed body, then
-    /// user confirmation; only after all four does the request go out.
-    /// </summary>
-    private async void OnBulkSend(object? s, RoutedEventArgs e)
-    {
-        BulkResultText.Text = "";
-        var picked = _bulk.Where(b => b.Selected).ToList();
-        if (picked.Count == 0)
-        {
-            Show(BulkResultText, "Sélectionnez au moins un client.", Bad);
-            return;
-        }
-        if (picked.Count > BulkMax)
-        {
-            Show(BulkResultText, $"Maximum {BulkMax} destinataires par envoi (ClickSend). Décochez-en {picked.Count - BulkMax}.", Bad);
-            return;
-        }
-        var body = BulkBodyBox.Text?.Trim() ?? "";
-        if (body.Length == 0)
-        {
-            Show(BulkResultText, "Le message est vide.", Bad);
-            return;
-        }
-        if (!await DemanderConfirmation($"Envoyer ce message à {picked.Count} client(s) ?"))
-        {
-            Show(BulkResultText, "Envoi annulé.", Brushes.Gray);
-            return;
-        }
-        BulkSendBtn.IsEnabled = false;
-        Show(BulkResultText, "Envoi de chaque message en cours…", Wait);
-        try
-        {
-            var res = await _api.SendSmsBulkAsync(new BulkSmsRequest
-            {
-                Recipients = picked.Select(p => new BulkRecipient
-                    { CustomerId = p.CustomerId, PhoneNumber = p.Phone }).ToList(),
-                Body = body
-            });
-            BulkResultText.Text = res.Summary;
-            // A partial failure shows in the amber Wait colour rather than red, since some
-            // messages still went out.
-            BulkResultText.Foreground = res.Failed == 0 ? Ok : Wait;
-            if (res.Failed == 0) ToastService.Show("Envoi groupé : tout est parti.", ToastKind.Success);
-            else ToastService.Show($"Envoyé : {res.Sent} sur {res.Sent + res.Failed} (ClickSend).", ToastKind.Info, 4000);
-            _loaded = false;
-            _api.InvalidateSmsJournal();
-            await LoadJournalAsync();
-        }
-        catch (Exception ex)
-        {
-            Show(BulkResultText, "Refusé : " + ex.Message, Bad);
-            ToastService.Show(ex.Message, ToastKind.Error, 4000);
-        }
-        finally { BulkSendBtn.IsEnabled = true; }
     }
 
     /// <summary>

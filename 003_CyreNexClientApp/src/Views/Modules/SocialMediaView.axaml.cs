@@ -188,7 +188,7 @@ public partial class SocialMediaView : UserControl
 
         if (combined.Length > 0)
         {
-            var confirm = Controls.ConfirmDialog.Show(this,
+            var confirm = ConfirmDialog.Show(this,
                 "🔨 Générer avec Forgeron IA",
                 "Le texte actuel sera remplacé par une suggestion du Forgeron.\n\nContinuer ?",
                 "Remplacer", "Annuler");
@@ -276,7 +276,7 @@ public partial class SocialMediaView : UserControl
         var account = GetSelectedAccount(sender);
         if (account is null) return;
         var name = account.DisplayName ?? account.PlatformKey ?? account.Id;
-        var confirm = Controls.ConfirmDialog.Show(this, "🗑 Supprimer un compte",
+        var confirm = ConfirmDialog.Show(this, "🗑 Supprimer un compte",
             $"Supprimer le compte « {name} » ?\nL'historique des posts sera conservé.",
             "Supprimer", "Annuler");
         if (!confirm) return;
@@ -363,15 +363,15 @@ public partial class SocialMediaView : UserControl
             }
         };
 
-        ComposerTitle = new TextBox { Name = "ComposerTitle", Watermark = "Ex : Annonce de notre nouveau service" };
+        ComposerTitle = new TextBox { Name = "ComposerTitle", PlaceholderText = "Ex : Annonce de notre nouveau service" };
         ComposerContent = new TextBox
         {
             Name = "ComposerContent",
             AcceptsReturn = true,
-            Watermark = "Écris ton post ici, ou utilise le bouton 🔨 Forgeron IA pour le générer...",
+            PlaceholderText = "Écris ton post ici, ou utilise le bouton 🔨 Forgeron IA pour le générer...",
             Height = 280
         };
-        ComposerHashtags = new TextBox { Name = "ComposerHashtags", Watermark = "#comptabilite #PME #quebec" };
+        ComposerHashtags = new TextBox { Name = "ComposerHashtags", PlaceholderText = "#comptabilite #PME #quebec" };
         AiDraftBtn = new Button { Name = "AiDraftBtn", Classes = { "ghost" }, Content = "🔨 Générer avec Forgeron IA" };
         AiDraftBtn.Click += OnAiDraft;
         AddImageBtn = new Button { Name = "AddImageBtn", Classes = { "ghost" }, Content = "🖼 Ajouter une image" };
