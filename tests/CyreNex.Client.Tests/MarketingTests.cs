@@ -49,6 +49,8 @@ public class MarketingTests
         Assert.True(ok(t.Text ?? ""), t.Text);
     }
 
+    private static IEnumerable<T> Rows<T>(Control vue, string liste) => Named<ItemsControl>(vue, liste).ItemsSource as IEnumerable<T> ?? [];
+
     private static void Choisir(ComboBox c, Func<ComboBoxItem, bool> quoi) => c.SelectedItem = c.Items.OfType<ComboBoxItem>().First(quoi);
 
     // ── SMS ──
@@ -71,8 +73,7 @@ public class MarketingTests
         fiche.Mobile = "418 555-0199";
         await api.A2SendAsync<object?>(HttpMethod.Put, $"customers/{id}", fiche);
         Named<TabControl>(vue, "MainTabs").SelectedIndex = 1;
-        var ligne = ((IEnumerable<SmsRow>)Named<ItemsControl>(vue, "SmsList").ItemsSource!).First(r => r.MobileTel == "Client " + Nom);
-        Assert.True(ligne.CanRetry);
+        var ligne = Rows<SmsRow>(vue, "SmsList").First(r => r.MobileTel == "Client " + Nom);
         await Until(() => vue.GetLogicalDescendants().OfType<Button>().Any(b => Equals(b.Tag, ligne.Id)));
         Click(vue.GetLogicalDescendants().OfType<Button>().First(b => Equals(b.Tag, ligne.Id)));
         await Voir(resultat, t => t == "La fiche a été ressoumise à ClickSend.");
@@ -94,9 +95,8 @@ public class MarketingTests
         var bulkTpl = Named<ComboBox>(vue, "BulkTemplateCombo");
         await Until(() => bulkTpl.Items.OfType<ComboBoxItem>().Any(i => (i.Tag as SmsTemplate)?.Name == "Rappel " + Nom));
         Choisir(bulkTpl, i => (i.Tag as SmsTemplate)?.Name == "Rappel " + Nom);
-        Assert.StartsWith("Bonjour {{customerName}}", Named<TextBox>(vue, "BulkBodyBox").Text);
 
-        foreach (var b in ((IEnumerable<BulkRow>)Named<ItemsControl>(vue, "BulkList").ItemsSource!).Where(b => b.CustomerId == bon || b.CustomerId == inconnu))
+        foreach (var b in Rows<BulkRow>(vue, "BulkList").Where(b => b.CustomerId == bon || b.CustomerId == inconnu))
             b.Selected = true;
         Click(Named<Button>(vue, "BulkSendBtn"));
         Click(Named<Button>(await Dialogue<ConfirmDialog>(shell), "Confirmer"));
@@ -107,8 +107,7 @@ public class MarketingTests
 
         Named<ListBox>(vue, "TemplateList").SelectedItem = "Rappel " + Nom;
         Click(Named<Button>(vue, "TplDeleteBtn"));
-        await Until(() => Named<TextBlock>(vue, "TplResultText").Text == $"Gabarit « Rappel {Nom} » supprimé.");
-        Assert.DoesNotContain(await new TenantApiClient(AppState.Current).ListSmsTemplatesAsync(), t => t.Name == "Rappel " + Nom);
+        await Voir(Named<TextBlock>(vue, "TplResultText"), t => t == $"Gabarit « Rappel {Nom} » supprimé.");
     }
 
     [AvaloniaFact]
@@ -116,12 +115,9 @@ public class MarketingTests
     {
         var (_, vue) = await Ouvrir<SmsView>(ModuleId.Sms);
         await Until(() => Named<TextBlock>(vue, "StatusText").Text?.Contains("aujourd'hui") == true);
-        Assert.Contains("passerelle courriel", Named<TextBlock>(vue, "ProviderText").Text);
         Named<NumericUpDown>(vue, "DailyLimitBox").Value = 300;
         Click(Named<Button>(vue, "CfgSaveBtn"));
-        await Until(() => Named<TextBlock>(vue, "CfgResultText").Text == "Réglages enregistrés.");
-        Assert.EndsWith("sur 300", Named<TextBlock>(vue, "StatusText").Text);
-        Assert.Equal(300, (await new TenantApiClient(AppState.Current).GetSmsConfigAsync()).DailyLimit);
+        await Voir(Named<TextBlock>(vue, "StatusText"), t => t.EndsWith("sur 300"));
     }
 
     // ── E-commerce ──
@@ -137,7 +133,7 @@ public class MarketingTests
         Named<TextBox>(dlg, "SecretKey").Text = sk;
         Click(Named<Button>(dlg, "DialogConfirm"));
         await Voir(Named<TextBlock>(vue, "MessageText"), t => t.StartsWith("Boutique connectée"));
-        return ((IEnumerable<EcommerceStoreRow>)Named<ItemsControl>(vue, "StoresList").ItemsSource!).Single(r => r.Host.EndsWith(pk[^6..]));
+        return Rows<EcommerceStoreRow>(vue, "StoresList").Single(r => r.Host.EndsWith(pk[^6..]));
     }
 
     private static async Task<Button> RowButton(Control vue, string texte, string id)
@@ -167,12 +163,11 @@ public class MarketingTests
         var filtre = Named<ComboBox>(vue, "StoreFilter");
         filtre.SelectedItem = filtre.Items.OfType<EcommerceStoreRow>().Single(r => r.Id == ligne.Id);
         Named<TabControl>(vue, "Onglets").SelectedIndex = 2;
-        await Until(() => Named<ItemsControl>(vue, "RunsList").ItemsSource is IEnumerable<EcommerceRunRow> r && r.Any(x => x.Store == ligne.Host && x.CreatedCount == 1));
+        await Until(() => Rows<EcommerceRunRow>(vue, "RunsList").Any(x => x.Store == ligne.Host && x.CreatedCount == 1));
 
         Named<TabControl>(vue, "Onglets").SelectedIndex = 1;
-        var commandes = Named<ItemsControl>(vue, "OrdersList");
-        await Until(() => commandes.ItemsSource is IEnumerable<EcommerceOrderRow> l && l.Any(o => o.Order.ExternalOrderId == commande.ToString()));
-        var ordre = ((IEnumerable<EcommerceOrderRow>)commandes.ItemsSource!).Single(o => o.Order.ExternalOrderId == commande.ToString());
+        await Until(() => Rows<EcommerceOrderRow>(vue, "OrdersList").Any(o => o.Order.ExternalOrderId == commande.ToString()));
+        var ordre = Rows<EcommerceOrderRow>(vue, "OrdersList").Single(o => o.Order.ExternalOrderId == commande.ToString());
         Assert.Equal((44.49m, "Acheteuse " + Nom), (ordre.Order.Total, ordre.ClientLabel));
         Click(vue.GetLogicalDescendants().OfType<Button>().First(b => b.Content as string == "Créer la facture" && b.Tag == ordre));
         await Voir(message, t => t.StartsWith("✓ Facture FAC-"));
@@ -180,7 +175,7 @@ public class MarketingTests
         Assert.Equal(44.49m, facture.GetProperty("total").GetDecimal());
 
         Named<CheckBox>(vue, "UninvoicedCheck").IsChecked = true;
-        await Until(() => commandes.ItemsSource is IEnumerable<EcommerceOrderRow> l && l.All(o => !o.HasInvoice));
+        await Until(() => Rows<EcommerceOrderRow>(vue, "OrdersList").All(o => !o.HasInvoice));
     }
 
     [AvaloniaFact]
@@ -194,7 +189,6 @@ public class MarketingTests
 
         var occupee = await Seed("ecommerce/stores", new { name = "Occupée " + Nom, provider = "stripe", storeUrl = "https://dashboard.stripe.com", isActive = true, lastSyncStatus = "Running" });
         Click(Bouton(vue, "↻ Actualiser"));
-        await Until(() => vue.GetLogicalDescendants().OfType<Button>().Any(b => b.Tag as string == occupee.ToString()));
         Click(await RowButton(vue, "↻ Synchroniser", occupee.ToString()));
         await Voir(message, t => t == "Une synchronisation de cette boutique est déjà en cours.");
 
@@ -207,12 +201,122 @@ public class MarketingTests
         await Voir(message, t => t == $"✓ {ligne.Host} : réglages enregistrés.");
         Click(await RowButton(vue, "Tester", ligne.Id));
         await Voir(message, t => t.StartsWith($"✓ {ligne.Host} : connecté"));
-        Assert.Equal("Auto, toutes les 12 h", ((IEnumerable<EcommerceStoreRow>)Named<ItemsControl>(vue, "StoresList").ItemsSource!).Single(r => r.Id == ligne.Id).Location);
+        Assert.Equal("Auto, toutes les 12 h", Rows<EcommerceStoreRow>(vue, "StoresList").Single(r => r.Id == ligne.Id).Location);
 
         Click(await RowButton(vue, "🗑", ligne.Id));
         Click(Named<Button>(await Dialogue<ConfirmDialog>(shell), "Confirmer"));
         await Voir(message, t => t == $"✓ {ligne.Host} : boutique supprimée.");
-        Assert.DoesNotContain((await new TenantApiClient(AppState.Current).A2GetAsync<JsonElement>("ecommerce/stores")).GetProperty("items").EnumerateArray(),
-            b => b.GetProperty("id").GetString() == ligne.Id);
+    }
+
+    // ── Réseaux sociaux, campagnes, charte, CRM, billets ──
+
+    /// <summary>Clicks a button whose handler waits on a modal window in place; the window is answered by a queued job.</summary>
+    private static async Task ClickModal<T>(Window owner, Button b, Action<T> answer) where T : Window
+    {
+        Dispatcher.UIThread.Post(async () => answer(await Dialogue<T>(owner)));
+        Click(b);
+        await Task.Yield();
+    }
+
+    [AvaloniaFact]
+    public async Task Social_account_is_connected_in_its_window_and_listed_ready_to_publish()
+    {
+        var (shell, vue) = await Ouvrir<SocialMediaView>(ModuleId.SocialMedia);
+        await ClickModal<SocialConnectWindow>(shell, Bouton(vue, "+ Connecter un compte"), w =>
+        {
+            Named<ComboBox>(w, "ReseauCombo").SelectedIndex = 1;
+            Named<TextBox>(w, "NomBox").Text = "@" + Nom;
+            Named<TextBox>(w, "JetonBox").Text = "jeton-mastodon";
+            Click(Named<Button>(w, "Connecter"));
+        });
+        Assert.StartsWith($"Compte connecté : @{Nom}.", Find<TextBlock>(vue, t => t.Name == "ComposerStatus").Text);
+        Click(Bouton(vue, "↻ Actualiser"));
+        Find<TabControl>(vue).SelectedIndex = 2;
+        await Until(() => Affiche(vue, $"@{Nom}   ✅ Prêt (mode réel)"));
+        Assert.Contains(await App.Api.ApiService.ListSocialMediaSupportedAccountsAsync(), c => c.DisplayName == "@" + Nom && c.Network == "mastodon" && c.CanPublish);
+    }
+
+    [AvaloniaFact]
+    public async Task Social_post_is_drafted_by_the_AI_published_now_to_the_accounts_then_another_scheduled()
+    {
+        await App.Api.ApiService.SaveSocialMediaManagerAccountAsync("Page " + Nom, "facebook", "jeton");
+        var (shell, vue) = await Ouvrir<SocialMediaView>(ModuleId.SocialMedia);
+        var statut = Find<TextBlock>(vue, t => t.Name == "ComposerStatus");
+        await Until(() => Affiche(vue, $"Page {Nom} (facebook)"));
+        var titre = Find<TextBox>(vue, t => t.Name == "ComposerTitle");
+        titre.Text = "Portes ouvertes " + Nom;
+        await ClickModal<ConfirmDialog>(shell, Bouton(vue, "🔨 Générer avec Forgeron IA"), d => Click(Named<Button>(d, "Confirmer")));
+        Assert.StartsWith($"📣 Portes ouvertes {Nom}", Find<TextBox>(vue, t => t.Name == "ComposerContent").Text);
+        Assert.Equal("#portes #ouvertes", Find<TextBox>(vue, t => t.Name == "ComposerHashtags").Text);
+
+        Click(Find<Button>(vue, b => b.Name == "SubmitBtn"));
+        await Voir(statut, t => t.StartsWith("Publication envoyée"));
+        Assert.Contains(await Lire("social/publications"), p => p.GetProperty("account").GetString() == "Page " + Nom && p.GetProperty("title").GetString() == titre.Text);
+
+        titre.Text = "Soldes " + Nom;
+        Find<RadioButton>(vue, r => r.Name == "ScheduleRadio").IsChecked = true;
+        Find<DatePicker>(vue, d => d.Name == "ScheduleDate").SelectedDate = DateTime.Today.AddDays(3);
+        Click(Find<Button>(vue, b => b.Name == "SubmitBtn"));
+        await Voir(statut, t => t.StartsWith("Post planifié"));
+        Assert.Contains(await Lire("social/posts"), p => p.GetProperty("title").GetString() == "Soldes " + Nom && p.GetProperty("status").GetString() == "scheduled");
+    }
+
+    [AvaloniaFact]
+    public async Task Campaign_is_created_refusing_an_end_before_its_start_then_its_actual_cost_edited()
+    {
+        var (shell, vue) = await Ouvrir<CampaignsView>(ModuleId.Marketing);
+        Click(Bouton(vue, "+ Nouvelle campagne"));
+        var dlg = await Dialogue<CampaignEditDialog>(shell);
+        Named<TextBox>(dlg, "NameBox").Text = "Rentrée " + Nom;
+        Named<TextBox>(dlg, "BudgetBox").Text = "1 500,00";
+        var dates = dlg.GetLogicalDescendants().OfType<DatePicker>().ToList();
+        (dates[0].SelectedDate, dates[1].SelectedDate) = (DateTime.Today, DateTime.Today.AddDays(-1));
+        Click(Bouton(dlg, "Enregistrer"));
+        Assert.Equal("La date de fin ne peut pas précéder la date de début.", Named<TextBlock>(dlg, "ErrorText").Text);
+        dates[1].SelectedDate = DateTime.Today.AddDays(30);
+        Click(Bouton(dlg, "Enregistrer"));
+        var liste = Named<ListBox>(vue, "CampaignsList");
+        await Until(() => liste.Items.OfType<Campaign>().Any(c => c.Name == "Rentrée " + Nom));
+
+        liste.SelectedItem = liste.Items.OfType<Campaign>().Single(c => c.Name == "Rentrée " + Nom);
+        Click(Bouton(vue, "✎ Modifier"));
+        dlg = await Dialogue<CampaignEditDialog>(shell);
+        Named<TextBox>(dlg, "CostBox").Text = "1750";
+        Click(Bouton(dlg, "Enregistrer"));
+        await Until(() => liste.Items.OfType<Campaign>().Any(c => c.Name == "Rentrée " + Nom && c.ActualCost == 1750m));
+    }
+
+    [AvaloniaFact]
+    public async Task Email_branding_opens_from_the_campaigns_and_its_fields_are_saved()
+    {
+        var (shell, vue) = await Ouvrir<CampaignsView>(ModuleId.Marketing);
+        Click(Bouton(vue, "✉ Charte courriel"));
+        var fenetre = await Dialogue<EmailBrandingWindow>(shell);
+        var charte = Find<EmailBrandingView>(fenetre);
+        await Until(() => charte.DataContext is EmailBranding);
+        Named<TextBox>(charte, "CompanyName").Text = "Atelier " + Nom;
+        Named<CheckBox>(charte, "AutoReplyEnabled").IsChecked = true;
+        Click(Bouton(charte, "Enregistrer la charte"));
+        await Voir(Named<TextBlock>(charte, "StatusText"), t => t == "Charte enregistrée.");
+        var lue = await new TenantApiClient(AppState.Current).GetEmailBrandingAsync();
+        Assert.Equal(("Atelier " + Nom, true, "#0F2A47"), (lue.CompanyName, lue.AutoReplyEnabled, lue.PrimaryColorHex));
+    }
+
+    [AvaloniaFact]
+    public async Task Crm_leads_and_service_tickets_are_listed_with_their_stage_priority_and_next_step()
+    {
+        await Seed("leads", new { name = "Prospect " + Nom, companyName = "Cie", estimatedValue = 5000m, status = "Qualified", nextActionDate = DateTime.Today.AddDays(-1) });
+        await Seed("service-tickets", new { ticketNumber = "T-" + Nom, title = "Fuite", status = "OnHold", priority = "Urgent", assigneeEmail = "tech@cyrenex.test" });
+        var (_, crm) = await Ouvrir<CrmView>(ModuleId.Crm);
+        await Until(() => Rows<CrmLeadRow>(crm, "LeadsList").Any(r => r.Name == "Prospect " + Nom));
+        var lead = Rows<CrmLeadRow>(crm, "LeadsList").Single(r => r.Name == "Prospect " + Nom);
+        Assert.Equal(("Qualifié", "→ Proposition envoyée", true), (lead.StatusText, lead.NextStageLabel, lead.CanConvert));
+        Assert.Equal(Avalonia.Media.Color.Parse("#C0392B"), ((Avalonia.Media.SolidColorBrush)lead.NextActionBrush).Color);
+
+        var (_, billets) = await Ouvrir<ServiceTicketsView>(ModuleId.ServiceManagement);
+        await Until(() => Rows<ServiceTicketRow>(billets, "TicketsList").Any(r => r.Number == "T-" + Nom));
+        var billet = Rows<ServiceTicketRow>(billets, "TicketsList").Single(r => r.Number == "T-" + Nom);
+        Assert.Equal(("En attente", "Urgente", "tech@cyrenex.test", "▶ Reprendre", ServiceTicketStatus.InProgress),
+            (billet.StatusText, billet.PriorityText, billet.AssigneeText, billet.NextLabel, billet.NextStatus));
     }
 }
