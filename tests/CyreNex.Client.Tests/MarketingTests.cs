@@ -73,6 +73,7 @@ public class MarketingTests
         fiche.Mobile = "418 555-0199";
         await api.A2SendAsync<object?>(HttpMethod.Put, $"customers/{id}", fiche);
         Named<TabControl>(vue, "MainTabs").SelectedIndex = 1;
+        await Until(() => Rows<SmsRow>(vue, "SmsList").Any(r => r.MobileTel == "Client " + Nom));
         var ligne = Rows<SmsRow>(vue, "SmsList").First(r => r.MobileTel == "Client " + Nom);
         await Until(() => vue.GetLogicalDescendants().OfType<Button>().Any(b => Equals(b.Tag, ligne.Id)));
         Click(vue.GetLogicalDescendants().OfType<Button>().First(b => Equals(b.Tag, ligne.Id)));
@@ -171,7 +172,7 @@ public class MarketingTests
         Assert.Equal((44.49m, "Acheteuse " + Nom), (ordre.Order.Total, ordre.ClientLabel));
         Click(vue.GetLogicalDescendants().OfType<Button>().First(b => b.Content as string == "Créer la facture" && b.Tag == ordre));
         await Voir(message, t => t.StartsWith("✓ Facture FAC-"));
-        var facture = (await Lire("invoices")).Single(f => f.GetProperty("notes").GetString() == $"Commande #1001 de {ligne.Host}");
+        var facture = (await Lire("invoices")).Single(f => f.TryGetProperty("notes", out var n) && n.GetString() == $"Commande #1001 de {ligne.Host}");
         Assert.Equal(44.49m, facture.GetProperty("total").GetDecimal());
 
         Named<CheckBox>(vue, "UninvoicedCheck").IsChecked = true;

@@ -53,5 +53,9 @@ public sealed class ModuleEntry : IModule
         [ModuleId.Marketing] = typeof(CampaignsView),
         [ModuleId.Sms] = typeof(SmsView),
         [ModuleId.SocialMedia] = typeof(SocialMediaView),
+        [ModuleId.RealEstate] = typeof(RealEstateView),
+        [ModuleId.BodyShopEstimating] = typeof(BodyShopEstimateView),
+        [ModuleId.Daycare] = typeof(DaycareView),
+        [ModuleId.MedicalClinic] = typeof(MedicalClinicView),
     };
 }
