@@ -153,8 +153,8 @@ public partial class EcommerceView
         DialogFieldDomain = Champ("Domaine", url);
         DialogFieldClientId = Champ("ClientId", key);
         DialogFieldClientSecret = Champ("ClientSecret", secret: true);
-        DialogFieldGraphqlVersion = Champ("GraphqlVersion", "2025-01");
-        DialogFieldFallbackTax = Champ("TauxTaxe", fallbackTaxRate ?? "14.975");
+        DialogFieldGraphqlVersion = Champ("GraphqlVersion");
+        DialogFieldFallbackTax = Champ("TauxTaxe", fallbackTaxRate);
         DialogFieldStoreUrl = Champ("AdresseBoutique", url);
         DialogFieldConsumerKey = Champ("ConsumerKey", key);
         DialogFieldConsumerSecret = Champ("ConsumerSecret", secret: true);
@@ -192,7 +192,7 @@ public partial class EcommerceView
             },
         };
         var pile = new StackPanel { Margin = new Thickness(24, 18), Spacing = 6 };
-        foreach (var (libelle, champ) in champs.Append(("Taux de taxe de repli (%) quand la plateforme n'en donne pas", DialogFieldFallbackTax)))
+        foreach (var (libelle, champ) in champs.Append(("Taux de taxe de repli (%) quand la plateforme n'en donne pas (vide : 20)", DialogFieldFallbackTax)))
         {
             pile.Children.Add(new TextBlock { Text = libelle, Classes = { "label" }, TextWrapping = TextWrapping.Wrap });
             pile.Children.Add(champ);
