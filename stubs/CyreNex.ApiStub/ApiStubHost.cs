@@ -112,6 +112,7 @@ public static class ApiStubHost
         app.MapPaymentsRoutes(store);
         app.MapForgeronRoutes(state);
         app.MapVerticalsRoutes(store);
+        app.MapMarketingRoutes(store);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {
             var (resource, id) = Split(path);
