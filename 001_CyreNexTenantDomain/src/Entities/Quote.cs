@@ -11,4 +11,17 @@ public sealed class Quote
     public DateTime ExpiryDate { get; set; } = DateTime.Today.AddDays(30);
     public decimal Subtotal { get; set; }
     public decimal Total { get; set; }
+    public string Currency { get; set; } = "CAD";
+    public string? CustomerReference { get; set; }
+    public string? Salesperson { get; set; }
+    public DateTime? DeliveryDate { get; set; }
+    public string? ShippingMethod { get; set; }
+    public string? ShipToName { get; set; }
+    public string? ShipToAddress { get; set; }
+    public string? Terms { get; set; }
+    public string? Notes { get; set; }
+    public bool ChargeGst { get; set; } = true;
+    public bool ChargeQst { get; set; } = true;
+    /// <summary>Lignes de la soumission : même forme que les lignes de facture, qu'elles deviennent à la conversion.</summary>
+    public List<InvoiceLine> Lines { get; set; } = new();
 }

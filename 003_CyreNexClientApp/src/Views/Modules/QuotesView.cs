@@ -268,7 +268,7 @@ namespace CyreNex.Client.App.Views.Modules
             var searchBox = Named(new TextBox
             {
                 Margin = new Thickness(10, 8, 10, 4),
-                Watermark = "Rechercher (numéro, client)…",
+                PlaceholderText = "Rechercher (numéro, client)…",
             }, "SearchBox");
             Grid.SetRow(searchBox, 1);
             searchBox.TextChanged += OnSearchChanged;

@@ -7,7 +7,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using CyreNex.Client.App.Services;
 using CyreNex.Client.App.Views.Controls;
-using CyreNex.Client.App.Views.Dialogs;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Views.Modules;

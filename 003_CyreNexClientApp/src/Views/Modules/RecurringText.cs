@@ -8,7 +8,7 @@ internal static class RecurringText
     public static readonly RecurringFrequency[] Frequencies =
     {
         RecurringFrequency.Weekly, RecurringFrequency.Biweekly, RecurringFrequency.Monthly,
-        RecurringFrequency.Quarterly, RecurringFrequency.Annual
+        RecurringFrequency.Quarterly, RecurringFrequency.Yearly
     };
 
     /// <summary>
@@ -17,7 +17,7 @@ internal static class RecurringText
     /// </summary>
     public static readonly RecurringStatus[] Statuses =
     {
-        RecurringStatus.Active, RecurringStatus.Paused, RecurringStatus.Completed
+        RecurringStatus.Active, RecurringStatus.Paused, RecurringStatus.Ended
     };
 
     /// <summary>
@@ -30,7 +30,7 @@ internal static class RecurringText
         RecurringFrequency.Biweekly => "Aux deux semaines",
         RecurringFrequency.Monthly => "Mensuel",
         RecurringFrequency.Quarterly => "Trimestriel",
-        RecurringFrequency.Annual => "Annuel",
+        RecurringFrequency.Yearly => "Annuel",
         _ => f.ToString()
     };
 
@@ -41,7 +41,7 @@ internal static class RecurringText
     {
         RecurringStatus.Active => "Actif",
         RecurringStatus.Paused => "En pause",
-        RecurringStatus.Completed => "Terminé",
+        RecurringStatus.Ended => "Terminé",
         _ => s.ToString()
     };
 }

@@ -192,16 +192,16 @@ public sealed class SubscriptionInvoicesDialog : Window
             cell(2, SubscriptionRow.Money(r.Total, _sub.Currency), HorizontalAlignment.Right, bold: true);
             cell(3, SubscriptionRow.InvoiceStatusLabel(r.InvoiceStatus), color: r.InvoiceStatus switch
             {
-                InvoiceStatus.Payee => "#1E7B45",
-                InvoiceStatus.EnRetard => "#C0392B",
-                InvoiceStatus.Annulee or null => "#6B7785",
+                InvoiceStatus.Paid => "#1E7B45",
+                InvoiceStatus.Overdue => "#C0392B",
+                InvoiceStatus.Cancelled or null => "#6B7785",
                 _ => null
             });
             // A missing paid amount shows a dash here but counts as 0 in the collected total.
             cell(4, r.AmountPaid is { } paid ? SubscriptionRow.Money(paid, _sub.Currency) : "—", HorizontalAlignment.Right);
             // The send time is stored in UTC and converted to local time before showing the date.
             cell(5, r.EmailSentAtUtc is { } sent ? $"envoyé le {sent.ToLocalTime():yyyy-MM-dd}" : "non envoyé", color: r.EmailSentAtUtc is { } ? "#1E7B45" : "#9A6000");
-            cell(6, r.Kind == SubscriptionInvoiceKind.Automatic ? "Automatique" : "Manuelle");
+            cell(6, r.Kind == SubscriptionInvoiceKind.Scheduled ? "Automatique" : "Manuelle");
             // A row whose invoice was deleted has no InvoiceId; its button is disabled and its
             // tooltip says why.
             var open = new Button { Content = "PDF", Classes = { "ghost" }, Padding = new Thickness(8, 4), Tag = r, IsEnabled = r.InvoiceId != null };
@@ -231,7 +231,7 @@ public sealed class SubscriptionInvoicesDialog : Window
         if (r.InvoiceId is not { } id) return;
         try
         {
-            var path = await _api.DownloadPosReceiptAsync(id);
+            var path = await _api.DownloadInvoicePdfAsync(id, r.InvoiceNumber);
             // UseShellExecute lets the system's default PDF viewer open the file.
             if (PdfOpener != null) PdfOpener(path);
             else Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });

@@ -1,0 +1,60 @@
+using System.IO;
+using System.Net.Http;
+using System.Text.Json;
+using CyreNex.Tenant.Domain.Entities;
+
+namespace CyreNex.Client.App.Services;
+
+/// <summary>Une facture émise au compte d'un abonnement : période facturée, montants, statut, envoi et origine.</summary>
+public sealed record SubscriptionInvoiceRow(
+    Guid? InvoiceId, string InvoiceNumber, DateTime PeriodStart, DateTime PeriodEnd, decimal Total,
+    InvoiceStatus? InvoiceStatus, decimal? AmountPaid, DateTime? EmailSentAtUtc, SubscriptionInvoiceKind Kind);
+
+/// <summary>Soumissions (et leur conversion en facture), factures récurrentes et abonnements.</summary>
+public partial class TenantApiClient
+{
+    public async Task<List<Quote>> ListQuotesAsync() => await A2GetAsync<List<Quote>>("quotes") ?? new();
+
+    public Task<Quote?> GetQuoteAsync(Guid id) => A2GetAsync<Quote>($"quotes/{id}");
+
+    /// <summary>Crée ou met à jour la soumission ; le serveur rend la soumission calculée (numéro, taxes, totaux).</summary>
+    public Task<Quote> SaveQuoteAsync(Quote soumission) => soumission.Id == Guid.Empty
+        ? A2SendAsync<Quote>(HttpMethod.Post, "quotes", soumission)
+        : A2SendAsync<Quote>(HttpMethod.Put, $"quotes/{soumission.Id}", soumission);
+
+    public Task DeleteQuoteAsync(Guid id) => A2SendAsync<object?>(HttpMethod.Delete, $"quotes/{id}");
+
+    public async Task<string> DownloadQuotePdfAsync(Guid id, string numero)
+    {
+        var octets = await A2DownloadAsync($"quotes/{id}/pdf");
+        var chemin = Path.Combine(Path.GetTempPath(), $"soumission-{(numero.Length > 0 ? numero : id.ToString())}.pdf");
+        await File.WriteAllBytesAsync(chemin, octets);
+        return chemin;
+    }
+
+    /// <summary>Envoie la soumission (PDF joint) au courriel du client ; rend l'adresse utilisée.</summary>
+    public async Task<string> SendQuoteAsync(Guid id)
+        => (await A2SendAsync<JsonElement>(HttpMethod.Post, $"quotes/{id}/send")).GetProperty("sentTo").GetString() ?? "";
+
+    /// <summary>Crée la facture de la soumission (lignes et références reprises) ; rend le numéro de la facture.</summary>
+    public async Task<string> ConvertQuoteAsync(Guid id)
+        => (await A2SendAsync<JsonElement>(HttpMethod.Post, $"quotes/{id}/convert")).GetProperty("number").GetString() ?? "";
+
+    // ── Facturation récurrente ───────────────────────────────
+    public async Task<List<RecurringInvoiceTemplate>> ListRecurringAsync()
+        => await A2GetAsync<List<RecurringInvoiceTemplate>>("invoices/recurring") ?? new();
+
+    public Task SaveRecurringAsync(RecurringInvoiceTemplate modele) => modele.Id == Guid.Empty
+        ? A2SendAsync<JsonElement>(HttpMethod.Post, "invoices/recurring", modele)
+        : A2SendAsync<JsonElement>(HttpMethod.Put, $"invoices/recurring/{modele.Id}", modele);
+
+    // ── Abonnements ──────────────────────────────────────────
+    public async Task<List<Subscription>> ListSubscriptionsAsync() => await A2GetAsync<List<Subscription>>("subscriptions") ?? new();
+
+    public async Task<List<SubscriptionInvoiceRow>> ListSubscriptionInvoicesAsync(Guid id)
+        => await A2GetAsync<List<SubscriptionInvoiceRow>>($"subscriptions/{id}/invoices") ?? new();
+
+    /// <summary>Annulation définitive : fin du service à cette date, motif facultatif.</summary>
+    public Task<Subscription> CancelSubscriptionAsync(Guid id, DateTime fin, string? motif)
+        => A2SendAsync<Subscription>(HttpMethod.Post, $"subscriptions/{id}/cancel", new { endDate = fin.Date, reason = motif });
+}
