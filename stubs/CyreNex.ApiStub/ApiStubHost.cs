@@ -94,6 +94,7 @@ public static class ApiStubHost
         // Generic store: /api/tenant/{resource}[/{id}], the resource may be nested (vendors/{id}/bills).
         var store = state.Store;
         app.MapInvoicingRoutes(store);
+        app.MapQuotesRoutes(store);
         app.MapCustomFieldRoutes(store);
         app.MapRestaurantRoutes(store);
         app.MapSalonRoutes(store);

@@ -197,11 +197,27 @@ public static class InvoicingRoutes
     // ── Factures : calcul, solde, numéro ──
 
     /// <summary>Valide et calcule la facture (lignes, TPS/TVQ, totaux), puis l'enregistre ; rend l'objet ou le refus.</summary>
-    private static object Enregistrer(ResourceStore store, JsonObject f, Guid? id)
+    internal static object Enregistrer(ResourceStore store, JsonObject f, Guid? id)
     {
         var ancien = id is { } i ? store.Get("invoices", i) : null;
         if (id is not null && ancien is null) return "Facture introuvable.";
         if (IdDe(f, "customerId") is not { } clientId) return "Le client est requis : choisissez le client de la facture.";
+        if (Calculer(f) is { } refus) return refus;
+        f["amountPaid"] = ancien is null ? 0m : Dec(ancien, "amountPaid");
+        var client = store.Get("customers", clientId);
+        f["customer"] = client;
+        f["customerName"] = Texte(client, "name");
+        if (string.IsNullOrWhiteSpace(Texte(f, "number"))) f["number"] = Texte(ancien, "number") ?? ProchainNumero(store);
+        f["status"] = (int)Statut(f);
+        Solder(f);
+        if (id is { } existant) store.Replace("invoices", existant, f);
+        else store.Add("invoices", f);
+        return f;
+    }
+
+    /// <summary>Lignes (DocumentMath), TPS/TVQ et totaux d'un document (facture ou soumission) ; rend le refus, sinon null.</summary>
+    internal static string? Calculer(JsonObject f)
+    {
         var sources = (f["lines"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().ToList();
         var lignes = sources.Select(n =>
         {
@@ -234,16 +250,7 @@ public static class InvoicingRoutes
         }
         f["subtotal"] = t.Subtotal; f["feesSubtotal"] = t.FeesSubtotal;
         f["gstAmount"] = gst; f["qstAmount"] = qst; f["taxTotal"] = t.Tax; f["total"] = t.Total;
-        f["amountPaid"] = ancien is null ? 0m : Dec(ancien, "amountPaid");
-        var client = store.Get("customers", clientId);
-        f["customer"] = client;
-        f["customerName"] = Texte(client, "name");
-        if (string.IsNullOrWhiteSpace(Texte(f, "number"))) f["number"] = Texte(ancien, "number") ?? ProchainNumero(store);
-        f["status"] = (int)Statut(f);
-        Solder(f);
-        if (id is { } existant) store.Replace("invoices", existant, f);
-        else store.Add("invoices", f);
-        return f;
+        return null;
     }
 
     private static string ProchainNumero(ResourceStore store) =>
@@ -439,7 +446,7 @@ public static class InvoicingRoutes
 
     // ── Envoi consigné (le service de courriel du serveur) ──
 
-    private static string? Courriel(ResourceStore store, Guid? clientId, string sujet, string corps, string? pieceJointe, Guid lie)
+    internal static string? Courriel(ResourceStore store, Guid? clientId, string sujet, string corps, string? pieceJointe, Guid lie)
     {
         var a = Texte(clientId is { } c ? store.Get("customers", c) : null, "email");
         if (string.IsNullOrWhiteSpace(a)) return null;
@@ -447,7 +454,7 @@ public static class InvoicingRoutes
         return a;
     }
 
-    private static IResult SansCourriel() => Erreur("Le client n'a pas d'adresse courriel : ajoutez-la à sa fiche avant l'envoi.");
+    internal static IResult SansCourriel() => Erreur("Le client n'a pas d'adresse courriel : ajoutez-la à sa fiche avant l'envoi.");
 
     // ── PDF de remplacement : numéro, client, lignes et total ──
 
@@ -467,7 +474,7 @@ public static class InvoicingRoutes
         yield return $"TOTAL : {Argent(Dec(f, "total"))}";
     }
 
-    private static byte[] Pdf(IEnumerable<string> lignes)
+    internal static byte[] Pdf(IEnumerable<string> lignes)
     {
         var latin = Encoding.Latin1;
         var texte = new StringBuilder("BT /F1 11 Tf 50 800 Td 15 TL\n");
@@ -497,21 +504,21 @@ public static class InvoicingRoutes
 
     // ── Lecture des objets JSON ──
 
-    private static IResult Repondre(object r) => r is string refus ? Erreur(refus) : Results.Ok(r);
-    private static IResult Erreur(string message) => Results.Json(new { error = message }, statusCode: StatusCodes.Status400BadRequest);
-    private static IResult Introuvable(string quoi) => Results.Json(new { error = $"{quoi} introuvable." }, statusCode: StatusCodes.Status404NotFound);
-    private static JsonObject Objet(object o) => JsonSerializer.SerializeToNode(o, Ecriture)!.AsObject();
-    private static string Argent(decimal v) => v.ToString("#,##0.00", Fr) + " $";
-    private static T Lire<T>(JsonNode? n, T defaut) where T : struct, Enum
+    internal static IResult Repondre(object r) => r is string refus ? Erreur(refus) : Results.Ok(r);
+    internal static IResult Erreur(string message) => Results.Json(new { error = message }, statusCode: StatusCodes.Status400BadRequest);
+    internal static IResult Introuvable(string quoi) => Results.Json(new { error = $"{quoi} introuvable." }, statusCode: StatusCodes.Status404NotFound);
+    internal static JsonObject Objet(object o) => JsonSerializer.SerializeToNode(o, Ecriture)!.AsObject();
+    internal static string Argent(decimal v) => v.ToString("#,##0.00", Fr) + " $";
+    internal static T Lire<T>(JsonNode? n, T defaut) where T : struct, Enum
     {
         try { return n is null ? defaut : n.Deserialize<T>(Lecture); }
         catch (JsonException) { return defaut; }
     }
     private static InvoiceStatus Statut(JsonObject f) => Lire(f["status"], InvoiceStatus.Draft);
-    private static string? Texte(JsonObject? o, string k) => o?[k] is JsonValue v && v.TryGetValue(out string? s) ? s : null;
-    private static Guid? IdDe(JsonObject? o, string k) => Guid.TryParse(Texte(o, k), out var g) && g != Guid.Empty ? g : null;
-    private static decimal Dec(JsonObject? o, string k) =>
+    internal static string? Texte(JsonObject? o, string k) => o?[k] is JsonValue v && v.TryGetValue(out string? s) ? s : null;
+    internal static Guid? IdDe(JsonObject? o, string k) => Guid.TryParse(Texte(o, k), out var g) && g != Guid.Empty ? g : null;
+    internal static decimal Dec(JsonObject? o, string k) =>
         o?[k] is JsonValue v && decimal.TryParse(v.ToJsonString().Trim('"'), NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : 0m;
-    private static DateTime Date(JsonObject? o, string k) =>
+    internal static DateTime Date(JsonObject? o, string k) =>
         o?[k] is JsonValue v && (v.TryGetValue(out DateTime d) || (v.TryGetValue(out string? s) && DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out d))) ? d : DateTime.MinValue;
 }
