@@ -98,6 +98,7 @@ public static class ApiStubHost
         app.MapCustomFieldRoutes(store);
         app.MapRestaurantRoutes(store);
         app.MapSalonRoutes(store);
+        app.MapVerticalsRoutes(store);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {
             var (resource, id) = Split(path);

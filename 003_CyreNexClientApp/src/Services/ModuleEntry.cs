@@ -50,5 +50,9 @@ public sealed class ModuleEntry : IModule
         [ModuleId.ScheduledReports] = typeof(ScheduledReportsView),
         [ModuleId.Restaurant] = typeof(RestaurantView),
         [ModuleId.Salon] = typeof(SalonView),
+        [ModuleId.RealEstate] = typeof(RealEstateView),
+        [ModuleId.BodyShopEstimating] = typeof(BodyShopEstimateView),
+        [ModuleId.Daycare] = typeof(DaycareView),
+        [ModuleId.MedicalClinic] = typeof(MedicalClinicView),
     };
 }

@@ -59,12 +59,6 @@ internal sealed partial class RecurringTemplateDialog
         foreach (var l in source?.Lines ?? []) AddLine(l);
         if (_lines.Count == 0) AddLine(null);
 
-        Grid Colonnes(params Control[] c)
-        {
-            var g = new Grid { ColumnSpacing = 12 };
-            foreach (var x in c) { g.ColumnDefinitions.Add(new ColumnDefinition(1, GridUnitType.Star)); Grid.SetColumn(x, g.Children.Count); g.Children.Add(x); }
-            return g;
-        }
         Content = new ScrollViewer
         {
             Content = new StackPanel
@@ -72,9 +66,9 @@ internal sealed partial class RecurringTemplateDialog
                 Margin = new Thickness(24, 18), Spacing = 10,
                 Children =
                 {
-                    Colonnes(ModuleFormParts.Field("Nom du modèle *", _nameBox), ModuleFormParts.Field("Client *", _customerPicker)),
-                    Colonnes(ModuleFormParts.Field("Fréquence", _frequencyCombo), ModuleFormParts.Field("Statut", _statusCombo), ModuleFormParts.Field("Devise", _currencyCombo)),
-                    Colonnes(ModuleFormParts.Field("Début *", _startPicker), ModuleFormParts.Field("Prochaine génération *", _nextRunPicker), ModuleFormParts.Field("Fin", _endPicker)),
+                    ModuleFormParts.Columns(ModuleFormParts.Field("Nom du modèle *", _nameBox), ModuleFormParts.Field("Client *", _customerPicker)),
+                    ModuleFormParts.Columns(ModuleFormParts.Field("Fréquence", _frequencyCombo), ModuleFormParts.Field("Statut", _statusCombo), ModuleFormParts.Field("Devise", _currencyCombo)),
+                    ModuleFormParts.Columns(ModuleFormParts.Field("Début *", _startPicker), ModuleFormParts.Field("Prochaine génération *", _nextRunPicker), ModuleFormParts.Field("Fin", _endPicker)),
                     ModuleFormParts.Field("Conditions de paiement (jours)", _termsNum),
                     entete, _linesPanel, ajouter, _subtotalText,
                     ModuleFormParts.Field("Notes", _notesBox), _error,
