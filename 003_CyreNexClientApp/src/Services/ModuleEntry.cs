@@ -54,5 +54,10 @@ public sealed class ModuleEntry : IModule
         [ModuleId.BodyShopEstimating] = typeof(BodyShopEstimateView),
         [ModuleId.Daycare] = typeof(DaycareView),
         [ModuleId.MedicalClinic] = typeof(MedicalClinicView),
+        [ModuleId.Payroll] = typeof(PayrollView),
+        [ModuleId.Hr] = typeof(HrView),
+        [ModuleId.ConstructionCcq] = typeof(CcqView),
+        [ModuleId.PayrollComplete] = typeof(PayrollCompleteView),
+        [ModuleId.PayEquity] = typeof(PayEquityView),
     };
 }
