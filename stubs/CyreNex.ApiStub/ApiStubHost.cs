@@ -106,6 +106,7 @@ public static class ApiStubHost
         var store = state.Store;
         app.MapPayrollRoutes(store);
         app.MapInvoicingRoutes(store);
+        app.MapQuotesRoutes(store);
         app.MapCustomFieldRoutes(store);
         app.MapRestaurantRoutes(store);
         app.MapSalonRoutes(store);
