@@ -200,12 +200,14 @@ public class PurchasingTests
             await Until(() => Named<TextBlock>(view, "NoticeText").Text?.EndsWith("créé (brouillon).") == true);
         }
         await CreerAsync("Plateau MRP", 3);
-        foreach (var action in new[] { "▶ Confirmer", "▶ Démarrer", "✓ Terminer" })
+        var numero = Named<TextBlock>(view, "NoticeText").Text!.Split(' ')[1];
+        foreach (var (action, statut) in new[] { ("▶ Confirmer", "confirmé"), ("▶ Démarrer", "en cours"), ("✓ Terminer", "terminé") })
         {
-            await Until(() => view.GetLogicalDescendants().OfType<Button>().Any(b => b.Content as string == action && b.IsVisible));
-            Click(Find<Button>(view, b => b.Content as string == action && b.IsVisible));
+            bool DeCetOrdre(Button b) => b.Content as string == action && b.IsVisible && (b.Tag as MfgOrderRow)?.Number == numero;
+            await Until(() => view.GetLogicalDescendants().OfType<Button>().Any(DeCetOrdre));
+            Click(Find<Button>(view, DeCetOrdre));
+            await Until(() => Named<TextBlock>(view, "NoticeText").Text == $"Ordre {numero} : {statut}.");
         }
-        await Until(() => Named<TextBlock>(view, "NoticeText").Text?.EndsWith(": terminé.") == true);
         var stock = (await Stored("products")).ToDictionary(p => p.GetProperty("name").GetString()!, p => p.GetProperty("quantityOnHand").GetDecimal());
         Assert.Equal((3m, 94m), (stock["Plateau MRP"], stock["Bois MRP"]));
 
