@@ -42,12 +42,22 @@ public static class ApiStubHost
         lock (state) state.EnabledModules.UnionWith(moduleIds);
     }
 
+    /// <summary>Test call: disables these modules (server ids) again for the stand-in at that address.</summary>
+    public static void DisableModules(string baseAddress, params string[] moduleIds)
+    {
+        var state = Running[baseAddress];
+        lock (state) state.EnabledModules.ExceptWith(moduleIds);
+    }
+
     /// <summary>Test call: marks the subscriptions of the stand-in at that address paid (or unpaid).</summary>
     public static void SetPaid(string baseAddress, bool paid)
     {
         var state = Running[baseAddress];
         lock (state) state.Paid = paid;
     }
+
+    /// <summary>Test call: the online-payment provider reports that request paid (PaymentsRoutes.Paid).</summary>
+    public static void MarkOnlinePaymentPaid(string baseAddress, Guid requestId) => PaymentsRoutes.Paid(Running[baseAddress].Store, requestId);
 
     /// <summary>Test call: puts an object into a resource (e.g. "customers") as a POST would; returns its new id.</summary>
     public static Guid Seed(string baseAddress, string resource, object item) =>
@@ -94,11 +104,15 @@ public static class ApiStubHost
 
         // Generic store: /api/tenant/{resource}[/{id}], the resource may be nested (vendors/{id}/bills).
         var store = state.Store;
+        app.MapPayrollRoutes(store);
         app.MapInvoicingRoutes(store);
         app.MapCustomFieldRoutes(store);
         app.MapRestaurantRoutes(store);
         app.MapSalonRoutes(store);
+        app.MapPaymentsRoutes(store);
+        app.MapForgeronRoutes(state);
         app.MapVerticalsRoutes(store);
+        app.MapMarketingRoutes(store);
         app.MapGet("/api/tenant/{**path}", (string path) =>
         {
             var (resource, id) = Split(path);

@@ -259,7 +259,7 @@ public static class MobileRoutes
         });
         app.MapPost("/api/tenant/ccq/entries", (JsonObject body) =>
         {
-            var trade = Guid.TryParse(Str(body, "tradeId"), out var tid) ? store.Get("ccq/trades", tid) : null;
+            var trade = Guid.TryParse(Str(body, "tradeId") is { Length: > 0 } t ? t : Str(body, "tradeClassificationId"), out var tid) ? store.Get("ccq/trades", tid) : null;
             if (trade is null) return Error("Métier CCQ inconnu.");
             body["tradeName"] = Str(trade, "name");
             body["grossPay"] = Math.Round(Dec(body, "hours") * Dec(body, "hourlyRate"), 2, MidpointRounding.AwayFromZero);
@@ -399,7 +399,7 @@ public static class MobileRoutes
     private static decimal? Num(string s) =>
         decimal.TryParse(s.Replace("$", "").Replace(" ", ""), NumberStyles.Number, CultureInfo.InvariantCulture, out var v) ? v : null;
 
-    private static string ForgeronReply(ResourceStore store, string message)
+    internal static string ForgeronReply(ResourceStore store, string message)
     {
         var m = message.ToLowerInvariant();
         var parts = new List<string>();
