@@ -4,7 +4,7 @@ using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Services;
 
-/// <summary>Appels nommés de l'administration : utilisateurs et accès, profil de l'entreprise.</summary>
+/// <summary>Appels nommés de l'administration : utilisateurs et accès, enregistrement du profil de l'entreprise.</summary>
 public partial class TenantApiClient
 {
     public async Task<ListeUtilisateurs> ListerUtilisateursAsync() => (await A2GetAsync<ListeUtilisateurs>("users"))!;
@@ -30,9 +30,6 @@ public partial class TenantApiClient
 
     private Task DrapeauAsync(Guid id, string drapeau, bool valeur) =>
         A2SendAsync<JsonElement?>(HttpMethod.Put, $"users/{id}/{drapeau}", new { value = valeur });
-
-    /// <summary>Le profil de l'entreprise ; null quand le serveur n'en tient aucun.</summary>
-    public Task<CompanyProfile?> GetCompanyAsync() => A2GetAsync<CompanyProfile>("company");
 
     public Task<CompanyProfile> SaveCompanyAsync(CompanyProfile profil) => A2SendAsync<CompanyProfile>(HttpMethod.Put, "company", profil);
 }

@@ -31,6 +31,8 @@ public sealed class ShellWindow : Window
     private readonly StackPanel _menu = new() { Spacing = 2, Margin = new Thickness(12) };
     private readonly ContentControl _vue = new();
     private List<ModuleEntry> _modules = new();
+    /// <summary>Le module affiché ; null quand la vue vient de la barre supérieure.</summary>
+    private ModuleEntry? _courant;
 
     public ShellWindow()
     {
@@ -131,24 +133,21 @@ public sealed class ShellWindow : Window
             }
         }
 
-        var session = new Grid { ColumnDefinitions = new ColumnDefinitions("280,*"), RowDefinitions = new RowDefinitions("Auto,*") };
-        // Paramètres ⚙ en haut à droite : le profil de l'entreprise (CompanySetupWizard).
-        var parametres = new Button { Name = "Parametres", Content = "Paramètres ⚙", HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 6, 12, 0) };
-        parametres.Classes.Add("ghost");
-        parametres.Click += async (_, _) => await new CompanySetupWizard().ShowDialog(this);
-        Grid.SetColumn(parametres, 1);
-        session.Children.Add(parametres);
+        var session = new Grid { ColumnDefinitions = new ColumnDefinitions("280,*") };
         session.Children.Add(new Border
         {
-            [Grid.RowSpanProperty] = 2,
             Background = AccesUi.Br(AccesUi.P.SurfaceCard),
             BorderBrush = AccesUi.Br(AccesUi.P.Border),
             BorderThickness = new Thickness(0, 0, 1, 0),
             Child = new ScrollViewer { Content = _menu }
         });
-        Grid.SetColumn(_vue, 1);
-        Grid.SetRow(_vue, 1);
-        session.Children.Add(_vue);
+        var droite = new DockPanel();
+        Grid.SetColumn(droite, 1);
+        var barre = BarreSuperieure();
+        DockPanel.SetDock(barre, Dock.Top);
+        droite.Children.Add(barre);
+        droite.Children.Add(_vue);
+        session.Children.Add(droite);
         _racine.Children.Remove(_connexionPanneau);
         _racine.Children.Insert(0, session);
 
@@ -176,8 +175,32 @@ public sealed class ShellWindow : Window
         if (m is not null) Ouvrir(m);
     }
 
+    /// <summary>
+    /// Barre supérieure : 🤖 Automatisation ouvre le centre d'automatisation ; 🔨 Forgeron ouvre l'aide sur l'écran
+    /// affiché (module, sélection et filtres, ou le contexte que l'écran donne lui-même) ; Paramètres ⚙ ouvre le profil
+    /// de l'entreprise (CompanySetupWizard).
+    /// </summary>
+    private Control BarreSuperieure()
+    {
+        var automatisation = new Button { Name = "Automatisation", Content = "🤖 Automatisation" };
+        automatisation.Click += (_, _) => { _courant = null; _vue.Content = new Modules.AutomationCenterView(); };
+        var forgeron = new Button { Name = "ForgeronAide", Content = "🔨 Forgeron" };
+        forgeron.Click += (_, _) => new ForgeronAideWindow(ForgeronEcranContexte.Capturer(_vue.Content as Control, _courant)).Show(this);
+        var parametres = new Button { Name = "Parametres", Content = "Paramètres ⚙" };
+        parametres.Click += async (_, _) => await new CompanySetupWizard().ShowDialog(this);
+        return new StackPanel
+        {
+            Orientation = Orientation.Horizontal,
+            HorizontalAlignment = HorizontalAlignment.Right,
+            Spacing = 8,
+            Margin = new Thickness(12, 8),
+            Children = { automatisation, forgeron, parametres },
+        };
+    }
+
     private void Ouvrir(ModuleEntry m)
     {
+        _courant = m;
         var type = m.MainViewType;
         _vue.Content = type.GetConstructor(new[] { typeof(ModuleEntry) }) is not null
             ? Activator.CreateInstance(type, m)
