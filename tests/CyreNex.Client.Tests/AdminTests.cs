@@ -42,7 +42,7 @@ public class AdminTests
     }
 
     private static Task<CompanyProfile> Societe(bool configuree) =>
-        new TenantApiClient(AppState.Current).SaveCompanyAsync(new CompanyProfile { LegalName = "Essais Admin inc.", IsConfigured = configuree });
+        new TenantApiClient(AppState.Current).SaveCompanyAsync(new CompanyProfile { LegalName = "Essais Admin inc.", ChargeGst = false, ChargeQst = false, IsConfigured = configuree });
 
     private static async Task<UtilisateurDialog> RemplirAjout(ShellWindow shell, Control vue, string courriel)
     {
