@@ -101,6 +101,7 @@ public static class ApiStubHost
         app.MapMobileRoutes(state);
         app.MapContactsRoutes(state);
         app.MapPurchasingRoutes(state.Store);
+        app.MapAdminRoutes(state);
 
         // Generic store: /api/tenant/{resource}[/{id}], the resource may be nested (vendors/{id}/bills).
         var store = state.Store;

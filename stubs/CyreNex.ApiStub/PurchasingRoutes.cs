@@ -23,9 +23,6 @@ public static class PurchasingRoutes
     {
         List<JsonObject> Items(string r) => store.List(r).OfType<JsonObject>().ToList();
 
-        // ── Entreprise : le profil gardé, vide tant qu'il n'est pas configuré ──
-        app.MapGet("/api/tenant/company", () => Results.Ok(Items("company").LastOrDefault() ?? new JsonObject()));
-
         // ── Factures fournisseurs ──
         app.MapPut("/api/tenant/vendor-bills/{id:guid}", (Guid id, JsonObject f, bool? acceptDuplicate) =>
         {

@@ -17,4 +17,5 @@ public sealed class CompanyProfile
     public bool ChargeQst { get; set; } = true;
     public decimal GstRate { get; set; } = 0.05m;
     public decimal QstRate { get; set; } = 0.09975m;
+    public bool IsConfigured { get; set; }
 }

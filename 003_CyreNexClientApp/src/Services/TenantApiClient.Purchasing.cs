@@ -3,11 +3,9 @@ using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Services;
 
-/// <summary>Achats : profil de l'entreprise, factures fournisseurs (approbation, paiements, crédits) et vieillissement.</summary>
+/// <summary>Achats : factures fournisseurs (approbation, paiements, crédits) et vieillissement.</summary>
 public partial class TenantApiClient
 {
-    public Task<CompanyProfile?> GetCompanyAsync() => A2GetAsync<CompanyProfile>("company");
-
     public Task<Vendor?> GetVendorAsync(Guid id) => A2GetAsync<Vendor>($"vendors/{id}");
 
     public Task<VendorBill?> GetVendorBillAsync(Guid id) => A2GetAsync<VendorBill>($"vendor-bills/{id}");
