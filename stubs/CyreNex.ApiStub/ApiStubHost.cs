@@ -100,8 +100,8 @@ public static class ApiStubHost
         // Computed routes of the mobile app (MobileRoutes.cs).
         app.MapMobileRoutes(state);
         app.MapContactsRoutes(state);
-        app.MapAdminRoutes(state);
         app.MapPurchasingRoutes(state.Store);
+        app.MapAdminRoutes(state);
 
         // Generic store: /api/tenant/{resource}[/{id}], the resource may be nested (vendors/{id}/bills).
         var store = state.Store;

@@ -23,10 +23,6 @@ public static class PurchasingRoutes
     {
         List<JsonObject> Items(string r) => store.List(r).OfType<JsonObject>().ToList();
 
-        // ── Entreprise : le profil gardé, vide tant qu'il n'est pas configuré ──
-        // Aucun profil gardé : corps vide (le client le lit comme « pas de profil », sans ouvrir l'assistant de configuration).
-        app.MapGet("/api/tenant/company", () => Items("company").LastOrDefault() is { } p ? Results.Ok(p) : Results.Ok());
-
         // ── Factures fournisseurs ──
         app.MapPut("/api/tenant/vendor-bills/{id:guid}", (Guid id, JsonObject f, bool? acceptDuplicate) =>
         {

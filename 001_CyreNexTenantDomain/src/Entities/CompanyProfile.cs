@@ -17,6 +17,5 @@ public sealed class CompanyProfile
     public bool ChargeQst { get; set; } = true;
     public decimal GstRate { get; set; } = 0.05m;
     public decimal QstRate { get; set; } = 0.09975m;
-    /// <summary>Vrai une fois l'assistant de configuration fait (VerificationEntreprise).</summary>
     public bool IsConfigured { get; set; }
 }
