@@ -42,7 +42,7 @@ public class AdminTests
     }
 
     private static Task<CompanyProfile> Societe(bool configuree) =>
-        new TenantApiClient(AppState.Current).SaveCompanyAsync(new CompanyProfile { LegalName = "Essais Admin inc.", ChargeGst = false, ChargeQst = false, IsConfigured = configuree });
+        new TenantApiClient(AppState.Current).SaveCompanyAsync(new CompanyProfile { LegalName = "Essais Admin inc.", GstNumber = "123456789RT0001", QstNumber = "1234567890TQ0001", IsConfigured = configuree });
 
     private static async Task<UtilisateurDialog> RemplirAjout(ShellWindow shell, Control vue, string courriel)
     {

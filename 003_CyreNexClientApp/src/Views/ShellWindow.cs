@@ -143,7 +143,6 @@ public sealed class ShellWindow : Window
         });
         var droite = new DockPanel();
         Grid.SetColumn(droite, 1);
-        Grid.SetRow(droite, 1);
         var barre = BarreSuperieure();
         DockPanel.SetDock(barre, Dock.Top);
         droite.Children.Add(barre);
