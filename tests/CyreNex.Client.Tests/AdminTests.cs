@@ -133,6 +133,7 @@ public class AdminTests
         var w = await Dialogue<CompanySetupWizard>(shell);
         await Until(() => Named<TextBox>(w, "NomLegal").Text == "Essais Admin inc.");
         (Named<TextBox>(w, "Adresse").Text, Named<TextBox>(w, "Ville").Text, Named<TextBox>(w, "Province").Text) = ("12 rue Principale", "Rimouski", "QC");
+        (Named<TextBox>(w, "NumeroTps").Text, Named<TextBox>(w, "NumeroTvq").Text) = ("123456789RT0001", "1234567890TQ0001");
         Named<TextBox>(w, "CodePostal").Text = "12345";
         Click(Named<Button>(w, "EnregistrerEntreprise"));
         Assert.True(Affiche(w, "Code postal invalide"));

@@ -188,7 +188,7 @@ public class ForgeronTests
         await Until(() => Montre(vue, $"{nom} — Brouillon pour {nom} — Approuvée"));
 
         Click(Ligne(vue, nom + " — ftk_mcp_").Children.OfType<Button>().Single());
-        await Until(() => Texte(Ligne(vue, nom + " — ftk_mcp_").Children.OfType<TextBlock>().First()).Contains("RÉVOQUÉ"));
+        await Until(() => Tous(vue).OfType<TextBlock>().Any(t => Texte(t).StartsWith(nom + " — ftk_mcp_") && Texte(t).Contains(" — RÉVOQUÉ — ")));
         Assert.Equal(401, (int)(await http.PostAsJsonAsync(url + "/mcp", appel)).StatusCode);
         await Until(() => Montre(vue, $"{nom} — propose_invoice_draft — ok (200)"));
     }

@@ -61,7 +61,8 @@ public class MarketingTests
         var id = await Seed("customers", new { name = "Client " + Nom, mobile = "418-555", smsCarrier = "Bell" });
         var (_, vue) = await Ouvrir<SmsView>(ModuleId.Sms);
         var clients = Named<ComboBox>(vue, "CustomerCombo");
-        await Until(() => clients.Items.Count > 1);
+        // The first load ends with the journal; a send before it would see its old page overwrite the new one.
+        await Until(() => clients.Items.Count > 1 && Named<TextBlock>(vue, "JournalCount").Text is not null);
         Choisir(clients, i => (i.Tag as Customer)?.Id == id);
         Named<TextBox>(vue, "BodyBox").Text = "Votre commande est prête.";
         Click(Named<Button>(vue, "SendBtn"));

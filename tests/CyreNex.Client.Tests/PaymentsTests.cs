@@ -28,13 +28,15 @@ public class PaymentsTests
     private static void Choisir(ComboBox c, string debut) => c.SelectedItem = c.Items.Cast<string>().First(i => i.StartsWith(debut));
     private static string Unique(string nom) => $"{nom} {Guid.NewGuid().ToString("N")[..6]}";
 
-    private static async Task<T> Ouvrir<T>(ModuleId module) where T : Control
+    /// <summary>The users behind the tokens, signed in before any test calls the stand-in under them.</summary>
+    static PaymentsTests()
     {
         FinanceRoutes.SignIn("jeton-essai", "essai@cyrenex.test", "Admin");
         FinanceRoutes.SignIn("jeton-autre", "autre@cyrenex.test", "Admin");
         FinanceRoutes.SignIn("jeton-trois", "trois@cyrenex.test", "Admin");
-        return Find<T>(await ShellAsync(module));
     }
+
+    private static async Task<T> Ouvrir<T>(ModuleId module) where T : Control => Find<T>(await ShellAsync(module));
 
     /// <summary>A call of the stand-in under another user's token.</summary>
     private static async Task<JsonElement> Api(string jeton, HttpMethod methode, string route, object? corps = null)

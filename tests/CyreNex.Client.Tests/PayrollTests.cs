@@ -51,14 +51,15 @@ public class PayrollTests
     [AvaloniaFact]
     public async Task Hr_opens_full_payroll_which_calculates_gross_pay_from_hours()
     {
-        await Seed("payroll/employees", new { employeeNumber = "E7", firstName = "Ana", lastName = "Roy", hourlyRate = 20m, frequency = "Weekly", status = "Active" });
-        await Seed("payroll/periods", new { number = "P-7", frequency = "Weekly", periodStart = "2026-03-02", periodEnd = "2026-03-08", payDate = "2026-03-12", status = "Draft" });
+        // A frequency of its own: the other tests' employees (weekly) are not listed for its period.
+        await Seed("payroll/employees", new { employeeNumber = "E7", firstName = "Ana", lastName = "Roy", hourlyRate = 20m, frequency = "SemiMonthly", status = "Active" });
+        await Seed("payroll/periods", new { number = "P-7", frequency = "SemiMonthly", periodStart = "2026-03-01", periodEnd = "2026-03-15", payDate = "2026-03-19", status = "Draft" });
         var shell = await ShellAsync(ModuleId.Hr);
         var v = Find<PayrollCompleteView>(Find<HrView>(shell));
         await Shows(v, "P-7");
         Press(v, "Calculer la paie");
         var d = await Dialog(shell, "Calculer la paie");
-        await Until(() => { AvaloniaHeadlessPlatform.ForceRenderTimerTick(); return All<TextBox>(d).Count(t => t.PlaceholderText == "0") == 7; });
+        await Until(() => { AvaloniaHeadlessPlatform.ForceRenderTimerTick(); return All<TextBox>(d).Count(t => t.PlaceholderText == "0") == 15; });
         Box(d, "0").Text = "8";
         Press(d, "Calculer");
         await Shows(v, "brut 160 $ — Retenues non calculées");

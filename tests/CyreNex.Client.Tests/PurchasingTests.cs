@@ -115,7 +115,7 @@ public class PurchasingTests
         await Until(() => Named<TextBlock>(view, "StatusText").Text?.StartsWith("Facture fournisseur créée") == true);
         Assert.Equal(720m, (await Api.ListVendorBillsAsync(v)).Single().Subtotal);
         Click(Named<Button>(view, "FilterReceivedBtn"));
-        Assert.Single(Named<ListBox>(view, "POList").Items);
+        Assert.Single(Named<ListBox>(view, "POList").Items.Cast<PurchaseOrderRow>(), r => r.Order.VendorId == v);
     }
 
     [AvaloniaFact]

@@ -182,8 +182,8 @@ public class QuotesTests
         var url = await StubAsync();
         var sub = ApiStubHost.Seed(url, "subscriptions", new { name = "Plan " + nom, customerId = client, customer = new { name = nom },
             monthlyPrice = 49.5m, billingCycleMonths = 3, startDate = new DateTime(2025, 1, 1), nextBillingDate = new DateTime(2025, 4, 1) });
-        var auto = ApiStubHost.Seed(url, "invoices", new { number = "FAC-A-" + nom[7..], subscriptionId = sub, total = 170.74m, amountPaid = 170.74m, status = 3, issueDate = new DateTime(2025, 1, 1) });
-        ApiStubHost.Seed(url, "invoices", new { number = "FAC-M-" + nom[7..], subscriptionId = sub, total = 20m, status = 1, issueDate = new DateTime(2025, 2, 1), subscriptionKind = "Manual" });
+        var auto = ApiStubHost.Seed(url, "invoices", new { number = "FAC-A-" + nom[7..], subscriptionId = sub, customerId = client, total = 170.74m, amountPaid = 170.74m, status = 3, issueDate = new DateTime(2025, 1, 1) });
+        ApiStubHost.Seed(url, "invoices", new { number = "FAC-M-" + nom[7..], subscriptionId = sub, customerId = client, total = 20m, status = 1, issueDate = new DateTime(2025, 2, 1), subscriptionKind = "Manual" });
         ApiStubHost.Seed(url, "sent-emails", new { to = $"{nom[7..]}@tremblay.ca", subject = "Facture", relatedId = auto, sentAtUtc = new DateTime(2025, 1, 2, 12, 0, 0, DateTimeKind.Utc) });
         shell.NavigateToModuleByKey("SubscriptionBilling");
         var vue = Find<SubscriptionsView>(shell);

@@ -63,7 +63,7 @@ public class InsightTests
         await Until(() => view.Get<TextBlock>("ToastText").Text?.StartsWith("Paiement requis") == true, "refus");
         ApiStubHost.SetPaid(stub, true);
         ccq().Press();
-        await Until(() => panel.GetLogicalDescendantsOf<Button>().All(b => b.Tag as string != "construction-ccq"), "actif");
+        await Until(() => panel.Text().Contains("Construction CCQ") && panel.GetLogicalDescendantsOf<Button>().All(b => b.Tag as string != "construction-ccq"), "actif");
         Assert.Contains("✓ Actif", panel.Text());
     }
 
