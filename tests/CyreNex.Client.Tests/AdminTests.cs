@@ -164,8 +164,10 @@ public class AdminTests
     [AvaloniaFact]
     public async Task Accountant_is_invited_then_revoked()
     {
-        var (_, vue) = await Ouvrir<AccountantAccessView>(ModuleId.AccountantAccess);
         var courriel = $"cpa{Guid.NewGuid():N}@cabinet.ca";
+        ApiStubHost.Seed(await StubAsync(), "accountant-access/log", new { atUtc = DateTime.UtcNow, email = courriel, method = "DELETE", path = "/api/tenant/invoices", allowed = false, detail = "lecture seule", ip = "::1" });
+        var (_, vue) = await Ouvrir<AccountantAccessView>(ModuleId.AccountantAccess);
+        await Until(() => Affiche(vue, $"{courriel} — DELETE /api/tenant/invoices — REFUSÉ lecture seule"));
         Champ(vue, "Nom du comptable *").Text = "Marc Comptable";
         Champ(vue, "Courriel *").Text = courriel;
         Click(Bouton(vue, "Inviter"));

@@ -127,7 +127,7 @@ public class PaymentsTests
 
         Click(Bouton(Ligne(vue, lot), "Confirmer l'envoi à la banque"));
         await Until(() => Affiche(vue, "Envoi confirmé : les factures fournisseurs sont payées"));
-        Assert.Contains("Envoyé à la banque", Find<TextBlock>(Ligne(vue, lot)).Text);
+        await Until(() => vue.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(lot) == true && t.Text.Contains("Envoyé à la banque")));
         var f = await Get($"vendor-bills/{facture}");
         Assert.Equal((3, 1234.56m), (f.GetProperty("status").GetInt32(), f.GetProperty("amountPaid").GetDecimal()));
     }

@@ -49,6 +49,25 @@ public class PayrollTests
     }
 
     [AvaloniaFact]
+    public async Task Payroll_deletes_an_employee_and_lists_and_deletes_a_paystub()
+    {
+        var emp = await Seed("employees", new { firstName = "Zoé", lastName = "Paquette", hourlyRate = 22m });
+        await Seed("paystubs", new { paystubNumber = "PS-Z1", employeeId = emp, payDate = "2026-03-05", grossPay = 880m, totalDeductions = 0m, netPay = 880m });
+        var shell = await ShellAsync(ModuleId.Payroll);
+        var v = Find<PayrollView>(shell);
+        async Task Supprimer<T>(int onglet, Func<T, bool> ligne, string titre)
+        {
+            Find<TabControl>(v).SelectedIndex = onglet;
+            await Until(() => { AvaloniaHeadlessPlatform.ForceRenderTimerTick(); return All<Button>(v).Any(b => b.Content is "🗑" && b.Tag is T t && ligne(t)); });
+            Click(All<Button>(v).First(b => b.Content is "🗑" && b.Tag is T t && ligne(t)));
+            Press(await Dialog(shell, titre), "Supprimer");
+            await Until(() => !All<Button>(v).Any(b => b.Content is "🗑" && b.Tag is T t && ligne(t)));
+        }
+        await Supprimer<Employee>(0, e => e.Id == emp, "Supprimer cet employé ?");
+        await Supprimer<Paystub>(1, p => p.PaystubNumber == "PS-Z1", "Supprimer ce bulletin de paie ?");
+    }
+
+    [AvaloniaFact]
     public async Task Hr_opens_full_payroll_which_calculates_gross_pay_from_hours()
     {
         // A frequency of its own: the other tests' employees (weekly) are not listed for its period.
