@@ -227,8 +227,9 @@ public static class PurchasingRoutes
             store.Add("procurement/matches", m);
             return Results.Ok(m);
         });
-        app.MapPost("/api/tenant/procurement/matches/{id:guid}/override", (Guid id, JsonObject corps) =>
+        app.MapPost("/api/tenant/procurement/matches/{id:guid}/override", (Guid id, JsonObject corps, HttpContext c) =>
         {
+            if (!FinanceRoutes.Caller(c).Roles.Any(r => r is "Admin" or "Owner")) return Results.Json(new { error = "Réservé à l'administrateur." }, statusCode: 403);
             if (store.Get("procurement/matches", id) is not { } m) return Introuvable("Rapprochement");
             if (E(m["status"], MatchStatus.Matched) != MatchStatus.Variance) return Erreur("Seul un rapprochement en écart peut être accepté.");
             if (string.IsNullOrWhiteSpace(S(corps, "justification"))) return Erreur("Indiquez pourquoi l'écart est accepté.");

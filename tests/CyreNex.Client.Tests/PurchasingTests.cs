@@ -173,6 +173,7 @@ public class PurchasingTests
 
         var refus = await Assert.ThrowsAsync<ApiRefusException>(() => Api.RecordVendorBillPaymentAsync(f, 250, PaymentMethod.Cheque, DateTime.Today, null));
         Assert.Equal((409, "RAPPROCHEMENT_EN_ECART"), (refus.Status, refus.Code));
+        FinanceRoutes.SignIn("jeton-essai", "essai@cyrenex.test", "Admin");
         Pose<TextBox>(view, "Pourquoi accepter cet écart *", "Hausse du prix de l'acier acceptée");
         Click(Bouton(view, "Accepter l'écart (administrateur)"));
         await Until(() => Affiche(view, "Écart accepté et consigné."));

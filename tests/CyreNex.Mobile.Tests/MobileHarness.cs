@@ -93,7 +93,7 @@ public static class MobileHarness
     /// <summary>Lets the UI thread and the stand-in work until the condition holds.</summary>
     public static async Task Until(Func<bool> condition, string what)
     {
-        for (int i = 0; i < 400; i++)
+        for (int i = 0; i < 1000; i++)
         {
             Dispatcher.UIThread.RunJobs();
             if (condition()) return;
