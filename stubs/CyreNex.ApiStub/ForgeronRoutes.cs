@@ -381,7 +381,7 @@ public static class ForgeronRoutes
                 Journal("Balayage du stock", "arrete", "", "Studio arrêté : aucune action.");
                 return Results.Ok(new { created = 0 });
             }
-            var bas = store.List("products").OfType<JsonObject>().Where(p => D(p, "reorderLevel") > 0 && D(p, "quantityOnHand") < D(p, "reorderLevel")).ToList();
+            var bas = store.List("products").OfType<JsonObject>().Where(MobileRoutes.LowStock).ToList();
             var crees = 0;
             foreach (var agent in store.List("agents").OfType<JsonObject>().Where(a => a["isEnabled"]?.GetValue<bool>() == true && S(a, "eventKey") == "stock_bas"))
             {

@@ -15,7 +15,8 @@ namespace CyreNex.ApiStub;
 /// </summary>
 public static class InvoicingRoutes
 {
-    private const decimal TauxTps = 0.05m, TauxTvq = 0.09975m;
+    /// <summary>The Quebec GST and QST rates the stand-in charges (also used by RestaurantRoutes and the body shop).</summary>
+    internal const decimal TauxTps = 0.05m, TauxTvq = 0.09975m;
     private static readonly JsonSerializerOptions Lecture = new(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
     private static readonly JsonSerializerOptions Ecriture = new(JsonSerializerDefaults.Web);
     private static readonly CultureInfo Fr = CultureInfo.GetCultureInfo("fr-CA");
@@ -74,7 +75,7 @@ public static class InvoicingRoutes
             var genre = Lire(d["kind"], DepositKind.AdvancePayment);
             // An advance payment is tax-included: GST/QST fall due when it is received; a refundable deposit carries none.
             var ht = genre == DepositKind.AdvancePayment ? Math.Round(montant / (1 + TauxTps + TauxTvq), 2, MidpointRounding.AwayFromZero) : montant;
-            var tps = genre == DepositKind.AdvancePayment ? Math.Round(ht * TauxTps, 2, MidpointRounding.AwayFromZero) : 0m;
+            var tps = genre == DepositKind.AdvancePayment ? DocumentMath.TaxFor(ht, true, TauxTps, TauxTvq, true, false) : 0m;
             var depot = Objet(new
             {
                 number = $"DEP-{DateTime.Today.Year}-{store.List("deposits").Count + 1:D6}",

@@ -115,9 +115,7 @@ public static class MobileRoutes
             // A tracked product is low when the domain's replenishment rule suggests an order for it.
             var rows = store.List("products").OfType<JsonObject>()
                 .Where(p => p["trackInventory"]?.GetValue<bool>() == true)
-                .Where(p => Reapprovisionnement.Calculer(new Reapprovisionnement.EntreeProduit(
-                    Guid.Empty, Str(p, "sku"), Str(p, "name"), null, Dec(p, "quantityOnHand"), 0m,
-                    Dec(p, "reorderLevel"), Dec(p, "costPrice"), null, Array.Empty<ProductSupplier>())) is not null)
+                .Where(LowStock)
                 .Select(p => new { sku = Str(p, "sku"), name = Str(p, "name"), quantityOnHand = Dec(p, "quantityOnHand"), reorderLevel = Dec(p, "reorderLevel") });
             return Results.Ok(new { rows });
         });
@@ -191,10 +189,7 @@ public static class MobileRoutes
             var overdueAmount = overdue.Sum(i => Dec(i, "total") - Dec(i, "amountPaid"));
             var payable = store.List("vendor-bills").OfType<JsonObject>().Where(b => Int(b, "status") is 1 or 2 or 4).Sum(b => Dec(b, "balance"));
             var drafts = store.List("invoices").OfType<JsonObject>().Count(i => Int(i, "status") == 0);
-            decimal score = 100m;
-            if (receivable > 0) score -= Math.Round(40m * overdueAmount / receivable);
-            if (payable > receivable) score -= 20m;
-            if (drafts > 0) score -= 10m;
+            var score = HealthScore(receivable, overdueAmount, payable, drafts);
             var grade = score >= 85 ? "A" : score >= 70 ? "B" : score >= 55 ? "C" : score >= 40 ? "D" : "E";
             var recommendations = new List<string>();
             if (overdue.Count > 0) recommendations.Add($"Relancez les {overdue.Count} facture(s) en retard ({overdueAmount.ToString("C2", Fr)}).");
@@ -304,26 +299,6 @@ public static class MobileRoutes
 
     // ───────────────────────── helpers ─────────────────────────
 
-    /// <summary>One line of a stored document, as the domain's line math sees it.</summary>
-    private sealed class Line : IDocumentLine
-    {
-        public DocLineKind Kind { get; init; }
-        public Guid? TaxCodeId => null;
-        public string Description { get; init; } = "";
-        public string? ItemCode => null;
-        public string? Unit => null;
-        public string? Details => null;
-        public decimal Quantity { get; init; }
-        public DocPriceMode PriceMode { get; init; }
-        public decimal Price { get; init; }
-        public decimal? DiscountPercent { get; init; }
-        public decimal Discount { get; set; }
-        public bool IsTaxExempt { get; init; }
-        public decimal LineSubtotal { get; set; }
-        public decimal LineTax { get; set; }
-        public decimal LineTotal { get; set; }
-    }
-
     /// <summary>
     /// Computes the lines and totals of a document (DocumentMath), embeds its party {id, name} and,
     /// when <paramref name="paid"/> is given, its amount paid and balance. Returns the domain's
@@ -332,7 +307,7 @@ public static class MobileRoutes
     internal static string? ComputeDocument(ResourceStore store, JsonObject doc, string partyResource, string partyKey, string priceKey, decimal? paid)
     {
         var lines = (doc["lines"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().ToList();
-        var math = lines.Select(l => new Line
+        var math = lines.Select(l => new InvoiceLine
         {
             Description = Str(l, "description"), Quantity = Dec(l, "quantity"), Price = Dec(l, priceKey),
             Discount = Dec(l, "discount"), LineTax = Dec(l, "lineTax"),
@@ -418,6 +393,21 @@ public static class MobileRoutes
             ? string.Join(" ", parts)
             : $"Je n'ai pas trouvé de données liées à « {message.Trim()} ». Demandez-moi vos factures, clients, fournisseurs ou stocks.";
     }
+
+    /// <summary>The financial coach's health score: 100, less up to 40 for the overdue share of receivables, 20 when payables exceed them, 10 for drafts.</summary>
+    internal static decimal HealthScore(decimal receivable, decimal overdue, decimal payable, int drafts)
+    {
+        var score = 100m;
+        if (receivable > 0) score -= Math.Round(40m * overdue / receivable);
+        if (payable > receivable) score -= 20m;
+        if (drafts > 0) score -= 10m;
+        return score;
+    }
+
+    /// <summary>A product is low when the domain's replenishment rule (its own threshold, no order pending) suggests an order for it.</summary>
+    internal static bool LowStock(JsonObject p) => Reapprovisionnement.Calculer(new Reapprovisionnement.EntreeProduit(
+        Guid.Empty, Str(p, "sku"), Str(p, "name"), null, Dec(p, "quantityOnHand"), 0m,
+        Dec(p, "reorderLevel"), Dec(p, "costPrice"), null, Array.Empty<ProductSupplier>())) is not null;
 
     private static List<JsonObject> Billed(JsonArray invoices) => invoices.OfType<JsonObject>()
         .Where(i => Int(i, "status") is not ((int)InvoiceStatus.Draft or (int)InvoiceStatus.Cancelled)).ToList();

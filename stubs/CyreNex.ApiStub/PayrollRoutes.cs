@@ -184,7 +184,7 @@ public static class PayrollRoutes
             var lignes = new List<string> { $"Relevé de commissions - {c.Representante} - {c.Mois}", "" };
             lignes.AddRange(c.Lignes.Select(l => $"{l.Date:yyyy-MM-dd}  {l.Client}  {l.Facture}  base {l.Base:N2} $  {l.Taux:0.##} %  commission {l.Commission:N2} $"));
             lignes.AddRange(new[] { "", $"Commission {c.Commission:N2} $   Déductions {c.Deductions:N2} $   Net à payer {c.NetAPayer:N2} $   Échéance {c.Echeance}" });
-            return Results.File(Pdf(lignes), "application/pdf", $"commissions-{annee}-{mois:00}.pdf");
+            return Results.File(InvoicingRoutes.Pdf(lignes), "application/pdf", $"commissions-{annee}-{mois:00}.pdf");
         });
         app.MapPost(T + "commission-releves", (JsonObject b) =>
         {
@@ -425,27 +425,4 @@ public static class PayrollRoutes
 
     private static bool Luhn(string chiffres) =>
         chiffres.Select((c, i) => (c - '0') * (i % 2 == 1 ? 2 : 1)).Sum(n => n > 9 ? n - 9 : n) % 10 == 0;
-
-    /// <summary>One A4 page of text lines in Helvetica (WinAnsi), enough for a statement.</summary>
-    private static byte[] Pdf(IEnumerable<string> lignes)
-    {
-        var texte = new StringBuilder("BT /F1 10 Tf 50 800 Td 14 TL\n");
-        foreach (var l in lignes) texte.Append('(').Append(l.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)")).Append(") '\n");
-        texte.Append("ET");
-        var objets = new[]
-        {
-            "<< /Type /Catalog /Pages 2 0 R >>", "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
-            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
-            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>",
-            $"<< /Length {texte.Length} >>\nstream\n{texte}\nendstream"
-        };
-        var pdf = new StringBuilder("%PDF-1.4\n");
-        var positions = new List<int>();
-        for (int i = 0; i < objets.Length; i++) { positions.Add(pdf.Length); pdf.Append($"{i + 1} 0 obj\n{objets[i]}\nendobj\n"); }
-        var xref = pdf.Length;
-        pdf.Append($"xref\n0 {objets.Length + 1}\n0000000000 65535 f \n");
-        foreach (var p in positions) pdf.Append($"{p:D10} 00000 n \n");
-        pdf.Append($"trailer\n<< /Size {objets.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF");
-        return Encoding.Latin1.GetBytes(pdf.ToString());
-    }
 }

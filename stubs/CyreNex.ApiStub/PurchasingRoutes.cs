@@ -79,11 +79,7 @@ public static class PurchasingRoutes
                     MobileRoutes.ComputeDocument(store, f, "vendors", "vendor", "unitPrice", 0m);
                     f["number"] = Numero(store, "vendor-bills", "FF");
                     store.Add("vendor-bills", f);
-                    m["nextDate"] = E(m["frequency"], RecurringFrequency.Monthly) switch
-                    {
-                        RecurringFrequency.Weekly => date.AddDays(7), RecurringFrequency.Biweekly => date.AddDays(14),
-                        RecurringFrequency.Quarterly => date.AddMonths(3), RecurringFrequency.Yearly => date.AddYears(1), _ => date.AddMonths(1),
-                    };
+                    m["nextDate"] = QuotesRoutes.Suivante(E(m["frequency"], RecurringFrequency.Monthly), date);
                     n++;
                 }
                 store.Replace("recurring-vendor-bills", G(m, "id")!.Value, m);

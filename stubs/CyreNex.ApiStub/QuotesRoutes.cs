@@ -87,14 +87,7 @@ public static class QuotesRoutes
                     .Select(l => new { description = Texte(l, "description"), quantity = Dec(l, "quantity"), price = Dec(l, "unitPrice") }),
             });
             if (InvoicingRoutes.Enregistrer(store, f, null) is not JsonObject facture) return Erreur("La facture du modèle n'a pas pu être créée.");
-            var suivante = Lire(m["frequency"], RecurringFrequency.Monthly) switch
-            {
-                RecurringFrequency.Weekly => date.AddDays(7),
-                RecurringFrequency.Biweekly => date.AddDays(14),
-                RecurringFrequency.Quarterly => date.AddMonths(3),
-                RecurringFrequency.Yearly => date.AddYears(1),
-                _ => date.AddMonths(1),
-            };
+            var suivante = Suivante(Lire(m["frequency"], RecurringFrequency.Monthly), date);
             m["lastRunDate"] = date;
             m["nextRunDate"] = suivante;
             if (m["endDate"] is not null && suivante > Date(m, "endDate")) m["status"] = (int)RecurringStatus.Ended;
@@ -181,6 +174,16 @@ public static class QuotesRoutes
         }
         return actifs.Count;
     }
+
+    /// <summary>The next run date of a recurring model (invoices here, vendor bills in PurchasingRoutes).</summary>
+    internal static DateTime Suivante(RecurringFrequency frequence, DateTime date) => frequence switch
+    {
+        RecurringFrequency.Weekly => date.AddDays(7),
+        RecurringFrequency.Biweekly => date.AddDays(14),
+        RecurringFrequency.Quarterly => date.AddMonths(3),
+        RecurringFrequency.Yearly => date.AddYears(1),
+        _ => date.AddMonths(1),
+    };
 
     private static IEnumerable<string> LignesPdf(JsonObject q)
     {

@@ -17,7 +17,6 @@ namespace CyreNex.ApiStub;
 public static class RestaurantRoutes
 {
     private const string T = "/api/tenant/";
-    private const decimal Tps = 0.05m, Tvq = 0.09975m;
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
     private static readonly object Verrou = new();
 
@@ -55,7 +54,7 @@ public static class RestaurantRoutes
                 o.OpenedAtUtc = DateTime.UtcNow;
                 o.Status = RestaurantOrderStatus.Open;
                 foreach (var i in o.Items) { i.SentToKitchen = false; i.SentAtUtc = null; }
-                RestaurantMath.Recalculer(o, Tps, Tvq, true, true);
+                RestaurantMath.Recalculer(o, InvoicingRoutes.TauxTps, InvoicingRoutes.TauxTvq, true, true);
                 o.Id = store.Add("restaurant/orders", Ecrire(o, null));
             }
             Table(store, o.TableId, TableStatus.Ordering);
@@ -100,7 +99,7 @@ public static class RestaurantRoutes
         {
             if (store.Get("restaurant/orders", id) is not { } j) return Err("Commande introuvable.", 404);
             var o = Lire(j);
-            RestaurantMath.Recalculer(o, Tps, Tvq, true, true);
+            RestaurantMath.Recalculer(o, InvoicingRoutes.TauxTps, InvoicingRoutes.TauxTvq, true, true);
             return Results.Ok(o.Items.OrderBy(i => i.LineNumber).Select(i => new
             {
                 i.LineNumber, i.Description, Modifiers = i.Modifiers ?? "", Course = i.Course ?? "", i.Quantity, i.UnitPrice, i.Discount,
@@ -131,7 +130,7 @@ public static class RestaurantRoutes
                 if (o.Status == RestaurantOrderStatus.Voided) return Err("Cette commande est annulée : elle ne s'encaisse plus.", 409);
                 if (o.Items.Count == 0) return Err("La commande n'a aucune ligne.");
                 o.Tip = D(b, "tip");
-                RestaurantMath.Recalculer(o, Tps, Tvq, true, true);
+                RestaurantMath.Recalculer(o, InvoicingRoutes.TauxTps, InvoicingRoutes.TauxTvq, true, true);
                 o.Status = RestaurantOrderStatus.Closed;
                 o.PaymentMethod = mode;
                 var facture = $"FR-{store.List("invoices").Count + 1:000000}";
@@ -260,7 +259,7 @@ public static class RestaurantRoutes
             if (o.Status is RestaurantOrderStatus.Closed or RestaurantOrderStatus.Voided)
                 return Err(o.Status == RestaurantOrderStatus.Closed ? "Cette commande est déjà encaissée." : "Cette commande est annulée.", 409);
             if (changer(o, Lire(j)) is { } refus) return Err(refus, 409);
-            RestaurantMath.Recalculer(o, Tps, Tvq, true, true);
+            RestaurantMath.Recalculer(o, InvoicingRoutes.TauxTps, InvoicingRoutes.TauxTvq, true, true);
             store.Replace("restaurant/orders", id, Ecrire(o, j, ajouts));
             return Results.Json(o, Json);
         }

@@ -10,7 +10,6 @@ namespace CyreNex.ApiStub;
 public static partial class VerticalsRoutes
 {
     private const string Dossiers = "body-estimates", ReglagesAtelier = "body-shop/settings", CataloguePieces = "body-shop/parts";
-    private const decimal TauxTps = 0.05m, TauxTvq = 0.09975m;
     private const string D = "/api/tenant/" + Dossiers;
 
     private static void MapBodyShop(WebApplication app, ResourceStore store)
@@ -285,8 +284,8 @@ public static partial class VerticalsRoutes
         foreach (var d in lignes)
         {
             var brut = DocumentMath.Gross(d);
-            d.Tps = DocumentMath.TaxFor(brut, true, TauxTps, TauxTvq, true, false);
-            d.Tvq = DocumentMath.TaxFor(brut, true, TauxTps, TauxTvq, false, true);
+            d.Tps = DocumentMath.TaxFor(brut, true, InvoicingRoutes.TauxTps, InvoicingRoutes.TauxTvq, true, false);
+            d.Tvq = DocumentMath.TaxFor(brut, true, InvoicingRoutes.TauxTps, InvoicingRoutes.TauxTvq, false, true);
             d.LineTax = d.Tps + d.Tvq;
             DocumentMath.Compute(d);
         }
