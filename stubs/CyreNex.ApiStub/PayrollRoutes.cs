@@ -4,6 +4,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using CyreNex.Tenant.Domain.Conformite;
 using CyreNex.Tenant.Domain.Entities;
+using CyreNex.Tenant.Domain.Paiements;
 
 namespace CyreNex.ApiStub;
 
@@ -50,7 +51,7 @@ public static class PayrollRoutes
             {
                 var compte = S(b, cle);
                 b.Remove(cle);
-                b[masque] = compte.Length > 0 ? "••••" + compte[^Math.Min(4, compte.Length)..] : old?[masque]?.DeepClone();
+                b[masque] = compte.Length > 0 ? "••••" + ProtectionFournisseur.Last4(compte) : old?[masque]?.DeepClone();
                 b[cle + "Set"] = b[masque] is not null;
             }
             if (old is null) store.Add("payroll/settings", b); else store.Replace("payroll/settings", G(old, "id")!.Value, b);
