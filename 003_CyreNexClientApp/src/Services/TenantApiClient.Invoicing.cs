@@ -1,4 +1,3 @@
-using System.IO;
 using System.Net.Http;
 using System.Text.Json;
 using CyreNex.Tenant.Domain.Entities;
@@ -31,13 +30,7 @@ public partial class TenantApiClient
         : A2SendAsync<Invoice>(HttpMethod.Put, $"invoices/{facture.Id}", facture);
 
     /// <summary>Télécharge le PDF de la facture dans un fichier temporaire et rend son chemin.</summary>
-    public async Task<string> DownloadInvoicePdfAsync(Guid id, string numero)
-    {
-        var octets = await A2DownloadAsync($"invoices/{id}/pdf");
-        var chemin = Path.Combine(Path.GetTempPath(), $"facture-{(numero.Length > 0 ? numero : id.ToString())}.pdf");
-        await File.WriteAllBytesAsync(chemin, octets);
-        return chemin;
-    }
+    public Task<string> DownloadInvoicePdfAsync(Guid id, string numero) => PdfTemporaireAsync($"invoices/{id}/pdf", "facture", id, numero);
 
     /// <summary>Envoie la facture (PDF joint) au courriel du client ; rend l'adresse utilisée.</summary>
     public async Task<string> SendInvoiceAsync(Guid id)

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Net.Http;
 using System.Text.Json;
 using CyreNex.Tenant.Domain.Entities;
@@ -24,13 +23,7 @@ public partial class TenantApiClient
 
     public Task DeleteQuoteAsync(Guid id) => A2SendAsync<object?>(HttpMethod.Delete, $"quotes/{id}");
 
-    public async Task<string> DownloadQuotePdfAsync(Guid id, string numero)
-    {
-        var octets = await A2DownloadAsync($"quotes/{id}/pdf");
-        var chemin = Path.Combine(Path.GetTempPath(), $"soumission-{(numero.Length > 0 ? numero : id.ToString())}.pdf");
-        await File.WriteAllBytesAsync(chemin, octets);
-        return chemin;
-    }
+    public Task<string> DownloadQuotePdfAsync(Guid id, string numero) => PdfTemporaireAsync($"quotes/{id}/pdf", "soumission", id, numero);
 
     /// <summary>Envoie la soumission (PDF joint) au courriel du client ; rend l'adresse utilisée.</summary>
     public async Task<string> SendQuoteAsync(Guid id)

@@ -1,4 +1,3 @@
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
@@ -39,22 +38,8 @@ public partial class TenantApiClient
 {
     // ── Clinique médicale : routes /api/Medical*, /api/Parties et /api/Staff, à la racine du serveur ──
 
-    private HttpRequestMessage Requete(HttpMethod methode, string chemin, HttpContent? corps = null)
-    {
-        var req = new HttpRequestMessage(methode, _state.ApiBaseUrl.TrimEnd('/') + chemin) { Content = corps };
-        if (!string.IsNullOrEmpty(_state.AccessToken))
-            req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _state.AccessToken);
-        return req;
-    }
-
     /// <summary>Envoie sans corps ; un refus lève ApiRefusException avec le message du serveur.</summary>
-    public async Task<HttpResponseMessage> SendAsync(HttpMethod methode, string chemin)
-    {
-        using var req = Requete(methode, chemin);
-        var resp = await Http.SendAsync(req);
-        await EnsureOkOrFrenchErrorAsync(resp);
-        return resp;
-    }
+    public Task<HttpResponseMessage> SendAsync(HttpMethod methode, string chemin) => EnvoyerAsync(Requete(methode, chemin));
 
     public async Task<T?> GetJsonAsync<T>(string chemin)
     {
@@ -93,9 +78,7 @@ public partial class TenantApiClient
     {
         using var lot = new MultipartFormDataContent();
         foreach (var (nom, octets) in photos) lot.Add(new ByteArrayContent(octets), "files", nom);
-        using var req = Requete(HttpMethod.Post, $"/api/tenant/body-estimates/{id}/photos", lot);
-        using var resp = await Http.SendAsync(req);
-        await EnsureOkOrFrenchErrorAsync(resp);
+        using var resp = await EnvoyerAsync(Requete(HttpMethod.Post, $"/api/tenant/body-estimates/{id}/photos", lot));
         return await resp.Content.ReadFromJsonAsync<PhotoUploadResultDto>(Json);
     }
 
