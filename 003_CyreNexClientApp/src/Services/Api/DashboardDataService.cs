@@ -49,7 +49,7 @@ public sealed class DashboardDataService(TenantApiClient api)
     {
         var page = await api.A2GetAsync<PageFactures>("invoices/page?skip=0&take=10");
         return page?.Items.Select(f => new RecentInvoice(f.Id, f.Number, f.CustomerName ?? "", f.IssueDate, f.Total, f.Total - f.AmountPaid,
-            EnumFrConverter.Instance.Convert(f.Status, typeof(string), null, CultureInfo.CurrentCulture) as string ?? f.Status.ToString())).ToList() ?? [];
+            EnumFrConverter.Libelle(f.Status))).ToList() ?? [];
     }
 
     private sealed record ProduitsVendus(List<TopProduct> Rows);
