@@ -19,10 +19,6 @@ namespace CyreNex.Client.Tests;
 
 public class AdminTests
 {
-    private static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
-    private static TextBox Champ(Control root, string filigrane) => Find<TextBox>(root, t => t.PlaceholderText == filigrane);
-    private static bool Affiche(Control root, string texte) =>
-        root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
 
     private static bool Montre(Control root, string texte) =>
         root.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);

@@ -17,8 +17,6 @@ namespace CyreNex.Client.Tests;
 
 public class FinanceTests
 {
-    private static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
-    private static TextBox Champ(Control root, string filigrane) => Find<TextBox>(root, t => t.PlaceholderText == filigrane);
     private static bool Affiche(Control root, string texte) =>
         root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Replace('\u00A0', ' ').Replace('\u202F', ' ').Contains(texte) == true);
     private static int Nb(Control root, string bouton) => root.GetLogicalDescendants().OfType<Button>().Count(b => b.Content as string == bouton);
@@ -41,7 +39,6 @@ public class FinanceTests
         return (shell, vue);
     }
 
-    private static async Task<Guid> Seed(string resource, object item) => ApiStubHost.Seed(await StubAsync(), resource, item);
 
     [AvaloniaFact]
     public async Task Chart_of_accounts_creates_an_account_in_its_dialog_and_exports_csv()

@@ -3,8 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
-using Avalonia.Threading;
-using Avalonia.VisualTree;
 using CyreNex.ApiStub;
 using CyreNex.Client.App.Services;
 using CyreNex.Client.App.Views;
@@ -52,28 +50,9 @@ public class InvoicingTests
         return f;
     }
 
-    private static void Cliquer(Control racine, string contenu, Func<Button, bool>? choix = null)
-    {
-        Dispatcher.UIThread.RunJobs();
-        Click(racine.GetLogicalDescendants().Concat(racine.GetVisualDescendants()).OfType<Button>()
-            .First(b => b.IsVisible && b.Content as string == contenu && (choix is null || choix(b))));
-    }
-
-    private static async Task<Window> DialogueAsync(Window proprietaire)
-    {
-        await Until(() => proprietaire.OwnedWindows.Count > 0);
-        return proprietaire.OwnedWindows[^1];
-    }
-
     private static async Task ConfirmerAsync(Window proprietaire) => Click(Named<Button>((ConfirmDialog)await DialogueAsync(proprietaire), "Confirmer"));
 
     private static string? Statut(Control racine) => racine.FindControl<TextBlock>("StatusText")!.Text;
-
-    private static async Task JusquaAsync(Func<Task<bool>> condition)
-    {
-        for (var i = 0; i < 500 && !await condition(); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(20); }
-        Assert.True(await condition());
-    }
 
     private static async Task<List<JsonElement>> Courriels(Guid lie) =>
         (await Api.A2GetAsync<List<JsonElement>>("sent-emails") ?? []).Where(c => c.TryGetProperty("relatedId", out var r) && r.GetString() == lie.ToString()).ToList();
@@ -132,7 +111,7 @@ public class InvoicingTests
         await Until(() => champs.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text == "Chantier " + nom));
         Find<StackPanel>(champs, p => p.Children.OfType<TextBlock>().Any(t => t.Text == "Chantier " + nom)).Children.OfType<TextBox>().Single().Text = "Lot 12";
         Cliquer(champs, "💾 Enregistrer les champs");
-        await JusquaAsync(async () => (await Api.A2GetAsync<List<JsonElement>>($"custom-fields/values?entity=Invoice&entityId={f.Id}"))!
+        await Until(async () => (await Api.A2GetAsync<List<JsonElement>>($"custom-fields/values?entity=Invoice&entityId={f.Id}"))!
             .Any(v => v.GetProperty("value").GetString() == "Lot 12"));
     }
 
@@ -209,7 +188,7 @@ public class InvoicingTests
         Cliquer(p, "✉ Envoyer l'échéancier au client");
         await Until(() => Statut(p)!.StartsWith("Envoyé"));
         Cliquer(p, "🔔 Rappeler maintenant");
-        await JusquaAsync(async () => (await Courriels(plan.Id)).Count == 2);
+        await Until(async () => (await Courriels(plan.Id)).Count == 2);
         // The reminder shows only a toast: the cancel click is repeated until the dialog is free to take it.
         await Until(() => { if (p.OwnedWindows.Count == 0) Cliquer(p, "✕ Annuler le plan"); return p.OwnedWindows.Count > 0; });
         await ConfirmerAsync(p);

@@ -4,7 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
-using CyreNex.ApiStub;
 using CyreNex.Client.App.Services;
 using CyreNex.Client.App.Views;
 using CyreNex.Client.App.Views.Modules;
@@ -20,8 +19,6 @@ public class MarketingTests
 {
     private static readonly string Nom = "Mk" + Random.Shared.Next(100000, 999999);
 
-    private static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
-    private static bool Affiche(Control root, string texte) => root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
 
     private static async Task<(ShellWindow, T)> Ouvrir<T>(ModuleId module) where T : Control
     {
@@ -37,7 +34,6 @@ public class MarketingTests
         return owner.OwnedWindows.OfType<T>().Last();
     }
 
-    private static async Task<Guid> Seed(string resource, object item) => ApiStubHost.Seed(await StubAsync(), resource, item);
 
     private static async Task<List<JsonElement>> Lire(string resource) =>
         (await new TenantApiClient(AppState.Current).A2GetAsync<List<JsonElement>>(resource))!;

@@ -20,9 +20,6 @@ public class PaymentsTests
 {
     private static readonly HttpClient Http = new();
 
-    private static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
-    private static TextBox Champ(Control root, string filigrane) => Find<TextBox>(root, t => t.PlaceholderText == filigrane);
-    private static bool Affiche(Control root, string texte) => root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
     private static WrapPanel Ligne(Control root, string texte) => Find<WrapPanel>(root, w => w.Children.OfType<TextBlock>().Any(t => t.Text!.Contains(texte)));
     private static CheckBox? Case(Control root, string texte) => root.GetLogicalDescendants().OfType<CheckBox>().FirstOrDefault(c => (c.Content as string)!.Contains(texte));
     private static void Choisir(ComboBox c, string debut) => c.SelectedItem = c.Items.Cast<string>().First(i => i.StartsWith(debut));

@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
-using CyreNex.ApiStub;
 using CyreNex.Client.App.Views.Modules;
 using CyreNex.Shared.Modules;
 using CyreNex.Tenant.Domain.Entities;
@@ -19,10 +18,6 @@ public class PayrollTests
     private static void Press(Control root, string texte) => Click(Find<Button>(root, b => b.Content is string s && s.Contains(texte)));
 
     private static Task Shows(Control root, string texte) => Until(() => All<TextBlock>(root).Any(t => t.Text?.Contains(texte) == true));
-
-    private static TextBox Box(Control root, string filigrane) => Find<TextBox>(root, t => t.PlaceholderText == filigrane);
-
-    private static async Task<Guid> Seed(string resource, object o) => ApiStubHost.Seed(await StubAsync(), resource, o);
 
     private static async Task<Window> Dialog(Window owner, string titre)
     {
@@ -79,7 +74,7 @@ public class PayrollTests
         Press(v, "Calculer la paie");
         var d = await Dialog(shell, "Calculer la paie");
         await Until(() => { AvaloniaHeadlessPlatform.ForceRenderTimerTick(); return All<TextBox>(d).Count(t => t.PlaceholderText == "0") == 15; });
-        Box(d, "0").Text = "8";
+        Champ(d, "0").Text = "8";
         Press(d, "Calculer");
         await Shows(v, "brut 160 $ — Retenues non calculées");
     }
@@ -109,7 +104,7 @@ public class PayrollTests
         var emps = Find<ComboBox>(d);
         await Until(() => All<ComboBox>(d).All(c => c.ItemCount > 0));
         emps.SelectedIndex = emps.Items.Cast<string>().ToList().FindIndex(n => n.StartsWith("E9"));
-        Box(d, "AAAA-MM-JJ").Text = "2026-02-14";
+        Champ(d, "AAAA-MM-JJ").Text = "2026-02-14";
         Press(d, "Calculer et valider");
         await Shows(d, "Bloc 15A heures assurables : 70,00");
         Press(d, "Enregistrer le ROE");
@@ -168,7 +163,7 @@ public class PayrollTests
         await Shows(v, "employés actifs");
         async Task Categorie(string nom, string f, string h, string salaire)
         {
-            Box(v, "Catégorie d'emplois *").Text = nom; Box(v, "Femmes").Text = f; Box(v, "Hommes").Text = h; Box(v, "Salaire annuel moyen").Text = salaire;
+            Champ(v, "Catégorie d'emplois *").Text = nom; Champ(v, "Femmes").Text = f; Champ(v, "Hommes").Text = h; Champ(v, "Salaire annuel moyen").Text = salaire;
             Press(v, "Ajouter");
             await Shows(v, nom + " — F " + f);
         }
@@ -176,12 +171,12 @@ public class PayrollTests
         {
             var c = All<ComboBox>(v).ToList();
             await Until(() => c[1].ItemCount == categorie + 1 && c[2].ItemCount == 1);
-            c[1].SelectedIndex = categorie; c[2].SelectedIndex = 0; Box(v, "Points").Text = "10";
+            c[1].SelectedIndex = categorie; c[2].SelectedIndex = 0; Champ(v, "Points").Text = "10";
             Press(v, "Enregistrer le pointage");
             await Shows(v, "Pointage enregistré");
         }
         await Categorie("Secrétaires", "9", "1", "40000");
-        Box(v, "Facteur *").Text = "Qualifications requises";
+        Champ(v, "Facteur *").Text = "Qualifications requises";
         Click(All<Button>(v).Last(b => b.Content is "Ajouter"));
         await Shows(v, "Qualifications requises (pondération 1)");
         await Pointage(0);

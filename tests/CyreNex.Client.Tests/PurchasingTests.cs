@@ -27,7 +27,6 @@ public class PurchasingTests
         return (shell, Find<T>(shell));
     }
 
-    private static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
 
     private static T Pose<T>(Control root, string indice, string texte) where T : Control
     {
@@ -37,16 +36,8 @@ public class PurchasingTests
         return c;
     }
 
-    private static bool Affiche(Control root, string texte) => root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
-
     private static async Task<List<JsonElement>> Stored(string resource) => await Api.A2GetAsync<List<JsonElement>>(resource) ?? new();
 
-    /// <summary>Waits (at most 5 s) until the stand-in's data meets the condition.</summary>
-    private static async Task UntilStored(Func<Task<bool>> condition)
-    {
-        for (var i = 0; i < 250 && !await condition(); i++) await Until(() => true);
-        Assert.True(await condition());
-    }
 
     [AvaloniaFact]
     public async Task Vendor_bill_is_entered_refused_as_a_probable_duplicate_then_accepted_approved_and_paid()
@@ -86,7 +77,7 @@ public class PurchasingTests
         await Until(() => shell.OwnedWindows.OfType<VendorBillPaymentsDialog>().Any());
         var paiement = shell.OwnedWindows.OfType<VendorBillPaymentsDialog>().Single();
         Click(Named<Button>(paiement, "SaveBtn"));
-        await UntilStored(async () => (await Api.ListVendorBillsAsync(v)).Any(b => b.Status == VendorBillStatus.Paid && b.Balance == 0m));
+        await Until(async () => (await Api.ListVendorBillsAsync(v)).Any(b => b.Status == VendorBillStatus.Paid && b.Balance == 0m));
         paiement.Close();
     }
 

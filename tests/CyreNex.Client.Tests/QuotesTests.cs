@@ -2,8 +2,6 @@ using System.Text.Json;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
-using Avalonia.Threading;
-using Avalonia.VisualTree;
 using CyreNex.ApiStub;
 using CyreNex.Client.App.Services;
 using CyreNex.Client.App.Views;
@@ -27,20 +25,6 @@ public class QuotesTests
         var nom = "Client " + Guid.NewGuid().ToString("N")[..8];
         return (shell, ApiStubHost.Seed(await StubAsync(), "customers", new { name = nom, email = $"{nom[7..]}@tremblay.ca", paymentTermsDays = 15 }), nom);
     }
-
-    private static void Cliquer(Control racine, string contenu)
-    {
-        Dispatcher.UIThread.RunJobs();
-        Click(racine.GetLogicalDescendants().Concat(racine.GetVisualDescendants()).OfType<Button>().First(b => b.IsVisible && b.Content as string == contenu));
-    }
-
-    private static async Task<Window> DialogueAsync(Window proprietaire)
-    {
-        await Until(() => proprietaire.OwnedWindows.Count > 0);
-        return proprietaire.OwnedWindows[^1];
-    }
-
-    private static bool Affiche(Control racine, string texte) => racine.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
 
     private static string Statut(QuotesView vue) => vue.FindControl<TextBlock>("StatusText")!.Text ?? "";
 

@@ -18,8 +18,6 @@ public class RestaurantTests
     private static Button Bouton(Control root, string texte, object? tag = null) =>
         Find<Button>(root, b => b.Content as string == texte && (tag is null || Equals(tag, b.Tag)));
 
-    private static TextBox Champ(Control root, string filigrane) => Find<TextBox>(root, t => t.PlaceholderText == filigrane);
-
     private static bool A<T>(Control root, Func<T, bool> condition) where T : Control =>
         root.GetLogicalDescendants().OfType<T>().Any(condition);
 

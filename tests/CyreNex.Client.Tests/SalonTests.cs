@@ -34,8 +34,6 @@ public class SalonTests
         d.Api.A2SendAsync<SalonAppointment>(HttpMethod.Post, "salon/appointments", new SalonAppointment
         { CustomerId = d.Client, EmployeeId = d.Employe, ServiceId = d.Service, ScheduledStartUtc = debutLocal.ToUniversalTime(), Tip = pourboire });
 
-    private static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
-
     private static void Onglet(Control vue, string titre) => Find<TabControl>(vue).SelectedItem = Find<TabItem>(vue, t => t.Header as string == titre);
 
     private static string Statut(Control vue) => Named<TextBlock>(vue, "StatusText").Text ?? "";
@@ -122,7 +120,7 @@ public class SalonTests
         await Until(() => combos[0].Items.Count == 2 && combos[0].SelectedIndex == 1);
         combos[1].SelectedIndex = combos[1].Items.IndexOf($"Coupe {d.Nom} (60 min)");
         Click(Bouton(panneau, "Ajouter à la liste"));
-        await Until(() => A(panneau, $"Cliente {d.Nom} — Coupe {d.Nom}"));
+        await Until(() => Affiche(panneau, $"Cliente {d.Nom} — Coupe {d.Nom}"));
 
         async Task<string> Offrir(DateTime quand)
         {
@@ -138,12 +136,12 @@ public class SalonTests
         }
         Assert.Equal("Erreur : Ce créneau est déjà pris : Coiffeuse " + d.Nom + " a un rendez-vous à 10:00.", await Offrir(pris.AddMinutes(30)));
         Assert.StartsWith("Offre envoyée par courriel.", await Offrir(pris.AddHours(2)));
-        await Until(() => A(panneau, "Place offerte : " + pris.AddHours(2).ToString("yyyy-MM-dd HH:mm")));
+        await Until(() => Affiche(panneau, "Place offerte : " + pris.AddHours(2).ToString("yyyy-MM-dd HH:mm")));
 
         Assert.Equal(2, (await d.Api.A2GetAsync<List<SalonAppointment>>("salon/appointments"))!.Count(a => a.EmployeeId == d.Employe));
         Assert.Contains((await d.Api.A2GetAsync<List<JsonElement>>("salon/outbox"))!, m => m.GetProperty("to").GetString() == d.Nom + "@exemple.ca");
         Click(Bouton((Control)Find<TextBlock>(panneau, t => t.Text?.StartsWith($"Cliente {d.Nom}") == true).Parent!, "Retirer"));
-        await Until(() => !A(panneau, $"Cliente {d.Nom} — Coupe {d.Nom}"));
+        await Until(() => !Affiche(panneau, $"Cliente {d.Nom} — Coupe {d.Nom}"));
     }
 
     [AvaloniaFact]
@@ -153,16 +151,16 @@ public class SalonTests
         var rdv = await RdvAsync(d, DateTime.Now.AddHours(3));
         Onglet(d.Vue, "Rappels");
         var panneau = Find<RdvRappelsPanel>(d.Vue);
-        await Until(() => Find<TextBox>(panneau, t => t.PlaceholderText == "Heures avant (ex. 24)").Text == "24" || A(panneau, "Réglages enregistrés."));
+        await Until(() => Find<TextBox>(panneau, t => t.PlaceholderText == "Heures avant (ex. 24)").Text == "24" || Affiche(panneau, "Réglages enregistrés."));
         Find<CheckBox>(panneau, c => c.Content as string == "Envoyer des rappels automatiques par courriel").IsChecked = true;
         Find<TextBox>(panneau, t => t.PlaceholderText == "Heures avant (ex. 24)").Text = "24";
         Find<TextBox>(panneau, t => t.PlaceholderText == "Validité d'une offre (minutes)").Text = "90";
         Click(Bouton(panneau, "Enregistrer les réglages"));
-        await Until(() => A(panneau, "Réglages enregistrés."));
+        await Until(() => Affiche(panneau, "Réglages enregistrés."));
 
         Click(Bouton(panneau, "Envoyer les rappels dus maintenant"));
-        await Until(() => A(panneau, "Passage fait :"));
-        await Until(() => A(panneau, $"Cliente {d.Nom} — Coupe {d.Nom} avec Coiffeuse {d.Nom} — Pris — 1 rappel(s) envoyé(s)"));
+        await Until(() => Affiche(panneau, "Passage fait :"));
+        await Until(() => Affiche(panneau, $"Cliente {d.Nom} — Coupe {d.Nom} avec Coiffeuse {d.Nom} — Pris — 1 rappel(s) envoyé(s)"));
         StatutPanneau(panneau).Text = "";
         Click(Bouton(panneau, "Envoyer les rappels dus maintenant"));
         await Until(() => StatutPanneau(panneau).Text?.StartsWith("Passage fait :") == true);
@@ -170,8 +168,6 @@ public class SalonTests
         Assert.Equal(1, envois);
         Assert.Equal(90, (await d.Api.A2GetAsync<JsonElement>("salon/reminders/settings")).GetProperty("offerMinutes").GetInt32());
     }
-
-    private static bool A(Control root, string texte) => root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
 
     /// <summary>The status line of a panel built by B4Ui.Racine: after its title and its note.</summary>
     private static TextBlock StatutPanneau(UserControl p) => (TextBlock)((StackPanel)((ScrollViewer)p.Content!).Content!).Children[2];

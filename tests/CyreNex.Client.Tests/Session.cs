@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using CyreNex.ApiStub;
 using CyreNex.Client.App.Views;
 using CyreNex.Shared.Auth;
@@ -46,6 +47,33 @@ public static class Session
 
     public static void Click(Button b) => b.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
 
+    /// <summary>The first button whose caption is that text.</summary>
+    public static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
+
+    /// <summary>The first text box with that placeholder.</summary>
+    public static TextBox Champ(Control root, string filigrane) => Find<TextBox>(root, t => t.PlaceholderText == filigrane);
+
+    /// <summary>True when a text block under root holds that text.</summary>
+    public static bool Affiche(Control root, string texte) => root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
+
+    /// <summary>Clicks the first visible button (logical or visual tree) with that caption, after pending UI work.</summary>
+    public static void Cliquer(Control racine, string contenu, Func<Button, bool>? choix = null)
+    {
+        Dispatcher.UIThread.RunJobs();
+        Click(racine.GetLogicalDescendants().Concat(racine.GetVisualDescendants()).OfType<Button>()
+            .First(b => b.IsVisible && b.Content as string == contenu && (choix is null || choix(b))));
+    }
+
+    /// <summary>The last window opened by the owner, once there is one.</summary>
+    public static async Task<Window> DialogueAsync(Window proprietaire)
+    {
+        await Until(() => proprietaire.OwnedWindows.Count > 0);
+        return proprietaire.OwnedWindows[^1];
+    }
+
+    /// <summary>Stores a record in the stand-in; returns its id.</summary>
+    public static async Task<Guid> Seed(string resource, object item) => ApiStubHost.Seed(await StubAsync(), resource, item);
+
     /// <summary>Waits (at most 10 s) for async handlers until the condition holds.</summary>
     public static async Task Until(Func<bool> condition)
     {
@@ -55,5 +83,16 @@ public static class Session
             await Task.Delay(20);
         }
         Assert.True(condition());
+    }
+
+    /// <summary>Waits (at most 10 s) for async handlers until the asynchronous condition (e.g. on stored data) holds.</summary>
+    public static async Task Until(Func<Task<bool>> condition)
+    {
+        for (var i = 0; i < 500 && !await condition(); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        Assert.True(await condition());
     }
 }

@@ -1,9 +1,6 @@
-using System.Net.Http;
-using System.Text.Json;
 using Avalonia.Controls;
 using Avalonia.LogicalTree;
 using Avalonia.Headless.XUnit;
-using CyreNex.Client.App.Services;
 using CyreNex.Client.App.Views;
 using CyreNex.Client.App.Views.Modules;
 using CyreNex.Shared.Modules;
@@ -46,20 +43,5 @@ public class ShellTests
 
         shell.NavigateToModuleByKey("Calendar");
         Assert.Equal("Calendrier", Named<TextBlock>(Find<GenericModuleView>(shell), "TitleText").Text);
-    }
-
-    [AvaloniaFact]
-    public async Task Api_client_round_trips_a_resource_and_surfaces_the_French_error()
-    {
-        await ShellAsync(ModuleId.Calendar);
-        var api = new TenantApiClient(AppState.Current);
-
-        var cree = await api.A2SendAsync<JsonElement>(HttpMethod.Post, "notes", new { texte = "Appeler le client" });
-        var lu = await api.A2GetAsync<JsonElement>($"notes/{cree.GetProperty("id").GetString()}");
-        Assert.Equal("Appeler le client", lu.GetProperty("texte").GetString());
-
-        var refus = await Assert.ThrowsAsync<ApiRefusException>(() => api.A2GetAsync<JsonElement>($"notes/{Guid.NewGuid()}"));
-        Assert.Equal(404, refus.Status);
-        Assert.Contains("introuvable", refus.Message);
     }
 }

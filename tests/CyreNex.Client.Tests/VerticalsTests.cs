@@ -27,21 +27,6 @@ public class VerticalsTests
         return (shell, vue);
     }
 
-    private static Button Bouton(Control racine, string texte) => Find<Button>(racine, b => b.Content as string == texte);
-
-    /// <summary>La dernière boîte ouverte par la coquille, une fois affichée.</summary>
-    private static async Task<Window> BoiteAsync(ShellWindow shell)
-    {
-        await Until(() => shell.OwnedWindows.Count > 0);
-        return shell.OwnedWindows[^1];
-    }
-
-    private static async Task AttendreAsync(Func<Task<bool>> condition)
-    {
-        for (var i = 0; i < 100 && !await condition(); i++) await Task.Delay(50);
-        Assert.True(await condition());
-    }
-
     private static IEnumerable<T> Lignes<T>(Control vue, string liste) => (Named<ItemsControl>(vue, liste).ItemsSource ?? Array.Empty<T>()).OfType<T>();
 
     private static List<T> Tous<T>(Control racine) where T : Control => racine.GetLogicalDescendants().OfType<T>().ToList();
@@ -55,7 +40,7 @@ public class VerticalsTests
         await Until(() => Named<TextBlock>(vue, "KpiPropertiesText").Text != "—");
 
         Click(Bouton(vue, "➕ Nouvelle propriété"));
-        var boite = await BoiteAsync(shell);
+        var boite = await DialogueAsync(shell);
         var champs = Tous<TextBox>(boite);
         champs[1].Text = "Duplex Fortin";
         champs[2].Text = "12 rue des Érables";
@@ -66,7 +51,7 @@ public class VerticalsTests
         await Until(() => Lignes<RealEstateView.PropertyRow>(vue, "PropertiesList").Any(p => p.Name == "Duplex Fortin"));
 
         Click(Bouton(vue, "➕ Nouveau bail"));
-        boite = await BoiteAsync(shell);
+        boite = await DialogueAsync(shell);
         var listes = Tous<ComboBox>(boite);
         listes[0].SelectedIndex = listes[0].ItemCount - 1;
         listes[1].SelectedIndex = listes[1].ItemCount - 1;
@@ -80,7 +65,7 @@ public class VerticalsTests
         Click(Bouton(vue, "▶ Générer paiements manquants"));
         var api = new TenantApiClient(AppState.Current);
         var bail = (await api.A2GetAsync<List<JsonElement>>("real-estate/leases"))!.Last();
-        await AttendreAsync(async () => (await api.A2GetAsync<List<JsonElement>>("real-estate/rent-payments"))!
+        await Until(async () => (await api.A2GetAsync<List<JsonElement>>("real-estate/rent-payments"))!
             .Any(p => p.GetProperty("leaseId").GetString() == bail.GetProperty("id").GetString() && p.GetProperty("amountDue").GetDecimal() == 1250m));
     }
 
@@ -94,7 +79,7 @@ public class VerticalsTests
         var (shell, vue) = await OuvrirAsync<RealEstateView>(ModuleId.RealEstate);
 
         Click(Bouton(vue, "📄 Relevé 31"));
-        var boite = await BoiteAsync(shell);
+        var boite = await DialogueAsync(shell);
         string Texte() => string.Join("\n", Tous<TextBlock>(boite).Select(t => t.Text));
         await Until(() => Texte().Contains("Bail RL-31-A : case B = 1, C = app. 2 - 40 rue Cartier, Lévis G6V 1A1"));
 
@@ -204,7 +189,7 @@ public class VerticalsTests
         await Until(() => Tous<Button>(vue).Any(b => b.Content as string == "🔧"));
 
         Click(Tous<Button>(vue).First(b => b.Content as string == "🔧"));
-        var boite = await BoiteAsync(shell);
+        var boite = await DialogueAsync(shell);
         Tous<TextBox>(boite)[0].Text = "71101-TBA-A00";
         Tous<TextBox>(boite)[2].Text = "200";
         Click(Bouton(boite, "Rattacher la pièce"));

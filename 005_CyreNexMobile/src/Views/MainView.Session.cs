@@ -7,6 +7,7 @@ using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using CyreNex.Mobile.Services;
 using CyreNex.Mobile.ViewModels;
+using CyreNex.Shared;
 using CyreNex.Shared.Auth;
 
 namespace CyreNex.Mobile.Views;
@@ -208,7 +209,7 @@ public partial class MainView
         Child = content,
     };
 
-    private static string? NullIfBlank(string? s) => string.IsNullOrWhiteSpace(s) ? null : s.Trim();
+    private static string? NullIfBlank(string? s) => s.EmNull();
 
     /// <summary>Writes one line to the tenant's mobile audit log; callers do not wait for it.</summary>
     private Task AuditAsync(string action, string? target, string? detail) =>
