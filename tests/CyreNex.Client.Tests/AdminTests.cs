@@ -19,15 +19,8 @@ namespace CyreNex.Client.Tests;
 
 public class AdminTests
 {
-
     private static bool Montre(Control root, string texte) =>
         root.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
-
-    private static async Task<T> Dialogue<T>(Window shell) where T : Window
-    {
-        await Until(() => shell.OwnedWindows.OfType<T>().Any());
-        return shell.OwnedWindows.OfType<T>().First();
-    }
 
     private static async Task<(ShellWindow, T)> Ouvrir<T>(params ModuleId[] modules) where T : Control
     {

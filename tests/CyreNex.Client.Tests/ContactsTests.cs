@@ -14,12 +14,6 @@ namespace CyreNex.Client.Tests;
 
 public class ContactsTests
 {
-    private static async Task<T> Opened<T>(Window owner) where T : Window
-    {
-        await Until(() => owner.OwnedWindows.OfType<T>().Any());
-        return owner.OwnedWindows.OfType<T>().Last();
-    }
-
     /// <summary>Opens the module and selects the row whose text holds the name.</summary>
     private static async Task<ShellWindow> SelectAsync(ModuleId module, string name)
     {
@@ -56,13 +50,13 @@ public class ContactsTests
         ApiStubHost.Seed(url, $"invoices/{f}/payments", new { invoiceId = f, paymentDate = DateTime.Today.AddDays(-20), amount = 250, method = "Cheque", reference = "CHQ-12" });
         var shell = await SelectAsync(ModuleId.Customers, "Café Dépassé");
 
-        var sheet = await Opened<CustomerDetailWindow>(shell);
+        var sheet = await Dialogue<CustomerDetailWindow>(shell);
         Assert.Equal("Douteux", sheet.FindControl<TextBlock>("CreditStatusText")!.Text);
         Assert.Equal("Encours : " + 950m.ToString("C2"), sheet.FindControl<TextBlock>("CreditOutstandingText")!.Text);
         Assert.Equal(1, sheet.FindControl<ItemsControl>("PaymentsList")!.ItemCount);
 
         Click(Find<Button>(sheet, b => b.Content as string == "📑 Relevé de compte (PDF)"));
-        var viewer = await Opened<PdfViewerWindow>(shell);
+        var viewer = await Dialogue<PdfViewerWindow>(shell);
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(viewer.Model.Bytes, 0, 4));
         Assert.Single(viewer.Model.Invoices);
 
@@ -78,20 +72,20 @@ public class ContactsTests
         ApiStubHost.Seed(url, "vendor-bills", new { vendorId = v, number = "B-1", status = "Pending", issueDate = DateTime.Today.AddDays(-40), dueDate = DateTime.Today.AddDays(-10), total = 500, balance = 500 });
         var shell = await SelectAsync(ModuleId.Vendors, "Bois Fiche Inc");
 
-        var sheet = await Opened<VendorDetailWindow>(shell);
+        var sheet = await Dialogue<VendorDetailWindow>(shell);
         var bills = sheet.FindControl<ItemsControl>("BillsList")!;
         await Until(() => bills.ItemCount == 1 && sheet.FindControl<StackPanel>("InsightsPanel")!.Children.Count > 0);
         Assert.Equal(500m.ToString("C2"), sheet.FindControl<TextBlock>("StatPending")!.Text);
 
         Click(Find<Button>(sheet, b => b.Content as string == "+ Nouvelle facture (saisie manuelle)"));
-        var dlg = await Opened<VendorBillDialog>(sheet);
+        var dlg = await Dialogue<VendorBillDialog>(sheet);
         Named<TextBox>(dlg, "NumberBox").Text = "B-2";
         Named<TextBox>(dlg, "SubtotalBox").Text = "100,50";
         Click(Named<Button>(dlg, "SaveBtn"));
         await Until(() => bills.ItemCount == 2);
 
         Click(Find<Button>(sheet, b => b.Content as string == "📑 Relevé fournisseur (PDF)"));
-        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString((await Opened<PdfViewerWindow>(sheet)).Model.Bytes, 0, 4));
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString((await Dialogue<PdfViewerWindow>(sheet)).Model.Bytes, 0, 4));
 
         Click(Find<Button>(sheet, b => b.Content as string == "+ Bon de commande"));
         Assert.Equal(v, AppState.Current.PendingNewPurchaseOrderVendorId);
@@ -101,9 +95,9 @@ public class ContactsTests
     public async Task Email_from_the_vendor_sheet_is_composed_in_the_app_and_sent_through_the_server()
     {
         ApiStubHost.Seed(await StubAsync(), "vendors", new { name = "Courriel Fournisseur", email = "compose@fournisseur.test" });
-        var sheet = await Opened<VendorDetailWindow>(await SelectAsync(ModuleId.Vendors, "Courriel Fournisseur"));
+        var sheet = await Dialogue<VendorDetailWindow>(await SelectAsync(ModuleId.Vendors, "Courriel Fournisseur"));
         Click(Named<Button>(sheet, "EmailBtn"));
-        var mail = await Opened<EmailComposeWindow>(sheet);
+        var mail = await Dialogue<EmailComposeWindow>(sheet);
         Named<TextBox>(mail, "SubjectBox").Text = "Commande de mars";
         Click(Named<Button>(mail, "SendBtn"));
         await SentTo("compose@fournisseur.test");
@@ -115,7 +109,7 @@ public class ContactsTests
         var shell = await ShellAsync(ModuleId.Vendors);
         await Until(() => TopLevel.GetTopLevel(Find<ListBox>(shell)) is not null);
         Click(Named<Button>(shell, "NewContactBtn"));
-        var dlg = await Opened<NewContactDialog>(shell);
+        var dlg = await Dialogue<NewContactDialog>(shell);
         Click(dlg.SaveBtn);
         Assert.Equal("Le nom est requis.", dlg.StatusText.Text);
 

@@ -22,12 +22,6 @@ public class FinanceTests
     private static int Nb(Control root, string bouton) => root.GetLogicalDescendants().OfType<Button>().Count(b => b.Content as string == bouton);
     private static bool A(Control root, string bouton) => Nb(root, bouton) > 0;
 
-    private static async Task<T> Dialogue<T>(Window shell) where T : Window
-    {
-        await Until(() => shell.OwnedWindows.OfType<T>().Any());
-        return shell.OwnedWindows.OfType<T>().First();
-    }
-
     private static void Choisir(ComboBox c, string debut) => c.SelectedItem = c.Items.Cast<object>().First(o => o.ToString()!.StartsWith(debut));
 
     // The module's view, once it is in the shell window.

@@ -85,8 +85,7 @@ public class ForgeronTests
     {
         var shell = await ForgeronAsync(true, ModuleId.AgentStudio);
         Click(Named<Button>(shell, "ForgeronAide"));
-        await Until(() => shell.OwnedWindows.OfType<ForgeronAideWindow>().Any());
-        var aide = shell.OwnedWindows.OfType<ForgeronAideWindow>().Last();
+        var aide = await Dialogue<ForgeronAideWindow>(shell);
         Assert.Equal("Forgeron — Studio d'agents", aide.Title);
 
         var client = "Tremblay " + Nom();

@@ -28,12 +28,6 @@ public class MarketingTests
         return (shell, vue);
     }
 
-    private static async Task<T> Dialogue<T>(Window owner) where T : Window
-    {
-        await Until(() => owner.OwnedWindows.OfType<T>().Any());
-        return owner.OwnedWindows.OfType<T>().Last();
-    }
-
 
     private static async Task<List<JsonElement>> Lire(string resource) =>
         (await new TenantApiClient(AppState.Current).A2GetAsync<List<JsonElement>>(resource))!;
@@ -167,7 +161,9 @@ public class MarketingTests
         await Until(() => Rows<EcommerceOrderRow>(vue, "OrdersList").Any(o => o.Order.ExternalOrderId == commande.ToString()));
         var ordre = Rows<EcommerceOrderRow>(vue, "OrdersList").Single(o => o.Order.ExternalOrderId == commande.ToString());
         Assert.Equal((44.49m, "Acheteuse " + Nom), (ordre.Order.Total, ordre.ClientLabel));
-        Click(vue.GetLogicalDescendants().OfType<Button>().First(b => b.Content as string == "Créer la facture" && b.Tag == ordre));
+        bool Facturer(Button b) => b.Content as string == "Créer la facture" && b.Tag == ordre;
+        await Until(() => vue.GetLogicalDescendants().OfType<Button>().Any(Facturer));
+        Click(vue.GetLogicalDescendants().OfType<Button>().First(Facturer));
         await Voir(message, t => t.StartsWith("✓ Facture FAC-"));
         var facture = (await Lire("invoices")).Single(f => f.TryGetProperty("notes", out var n) && n.GetString() == $"Commande #1001 de {ligne.Host}");
         Assert.Equal(44.49m, facture.GetProperty("total").GetDecimal());

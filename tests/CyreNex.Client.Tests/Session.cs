@@ -64,6 +64,13 @@ public static class Session
             .First(b => b.IsVisible && b.Content as string == contenu && (choix is null || choix(b))));
     }
 
+    /// <summary>The newest window of type T opened by the owner, once there is one.</summary>
+    public static async Task<T> Dialogue<T>(Window owner) where T : Window
+    {
+        await Until(() => owner.OwnedWindows.OfType<T>().Any());
+        return owner.OwnedWindows.OfType<T>().Last();
+    }
+
     /// <summary>The last window opened by the owner, once there is one.</summary>
     public static async Task<Window> DialogueAsync(Window proprietaire)
     {

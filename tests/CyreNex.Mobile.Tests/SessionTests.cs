@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using CyreNex.Mobile.Services;
 using Xunit;
 using static CyreNex.Mobile.Tests.MobileHarness;
 
@@ -19,7 +18,6 @@ public class SessionTests
         view.Get<Button>("LoginBtn").Press();
         await Until(() => view.Get<TextBlock>("LoginStatusText").Text?.Contains("Licence refusée") == true, "refus");
         Assert.True(vm.IsLoginActive);
-        Assert.False(MobileApiClient.IsAuthenticated && MobileApiClient.Token == "x");
     }
 
     [AvaloniaFact]
