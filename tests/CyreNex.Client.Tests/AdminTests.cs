@@ -22,14 +22,6 @@ public class AdminTests
     private static bool Montre(Control root, string texte) =>
         root.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
 
-    private static async Task<(ShellWindow, T)> Ouvrir<T>(params ModuleId[] modules) where T : Control
-    {
-        var shell = await ShellAsync(modules);
-        var vue = Find<T>(shell);
-        await Until(() => TopLevel.GetTopLevel(vue) is not null);
-        return (shell, vue);
-    }
-
     private static Task<CompanyProfile> Societe(bool configuree) =>
         new TenantApiClient(AppState.Current).SaveCompanyAsync(new CompanyProfile { LegalName = "Essais Admin inc.", GstNumber = "123456789RT0001", QstNumber = "1234567890TQ0001", IsConfigured = configuree });
 

@@ -24,16 +24,6 @@ public class FinanceTests
 
     private static void Choisir(ComboBox c, string debut) => c.SelectedItem = c.Items.Cast<object>().First(o => o.ToString()!.StartsWith(debut));
 
-    // The module's view, once it is in the shell window.
-    private static async Task<(ShellWindow, T)> Ouvrir<T>(ModuleId module) where T : Control
-    {
-        var shell = await ShellAsync(module);
-        var vue = Find<T>(shell);
-        await Until(() => TopLevel.GetTopLevel(vue) is not null);
-        return (shell, vue);
-    }
-
-
     [AvaloniaFact]
     public async Task Chart_of_accounts_creates_an_account_in_its_dialog_and_exports_csv()
     {

@@ -19,7 +19,6 @@ public class MarketingTests
 {
     private static readonly string Nom = "Mk" + Random.Shared.Next(100000, 999999);
 
-
     private static async Task<(ShellWindow, T)> Ouvrir<T>(ModuleId module) where T : Control
     {
         var shell = await ShellAsync(module);
@@ -27,7 +26,6 @@ public class MarketingTests
         await Until(() => vue.IsLoaded);
         return (shell, vue);
     }
-
 
     private static async Task<List<JsonElement>> Lire(string resource) =>
         (await new TenantApiClient(AppState.Current).A2GetAsync<List<JsonElement>>(resource))!;

@@ -27,7 +27,6 @@ public class PurchasingTests
         return (shell, Find<T>(shell));
     }
 
-
     private static T Pose<T>(Control root, string indice, string texte) where T : Control
     {
         var c = Find<T>(root, x => (x as TextBox)?.PlaceholderText == indice || (x as ComboBox)?.PlaceholderText == indice);
@@ -37,7 +36,6 @@ public class PurchasingTests
     }
 
     private static async Task<List<JsonElement>> Stored(string resource) => await Api.A2GetAsync<List<JsonElement>>(resource) ?? new();
-
 
     [AvaloniaFact]
     public async Task Vendor_bill_is_entered_refused_as_a_probable_duplicate_then_accepted_approved_and_paid()

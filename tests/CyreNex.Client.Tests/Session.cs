@@ -39,6 +39,15 @@ public static class Session
         return shell;
     }
 
+    /// <summary>A session with those modules and its view of type T, once the view is in the shell window.</summary>
+    public static async Task<(ShellWindow, T)> Ouvrir<T>(params ModuleId[] modules) where T : Control
+    {
+        var shell = await ShellAsync(modules);
+        var vue = Find<T>(shell);
+        await Until(() => TopLevel.GetTopLevel(vue) is not null);
+        return (shell, vue);
+    }
+
     /// <summary>The first control of type T under root (logical tree) that matches.</summary>
     public static T Find<T>(Control root, Func<T, bool>? match = null) where T : Control =>
         root.GetLogicalDescendants().OfType<T>().First(c => match is null || match(c));
