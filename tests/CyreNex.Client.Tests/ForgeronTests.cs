@@ -130,8 +130,7 @@ public class ForgeronTests
         Assert.Contains((await Api.A2GetAsync<List<JsonElement>>("email-scans"))!, b => b.GetProperty("accountLabel").GetString() == boite);
 
         Click(Bouton(vue, "🚀 Démarrage rapide"));
-        await Until(() => shell.OwnedWindows.OfType<QuickStartDialog>().Any());
-        Click(Named<Button>(shell.OwnedWindows.OfType<QuickStartDialog>().Single(), "ActiverRecommandes"));
+        Click(Named<Button>(await Dialogue<QuickStartDialog>(shell), "ActiverRecommandes"));
         await Until(() => Named<CheckBox>(vue, "ChkRecurringInvoices").IsChecked == true);
         Assert.True((await Api.GetAutomationConfigAsync()).LowStockAlertEnabled);
     }

@@ -72,8 +72,7 @@ public class PurchasingTests
         await Until(() => Named<TextBlock>(view, "StatusText").Text == "Approuvée et comptabilisée : QD-100");
 
         Click(Bouton(view, "💰 Paiements"));
-        await Until(() => shell.OwnedWindows.OfType<VendorBillPaymentsDialog>().Any());
-        var paiement = shell.OwnedWindows.OfType<VendorBillPaymentsDialog>().Single();
+        var paiement = await Dialogue<VendorBillPaymentsDialog>(shell);
         Click(Named<Button>(paiement, "SaveBtn"));
         await Until(async () => (await Api.ListVendorBillsAsync(v)).Any(b => b.Status == VendorBillStatus.Paid && b.Balance == 0m));
         paiement.Close();
@@ -97,8 +96,7 @@ public class PurchasingTests
         Click(Bouton(view, "✉ Envoyer"));
         await Until(() => Named<TextBlock>(view, "StatusText").Text == "Envoyé à beton@fournisseur.test");
         Click(Bouton(view, "📄 PDF"));
-        await Until(() => shell.OwnedWindows.OfType<PdfViewerWindow>().Any());
-        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(shell.OwnedWindows.OfType<PdfViewerWindow>().Single().Model.Bytes, 0, 4));
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString((await Dialogue<PdfViewerWindow>(shell)).Model.Bytes, 0, 4));
 
         Click(Bouton(view, "→ Facture fournisseur"));
         await Until(() => Named<TextBlock>(view, "StatusText").Text?.StartsWith("Facture fournisseur créée") == true);

@@ -46,8 +46,7 @@ public class RestaurantTests
         Click(Find<Button>(vue, b => b.Content as string == "🍽 Commande" && (b.Tag as TableRow)?.Code == code));
 
         var shell = (Window)TopLevel.GetTopLevel(vue)!;
-        await Until(() => shell.OwnedWindows.OfType<RestaurantOrderEditorWindow>().Any());
-        var editeur = shell.OwnedWindows.OfType<RestaurantOrderEditorWindow>().Single();
+        var editeur = await Dialogue<RestaurantOrderEditorWindow>(shell);
         await Until(() => Find<ComboBox>(editeur).SelectedItem is TableChoice { Table: not null });
         Champ(editeur, "…ou article saisi").Text = "Poutine";
         Champ(editeur, "Prix ($)").Text = "12,50";
@@ -110,8 +109,7 @@ public class RestaurantTests
         Champ(vue, "Motif (5 caractères min.)").Text = "Erreur de table";
         Click(Bouton(vue, "Contre-passer"));
         var shell = (Window)TopLevel.GetTopLevel(vue)!;
-        await Until(() => shell.OwnedWindows.Any());
-        Click(Bouton(shell.OwnedWindows.Last(), "Contre-passer"));
+        Click(Bouton(await DialogueAsync(shell), "Contre-passer"));
         await Until(() => A<TextBlock>(vue, t => t.Text?.StartsWith("Contre-écriture inscrite") == true));
         await Until(() => A<TextBlock>(vue, t => t.Text?.Contains($"(corrige la ligne {seq}) — Erreur de table") == true));
 
