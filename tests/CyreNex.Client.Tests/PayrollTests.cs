@@ -17,7 +17,7 @@ public class PayrollTests
 
     private static void Press(Control root, string texte) => Click(Find<Button>(root, b => b.Content is string s && s.Contains(texte)));
 
-    private static Task Shows(Control root, string texte) => Until(() => All<TextBlock>(root).Any(t => t.Text?.Contains(texte) == true));
+    private static Task Shows(Control root, string texte) => Until(() => Affiche(root, texte));
 
     private static async Task<Window> Dialog(Window owner, string titre)
     {
