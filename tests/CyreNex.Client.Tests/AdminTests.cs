@@ -19,27 +19,8 @@ namespace CyreNex.Client.Tests;
 
 public class AdminTests
 {
-    private static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
-    private static TextBox Champ(Control root, string filigrane) => Find<TextBox>(root, t => t.PlaceholderText == filigrane);
-    private static bool Affiche(Control root, string texte) =>
-        root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
-
     private static bool Montre(Control root, string texte) =>
         root.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
-
-    private static async Task<T> Dialogue<T>(Window shell) where T : Window
-    {
-        await Until(() => shell.OwnedWindows.OfType<T>().Any());
-        return shell.OwnedWindows.OfType<T>().First();
-    }
-
-    private static async Task<(ShellWindow, T)> Ouvrir<T>(params ModuleId[] modules) where T : Control
-    {
-        var shell = await ShellAsync(modules);
-        var vue = Find<T>(shell);
-        await Until(() => TopLevel.GetTopLevel(vue) is not null);
-        return (shell, vue);
-    }
 
     private static Task<CompanyProfile> Societe(bool configuree) =>
         new TenantApiClient(AppState.Current).SaveCompanyAsync(new CompanyProfile { LegalName = "Essais Admin inc.", GstNumber = "123456789RT0001", QstNumber = "1234567890TQ0001", IsConfigured = configuree });

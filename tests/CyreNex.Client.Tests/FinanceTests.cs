@@ -17,31 +17,12 @@ namespace CyreNex.Client.Tests;
 
 public class FinanceTests
 {
-    private static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
-    private static TextBox Champ(Control root, string filigrane) => Find<TextBox>(root, t => t.PlaceholderText == filigrane);
     private static bool Affiche(Control root, string texte) =>
         root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Replace('\u00A0', ' ').Replace('\u202F', ' ').Contains(texte) == true);
     private static int Nb(Control root, string bouton) => root.GetLogicalDescendants().OfType<Button>().Count(b => b.Content as string == bouton);
     private static bool A(Control root, string bouton) => Nb(root, bouton) > 0;
 
-    private static async Task<T> Dialogue<T>(Window shell) where T : Window
-    {
-        await Until(() => shell.OwnedWindows.OfType<T>().Any());
-        return shell.OwnedWindows.OfType<T>().First();
-    }
-
     private static void Choisir(ComboBox c, string debut) => c.SelectedItem = c.Items.Cast<object>().First(o => o.ToString()!.StartsWith(debut));
-
-    // The module's view, once it is in the shell window.
-    private static async Task<(ShellWindow, T)> Ouvrir<T>(ModuleId module) where T : Control
-    {
-        var shell = await ShellAsync(module);
-        var vue = Find<T>(shell);
-        await Until(() => TopLevel.GetTopLevel(vue) is not null);
-        return (shell, vue);
-    }
-
-    private static async Task<Guid> Seed(string resource, object item) => ApiStubHost.Seed(await StubAsync(), resource, item);
 
     [AvaloniaFact]
     public async Task Chart_of_accounts_creates_an_account_in_its_dialog_and_exports_csv()

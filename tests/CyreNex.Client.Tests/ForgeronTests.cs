@@ -85,8 +85,7 @@ public class ForgeronTests
     {
         var shell = await ForgeronAsync(true, ModuleId.AgentStudio);
         Click(Named<Button>(shell, "ForgeronAide"));
-        await Until(() => shell.OwnedWindows.OfType<ForgeronAideWindow>().Any());
-        var aide = shell.OwnedWindows.OfType<ForgeronAideWindow>().Last();
+        var aide = await Dialogue<ForgeronAideWindow>(shell);
         Assert.Equal("Forgeron — Studio d'agents", aide.Title);
 
         var client = "Tremblay " + Nom();
@@ -131,8 +130,7 @@ public class ForgeronTests
         Assert.Contains((await Api.A2GetAsync<List<JsonElement>>("email-scans"))!, b => b.GetProperty("accountLabel").GetString() == boite);
 
         Click(Bouton(vue, "🚀 Démarrage rapide"));
-        await Until(() => shell.OwnedWindows.OfType<QuickStartDialog>().Any());
-        Click(Named<Button>(shell.OwnedWindows.OfType<QuickStartDialog>().Single(), "ActiverRecommandes"));
+        Click(Named<Button>(await Dialogue<QuickStartDialog>(shell), "ActiverRecommandes"));
         await Until(() => Named<CheckBox>(vue, "ChkRecurringInvoices").IsChecked == true);
         Assert.True((await Api.GetAutomationConfigAsync()).LowStockAlertEnabled);
     }

@@ -4,7 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
-using CyreNex.ApiStub;
 using CyreNex.Client.App.Services;
 using CyreNex.Client.App.Views;
 using CyreNex.Client.App.Views.Modules;
@@ -20,9 +19,6 @@ public class MarketingTests
 {
     private static readonly string Nom = "Mk" + Random.Shared.Next(100000, 999999);
 
-    private static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
-    private static bool Affiche(Control root, string texte) => root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
-
     private static async Task<(ShellWindow, T)> Ouvrir<T>(ModuleId module) where T : Control
     {
         var shell = await ShellAsync(module);
@@ -30,14 +26,6 @@ public class MarketingTests
         await Until(() => vue.IsLoaded);
         return (shell, vue);
     }
-
-    private static async Task<T> Dialogue<T>(Window owner) where T : Window
-    {
-        await Until(() => owner.OwnedWindows.OfType<T>().Any());
-        return owner.OwnedWindows.OfType<T>().Last();
-    }
-
-    private static async Task<Guid> Seed(string resource, object item) => ApiStubHost.Seed(await StubAsync(), resource, item);
 
     private static async Task<List<JsonElement>> Lire(string resource) =>
         (await new TenantApiClient(AppState.Current).A2GetAsync<List<JsonElement>>(resource))!;
@@ -171,7 +159,9 @@ public class MarketingTests
         await Until(() => Rows<EcommerceOrderRow>(vue, "OrdersList").Any(o => o.Order.ExternalOrderId == commande.ToString()));
         var ordre = Rows<EcommerceOrderRow>(vue, "OrdersList").Single(o => o.Order.ExternalOrderId == commande.ToString());
         Assert.Equal((44.49m, "Acheteuse " + Nom), (ordre.Order.Total, ordre.ClientLabel));
-        Click(vue.GetLogicalDescendants().OfType<Button>().First(b => b.Content as string == "Créer la facture" && b.Tag == ordre));
+        bool Facturer(Button b) => b.Content as string == "Créer la facture" && b.Tag == ordre;
+        await Until(() => vue.GetLogicalDescendants().OfType<Button>().Any(Facturer));
+        Click(vue.GetLogicalDescendants().OfType<Button>().First(Facturer));
         await Voir(message, t => t.StartsWith("✓ Facture FAC-"));
         var facture = (await Lire("invoices")).Single(f => f.TryGetProperty("notes", out var n) && n.GetString() == $"Commande #1001 de {ligne.Host}");
         Assert.Equal(44.49m, facture.GetProperty("total").GetDecimal());

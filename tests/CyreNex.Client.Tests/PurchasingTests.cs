@@ -27,8 +27,6 @@ public class PurchasingTests
         return (shell, Find<T>(shell));
     }
 
-    private static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
-
     private static T Pose<T>(Control root, string indice, string texte) where T : Control
     {
         var c = Find<T>(root, x => (x as TextBox)?.PlaceholderText == indice || (x as ComboBox)?.PlaceholderText == indice);
@@ -37,16 +35,7 @@ public class PurchasingTests
         return c;
     }
 
-    private static bool Affiche(Control root, string texte) => root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
-
     private static async Task<List<JsonElement>> Stored(string resource) => await Api.A2GetAsync<List<JsonElement>>(resource) ?? new();
-
-    /// <summary>Waits (at most 5 s) until the stand-in's data meets the condition.</summary>
-    private static async Task UntilStored(Func<Task<bool>> condition)
-    {
-        for (var i = 0; i < 250 && !await condition(); i++) await Until(() => true);
-        Assert.True(await condition());
-    }
 
     [AvaloniaFact]
     public async Task Vendor_bill_is_entered_refused_as_a_probable_duplicate_then_accepted_approved_and_paid()
@@ -83,10 +72,9 @@ public class PurchasingTests
         await Until(() => Named<TextBlock>(view, "StatusText").Text == "Approuvée et comptabilisée : QD-100");
 
         Click(Bouton(view, "💰 Paiements"));
-        await Until(() => shell.OwnedWindows.OfType<VendorBillPaymentsDialog>().Any());
-        var paiement = shell.OwnedWindows.OfType<VendorBillPaymentsDialog>().Single();
+        var paiement = await Dialogue<VendorBillPaymentsDialog>(shell);
         Click(Named<Button>(paiement, "SaveBtn"));
-        await UntilStored(async () => (await Api.ListVendorBillsAsync(v)).Any(b => b.Status == VendorBillStatus.Paid && b.Balance == 0m));
+        await Until(async () => (await Api.ListVendorBillsAsync(v)).Any(b => b.Status == VendorBillStatus.Paid && b.Balance == 0m));
         paiement.Close();
     }
 
@@ -108,8 +96,7 @@ public class PurchasingTests
         Click(Bouton(view, "✉ Envoyer"));
         await Until(() => Named<TextBlock>(view, "StatusText").Text == "Envoyé à beton@fournisseur.test");
         Click(Bouton(view, "📄 PDF"));
-        await Until(() => shell.OwnedWindows.OfType<PdfViewerWindow>().Any());
-        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(shell.OwnedWindows.OfType<PdfViewerWindow>().Single().Model.Bytes, 0, 4));
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString((await Dialogue<PdfViewerWindow>(shell)).Model.Bytes, 0, 4));
 
         Click(Bouton(view, "→ Facture fournisseur"));
         await Until(() => Named<TextBlock>(view, "StatusText").Text?.StartsWith("Facture fournisseur créée") == true);

@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using CyreNex.ApiStub;
 using CyreNex.Client.App.Views;
 using CyreNex.Shared.Auth;
@@ -38,6 +39,15 @@ public static class Session
         return shell;
     }
 
+    /// <summary>A session with those modules and its view of type T, once the view is in the shell window.</summary>
+    public static async Task<(ShellWindow, T)> Ouvrir<T>(params ModuleId[] modules) where T : Control
+    {
+        var shell = await ShellAsync(modules);
+        var vue = Find<T>(shell);
+        await Until(() => TopLevel.GetTopLevel(vue) is not null);
+        return (shell, vue);
+    }
+
     /// <summary>The first control of type T under root (logical tree) that matches.</summary>
     public static T Find<T>(Control root, Func<T, bool>? match = null) where T : Control =>
         root.GetLogicalDescendants().OfType<T>().First(c => match is null || match(c));
@@ -45,6 +55,40 @@ public static class Session
     public static T Named<T>(Control root, string name) where T : Control => Find<T>(root, c => c.Name == name);
 
     public static void Click(Button b) => b.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+
+    /// <summary>The first button whose caption is that text.</summary>
+    public static Button Bouton(Control root, string texte) => Find<Button>(root, b => b.Content as string == texte);
+
+    /// <summary>The first text box with that placeholder.</summary>
+    public static TextBox Champ(Control root, string filigrane) => Find<TextBox>(root, t => t.PlaceholderText == filigrane);
+
+    /// <summary>True when a text block under root holds that text.</summary>
+    public static bool Affiche(Control root, string texte) => root.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text?.Contains(texte) == true);
+
+    /// <summary>Clicks the first visible button (logical or visual tree) with that caption, after pending UI work.</summary>
+    public static void Cliquer(Control racine, string contenu, Func<Button, bool>? choix = null)
+    {
+        Dispatcher.UIThread.RunJobs();
+        Click(racine.GetLogicalDescendants().Concat(racine.GetVisualDescendants()).OfType<Button>()
+            .First(b => b.IsVisible && b.Content as string == contenu && (choix is null || choix(b))));
+    }
+
+    /// <summary>The newest window of type T opened by the owner, once there is one.</summary>
+    public static async Task<T> Dialogue<T>(Window owner) where T : Window
+    {
+        await Until(() => owner.OwnedWindows.OfType<T>().Any());
+        return owner.OwnedWindows.OfType<T>().Last();
+    }
+
+    /// <summary>The last window opened by the owner, once there is one.</summary>
+    public static async Task<Window> DialogueAsync(Window proprietaire)
+    {
+        await Until(() => proprietaire.OwnedWindows.Count > 0);
+        return proprietaire.OwnedWindows[^1];
+    }
+
+    /// <summary>Stores a record in the stand-in; returns its id.</summary>
+    public static async Task<Guid> Seed(string resource, object item) => ApiStubHost.Seed(await StubAsync(), resource, item);
 
     /// <summary>Waits (at most 10 s) for async handlers until the condition holds.</summary>
     public static async Task Until(Func<bool> condition)
@@ -55,5 +99,16 @@ public static class Session
             await Task.Delay(20);
         }
         Assert.True(condition());
+    }
+
+    /// <summary>Waits (at most 10 s) for async handlers until the asynchronous condition (e.g. on stored data) holds.</summary>
+    public static async Task Until(Func<Task<bool>> condition)
+    {
+        for (var i = 0; i < 500 && !await condition(); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        Assert.True(await condition());
     }
 }
