@@ -1,8 +1,8 @@
-using System.Globalization;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using CyreNex.Client.App.Services;
+using CyreNex.Client.App.Views.Modules;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Views;
@@ -31,38 +31,19 @@ public sealed class VendorBillDialog : Window
         _vendor = vendor;
         _importedPdfPath = importedPdfPath;
         _echeance.SelectedDate = DateTime.Today.AddDays(vendor.PaymentTermsDays);
-        Title = "Nouvelle facture fournisseur";
-        Width = 520;
-        Height = 600;
-        WindowStartupLocation = WindowStartupLocation.CenterOwner;
-        var annuler = new Button { Content = "Annuler" };
-        annuler.Classes.Add("ghost");
-        annuler.Click += (_, _) => Close();
         var enregistrer = new Button { Name = "SaveBtn", Content = "Enregistrer" };
-        enregistrer.Classes.Add("primary");
         enregistrer.Click += async (_, _) => await SaveAsync();
-        var corps = new StackPanel
-        {
-            Spacing = 2, Margin = new Thickness(28, 24),
-            Children =
-            {
-                AccesUi.Titre(vendor.Name),
-                AccesUi.Note(importedPdfPath is null ? "Saisie manuelle" : $"📎 {Path.GetFileName(importedPdfPath)}"),
-                AccesUi.Etiquette("N° DE FACTURE *"), _numero,
-                AccesUi.Etiquette("DATE"), _date,
-                AccesUi.Etiquette("ÉCHÉANCE"), _echeance,
-                AccesUi.Etiquette("SOUS-TOTAL *"), _sousTotal,
-                AccesUi.Etiquette("TAXES (TPS + TVQ)"), _taxes,
-                AccesUi.Etiquette("NOTES"), _notes,
-                _erreur,
-                new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Spacing = 10, Margin = new Thickness(0, 14, 0, 0), Children = { annuler, enregistrer } },
-            },
-        };
-        AccesUi.Preparer(this, corps);
+        FactureFournisseurUi.Monter(this, "Nouvelle facture fournisseur", 600, vendor.Name, "Annuler", enregistrer, _erreur,
+            AccesUi.Note(importedPdfPath is null ? "Saisie manuelle" : $"📎 {Path.GetFileName(importedPdfPath)}"),
+            AccesUi.Etiquette("N° DE FACTURE *"), _numero,
+            AccesUi.Etiquette("DATE"), _date,
+            AccesUi.Etiquette("ÉCHÉANCE"), _echeance,
+            AccesUi.Etiquette("SOUS-TOTAL *"), _sousTotal,
+            AccesUi.Etiquette("TAXES (TPS + TVQ)"), _taxes,
+            AccesUi.Etiquette("NOTES"), _notes);
     }
 
-    private static bool Montant(string? t, out decimal d)
-        => decimal.TryParse((t ?? "").Replace(" ", "").Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out d);
+    private static bool Montant(string? t, out decimal d) => B4Ui.Saisie(t ?? "", out d);
 
     private async Task SaveAsync()
     {
@@ -92,5 +73,29 @@ public sealed class VendorBillDialog : Window
             Close();
         }
         catch (Exception ex) { AccesUi.MontrerErreur(_erreur, "Erreur : " + ex.Message); }
+    }
+}
+
+/// <summary>Mise en page commune des boîtes de facture fournisseur (saisie, paiements, crédits).</summary>
+internal static class FactureFournisseurUi
+{
+    /// <summary>Sous le titre : les champs, le message d'erreur, puis à droite le bouton de sortie et celui d'action.</summary>
+    public static void Monter(Window w, string titreFenetre, double hauteur, string titre, string sortie, Button action,
+        TextBlock erreur, params Control[] champs)
+    {
+        w.Title = titreFenetre;
+        w.Width = 520;
+        w.Height = hauteur;
+        w.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+        var fermer = new Button { Content = sortie };
+        fermer.Classes.Add("ghost");
+        fermer.Click += (_, _) => w.Close();
+        action.Classes.Add("primary");
+        var corps = new StackPanel { Spacing = 2, Margin = new Thickness(28, 24) };
+        corps.Children.Add(AccesUi.Titre(titre));
+        corps.Children.AddRange(champs);
+        corps.Children.Add(erreur);
+        corps.Children.Add(new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Spacing = 10, Margin = new Thickness(0, 14, 0, 0), Children = { fermer, action } });
+        AccesUi.Preparer(w, corps);
     }
 }

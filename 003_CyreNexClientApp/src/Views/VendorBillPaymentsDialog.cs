@@ -1,8 +1,8 @@
 using System.Globalization;
-using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using CyreNex.Client.App.Services;
+using CyreNex.Client.App.Views.Modules;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Views;
@@ -30,31 +30,15 @@ public sealed class VendorBillPaymentsDialog : Window
     {
         _bill = bill;
         _erreur.Name = "ErrorText";
-        Title = $"Paiements — facture {bill.Number}";
-        Width = 520;
-        Height = 560;
-        WindowStartupLocation = WindowStartupLocation.CenterOwner;
-        var fermer = new Button { Content = "Fermer" };
-        fermer.Classes.Add("ghost");
-        fermer.Click += (_, _) => Close();
         var payer = new Button { Name = "SaveBtn", Content = "💰 Enregistrer le paiement" };
-        payer.Classes.Add("primary");
         payer.Click += async (_, _) => await PayerAsync();
-        AccesUi.Preparer(this, new StackPanel
-        {
-            Spacing = 2, Margin = new Thickness(28, 24),
-            Children =
-            {
-                AccesUi.Titre($"{bill.Vendor?.Name} — {bill.Number}"), _solde,
-                AccesUi.Etiquette("PAIEMENTS"), _liste,
-                AccesUi.Etiquette("MONTANT *"), _montant,
-                AccesUi.Etiquette("MODE"), _mode,
-                AccesUi.Etiquette("DATE"), _date,
-                AccesUi.Etiquette("RÉFÉRENCE"), _reference,
-                _erreur,
-                new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Spacing = 10, Margin = new Thickness(0, 14, 0, 0), Children = { fermer, payer } },
-            },
-        });
+        FactureFournisseurUi.Monter(this, $"Paiements — facture {bill.Number}", 560, $"{bill.Vendor?.Name} — {bill.Number}", "Fermer", payer, _erreur,
+            _solde,
+            AccesUi.Etiquette("PAIEMENTS"), _liste,
+            AccesUi.Etiquette("MONTANT *"), _montant,
+            AccesUi.Etiquette("MODE"), _mode,
+            AccesUi.Etiquette("DATE"), _date,
+            AccesUi.Etiquette("RÉFÉRENCE"), _reference);
         Afficher();
         _ = ChargerAsync();
     }
@@ -80,7 +64,7 @@ public sealed class VendorBillPaymentsDialog : Window
 
     private async Task PayerAsync()
     {
-        if (!decimal.TryParse((_montant.Text ?? "").Replace(" ", "").Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out var montant) || montant <= 0m)
+        if (!B4Ui.Saisie(_montant.Text ?? "", out var montant) || montant <= 0m)
         { AccesUi.MontrerErreur(_erreur, "Montant invalide."); return; }
         try
         {

@@ -1,8 +1,7 @@
-using System.Globalization;
-using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using CyreNex.Client.App.Services;
+using CyreNex.Client.App.Views.Modules;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Views;
@@ -30,31 +29,15 @@ public sealed class VendorCreditsDialog : Window
     {
         _bill = bill;
         _erreur.Name = "ErrorText";
-        Title = $"Crédits — facture {bill.Number}";
-        Width = 520;
-        Height = 560;
-        WindowStartupLocation = WindowStartupLocation.CenterOwner;
-        var fermer = new Button { Content = "Fermer" };
-        fermer.Classes.Add("ghost");
-        fermer.Click += (_, _) => Close();
         var crediter = new Button { Name = "SaveBtn", Content = "✅ Enregistrer le crédit" };
-        crediter.Classes.Add("primary");
         crediter.Click += async (_, _) => await CrediterAsync();
-        AccesUi.Preparer(this, new StackPanel
-        {
-            Spacing = 2, Margin = new Thickness(28, 24),
-            Children =
-            {
-                AccesUi.Titre($"{bill.Vendor?.Name} — {bill.Number}"), _solde,
-                AccesUi.Etiquette("CRÉDITS REÇUS"), _liste,
-                AccesUi.Etiquette("MONTANT *"), _montant,
-                AccesUi.Etiquette("RAISON"), _raison,
-                AccesUi.Etiquette("DATE"), _date,
-                AccesUi.Etiquette("DESCRIPTION"), _description,
-                _erreur,
-                new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Spacing = 10, Margin = new Thickness(0, 14, 0, 0), Children = { fermer, crediter } },
-            },
-        });
+        FactureFournisseurUi.Monter(this, $"Crédits — facture {bill.Number}", 560, $"{bill.Vendor?.Name} — {bill.Number}", "Fermer", crediter, _erreur,
+            _solde,
+            AccesUi.Etiquette("CRÉDITS REÇUS"), _liste,
+            AccesUi.Etiquette("MONTANT *"), _montant,
+            AccesUi.Etiquette("RAISON"), _raison,
+            AccesUi.Etiquette("DATE"), _date,
+            AccesUi.Etiquette("DESCRIPTION"), _description);
         _solde.Text = $"Total {_bill.Total:C2} — reste à payer {_bill.Balance:C2}";
         _ = ChargerAsync();
     }
@@ -74,7 +57,7 @@ public sealed class VendorCreditsDialog : Window
 
     private async Task CrediterAsync()
     {
-        if (!decimal.TryParse((_montant.Text ?? "").Replace(" ", "").Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out var montant) || montant <= 0m)
+        if (!B4Ui.Saisie(_montant.Text ?? "", out var montant) || montant <= 0m)
         { AccesUi.MontrerErreur(_erreur, "Montant invalide."); return; }
         try
         {

@@ -41,7 +41,6 @@ public partial class InvoicesView : UserControl
     private CustomFieldsPanel CustomFieldsPanelCtl = null!; private TextBlock StatusText = null!;
 
     private const int PageSize = 50;
-    private const decimal TauxTps = 0.05m, TauxTvq = 0.09975m;
     private readonly TenantApiClient _api = new(AppState.Current);
     private readonly List<Invoice> _allInvoices = new();
     private readonly string? _conditions;
@@ -190,18 +189,7 @@ public partial class InvoicesView : UserControl
     /// <summary>Taxes de chaque ligne (TPS et TVQ arrondies séparément) puis totaux par DocumentMath.</summary>
     private void RecomputeTotals()
     {
-        bool tps = ApplyGstBox.IsChecked == true, tvq = ApplyQstBox.IsChecked == true;
-        decimal gst = 0m, qst = 0m;
-        foreach (var l in LinesEditor.Lines)
-        {
-            var taxable = l.Kind != DocLineKind.Section && !l.IsTaxExempt;
-            var g = DocumentMath.TaxFor(l.LineSubtotal, taxable, TauxTps, TauxTvq, tps, false);
-            var q = DocumentMath.TaxFor(l.LineSubtotal, taxable, TauxTps, TauxTvq, false, tvq);
-            l.LineTax = g + q;
-            l.LineTotal = l.LineSubtotal + l.LineTax;
-            gst += g;
-            qst += q;
-        }
+        var (gst, qst) = DocumentLignes.Taxer(LinesEditor.Lines, ApplyGstBox.IsChecked == true, ApplyQstBox.IsChecked == true);
         var t = DocumentMath.Totals(LinesEditor.Lines);
         SubtotalText.Text = t.ItemsSubtotal.ToString("C2");
         FeesRow.IsVisible = t.FeesSubtotal != 0m;
@@ -239,13 +227,7 @@ public partial class InvoicesView : UserControl
         f.Notes = Texte(NotesBox);
         f.ChargeGst = ApplyGstBox.IsChecked == true;
         f.ChargeQst = ApplyQstBox.IsChecked == true;
-        f.Lines = LinesEditor.Lines.Select(l => new InvoiceLine
-        {
-            Kind = l.Kind, TaxCodeId = l.TaxCodeId, Description = l.Description, ItemCode = l.ItemCode, Unit = l.Unit,
-            Details = l.Details, Quantity = l.Quantity, PriceMode = l.PriceMode, Price = l.Price,
-            DiscountPercent = l.DiscountPercent, Discount = l.Discount, IsTaxExempt = l.IsTaxExempt,
-            LineSubtotal = l.LineSubtotal, LineTax = l.LineTax, LineTotal = l.LineTotal,
-        }).ToList();
+        f.Lines = LinesEditor.Lines.Select(DocumentLignes.EnLigneFacture).ToList();
         try
         {
             ShowStatus("Enregistrement…");

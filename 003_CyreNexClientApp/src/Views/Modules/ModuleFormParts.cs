@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Net.Http;
 using Avalonia;
 using Avalonia.Controls;
@@ -12,8 +11,6 @@ namespace CyreNex.Client.App.Views.Modules;
 /// lecture des montants saisis (virgule ou point) et message d'erreur lisible.</summary>
 internal static class ModuleFormParts
 {
-    private static readonly CultureInfo Fr = CultureInfo.GetCultureInfo("fr-CA");
-
     /// <summary>Nombre de boîtes ouvertes depuis la dernière remise à zéro (voir NoteFirstDialog).</summary>
     public static int ChangementModale { get; set; }
 
@@ -38,15 +35,13 @@ internal static class ModuleFormParts
     }
 
     /// <summary>Montant saisi à la québécoise ou non : « 52 000,50 », « 25.5 ». Vide ou illisible → faux.</summary>
-    public static bool TryParseDecimal(string? text, out decimal value) =>
-        decimal.TryParse((text ?? "").Replace(" ", "").Replace("\u00A0", "").Replace(',', '.'),
-            NumberStyles.Number, CultureInfo.InvariantCulture, out value);
+    public static bool TryParseDecimal(string? text, out decimal value) => B4Ui.Saisie(text ?? "", out value);
 
     /// <summary>Montant affiché à la québécoise : « 1 234,50 $ ».</summary>
-    public static string Money(decimal value) => value.ToString("#,##0.00", Fr) + " $";
+    public static string Money(decimal value) => PaiementsFmt.Argent(value);
 
     /// <summary>Nombre remis dans une saisie, avec la virgule décimale (ex. « 0.####» donne « 2,5 »).</summary>
-    public static string FormatDecimal(decimal value, string format) => value.ToString(format, Fr);
+    public static string FormatDecimal(decimal value, string format) => value.ToString(format, PaiementsFmt.Fr);
 
     /// <summary>Message d'erreur montrable : délai dépassé, serveur injoignable, sinon le message lui-même.</summary>
     public static string Friendly(Exception ex) => ex switch

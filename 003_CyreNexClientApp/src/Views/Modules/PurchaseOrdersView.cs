@@ -15,7 +15,6 @@ namespace CyreNex.Client.App.Views.Modules;
 /// </summary>
 public partial class PurchaseOrdersView
 {
-    private const decimal TauxTps = 0.05m, TauxTvq = 0.09975m;
     private PurchaseOrder? _current;
     private CompanyProfile? _company;
 
@@ -98,7 +97,7 @@ public partial class PurchaseOrdersView
         TermsBox.Text = po.Terms;
         NotesBox.Text = po.Notes;
         // Le bon ne garde que ses taxes : les cases sont celles que le montant contient (TPS, TVQ ou les deux).
-        var (tps, tvq) = po.Id == Guid.Empty ? (_company?.ChargeGst ?? true, _company?.ChargeQst ?? true) : VendorBillsView.CasesTaxes(po.Subtotal, po.TaxTotal, TauxTps, TauxTvq);
+        var (tps, tvq) = po.Id == Guid.Empty ? (_company?.ChargeGst ?? true, _company?.ChargeQst ?? true) : VendorBillsView.CasesTaxes(po.Subtotal, po.TaxTotal, DocumentLignes.TauxTps, DocumentLignes.TauxTvq);
         ApplyGstBox.IsChecked = tps;
         ApplyQstBox.IsChecked = tvq;
         LinesEditor.SetLines(po.Lines.OrderBy(l => l.LineNumber));
@@ -111,18 +110,7 @@ public partial class PurchaseOrdersView
     /// <summary>Taxes de chaque ligne (TPS et TVQ arrondies séparément) puis totaux par DocumentMath.</summary>
     private void RecomputeTotals()
     {
-        bool tps = ApplyGstBox.IsChecked == true, tvq = ApplyQstBox.IsChecked == true;
-        decimal gst = 0m, qst = 0m;
-        foreach (var l in LinesEditor.Lines)
-        {
-            var taxable = l.Kind != DocLineKind.Section && !l.IsTaxExempt;
-            var g = DocumentMath.TaxFor(l.LineSubtotal, taxable, TauxTps, TauxTvq, tps, false);
-            var q = DocumentMath.TaxFor(l.LineSubtotal, taxable, TauxTps, TauxTvq, false, tvq);
-            l.LineTax = g + q;
-            l.LineTotal = l.LineSubtotal + l.LineTax;
-            gst += g;
-            qst += q;
-        }
+        var (gst, qst) = DocumentLignes.Taxer(LinesEditor.Lines, ApplyGstBox.IsChecked == true, ApplyQstBox.IsChecked == true);
         var t = DocumentMath.Totals(LinesEditor.Lines);
         SubtotalText.Text = t.ItemsSubtotal.ToString("C2");
         FeesRow.IsVisible = t.FeesSubtotal != 0m;
@@ -230,9 +218,7 @@ public partial class PurchaseOrdersView
     private async void OnDelete(object? s, RoutedEventArgs e)
     {
         if (!Enregistre()) return;
-        if (TopLevel.GetTopLevel(this) is Window owner
-            && !await new ConfirmDialog("Supprimer le bon de commande", $"Supprimer le bon {_current!.Number} ?", "Supprimer", "Annuler").ShowDialog<bool>(owner))
-            return;
+        if (!await ConfirmerSuppression.DemanderAsync(this, "Supprimer le bon de commande", $"Supprimer le bon {_current!.Number} ?", "Supprimer")) return;
         try
         {
             await _service.DeleteAsync(_current!.Id);

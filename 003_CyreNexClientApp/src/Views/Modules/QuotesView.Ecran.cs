@@ -15,7 +15,6 @@ namespace CyreNex.Client.App.Views.Modules;
 /// </summary>
 public partial class QuotesView
 {
-    private const decimal TauxTps = 0.05m, TauxTvq = 0.09975m;
     private readonly TenantApiClient _api = new(AppState.Current);
     private List<Quote> _all = new();
     private readonly string? _conditions;
@@ -142,19 +141,8 @@ public partial class QuotesView
     /// <summary>Taxes de chaque ligne (TPS et TVQ arrondies séparément) puis totaux par DocumentMath.</summary>
     private void RecomputeTotals()
     {
-        bool tps = C<CheckBox>("ApplyGstBox").IsChecked == true, tvq = C<CheckBox>("ApplyQstBox").IsChecked == true;
-        decimal gst = 0m, qst = 0m;
         var lignes = C<DocumentLinesEditor>("LinesEditor").Lines;
-        foreach (var l in lignes)
-        {
-            var taxable = l.Kind != DocLineKind.Section && !l.IsTaxExempt;
-            var g = DocumentMath.TaxFor(l.LineSubtotal, taxable, TauxTps, TauxTvq, tps, false);
-            var q = DocumentMath.TaxFor(l.LineSubtotal, taxable, TauxTps, TauxTvq, false, tvq);
-            l.LineTax = g + q;
-            l.LineTotal = l.LineSubtotal + l.LineTax;
-            gst += g;
-            qst += q;
-        }
+        var (gst, qst) = DocumentLignes.Taxer(lignes, C<CheckBox>("ApplyGstBox").IsChecked == true, C<CheckBox>("ApplyQstBox").IsChecked == true);
         var t = DocumentMath.Totals(lignes);
         C<TextBlock>("SubtotalText").Text = t.ItemsSubtotal.ToString("C2");
         C<Grid>("FeesRow").IsVisible = t.FeesSubtotal != 0m;
@@ -187,13 +175,7 @@ public partial class QuotesView
         q.Notes = Texte("NotesBox");
         q.ChargeGst = C<CheckBox>("ApplyGstBox").IsChecked == true;
         q.ChargeQst = C<CheckBox>("ApplyQstBox").IsChecked == true;
-        q.Lines = C<DocumentLinesEditor>("LinesEditor").Lines.Select(l => new InvoiceLine
-        {
-            Kind = l.Kind, TaxCodeId = l.TaxCodeId, Description = l.Description, ItemCode = l.ItemCode, Unit = l.Unit,
-            Details = l.Details, Quantity = l.Quantity, PriceMode = l.PriceMode, Price = l.Price,
-            DiscountPercent = l.DiscountPercent, Discount = l.Discount, IsTaxExempt = l.IsTaxExempt,
-            LineSubtotal = l.LineSubtotal, LineTax = l.LineTax, LineTotal = l.LineTotal,
-        }).ToList();
+        q.Lines = C<DocumentLinesEditor>("LinesEditor").Lines.Select(DocumentLignes.EnLigneFacture).ToList();
         try
         {
             var saved = await _api.SaveQuoteAsync(q);
