@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using Avalonia;
 using Avalonia.Controls;
@@ -43,9 +42,9 @@ public partial class EcommerceView
     /// <summary>Client des routes {serveur}/api/tenant/ecommerce/… avec le jeton de la session ; null sans adresse valable.</summary>
     private static HttpClient? CreateTenantHttpClient()
     {
-        if (!Uri.TryCreate(AppState.Current.ApiBaseUrl.TrimEnd('/') + "/api/tenant/ecommerce/", UriKind.Absolute, out var adresse)) return null;
-        var client = new HttpClient { BaseAddress = adresse, Timeout = TimeSpan.FromSeconds(90) };
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", ClientApiClient.TenantAccessToken);
+        if (!Uri.TryCreate(A1Commun.Api("ecommerce/"), UriKind.Absolute, out var adresse)) return null;
+        var client = A1Commun.NewHttp();
+        client.BaseAddress = adresse;
         return client;
     }
 

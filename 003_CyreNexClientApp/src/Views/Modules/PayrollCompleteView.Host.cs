@@ -167,7 +167,7 @@ public sealed partial class PayrollCompleteView
     private static string Str(JsonElement e, string p) => A1Commun.Str(e, p);
     private static decimal Dec(JsonElement e, string p) => A1Commun.Dec(e, p);
     private static int Int(JsonElement e, string p) => (int)A1Commun.Dec(e, p);
-    private static bool Bool(JsonElement e, string p) => A1Commun.Prop(e, p).ValueKind == JsonValueKind.True;
+    private static bool Bool(JsonElement e, string p) => B4Ui.Bool(e, p);
 
     private static T EnumOf<T>(JsonElement e, string p, T fallback) where T : struct, Enum =>
         A1Commun.Prop(e, p) is { ValueKind: JsonValueKind.Number } n ? (T)Enum.ToObject(typeof(T), n.GetInt32())
