@@ -183,7 +183,7 @@ public class FinanceTests
         Champ(vue, "Montant total *").Text = "1200";
         Click(Bouton(vue, "Créer le contrat et son échéancier"));
         await Until(() => Affiche(vue, "Contrat créé. Échéancier généré.") && Affiche(vue, "Soutien annuel  — 1 200,00 $ sur 12 mois"));
-        Assert.True(Affiche(vue, "Revenus reportés au bilan : 1 200,00 $"));
+        await Until(() => Affiche(vue, "Revenus reportés au bilan : 1 200,00 $"));
 
         Click(Bouton(vue, "Reconnaître les périodes échues maintenant"));
         await Until(() => Affiche(vue, "Aucune période échue à reconnaître."));
