@@ -23,6 +23,9 @@ public static class RestaurantRoutes
     public static void MapRestaurantRoutes(this WebApplication app, ResourceStore store)
     {
         // ---- Tables ----
+        // The mobile app reads the tables and orders under its own names: both apps get them.
+        app.MapGet(T + "restaurant/tables", () => Results.Ok(Mobile(store, "restaurant/tables", ("name", "code"), ("seats", "capacity"))));
+        app.MapGet(T + "restaurant/orders", () => Results.Ok(Mobile(store, "restaurant/orders", ("tableName", "tableLabel"), ("openedAt", "openedAtUtc"))));
         app.MapPut(T + "restaurant/tables/{id:guid}/status", (Guid id, JsonObject b) =>
         {
             if (store.Get("restaurant/tables", id) is not { } t) return Err("Table introuvable.", 404);
@@ -136,7 +139,7 @@ public static class RestaurantRoutes
                 var facture = $"FR-{store.List("invoices").Count + 1:000000}";
                 var factureId = store.Add("invoices", new JsonObject
                 {
-                    ["number"] = facture, ["customerId"] = Guid.Empty, ["issueDate"] = DateTime.UtcNow, ["status"] = "Paid", ["subtotal"] = o.Subtotal - o.Discount,
+                    ["number"] = facture, ["customerId"] = Guid.Empty, ["issueDate"] = DateTime.UtcNow, ["status"] = (int)InvoiceStatus.Paid, ["subtotal"] = o.Subtotal - o.Discount,
                     ["taxTotal"] = o.TaxTotal, ["total"] = o.Total - o.Tip, ["balance"] = 0m, ["notes"] = "Restaurant — commande " + o.OrderNumber
                 });
                 store.Replace("restaurant/orders", id, Ecrire(o, j, new JsonObject { ["closedAtUtc"] = DateTime.UtcNow, ["invoiceNumber"] = facture }));
@@ -264,6 +267,15 @@ public static class RestaurantRoutes
             return Results.Json(o, Json);
         }
     }
+
+    /// <summary>The stored items, each with the mobile app's names added from the desktop entity's where they are missing.</summary>
+    private static JsonArray Mobile(ResourceStore store, string resource, params (string Nom, string Source)[] noms) =>
+        new(store.List(resource).Select(n =>
+        {
+            var o = n!.DeepClone().AsObject();
+            foreach (var (nom, source) in noms) o[nom] ??= o[source]?.DeepClone();
+            return (JsonNode)o;
+        }).ToArray());
 
     private static void Table(ResourceStore store, Guid? id, TableStatus statut)
     {

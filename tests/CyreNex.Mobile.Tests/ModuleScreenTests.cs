@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using CyreNex.ApiStub;
@@ -16,13 +17,11 @@ public class ModuleScreenTests
         {
             Seed(s, "booking/inbox", new { code = "R-17", customerName = "M. Côté", startUtc = DateTime.UtcNow, status = "En attente", amount = 60m });
             Seed(s, "salon/appointments", new { customerName = "Léa", serviceName = "Coupe", startUtc = DateTime.UtcNow, status = "Confirmed", price = 45m });
-            Seed(s, "restaurant/tables", new { name = "T4", seats = 4, status = "Occupée" });
-            Seed(s, "restaurant/orders", new { tableName = "T4", total = 82.5m, status = "Open", openedAt = DateTime.UtcNow, items = new[] { new { lineNumber = 1, description = "Table d'hôte", quantity = 1m, unitPrice = 82.5m } } });
             Seed(s, "ccq/trades", new { name = "Charpentier-menuisier" });
             Seed(s, "real-estate/properties", new { address = "12 rue Principale", city = "Lévis", units = 6, monthlyRent = 5400m });
             Seed(s, "daycare/children", new { fullName = "Emma Roy", birthDate = new DateTime(2022, 3, 1), parentName = "Julie Roy" });
             Seed(s, "medical/patients", new { fullName = "Paul Fortin", insurer = "RAMQ" });
-        }, "Booking", "Salon", "Restaurant", "ConstructionCcq", "RealEstate", "Daycare", "Medical");
+        }, "Booking", "Salon", "ConstructionCcq", "RealEstate", "Daycare", "Medical");
 
         view.Tap("Plus"); view.Tap("📆 Réservations");
         await Until(() => view.Get<StackPanel>("BookingPanel").Text().Contains("R-17 — M. Côté"), "réservations");
@@ -34,11 +33,6 @@ public class ModuleScreenTests
         view.Tap("✕ Annuler");
         view.Get<Button>("ConfirmYesBtn").Press();
         await Until(() => view.Get<StackPanel>("SalonPanel").Text().Contains("Cancelled"), "annulé");
-
-        view.Tap("Plus"); view.Tap("🍽 Restaurant");
-        await Until(() => view.Get<StackPanel>("RestaurantPanel").Text().Contains("T4 — "), "restaurant");
-        view.Tap("💳 Fermer");
-        await Until(() => view.Get<StackPanel>("RestaurantPanel").Text().Contains("Closed"), "fermée");
 
         view.Tap("Plus"); view.Tap("🏗 Construction CCQ");
         await Until(() => view.Get<StackPanel>("CcqPanel").GetLogicalDescendantsOf<ComboBox>().FirstOrDefault()?.ItemCount == 1, "métiers");
@@ -56,6 +50,39 @@ public class ModuleScreenTests
         await Until(() => view.Get<StackPanel>("DaycarePanel").Text().Contains("Parent : Julie Roy"), "garderie");
         view.Tap("Plus"); view.Tap("🏥 Clinique médicale");
         await Until(() => view.Get<StackPanel>("MedicalPanel").Text().Contains("Assureur : RAMQ"), "clinique");
+    }
+
+    [AvaloniaFact]
+    public async Task Restaurant_screen_names_the_tables_and_orders_that_the_restaurant_routes_keep()
+    {
+        var (view, _, stub) = await SessionAsync(null, "Restaurant");
+        var table = Seed(stub, "restaurant/tables", new { code = "T4", capacity = 4, status = "Available" });
+        using var http = new HttpClient();
+        (await http.PostAsJsonAsync($"{stub}/api/tenant/restaurant/orders", new
+        {
+            tableId = table, tableLabel = "T4", items = new[] { new { lineNumber = 1, description = "Table d'hôte", quantity = 1m, unitPrice = 40m } }
+        })).EnsureSuccessStatusCode();
+
+        view.Tap("Plus"); view.Tap("🍽 Restaurant");
+        var panel = view.Get<StackPanel>("RestaurantPanel");
+        await Until(() => panel.Text().Contains("T4 — 45,99"), "commande");
+        Assert.Contains("1 table(s) · 4 place(s)\nT4 (Ordering)", panel.Text());
+    }
+
+    [AvaloniaFact]
+    public async Task Closing_a_restaurant_order_lists_its_paid_invoice()
+    {
+        var (view, _, _) = await SessionAsync(s => Seed(s, "restaurant/orders", new
+        {
+            tableName = "T4", status = "Open", openedAt = DateTime.UtcNow, items = new[] { new { lineNumber = 1, description = "Table d'hôte", quantity = 1m, unitPrice = 82.5m } }
+        }), "Restaurant");
+        view.Tap("Plus"); view.Tap("🍽 Restaurant");
+        await Until(() => view.Get<StackPanel>("RestaurantPanel").Text().Contains("T4 — "), "restaurant");
+        view.Tap("💳 Fermer");
+        await Until(() => view.Get<StackPanel>("RestaurantPanel").Text().Contains("Closed"), "fermée");
+
+        view.Tap("Factures");
+        await Until(() => view.Get<StackPanel>("InvoicesList").Text().Contains("FR-000001"), "facture du restaurant");
     }
 
     [AvaloniaFact]
