@@ -69,11 +69,11 @@ public static class MobileRoutes
         });
 
         // ── Vendor bills ──
-        app.MapPost("/api/tenant/vendor-bills", (JsonObject body, bool? acceptDuplicate) =>
+        app.MapPost("/api/tenant/vendor-bills", (JsonObject body, bool? acceptDuplicate, HttpContext c) =>
         {
             if (ComputeDocument(store, body, "vendors", "vendor", "unitPrice", 0m) is { } error) return Error(error);
             if (acceptDuplicate != true && PurchasingRoutes.Doublon(store, body, null) is { } duplicate) return duplicate;
-            AddVendorBill(store, body);
+            AddVendorBill(store, body, FinanceRoutes.Caller(c).Email);
             return Results.Created($"/api/tenant/vendor-bills/{body["id"]}", body);
         });
         app.MapPost("/api/tenant/vendor-bills/{id:guid}/payments", (Guid id, JsonObject body) =>
@@ -326,15 +326,17 @@ public static class MobileRoutes
             lines[i]["lineTotal"] = math[i].LineTotal;
         }
         var totals = DocumentMath.Totals(math);
+        // Header totals sent without lines (a vendor bill keyed in from the vendor sheet) stay as sent.
+        var subtotal = lines.Count == 0 && doc["subtotal"] is not null ? Dec(doc, "subtotal") : totals.Subtotal;
         // A tax given for the whole document (vendor bills) stands beside the line taxes.
         var tax = totals.Tax + (lines.All(l => Dec(l, "lineTax") == 0m) ? Dec(doc, "taxTotal") : 0m);
-        doc["subtotal"] = totals.Subtotal;
+        doc["subtotal"] = subtotal;
         doc["taxTotal"] = tax;
-        doc["total"] = totals.Subtotal + tax;
+        doc["total"] = subtotal + tax;
         if (paid is { } p)
         {
             doc["amountPaid"] = p;
-            doc["balance"] = totals.Subtotal + tax - p;
+            doc["balance"] = subtotal + tax - p;
         }
         var partyIdKey = partyKey + "Id";
         if (Guid.TryParse(Str(doc, partyIdKey), out var partyId) && store.Get(partyResource, partyId) is { } party)
@@ -342,11 +344,14 @@ public static class MobileRoutes
         return null;
     }
 
-    private static Guid AddVendorBill(ResourceStore store, JsonObject bill)
+    private static Guid AddVendorBill(ResourceStore store, JsonObject bill, string createdBy = "")
     {
         if (bill["subtotal"] is null) ComputeDocument(store, bill, "vendors", "vendor", "unitPrice", 0m);
         if (string.IsNullOrWhiteSpace(Str(bill, "number"))) bill["number"] = NextNumber(store, "vendor-bills", "FF");
-        return store.Add("vendor-bills", bill);
+        var id = store.Add("vendor-bills", bill);
+        // A vendor bill that an approval rule covers opens its request, as the approvals POST does.
+        FinanceRoutes.Demander(store, ApprovalDocType.VendorBill, id, Str(bill, "number"), Dec(bill, "total"), createdBy);
+        return id;
     }
 
     /// <summary>

@@ -41,6 +41,14 @@ public static class PurchasingRoutes
             store.Replace("vendor-bills", id, f);
             return Results.Ok(f);
         });
+        app.MapDelete("/api/tenant/vendor-bills/{id:guid}", (Guid id) =>
+        {
+            if (store.Get("vendor-bills", id) is not { } f) return Introuvable("Facture fournisseur");
+            if (E(f["status"], VendorBillStatus.Draft) is VendorBillStatus.Approved or VendorBillStatus.Paid)
+                return Results.Json(new { error = "Une facture comptabilisée ou payée ne se supprime pas : annulez-la d'abord." }, statusCode: StatusCodes.Status409Conflict);
+            store.Remove("vendor-bills", id);
+            return Results.NoContent();
+        });
         app.MapGet("/api/tenant/vendor-bills/{id:guid}/payments", (Guid id) => Results.Ok(Items("vendor-payments").Where(p => G(p, "vendorBillId") == id)));
         app.MapGet("/api/tenant/vendor-bills/{id:guid}/credits", (Guid id) => Results.Ok(Items("vendor-credits").Where(c => G(c, "vendorBillId") == id)));
         app.MapPost("/api/tenant/vendor-bills/{id:guid}/credits", (Guid id, JsonObject c) =>

@@ -80,9 +80,12 @@ public class ContactsTests
         Click(Find<Button>(sheet, b => b.Content as string == "+ Nouvelle facture (saisie manuelle)"));
         var dlg = await Dialogue<VendorBillDialog>(sheet);
         Named<TextBox>(dlg, "NumberBox").Text = "B-2";
-        Named<TextBox>(dlg, "SubtotalBox").Text = "100,50";
+        Named<TextBox>(dlg, "SubtotalBox").Text = "800,00";
+        Named<TextBox>(dlg, "TaxBox").Text = "119,80";
         Click(Named<Button>(dlg, "SaveBtn"));
         await Until(() => bills.ItemCount == 2);
+        var b2 = (await new TenantApiClient(AppState.Current).ListVendorBillsAsync(v)).Single(b => b.Number == "B-2");
+        Assert.Equal((800m, 119.80m, 919.80m, 919.80m), (b2.Subtotal, b2.TaxTotal, b2.Total, b2.Balance));
 
         Click(Find<Button>(sheet, b => b.Content as string == "📑 Relevé fournisseur (PDF)"));
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString((await Dialogue<PdfViewerWindow>(sheet)).Model.Bytes, 0, 4));

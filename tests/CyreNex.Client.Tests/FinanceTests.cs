@@ -211,7 +211,11 @@ public class FinanceTests
         await Until(() => Affiche(vue, "Facture fournisseur — Factures 5000+ — de "));
 
         await Soumettre("jeton-autre", "F-100", 6000);
-        await Soumettre("jeton-essai", "F-200", 7000);
+        // A vendor bill saved by this user opens its own request.
+        await new TenantApiClient(AppState.Current).SaveVendorBillAsync(new VendorBill
+        {
+            VendorId = await Seed("vendors", new { name = "Acier Approbation" }), Number = "F-200", Subtotal = 7000, Total = 7000, Balance = 7000,
+        });
         shell.NavigateToModuleByKey("ApprovalWorkflow");
         vue = Find<ApprovalWorkflowView>(shell);
         WrapPanel Ligne(string reference) => Find<WrapPanel>(vue, w => w.Children.OfType<TextBlock>().Any(t => t.Text!.Contains(reference)));

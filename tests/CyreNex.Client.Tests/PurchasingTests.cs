@@ -76,6 +76,10 @@ public class PurchasingTests
         Click(Named<Button>(paiement, "SaveBtn"));
         await Until(async () => (await Api.ListVendorBillsAsync(v)).Any(b => b.Status == VendorBillStatus.Paid && b.Balance == 0m));
         paiement.Close();
+
+        Click(Bouton(view, "🗑 Supprimer"));
+        await Until(() => Named<TextBlock>(view, "StatusText").Text == "Erreur : Une facture comptabilisée ou payée ne se supprime pas : annulez-la d'abord.");
+        Assert.Equal(2, (await Stored($"vendors/{v}/bills")).Count);
     }
 
     [AvaloniaFact]
