@@ -29,7 +29,7 @@ public class PurchaseTests
     }
 
     [AvaloniaFact]
-    public async Task Vendor_bill_is_created_from_the_vendor_page_paid_within_its_balance_and_deleted()
+    public async Task Vendor_bill_is_created_from_the_vendor_page_paid_within_its_balance_and_then_kept_from_deletion()
     {
         var (view, vm, _) = await SessionAsync(s => Seed(s, "vendors", new { name = "Quincaillerie Roy", email = "roy@q.ca" }), "Vendors");
         view.Tap("Plus");
@@ -57,11 +57,12 @@ public class PurchaseTests
 
         view.Tap("🗑 Supprimer");
         view.Get<Button>("ConfirmYesBtn").Press();
-        await Until(() => vm.CurrentScreen == "vendor-bills" && view.Get<StackPanel>("VendorBillsList").Text().Contains("Aucune facture"), "supprimée");
+        await Until(() => view.Get<TextBlock>("ToastText").Text == "Une facture comptabilisée ou payée ne se supprime pas : annulez-la d'abord.", "refusée");
+        Assert.Equal("vendor-bill-detail", vm.CurrentScreen);
     }
 
     [AvaloniaFact]
-    public async Task Purchase_order_is_created_duplicated_converted_to_a_bill_and_deleted()
+    public async Task Purchase_order_is_created_duplicated_and_converted_to_a_bill_and_both_are_deleted()
     {
         var (view, vm, _) = await SessionAsync(s => Seed(s, "vendors", new { name = "Béton Lévis" }), "PurchaseOrders");
         view.Tap("Plus");
@@ -84,8 +85,10 @@ public class PurchaseTests
         view.Get<Button>("ConfirmYesBtn").Press();
         await Until(() => vm.CurrentScreen == "vendor-bill-detail", "facture");
         Assert.Equal((720m, "À traiter"), (vm.SelectedVendorBill!.Total, vm.SelectedVendorBill.StatusLabel));
+        view.Tap("🗑 Supprimer");
+        view.Get<Button>("ConfirmYesBtn").Press();
+        await Until(() => vm.CurrentScreen == "vendor-bills" && view.Get<StackPanel>("VendorBillsList").Text().Contains("Aucune facture"), "supprimée");
 
-        view.Tap("← Factures fournisseurs");
         view.Tap("Plus");
         view.Tap("📋 Bons d'achat");
         await Until(() => view.Get<StackPanel>("POsList").Text().Contains("BC-0002"), "liste");
