@@ -48,6 +48,7 @@ public class ContactsTests
         var c = ApiStubHost.Seed(url, "customers", new { name = "Café Dépassé", email = "depasse@client.test", creditLimit = 1000 });
         var f = ApiStubHost.Seed(url, "invoices", new { customerId = c, number = "F-901", status = "Sent", issueDate = DateTime.Today.AddDays(-60), dueDate = DateTime.Today.AddDays(-30), total = 1200, amountPaid = 250 });
         ApiStubHost.Seed(url, $"invoices/{f}/payments", new { invoiceId = f, paymentDate = DateTime.Today.AddDays(-20), amount = 250, method = "Cheque", reference = "CHQ-12" });
+        await new TenantApiClient(AppState.Current).SaveCompanyAsync(new() { LegalName = "Essais Admin inc.", GstNumber = "123456789RT0001", IsConfigured = true });
         var shell = await SelectAsync(ModuleId.Customers, "Café Dépassé");
 
         var sheet = await Dialogue<CustomerDetailWindow>(shell);
@@ -59,9 +60,29 @@ public class ContactsTests
         var viewer = await Dialogue<PdfViewerWindow>(shell);
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(viewer.Model.Bytes, 0, 4));
         Assert.Single(viewer.Model.Invoices);
+        Assert.Equal(("Essais Admin inc.", "TPS 123456789RT0001"), (sheet.TenantProfileProvider!()!.Name, sheet.TenantProfileProvider!()!.TaxNumbers));
 
         Click(Find<Button>(sheet, b => b.Content as string == "🔐 Renvoyer lien portail"));
         await SentTo("depasse@client.test");
+    }
+
+    [AvaloniaFact]
+    public async Task Customer_sheet_edit_refuses_an_emptied_name_then_saves_the_same_customer()
+    {
+        var c = ApiStubHost.Seed(await StubAsync(), "customers", new { name = "Boulangerie Avant", phone = "418-555-0101", creditLimit = 2500 });
+        var shell = await SelectAsync(ModuleId.Customers, "Boulangerie Avant");
+        Click(Find<Button>(await Dialogue<CustomerDetailWindow>(shell), b => b.Content as string == "✏ Modifier"));
+        var dlg = await Dialogue<NewContactDialog>(shell);
+        Assert.Equal("418-555-0101", dlg.PhoneBox.Text);
+        dlg.NameBox.Text = " ";
+        Click(dlg.SaveBtn);
+        Assert.Equal("Le nom est requis.", dlg.StatusText.Text);
+
+        dlg.NameBox.Text = "Boulangerie Après";
+        Click(dlg.SaveBtn);
+        await Until(() => Find<ListBox>(shell).Items.Cast<object>().Any(i => Texte(i).Contains("Boulangerie Après")));
+        var client = (await new CustomersClient(AppState.Current).ListAsync(1, 500)).Items.Single(x => x.Id == c);
+        Assert.Equal(("Boulangerie Après", 2500m), (client.Name, client.CreditLimit));
     }
 
     [AvaloniaFact]

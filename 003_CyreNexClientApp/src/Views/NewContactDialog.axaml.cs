@@ -14,9 +14,20 @@ public partial class NewContactDialog : Window
     public ContactRow? Saved { get; private set; }
     private readonly TenantApiClient _api = new(AppState.Current);
 
+    /// <summary>The customer edited from the customer sheet's "Modifier"; null for a new contact.</summary>
+    private readonly Customer? _client;
+
     public NewContactDialog()
     {
         InitializeComponent();
+    }
+
+    /// <summary>The same form, filled from the customer, to edit and save that customer.</summary>
+    public NewContactDialog(Customer client) : this()
+    {
+        _client = client;
+        (NameBox.Text, LegalNameBox.Text, EmailBox.Text, PhoneBox.Text, ContactNameBox.Text) = (client.Name, client.LegalName, client.Email, client.Phone, client.ContactName);
+        (AddressBox.Text, CityBox.Text, ProvinceBox.Text, PostalBox.Text, NotesBox.Text) = (client.AddressLine1, client.City, client.Province, client.PostalCode, client.Notes);
     }
 
     private void OnCancel(object? s, RoutedEventArgs e) => Close();
@@ -37,22 +48,15 @@ public partial class NewContactDialog : Window
             // supplier.
             if (ClientRadio.IsChecked == true)
             {
-                var c = new Customer {
-                    Name = name,
-                    LegalName = LegalNameBox.Text,
-                    Email = EmailBox.Text,
-                    Phone = PhoneBox.Text,
-                    ContactName = ContactNameBox.Text,
-                    AddressLine1 = AddressBox.Text,
-                    City = CityBox.Text,
-                    Province = ProvinceBox.Text,
-                    PostalCode = PostalBox.Text,
+                // An edited customer keeps its other members; a new one starts from these defaults.
+                var c = _client ?? new Customer {
                     Country = "CA",
                     Currency = "CAD",
                     PaymentTermsDays = 30,
                     IsActive = true,
-                    Notes = NotesBox.Text
                 };
+                (c.Name, c.LegalName, c.Email, c.Phone, c.ContactName) = (name, LegalNameBox.Text, EmailBox.Text, PhoneBox.Text, ContactNameBox.Text);
+                (c.AddressLine1, c.City, c.Province, c.PostalCode, c.Notes) = (AddressBox.Text, CityBox.Text, ProvinceBox.Text, PostalBox.Text, NotesBox.Text);
                 var saved = await _api.SaveCustomerAsync(c);
                 // A null result leaves Saved null, yet the dialog still closes, so the caller sees
                 // the same thing as a cancel.

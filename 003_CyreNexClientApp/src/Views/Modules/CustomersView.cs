@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using CyreNex.Client.App.Services;
+using CyreNex.Shared.Dtos;
 using CyreNex.Tenant.Domain.Entities;
 
 namespace CyreNex.Client.App.Views.Modules;
@@ -60,7 +61,8 @@ public sealed class CustomersView : UserControl
             if (dossier is null) return;
             var c = dossier.Customer;
             var soumissions = await _api.A2GetAsync<List<Quote>>($"customers/{c.Id}/quotes") ?? new();
-            var fiche = new CustomerDetailWindow { DataContext = c };
+            var entreprise = await _api.GetCompanyAsync();
+            var fiche = new CustomerDetailWindow { DataContext = c, TenantProfileProvider = () => EnTete(entreprise) };
             fiche.LoadCustomer(c, dossier.Invoices, dossier.Payments);
             fiche.LoadQuotes(soumissions.Select(q => new QuoteRow(q)).ToList());
             fiche.LoadNotes(c.Notes);
@@ -70,7 +72,22 @@ public sealed class CustomersView : UserControl
             if (fiche.EmailRequested && c.Email is { } courriel) EmailComposeLauncher.Open(coquille, courriel);
             if (fiche.NewInvoiceRequested) (coquille as ShellWindow)?.NavigateToModuleByKey("Invoicing");
             if (fiche.NewQuoteRequested) (coquille as ShellWindow)?.NavigateToModuleByKey("Quotes");
+            if (fiche.EditCustomerId is not null)
+            {
+                var dlg = new NewContactDialog(c);
+                await dlg.ShowDialog(coquille!);
+                if (dlg.Saved is not null) await ChargerAsync();
+            }
         }
         catch (Exception ex) { AccesUi.MontrerErreur(_erreur, ex.Message); }
     }
+
+    /// <summary>The company profile as the statement prints it in its header.</summary>
+    private static CompanyProfileDto? EnTete(CompanyProfile? p) => p is null ? null : new CompanyProfileDto
+    {
+        Name = p.LegalName ?? "",
+        Address = string.Join(", ", new[] { p.AddressLine1, p.City, p.Province, p.PostalCode }.Where(x => !string.IsNullOrWhiteSpace(x))),
+        Phone = p.Phone, Email = p.Email,
+        TaxNumbers = string.Join("   ", new[] { p.GstNumber is { Length: > 0 } g ? "TPS " + g : null, p.QstNumber is { Length: > 0 } q ? "TVQ " + q : null }.Where(x => x != null)),
+    };
 }
