@@ -256,7 +256,10 @@ public class MarketingTests
     [AvaloniaFact]
     public async Task Campaign_is_created_refusing_an_end_before_its_start_then_its_actual_cost_edited()
     {
+        await Seed("campaigns", new { name = "Printemps " + Nom, createdAtUtc = DateTime.UtcNow });
         var (shell, vue) = await Ouvrir<CampaignsView>(ModuleId.Marketing);
+        var liste = Named<ListBox>(vue, "CampaignsList");
+        await Until(() => liste.ItemCount > 0);
         Click(Bouton(vue, "+ Nouvelle campagne"));
         var dlg = await Dialogue<CampaignEditDialog>(shell);
         Named<TextBox>(dlg, "NameBox").Text = "Rentrée " + Nom;
@@ -267,8 +270,8 @@ public class MarketingTests
         Assert.Equal("La date de fin ne peut pas précéder la date de début.", Named<TextBlock>(dlg, "ErrorText").Text);
         dates[1].SelectedDate = DateTime.Today.AddDays(30);
         Click(Bouton(dlg, "Enregistrer"));
-        var liste = Named<ListBox>(vue, "CampaignsList");
         await Until(() => liste.Items.OfType<Campaign>().Any(c => c.Name == "Rentrée " + Nom));
+        Assert.EndsWith("campagne(s)", Named<TextBlock>(vue, "StatusText").Text!.Split(" · ")[0]);
 
         liste.SelectedItem = liste.Items.OfType<Campaign>().Single(c => c.Name == "Rentrée " + Nom);
         Click(Bouton(vue, "✎ Modifier"));

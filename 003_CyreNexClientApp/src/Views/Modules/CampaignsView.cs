@@ -19,7 +19,8 @@ public sealed class CampaignsView : UserControl
 
     public CampaignsView()
     {
-        _liste.ItemTemplate = new FuncDataTemplate<Campaign>((c, _) => HoteListe.Ligne("3*,120,110,180,110,110,110",
+        // Replacing ItemsSource hands the template a null item: nothing is built for it.
+        _liste.ItemTemplate = new FuncDataTemplate<Campaign>((c, _) => c is null ? null : HoteListe.Ligne("3*,120,110,180,110,110,110",
             new TextBlock { Text = c.Name, FontWeight = FontWeight.SemiBold },
             HoteListe.Texte(CampaignEditDialog.Libelle(c.Type)), HoteListe.Texte(CampaignEditDialog.Libelle(c.Status)),
             HoteListe.Texte($"{c.StartDate:yyyy-MM-dd} → {c.EndDate:yyyy-MM-dd}"),
