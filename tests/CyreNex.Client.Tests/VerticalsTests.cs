@@ -197,6 +197,19 @@ public class VerticalsTests
 
         Click(Named<Button>(vue, "ReviewAllBtn"));
         await Until(() => Lignes<EstimateLine>(vue, "LinesList").All(l => l.IsReviewed));
+
+        // The line unticked is saved excluded and the quote refused; ticked again, it is quoted.
+        async Task Cocher(bool retenue)
+        {
+            var ligne = Lignes<EstimateLine>(vue, "LinesList").Single();
+            await Until(() => Tous<CheckBox>(vue).Any(c => c.DataContext == ligne && c.IsLoaded));
+            Tous<CheckBox>(vue).First(c => c.DataContext == ligne).IsChecked = retenue;
+            await Until(() => Lignes<EstimateLine>(vue, "LinesList").Single() is { } l && l != ligne && l.IsExcluded == !retenue);
+        }
+        await Cocher(false);
+        Click(Named<Button>(vue, "QuoteBtn"));
+        await Until(() => Named<TextBlock>(vue, "ErrorBannerText").Text == "Soumission non produite : Aucune ligne retenue : la soumission ne peut pas être vide.");
+        await Cocher(true);
         Click(Named<Button>(vue, "QuoteBtn"));
         await Until(() => Named<TextBlock>(vue, "StatusText").Text?.StartsWith("Soumission SOU-") == true);
         // 1 h × 95 $ + pièce 200 $ majorée de 25 % = 345 $ ; TPS 4,75 + 12,50 et TVQ 9,48 + 24,94, arrondies ligne par ligne.
@@ -205,7 +218,7 @@ public class VerticalsTests
     }
 
     [AvaloniaFact]
-    public async Task Stand_in_refuses_a_lease_ending_before_it_starts_and_a_quote_without_an_included_line()
+    public async Task Stand_in_refuses_a_lease_ending_before_it_starts_and_prices_a_body_line_with_paint_materials_and_part_markup()
     {
         var url = await StubAsync();
         await ShellAsync(ModuleId.RealEstate);
@@ -222,9 +235,5 @@ public class VerticalsTests
         var ligne = (await api.GetBodyEstimateAsync(dossier.Id)).Lines.Single();
         // 2 h × 95 + peinture 1 h × 95 + matériaux 1 h × 42 + pièce 100 × 1,25 = 452 $.
         Assert.Equal((452m, 125m), (ligne.LineTotal, ligne.PartsCost));
-        await api.UpdateBodyLineAsync(dossier.Id, ligne.Id, new UpsertBodyLineDto { Description = "Pare-chocs", IsExcluded = true });
-        Assert.Equal(0m, (await api.GetBodyEstimateAsync(dossier.Id)).Total);
-        var soumission = await Assert.ThrowsAsync<ApiRefusException>(() => api.GenerateBodyQuoteAsync(dossier.Id, true));
-        Assert.Equal("Aucune ligne retenue : la soumission ne peut pas être vide.", soumission.Message);
     }
 }

@@ -177,7 +177,9 @@ public partial class BodyShopEstimateView : INotifyPropertyChanged
     /// <summary>Ligne retenue ou écartée : enregistrée tout de suite, les totaux suivent.</summary>
     private async void OnLigneCochee(object? s, RoutedEventArgs e)
     {
-        if (_active is null || s is not CheckBox { IsLoaded: true, DataContext: EstimateLine l }) return;
+        if (_active is null || s is not CheckBox { IsLoaded: true, DataContext: EstimateLine l } boite) return;
+        // The box's value is taken here: the binding writes IsExcluded only after this handler.
+        l.IsExcluded = boite.IsChecked != true;
         _lignesSales.Add(l);
         await ViderLesLignesSalesAsync();
         await OpenEstimateAsync(_active.Id);
