@@ -211,7 +211,7 @@ public class MarketingTests
     }
 
     [AvaloniaFact]
-    public async Task Social_account_is_connected_in_its_window_and_listed_ready_to_publish()
+    public async Task Social_account_is_connected_in_its_window_listed_ready_to_publish_then_disconnected()
     {
         var (shell, vue) = await Ouvrir<SocialMediaView>(ModuleId.SocialMedia);
         await ClickModal<SocialConnectWindow>(shell, Bouton(vue, "+ Connecter un compte"), w =>
@@ -226,6 +226,11 @@ public class MarketingTests
         Find<TabControl>(vue).SelectedIndex = 2;
         await Until(() => Affiche(vue, $"@{Nom}   ✅ Prêt (mode réel)"));
         Assert.Contains(await App.Api.ApiService.ListSocialMediaSupportedAccountsAsync(), c => c.DisplayName == "@" + Nom && c.Network == "mastodon" && c.CanPublish);
+
+        var carte = Find<StackPanel>(Named<ItemsControl>(vue, "AccountsList"), p => p.Children.OfType<TextBlock>().Any(t => t.Text!.StartsWith($"@{Nom}   ")));
+        await ClickModal<ConfirmDialog>(shell, Bouton(carte, "🗑 Déconnecter"), d => Click(Named<Button>(d, "Confirmer")));
+        await Until(() => !Affiche(Named<ItemsControl>(vue, "AccountsList"), $"@{Nom}   "));
+        Assert.DoesNotContain(await App.Api.ApiService.ListSocialMediaManagerAccountsAsync(), c => c.DisplayName == "@" + Nom);
     }
 
     [AvaloniaFact]
