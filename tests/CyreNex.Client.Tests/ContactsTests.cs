@@ -48,7 +48,7 @@ public class ContactsTests
         var c = ApiStubHost.Seed(url, "customers", new { name = "Café Dépassé", email = "depasse@client.test", creditLimit = 1000 });
         var f = ApiStubHost.Seed(url, "invoices", new { customerId = c, number = "F-901", status = "Sent", issueDate = DateTime.Today.AddDays(-60), dueDate = DateTime.Today.AddDays(-30), total = 1200, amountPaid = 250 });
         ApiStubHost.Seed(url, $"invoices/{f}/payments", new { invoiceId = f, paymentDate = DateTime.Today.AddDays(-20), amount = 250, method = "Cheque", reference = "CHQ-12" });
-        await new TenantApiClient(AppState.Current).SaveCompanyAsync(new() { LegalName = "Essais Admin inc.", GstNumber = "123456789RT0001", IsConfigured = true });
+        ApiStubHost.Seed(url, "company", new { legalName = "Essais Admin inc.", gstNumber = "123456789RT0001", isConfigured = true });
         var shell = await SelectAsync(ModuleId.Customers, "Café Dépassé");
 
         var sheet = await Dialogue<CustomerDetailWindow>(shell);
