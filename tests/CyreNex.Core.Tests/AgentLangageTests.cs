@@ -22,6 +22,8 @@ public class AgentLangageTests
     [InlineData("Quand une non-conformité est créée dont la gravité est critique, m’avertir", "non_conformite_creee", "gravite", "=", "2")]
     [InlineData("Quand un écart est détecté et montant inférieur à 100, avertir", "ecart_rapprochement", "montant", "<", "100")]
     [InlineData("Quand une marchandise est reçue, rappeler", "reception_enregistree", null, null, null)]
+    [InlineData("Quand un écart est détecté et montant dépasse 1,5, avertir", "ecart_rapprochement", "montant", ">", "1.5")]
+    [InlineData("Quand une inspection échoue avec les défauts au-dessus de 3, avertir", "inspection_echouee", "defauts", ">", "3")]
     public void Condition_lue_dans_la_phrase(string phrase, string evenement, string? champ, string? op, string? valeur)
         => Assert.Equal(new AgentLangage.Regle(evenement, champ, op, valeur, "creer_tache", null), AgentLangage.Analyser(phrase).Regle);
 

@@ -112,7 +112,7 @@ public static class AgentLangage
         int sep = s.IndexOf(" alors ", StringComparison.Ordinal);
         // The comma is the separator only when no " alors " is found. A comma at index 0 is not
         // accepted.
-        int premier = s.IndexOf(',');
+        int premier = Regex.Match(s, @"(?<!\d),|,(?!\d)").Index;
         int quand, alors;
         if (sep >= 0) { quand = sep; alors = " alors ".Length; }
         else if (premier > 0) { quand = premier; alors = 1; }
@@ -149,7 +149,7 @@ public static class AgentLangage
         // condition is read.
         restant = Regex.Replace(restant, @"^(et que|et|si|dont|avec)\s+", "").Trim();
         // « la valeur du stock tombe … » : l'article d'entrée n'est pas un champ.
-        restant = Regex.Replace(restant, @"^(la|le|les|l')\s*", "").Trim();
+        restant = Regex.Replace(restant, @"^(les|la|le|l')\s*", "").Trim();
         if (restant.Length > 0)
         {
             bool trouve2 = false;
