@@ -155,6 +155,6 @@ public static class ModuleCatalog
     public static readonly IReadOnlyList<string> Categories = new[]
     {
         "★ Quotidien", "Forgeron IA", "Comptabilité", "Ventes", "Achats", "Fiscalité", "Paie & RH", "Production", "Projets", "Communications",
-        "CRM & Marketing", "Pilotage", "Services terrain", "Modules sectoriels"
+        "CRM & Marketing", "Pilotage", "Services terrain", "Modules sectoriels", "Administration"
     };
 }
