@@ -147,6 +147,7 @@ public partial class BankSplitDialog : Window
     /// <summary>Affecte le montant restant à la dernière ligne (pour boucler au cent près).</summary>
     private void OnFillRest(object? s, RoutedEventArgs e)
     {
+        if (_rows.Count == 0) return;
         var autres = _rows.Take(_rows.Count - 1).Sum(r => C(r.Montant));
         _rows[^1].Montant.Value = Math.Max(0m, Total - autres);
         Maj();
