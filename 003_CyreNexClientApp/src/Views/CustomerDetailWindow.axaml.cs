@@ -128,9 +128,9 @@ public partial class CustomerDetailWindow : Window
             }).ToList();
         this.FindControl<TextBlock>("EmptyCreditsText")!.IsVisible = credits.Count == 0;
         var overdueRaw = c.Overdue;
-        // Overdue is shown as a magnitude, so -250 and 250 both display as 250 and both drive the
-        // credit bar; the sign is lost from here on.
-        var overdueClamped = overdueRaw < 0 ? -overdueRaw : overdueRaw;
+        // A negative overdue value is a credit balance, so it is shown as zero and does not drive
+        // the credit bar.
+        var overdueClamped = overdueRaw < 0 ? 0 : overdueRaw;
         var overdue = overdueClamped.ToString("C0");
         // A limit of exactly zero shows as a dash. A negative limit is still formatted as
         // currency, but the usage panel treats it as having no limit.
@@ -301,7 +301,12 @@ public partial class CustomerDetailWindow : Window
                     c = open.FirstOrDefault(x => x.Id == c.Id) ?? c;
                 }
             }
-            catch { }
+            catch
+            {
+                ToastService.Show("Erreur : récupération de l'historique du client impossible.",
+                    ToastKind.Error);
+                return;
+            }
 
             if (btn is not null) btn.Content = "⏳ Génération du PDF…";
             var profile = TenantProfileProvider?.Invoke();
