@@ -57,7 +57,7 @@ internal static class A2Ui
 
     /// <summary>Date pure (DueDate = minuit UTC côté API) → jour tel quel, sans conversion de fuseau.</summary>
     public static string Jour(string? iso)
-        => string.IsNullOrWhiteSpace(iso) ? "" : (DateTime.TryParse(iso, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d) ? d.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) : iso);
+        => string.IsNullOrWhiteSpace(iso) ? "" : (DateTime.TryParse(iso, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind, out var d) ? d.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) : iso);
 
     /// <summary>
     /// Codes that are not mapped are returned unchanged and null becomes an empty string.
