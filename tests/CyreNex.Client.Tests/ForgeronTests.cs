@@ -110,6 +110,7 @@ public class ForgeronTests
         Assert.True(Named<Button>(vue, "SaveConfigButton").IsEnabled);
 
         Named<CheckBox>(vue, "ChkLowStock").IsChecked = true;
+        Named<CheckBox>(vue, "ChkMonthlyPnl").IsChecked = true;
         Named<NumericUpDown>(vue, "RunHourNum").Value = 4;
         Click(Named<Button>(vue, "SaveConfigButton"));
         await Until(() => Tous(vue).OfType<TextBlock>().Any(t => t.Text == "LowStockAlert"));
@@ -132,7 +133,7 @@ public class ForgeronTests
         Click(Bouton(vue, "🚀 Démarrage rapide"));
         Click(Named<Button>(await Dialogue<QuickStartDialog>(shell), "ActiverRecommandes"));
         await Until(() => Named<CheckBox>(vue, "ChkRecurringInvoices").IsChecked == true);
-        Assert.True((await Api.GetAutomationConfigAsync()).LowStockAlertEnabled);
+        Assert.True((await Api.GetAutomationConfigAsync()) is { LowStockAlertEnabled: true, MonthlyProfitAndLossReportEnabled: true });
     }
 
     [AvaloniaFact]

@@ -747,7 +747,40 @@ public partial class AutomationCenterView : UserControl
             AccountantEmail = dialog.AccountantEmail,
             MinAutoMatchScore = dialog.MinAutoMatchScore,
             DailyAiBudgetUsd = dialog.DailyAiBudgetUsd,
+            // Autres réglages hors wizard : valeur courante préservée.
+            AiCategorizeEnabled = current.AiCategorizeEnabled,
+            AiPolishMemoEnabled = current.AiPolishMemoEnabled,
+            AiClassifyVendorExpenseEnabled = current.AiClassifyVendorExpenseEnabled,
+            AiTagSuggestForDocumentEnabled = current.AiTagSuggestForDocumentEnabled,
+            AiSuggestOnEmailRejectionEnabled = current.AiSuggestOnEmailRejectionEnabled,
+            AiSummarizeEmailThreadEnabled = current.AiSummarizeEmailThreadEnabled,
+            BankAutoMatchEnabled = current.BankAutoMatchEnabled,
+            BackupDailyNotifyEnabled = current.BackupDailyNotifyEnabled,
+            RentAutoEnabled = current.RentAutoEnabled,
+            QuebecCcqEnabled = current.QuebecCcqEnabled,
+            QuebecQuarterlyTaxReportEnabled = current.QuebecQuarterlyTaxReportEnabled,
+            QuebecAnnualTaxReportEnabled = current.QuebecAnnualTaxReportEnabled,
+            QuebecT4aSummaryEnabled = current.QuebecT4aSummaryEnabled,
+            QuebecT5018ConstructionEnabled = current.QuebecT5018ConstructionEnabled,
+            QuebecReleve24RsgEnabled = current.QuebecReleve24RsgEnabled,
+            QuebecDasReminderEnabled = current.QuebecDasReminderEnabled,
+            QuebecT4R1ReminderEnabled = current.QuebecT4R1ReminderEnabled,
+            MonthlyProfitAndLossReportEnabled = current.MonthlyProfitAndLossReportEnabled,
+            WeeklyArAgingDigestEnabled = current.WeeklyArAgingDigestEnabled,
+            SecurityAuditEnabled = current.SecurityAuditEnabled,
+            VendorBillDueReminderEnabled = current.VendorBillDueReminderEnabled,
+            VendorBillReminderDaysBeforeDue = current.VendorBillReminderDaysBeforeDue,
+            PaymentThankYouEmailEnabled = current.PaymentThankYouEmailEnabled,
+            PaymentNotifyVendorEnabled = current.PaymentNotifyVendorEnabled,
+            WeeklyBusinessHealthScoreEnabled = current.WeeklyBusinessHealthScoreEnabled,
+            MonthlyChurnRiskBriefEnabled = current.MonthlyChurnRiskBriefEnabled,
+            WeeklyAnomalyDigestEnabled = current.WeeklyAnomalyDigestEnabled,
+            BankBalanceReportEnabled = current.BankBalanceReportEnabled,
         };
+        foreach (var kv in current.MismatchDetectionEnabled)
+        {
+            merged.MismatchDetectionEnabled[kv.Key] = kv.Value;
+        }
 
         // A write failure is swallowed on purpose. The reload below still runs, so the page shows
         // whatever the server actually holds.
