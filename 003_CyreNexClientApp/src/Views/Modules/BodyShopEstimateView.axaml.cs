@@ -141,6 +141,7 @@ public partial class BodyShopEstimateView : UserControl
         // _busy and the disabled button keep a second click from producing a duplicate quote while
         // the first request is running.
         if (_active is null || _busy) return;
+        _busy = true;
 
         // La fenêtre propriétaire est récupérée une fois, pour la confirmation des lignes non validées.
         var fenetre = TopLevel.GetTopLevel(this) as Window;
@@ -151,12 +152,14 @@ public partial class BodyShopEstimateView : UserControl
         if (_lignesSales.Count > 0)
         {
             Erreur("Des lignes n'ont pas pu être enregistrées : corrige-les avant de produire la soumission.");
+            _busy = false;
             return;
         }
         if (_active.CustomerId is null)
         {
             EnteteExpander.IsExpanded = true;
             Erreur("Rattache un client au dossier (panneau « Entête du dossier ») avant de produire la soumission.");
+            _busy = false;
             return;
         }
 
@@ -171,6 +174,7 @@ public partial class BodyShopEstimateView : UserControl
             if (fenetre is null)
             {
                 Erreur($"{aValider} ligne(s) à valider avant la soumission.");
+                _busy = false;
                 return;
             }
 
@@ -179,7 +183,7 @@ public partial class BodyShopEstimateView : UserControl
                 $"{aValider} ligne(s) proposée(s) par l'IA ne sont pas validées.\n\n" +
                 "Produire la soumission quand même ? Le montant envoyé au client inclura des lignes que personne n'a vérifiées.",
                 "Produire quand même", "Annuler").ShowDialog<bool>(fenetre);
-            if (!continuer) return;
+            if (!continuer) { _busy = false; return; }
         }
 
         _busy = true;
