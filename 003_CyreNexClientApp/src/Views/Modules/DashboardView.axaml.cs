@@ -798,6 +798,7 @@ public partial class DashboardView : UserControl
         // 📅 MTD — mois XXXX/12 si inclus sinon dernier mois dispo
         int lastYearWithRev = db.Invoices
             .Where(i => !i.Annuler && i.OperationType == "VNT" && i.Date < end)
+            .AsEnumerable()
             .Select(i => PlausibilityFilter.Instance.FormatInvoiceDate(i.Date).Year)
             .OrderByDescending(y => y).FirstOrDefault();
         // FirstOrDefault returns 0 when there are no sales, so the dossier year is used instead.
