@@ -139,8 +139,11 @@ public class PaymentsTests
         Click(Bouton(vue, "Afficher les éléments à payer"));
         await Until(() => Case(vue, nom) is { IsEnabled: true });
         Case(vue, nom)!.IsChecked = true;
+        var genre = Find<ComboBox>(vue, c => c.Width == 220);
+        genre.SelectedIndex = 1;
         Click(Bouton(vue, "Valider la sélection"));
         await Until(() => Affiche(vue, "• Paiement 1 : date d'échéance au-delà de 14 jours après la création du fichier (rejet par la norme)."));
+        genre.SelectedIndex = 0;
         Click(Bouton(vue, "Générer le fichier"));
         await Until(() => Affiche(vue, "Erreur : Paiement 1 : date d'échéance au-delà de 14 jours"));
 

@@ -50,6 +50,7 @@ public sealed class EftPaymentsView : UserControl
     private readonly StackPanel _alertes = new() { Spacing = 3 };
     private readonly StackPanel _resultat = new() { Spacing = 2 };
     private List<(Guid Id, string Nom)> _fournisseurs = new();
+    private string _genreCandidats = "vendors";
 
     public EftPaymentsView()
     {
@@ -186,6 +187,7 @@ public sealed class EftPaymentsView : UserControl
         try
         {
             _candidats.Children.Clear(); _cases.Clear(); _resultat.Children.Clear();
+            _genreCandidats = Genre;
             var liste = await _api.A2GetAsync<List<JsonElement>>("eft/candidates?kind=" + Genre) ?? new();
             if (liste.Count == 0) _candidats.Children.Add(A2Ui.Note(Genre == "payroll"
                 ? "Aucune fiche de paie approuvée à payer." : "Aucune facture fournisseur approuvée à payer."));
@@ -216,7 +218,7 @@ public sealed class EftPaymentsView : UserControl
         var ids = _cases.Where(c => c.Case.IsChecked == true).Select(c => c.Id).ToList();
         if (ids.Count == 0) { erreur = "Cochez au moins un élément à payer."; return null; }
         if (!DateTime.TryParseExact((_fonds.Text ?? "").Trim(), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var fonds)) { erreur = "Date des fonds invalide (AAAA-MM-JJ)."; return null; }
-        return new { kind = Genre, ids, fundsDate = fonds };
+        return new { kind = _genreCandidats, ids, fundsDate = fonds };
     }
 
     private async void OnPreview(object? s, RoutedEventArgs e)
