@@ -357,15 +357,16 @@ public partial class MedicalClinicView : UserControl
     }
 
     /// <summary>
-    /// Writes the loading text synchronously, then starts the load without awaiting it; LoadAsync
-    /// replaces the text when it finishes.
+    /// Writes the loading text synchronously, then awaits the load; LoadAsync replaces the text
+    /// when it finishes, and a failure shows the error message instead.
     /// </summary>
-    private void Refresh()
+    private async void Refresh()
     {
         // Controls are looked up by the names registered in InitializeComponent, so renaming one
         // in either place breaks this lookup with a null-forgiving dereference.
         this.FindControl<TextBlock>("StatusText")!.Text = "Chargement…";
-        _ = LoadAsync();
+        try { await LoadAsync(); }
+        catch (Exception ex) { this.FindControl<TextBlock>("StatusText")!.Text = ex.Message; }
     }
 
     private async Task LoadAsync()
@@ -376,8 +377,8 @@ public partial class MedicalClinicView : UserControl
         try { await _window!.SendAsync(HttpMethod.Post, "/api/MedicalActCodes/seed-defaults"); } catch { }
 
         // All five GETs start before any await so they run concurrently; WhenAll then waits for
-        // every one, and a fault in any of them surfaces from the await and leaves the lists and
-        // status text as they were.
+        // every one, and a fault in any of them surfaces from the await, leaves the lists as they
+        // were, and is shown in the status text by Refresh.
         var patientsTask = _window!.GetJsonAsync<List<MedicalPatient>>("/api/MedicalPatients");
         var visitsTask = _window!.GetJsonAsync<List<MedicalVisit>>("/api/MedicalVisits");
         var codesTask = _window!.GetJsonAsync<List<MedicalActCode>>("/api/MedicalActCodes");
