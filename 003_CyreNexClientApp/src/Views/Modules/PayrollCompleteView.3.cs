@@ -145,7 +145,9 @@ public sealed partial class PayrollCompleteView : UserControl
             new() { Text = Str(s, prop), PlaceholderText = placeholder, MaxLength = max };
 
         var fss = Box("healthServicesFundRate");
+        if (s.TryGetProperty("healthServicesFundRate", out var fssEl) && fssEl.ValueKind == JsonValueKind.Number) fss.Text = (fssEl.GetDecimal() * 100m).ToString("0.#####");
         var cnesst = Box("cnesstRate");
+        if (s.TryGetProperty("cnesstRate", out var csnEl) && csnEl.ValueKind == JsonValueKind.Number) cnesst.Text = (csnEl.GetDecimal() * 100m).ToString("0.#####");
         var rp = Box("federalBusinessNumber", "", 9);
         var rs = Box("quebecPayrollAccountNumber", "", 7);
         var neq = Box("quebecEnterpriseNumber", "", 10);
