@@ -341,9 +341,10 @@ public sealed partial class PayrollCompleteView : UserControl
         ok.IsEnabled = false;
         stack.Children.Add(ok);
 
-        // Falls back to the first draft when the selected item carries no PeriodInfo tag.
+        // Falls back to the preselected draft, then to the first draft, when no combo item carries a PeriodInfo tag.
         PeriodInfo Selected() =>
-            (periodCombo!.SelectedItem as ComboBoxItem)?.Tag as PeriodInfo ?? drafts[0];
+            (periodCombo?.SelectedItem as ComboBoxItem)?.Tag as PeriodInfo
+            ?? drafts.FirstOrDefault(p => p.Id == preselectPeriodId) ?? drafts[0];
 
         void Rebuild()
         {
@@ -391,7 +392,7 @@ public sealed partial class PayrollCompleteView : UserControl
 
         // Changing the period rebuilds the employee rows for that period's frequency.
         if (periodCombo != null) periodCombo.SelectionChanged += (_, _) => Rebuild();
-        Rebuild();
+        if (periodCombo != null || drafts.Any(p => p.Id == preselectPeriodId)) Rebuild();
         await dlg.ShowDialog(this.TopLevel());
     }
 
