@@ -139,9 +139,13 @@ public class PayrollTests
         var r = Find<RepresentanteView>(Find<HrView>(await ShellAsync(ModuleId.Hr)));
         await Until(() => r.FournisseurBox.ItemCount > 0);
         r.FournisseurBox.SelectedIndex = r.FournisseurBox.Items.Cast<string>().ToList().IndexOf("Julie Conseil inc.");
-        r.NomBox.Text = "Julie"; r.DebutBox.Text = "2026-01-01";
+        r.NomBox.Text = "Julie T."; r.DebutBox.Text = "2026-01-01";
         Click(r.EnregistrerBtn);
         await Until(() => r.RepCombo.SelectedIndex == 0);
+        r.NomBox.Text = "Julie";
+        Click(r.EnregistrerBtn);
+        await Until(() => r.RepCombo.Items.Contains("Julie"));
+        Assert.Equal(1, r.RepCombo.ItemCount);
         r.EntrepriseBox.Text = "Boulangerie Lévis";
         Click(r.InscrireBtn);
         await Until(() => r.StatusText.Text?.StartsWith("Prospect inscrit") == true);

@@ -119,7 +119,7 @@ public sealed partial class RepresentanteView : UserControl
             if (RepCombo.SelectedIndex >= 0 && RepCombo.SelectedIndex < _reps.Count)
             {
                 Remplir(_reps[RepCombo.SelectedIndex]);
-                await ChargerRegistreAsync();
+                await Garde(ChargerRegistreAsync);
             }
         };
         EnregistrerBtn.Click += async (_, _) => await Garde(EnregistrerAsync);
@@ -277,6 +277,7 @@ public sealed partial class RepresentanteView : UserControl
             throw new InvalidOperationException("Date d'entrée en vigueur : AAAA-MM-JJ.");
         var dto = new RepDto
         {
+            Id = RepId ?? Guid.Empty,
             VendorId = _fournisseurs[FournisseurBox.SelectedIndex].Id,
             FullName = NomBox.Text.Trim(),
             Email = CourrielBox.Text,
