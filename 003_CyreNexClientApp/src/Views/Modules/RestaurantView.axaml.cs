@@ -23,10 +23,10 @@ public partial class RestaurantView : UserControl
             if (lignes.Count == 0) { _jLignes.Children.Add(A2Ui.Note("Aucune ligne au journal pour le mois en cours.")); }
             foreach (var l in lignes)
             {
-                // Timestamps parse with RoundtripKind so a trailing zone marker is kept;
-                // ToUniversalTime then gives UTC for display. An unparseable value shows an empty
-                // time rather than failing the line.
-                var quand = DateTime.TryParse(JT(l, "occurredAtUtc"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var d) ? RestaurantFr.Heure(d.ToUniversalTime()) : "";
+                // Timestamps parse as UTC (a zoneless value is taken as UTC, a zone marker is
+                // honoured); Heure then shows them in local time. An unparseable value shows an
+                // empty time rather than failing the line.
+                var quand = DateTime.TryParse(JT(l, "occurredAtUtc"), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out var d) ? RestaurantFr.Heure(d) : "";
                 // Service day is reduced to its date part; if it cannot be parsed the raw text is
                 // shown as is.
                 var jour = DateTime.TryParse(JT(l, "serviceDay"), CultureInfo.InvariantCulture, DateTimeStyles.None, out var jd) ? jd.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : JT(l, "serviceDay");
