@@ -89,6 +89,10 @@ public class VerticalsTests
         Tous<TextBox>(boite)[2].Text = "Luc";
         Click(Bouton(boite, "Ajouter le cotitulaire du bail"));
         await Until(() => Texte().Contains("Bail RL-31-A : case B = 2"));
+        var export = Bouton(boite, "Exporter le CSV de saisie");
+        await Until(() => export.IsEnabled);
+        Tous<NumericUpDown>(boite)[0].Value -= 1;
+        Assert.False(export.IsEnabled);
     }
 
     [AvaloniaFact]

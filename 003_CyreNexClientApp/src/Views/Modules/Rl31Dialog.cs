@@ -73,6 +73,7 @@ internal sealed class Rl31Dialog : Window
         calculer.Classes.Add("ft-primary");
         calculer.Click += async (_, _) => await CalculerAsync();
         _csv.Click += async (_, _) => await ExporterAsync();
+        _year.ValueChanged += (_, _) => _csv.IsEnabled = false;
         toolbar.Children.Add(A1Commun.Etiquette("Année :"));
         toolbar.Children.Add(_year);
         toolbar.Children.Add(calculer);
@@ -175,6 +176,7 @@ internal sealed class Rl31Dialog : Window
     {
         try
         {
+            _csv.IsEnabled = false;
             using HttpClient http = A1Commun.NewHttp();
             HttpResponseMessage response = await http.GetAsync(A1Commun.Api($"real-estate/rl31/year/{Annee}"));
             if (!response.IsSuccessStatusCode)
