@@ -22,6 +22,8 @@ public partial class SalonView : UserControl
             StatusText.Text = "Ce rendez-vous est déjà terminé.";
             return;
         }
+        var previousStatus = a.Status;
+        var previousTotal = a.TotalCharged;
         a.Status = SalonAppointmentStatus.Completed;
         // The amount charged is the service price plus the tip, e.g. 40.00 + 5.00 = 45.00.
         a.TotalCharged = a.Price + a.Tip;
@@ -34,7 +36,12 @@ public partial class SalonView : UserControl
             StatusText.Text = $"✓ RDV terminé — {a.TotalCharged:C2}";
             ToastService.Success($"Rendez-vous terminé — {a.Customer?.Name} · {a.TotalCharged:C2}");
         }
-        catch (Exception ex) { StatusText.Text = $"Erreur : {ex.Message}"; }
+        catch (Exception ex)
+        {
+            a.Status = previousStatus;
+            a.TotalCharged = previousTotal;
+            StatusText.Text = $"Erreur : {ex.Message}";
+        }
     }
 
     private async void DeleteAppointmentAsync(object? sender)
