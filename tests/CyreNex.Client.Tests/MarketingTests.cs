@@ -227,10 +227,14 @@ public class MarketingTests
         await Until(() => Affiche(vue, $"@{Nom}   ✅ Prêt (mode réel)"));
         Assert.Contains(await App.Api.ApiService.ListSocialMediaSupportedAccountsAsync(), c => c.DisplayName == "@" + Nom && c.Network == "mastodon" && c.CanPublish);
 
-        var carte = Find<StackPanel>(Named<ItemsControl>(vue, "AccountsList"), p => p.Children.OfType<TextBlock>().Any(t => t.Text!.StartsWith($"@{Nom}   ")));
-        await ClickModal<ConfirmDialog>(shell, Bouton(carte, "🗑 Déconnecter"), d => Click(Named<Button>(d, "Confirmer")));
-        await Until(() => !Affiche(Named<ItemsControl>(vue, "AccountsList"), $"@{Nom}   "));
-        Assert.DoesNotContain(await App.Api.ApiService.ListSocialMediaManagerAccountsAsync(), c => c.DisplayName == "@" + Nom);
+        var premier = (await App.Api.ApiService.ListSocialMediaManagerAccountsAsync()).Single(c => c.DisplayName == "@" + Nom).Id;
+        await App.Api.ApiService.SaveSocialMediaManagerAccountAsync("@" + Nom, "mastodon", "jeton-double");
+        Click(Bouton(vue, "↻ Actualiser"));
+        IEnumerable<StackPanel> Cartes() => Named<ItemsControl>(vue, "AccountsList").GetLogicalDescendants().OfType<StackPanel>().Where(p => p.Children.OfType<TextBlock>().Any(t => t.Text!.StartsWith($"@{Nom}   ")));
+        await Until(() => Cartes().Count() == 2);
+        await ClickModal<ConfirmDialog>(shell, Bouton(Cartes().Last(), "🗑 Déconnecter"), d => Click(Named<Button>(d, "Confirmer")));
+        await Until(() => Cartes().Count() == 1);
+        Assert.Equal(premier, (await App.Api.ApiService.ListSocialMediaManagerAccountsAsync()).Single(c => c.DisplayName == "@" + Nom).Id);
     }
 
     [AvaloniaFact]

@@ -33,6 +33,7 @@ public partial class SocialMediaView : UserControl
     private readonly ObservableCollection<TargetRow> _targets = new();
     private readonly ObservableCollection<PostCard> _posts = new();
     private readonly ObservableCollection<AccountCard> _accounts = new();
+    private System.Collections.Generic.List<CyreNex.Tenant.Domain.Entities.SocialMediaManagerAccount> _accountEntities = new();
 
     private Button RefreshBtn = null!;
     private Button NewPostBtn = null!;
@@ -262,13 +263,17 @@ public partial class SocialMediaView : UserControl
     {
         // The account card is found through the DataContext of the clicked control. If there is no
         // card or its name is empty, nothing is done.
-        var name = ((sender as Control)?.DataContext as AccountCard)?.Name;
+        var card = (sender as Control)?.DataContext as AccountCard;
+        var name = card?.Name;
         if (string.IsNullOrWhiteSpace(name)) return null;
-        var all = ApiService.ListSocialMediaManagerAccountsAsync().GetAwaiter().GetResult();
-        // The lookup uses the same fallback chain as the card names built in
-        // BuildAccountsCardsAsync: DisplayName, then PlatformKey, then Id. If two accounts share a
-        // name, the first match is returned.
-        return all.FirstOrDefault(a => (a.DisplayName ?? a.PlatformKey ?? a.Id) == name);
+        // The lookup uses the accounts kept by BuildAccountsCardsAsync, in the same order as the
+        // cards, so the position of the clicked card gives its account even if names repeat.
+        var index = -1;
+        for (var i = 0; i < _accounts.Count; i++)
+            if (ReferenceEquals(_accounts[i], card)) { index = i; break; }
+        if (index < 0 || index >= _accountEntities.Count) return null;
+        var found = _accountEntities[index];
+        return (found.DisplayName ?? found.PlatformKey ?? found.Id) == name ? found : null;
     }
 
     private void OnRemoveAccount(object? sender, RoutedEventArgs e)
@@ -299,7 +304,9 @@ public partial class SocialMediaView : UserControl
         var all = await ApiService.ListSocialMediaManagerAccountsAsync();
         var cards = new System.Collections.Generic.List<AccountCard>();
         // Account cards are shown oldest first, but posts are listed newest first.
-        foreach (var a in all.OrderBy(a => a.CreatedAt))
+        var ordered = all.OrderBy(a => a.CreatedAt).ToList();
+        _accountEntities = ordered;
+        foreach (var a in ordered)
         {
             var name = a.DisplayName ?? a.PlatformKey ?? a.Id;
             // Status matching ignores case. An unknown status is shown as-is on the badge.
