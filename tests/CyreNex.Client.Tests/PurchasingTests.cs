@@ -70,6 +70,8 @@ public class PurchasingTests
         Named<ComboBox>(view, "StatusCombo").SelectedIndex = 2;
         Click(Bouton(view, "💾 Enregistrer"));
         await Until(() => Named<TextBlock>(view, "StatusText").Text == "Approuvée et comptabilisée : QD-100");
+        Click(Bouton(view, "💾 Enregistrer"));
+        await Until(() => Named<TextBlock>(view, "StatusText").Text == "Enregistré : QD-100");
 
         Click(Bouton(view, "💰 Paiements"));
         var paiement = await Dialogue<VendorBillPaymentsDialog>(shell);

@@ -237,6 +237,7 @@ namespace CyreNex.Client.App.Views.Modules
                         return;
                     }
                     ToastService.Success($"✓ Facture {saved.Number} approuvée et comptabilisée");
+                    _current.Status = VendorBillStatus.Approved;
                     // Paid is never set here. The bill is approved, and the user is pointed to the
                     // payment window so the payment gets recorded.
                     ShowStatus(requested == VendorBillStatus.Paid
