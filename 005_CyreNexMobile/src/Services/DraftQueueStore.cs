@@ -32,11 +32,12 @@ public static class DraftQueueStore
         string? LastError);
 
     /// <summary>
-    /// One slot, so only one file read or write runs at a time. A load-modify-save sequence is not
-    /// atomic: two enqueues running together can each load the same list, and the second save drops
-    /// the first item.
+    /// One slot, so only one file read or write runs at a time. Load-modify-save sequences are
+    /// serialized by _updateLock, so two enqueues running together cannot drop each other's item.
     /// </summary>
     private static readonly SemaphoreSlim _lock = new(1, 1);
+
+    private static readonly SemaphoreSlim _updateLock = new(1, 1);
 
     private static string QueuePath
     {
@@ -72,37 +73,55 @@ public static class DraftQueueStore
     /// </summary>
     public static async Task EnqueueAsync(DraftKind kind, object payload, CancellationToken ct = default)
     {
-        var items = await LoadAllAsync(ct);
-        var item = new DraftItem(
-            Id: Guid.NewGuid().ToString("N"),
-            Kind: kind,
-            PayloadJson: JsonSerializer.Serialize(payload),
-            CreatedAtUtc: DateTime.UtcNow.ToString("o"),
-            RetryCount: 0,
-            LastError: null);
-        items.Add(item);
-        await SaveAllAsync(items, ct);
+        await _updateLock.WaitAsync(ct);
+        try
+        {
+            var items = await LoadForUpdateAsync(ct);
+            if (items is null) return;
+            var item = new DraftItem(
+                Id: Guid.NewGuid().ToString("N"),
+                Kind: kind,
+                PayloadJson: JsonSerializer.Serialize(payload),
+                CreatedAtUtc: DateTime.UtcNow.ToString("o"),
+                RetryCount: 0,
+                LastError: null);
+            items.Add(item);
+            await SaveAllAsync(items, ct);
+        }
+        finally { _updateLock.Release(); }
     }
 
     public static async Task RemoveAsync(string id, CancellationToken ct = default)
     {
-        var items = await LoadAllAsync(ct);
-        // An unknown id leaves the list unchanged but still rewrites the file.
-        items.RemoveAll(x => x.Id == id);
-        await SaveAllAsync(items, ct);
+        await _updateLock.WaitAsync(ct);
+        try
+        {
+            var items = await LoadForUpdateAsync(ct);
+            if (items is null) return;
+            // An unknown id leaves the list unchanged but still rewrites the file.
+            items.RemoveAll(x => x.Id == id);
+            await SaveAllAsync(items, ct);
+        }
+        finally { _updateLock.Release(); }
     }
 
     public static async Task MarkErrorAsync(string id, string error, CancellationToken ct = default)
     {
-        var items = await LoadAllAsync(ct);
-        var item = items.Find(x => x.Id == id);
-        // An item already removed, for example by another replay, is ignored silently.
-        if (item is null) return;
-        items.RemoveAll(x => x.Id == id);
-        // The updated item is moved to the end of the list, so failed drafts drift behind newer
-        // ones in the next replay.
-        items.Add(item with { RetryCount = item.RetryCount + 1, LastError = error });
-        await SaveAllAsync(items, ct);
+        await _updateLock.WaitAsync(ct);
+        try
+        {
+            var items = await LoadForUpdateAsync(ct);
+            if (items is null) return;
+            var item = items.Find(x => x.Id == id);
+            // An item already removed, for example by another replay, is ignored silently.
+            if (item is null) return;
+            items.RemoveAll(x => x.Id == id);
+            // The updated item is moved to the end of the list, so failed drafts drift behind newer
+            // ones in the next replay.
+            items.Add(item with { RetryCount = item.RetryCount + 1, LastError = error });
+            await SaveAllAsync(items, ct);
+        }
+        finally { _updateLock.Release(); }
     }
 
     public static async Task ClearAsync(CancellationToken ct = default)
@@ -259,6 +278,19 @@ public static class DraftQueueStore
         if (el.ValueKind != JsonValueKind.Number) return def;
         // GetInt32 throws for a fractional or out-of-range number. It does not fall back to def.
         return el.GetInt32();
+    }
+
+    private static async Task<List<DraftItem>?> LoadForUpdateAsync(CancellationToken ct)
+    {
+        await _lock.WaitAsync(ct);
+        try
+        {
+            if (!File.Exists(QueuePath)) return new List<DraftItem>();
+            var json = await File.ReadAllTextAsync(QueuePath, ct);
+            return JsonSerializer.Deserialize<List<DraftItem>>(json) ?? new List<DraftItem>();
+        }
+        catch { return null; }
+        finally { _lock.Release(); }
     }
 
     private static async Task SaveAllAsync(List<DraftItem> list, CancellationToken ct = default)
