@@ -150,11 +150,12 @@ public static class MobileForgeronV2Client
             ForgeronV2Reply? final = null;
 
             string? line;
-            while ((line = await reader.ReadLineAsync()) != null)
+            using var readCts = CancellationTokenSource.CreateLinkedTokenSource(ct);
+            readCts.CancelAfter(http.Timeout);
+            while ((line = await reader.ReadLineAsync(readCts.Token)) != null)
             {
-                // ReadLineAsync gets no token, so cancellation is checked once per line read. A
-                // stalled stream is only interrupted by the 300-second timeout or by the next line
-                // arriving.
+                // ReadLineAsync gets a token linked to ct and to the client timeout, so a stalled
+                // stream is interrupted by cancellation or by the 300-second timeout.
                 ct.ThrowIfCancellationRequested();
                 // Only "data:" lines carry payloads. Event names, SSE comments and blank separator
                 // lines are skipped.
