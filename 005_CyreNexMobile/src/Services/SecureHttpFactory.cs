@@ -56,6 +56,7 @@ public static class SecureHttpFactory
 
                 // Primeiro: server-side validation (cadeia X509 + expiração + hostnames).
                 if (errors != SslPolicyErrors.None) return false;
+                if (!PinningActive) return true;
 
                 // Only reached once the platform's own chain, expiry and host-name checks have all
                 // passed, so a pin narrows trust and never widens it.
