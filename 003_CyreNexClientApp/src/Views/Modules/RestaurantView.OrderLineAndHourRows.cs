@@ -10,10 +10,10 @@ namespace CyreNex.Client.App.Views.Modules;
 
 public partial class RestaurantView : UserControl
 {
-    private partial class XamlClosure_68
+    private partial class RowTemplates
     {
         // Zeile einer Rechnungsposition: Name, Menge und Beträge
-        public static object Build_6(IServiceProvider serviceProvider)
+        public static object OrderLineRow(IServiceProvider serviceProvider)
         {
             // Name takes twice each amount column's share and quantity a fixed 60. Example: 660
             // wide gives 600 for 6 stars, so 200 for name and 100 per amount.
@@ -76,7 +76,7 @@ public partial class RestaurantView : UserControl
         }
 
         // Zeile der Stundenübersicht: Stunde, Anzahl und Umsatz
-        public static object Build_7(IServiceProvider serviceProvider)
+        public static object HourRow(IServiceProvider serviceProvider)
         {
             // Hour and count are fixed; revenue takes the remaining width.
             var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("70,60,*") };

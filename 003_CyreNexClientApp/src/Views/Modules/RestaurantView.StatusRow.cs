@@ -8,9 +8,9 @@ namespace CyreNex.Client.App.Views.Modules;
 
 public partial class RestaurantView : UserControl
 {
-    private partial class XamlClosure_68
+    private partial class RowTemplates
     {
-        public static object Build_8(System.IServiceProvider _)
+        public static object StatusRow(System.IServiceProvider _)
         {
             var nameText = new TextBlock
             {

@@ -11,9 +11,9 @@ namespace CyreNex.Client.App.Views.Modules;
 
 public partial class SalonView : UserControl
 {
-    private partial class XamlClosure_70
+    private partial class RowTemplates
     {
-        public static object Build_5(IServiceProvider serviceProvider)
+        public static object CommissionRow(IServiceProvider serviceProvider)
         {
             var row = new Border
             {

@@ -195,7 +195,7 @@ public partial class SalonView
 
     // ───────────── Modèles de lignes (XAML compilé : les builders absents) ─────────────
 
-    private partial class XamlClosure_70
+    private partial class RowTemplates
     {
         private static SalonView Vue(IServiceProvider sp) => (SalonView)((IRootObjectProvider)sp.GetService(typeof(IRootObjectProvider))!).RootObject;
 
@@ -229,7 +229,7 @@ public partial class SalonView
         }
 
         /// <summary>Ligne d'un service du catalogue, sous l'en-tête CODE · SERVICE · CATÉGORIE · DURÉE · PRIX · COMMISSION.</summary>
-        public static object Build_1(IServiceProvider sp)
+        public static object ServiceRow(IServiceProvider sp)
         {
             var vue = Vue(sp);
             var grille = new Grid { ColumnDefinitions = new ColumnDefinitions("130,2*,1.2*,100,110,120,Auto"), Height = 42 };
@@ -246,7 +246,7 @@ public partial class SalonView
         }
 
         /// <summary>Ligne d'un rendez-vous, sous l'en-tête DATE / HEURE · CLIENT · EMPLOYÉ(E) · SERVICE · DURÉE · STATUT · PRIX · POURBOIRE.</summary>
-        public static object Build_2(IServiceProvider sp)
+        public static object AppointmentRow(IServiceProvider sp)
         {
             var vue = Vue(sp);
             var grille = new Grid { ColumnDefinitions = new ColumnDefinitions("150,1.6*,1.3*,1.8*,80,110,110,110,Auto"), Height = 42 };
@@ -275,6 +275,6 @@ public partial class SalonView
             d.ToLocalTime().ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
 
         /// <summary>Un rendez-vous de la journée d'un(e) employé(e) : la ligne de BuildAppointmentRow.</summary>
-        public static object Build_4(IServiceProvider sp) => Vue(sp).BuildAppointmentRow();
+        public static object CalendarSlotRow(IServiceProvider sp) => Vue(sp).BuildAppointmentRow();
     }
 }

@@ -13,12 +13,12 @@ namespace CyreNex.Client.App.Views.Modules;
 public partial class SalonView : UserControl
 {
 
-    private partial class XamlClosure_70
+    private partial class RowTemplates
     {
         /// <summary>
         /// Builds one calendar row. All bindings resolve against the row's data context.
         /// </summary>
-        public static object Build_3(IServiceProvider serviceProvider)
+        public static object ScheduleRow(IServiceProvider serviceProvider)
         {
             var border = new Border
             {
@@ -83,7 +83,7 @@ public partial class SalonView : UserControl
             var slots = new ItemsControl
             {
                 Margin = new Thickness(16, 0, 0, 0),
-                ItemTemplate = new FuncDataTemplate<SalonCalendarSlotDto>((_, _) => (Control)Build_4(serviceProvider))
+                ItemTemplate = new FuncDataTemplate<SalonCalendarSlotDto>((_, _) => (Control)CalendarSlotRow(serviceProvider))
             };
             slots.Bind(ItemsControl.ItemsSourceProperty, new Binding("Slots"));
             stack.Children.Add(slots);

@@ -143,11 +143,11 @@ public partial class SalonView : UserControl
             HeaderLabel("COMMISSION", 5, true, true),
             HeaderLabel("ACTIONS", 6, false, true)));
 
-        // Each SalonService in ServicesList is drawn by the deferred template Build_1. Changing
+        // Each SalonService in ServicesList is drawn by the deferred template ServiceRow. Changing
         // the DataType here without changing that builder would break the bindings.
         var list = Register(scope, "ServicesList", new ItemsControl
         {
-            ItemTemplate = CreateTemplate(typeof(SalonService), &XamlClosure_70.Build_1, serviceProvider)
+            ItemTemplate = CreateTemplate(typeof(SalonService), &RowTemplates.ServiceRow, serviceProvider)
         });
         var scroll = new ScrollViewer { Content = list };
         Grid.SetRow(scroll, 1);
@@ -229,7 +229,7 @@ public partial class SalonView : UserControl
 
         var table = new Grid { RowDefinitions = new RowDefinitions("40,*") };
         // The column string holds nine columns, one for each header label. The SalonAppointment
-        // template Build_2 needs the same layout.
+        // template AppointmentRow needs the same layout.
         table.Children.Add(CreateHeaderStrip("150,1.6*,1.3*,1.8*,80,110,110,110,Auto",
             HeaderLabel("DATE / HEURE", 0),
             HeaderLabel("CLIENT", 1),
@@ -243,7 +243,7 @@ public partial class SalonView : UserControl
 
         var list = Register(scope, "AppointmentsList", new ItemsControl
         {
-            ItemTemplate = CreateTemplate(typeof(SalonAppointment), &XamlClosure_70.Build_2, serviceProvider)
+            ItemTemplate = CreateTemplate(typeof(SalonAppointment), &RowTemplates.AppointmentRow, serviceProvider)
         });
         var scroll = new ScrollViewer { Content = list };
         Grid.SetRow(scroll, 1);
@@ -290,11 +290,11 @@ public partial class SalonView : UserControl
         content.Children.Add(CreateCard(0, true, toolbar));
 
         // Each schedule entry is a SalonEmployeeScheduleDto, shown one card per employee by
-        // Build_3.
+        // ScheduleRow.
         var list = Register(scope, "DayScheduleList", new ItemsControl
         {
             Margin = new Thickness(0, 4, 0, 10),
-            ItemTemplate = CreateTemplate(typeof(SalonEmployeeScheduleDto), &XamlClosure_70.Build_3, serviceProvider)
+            ItemTemplate = CreateTemplate(typeof(SalonEmployeeScheduleDto), &RowTemplates.ScheduleRow, serviceProvider)
         });
         content.Children.Add(CreateCard(1, false, new ScrollViewer { Content = list }));
 
@@ -371,7 +371,7 @@ public partial class SalonView : UserControl
         content.Children.Add(CreateCard(1, true, detail));
 
         var table = new Grid { RowDefinitions = new RowDefinitions("40,*") };
-        // This strip has eight columns and the SalonCommission template Build_5 has to match them.
+        // This strip has eight columns and the SalonCommission template CommissionRow has to match them.
         // The last column, PAYÉE, has no trailing gap.
         table.Children.Add(CreateHeaderStrip("2*,120,120,80,120,120,120,90",
             HeaderLabel("EMPLOYÉ(E)", 0),
@@ -385,7 +385,7 @@ public partial class SalonView : UserControl
 
         var list = Register(scope, "CommissionsList", new ItemsControl
         {
-            ItemTemplate = CreateTemplate(typeof(SalonCommission), &XamlClosure_70.Build_5, serviceProvider)
+            ItemTemplate = CreateTemplate(typeof(SalonCommission), &RowTemplates.CommissionRow, serviceProvider)
         });
         var scroll = new ScrollViewer { Content = list };
         Grid.SetRow(scroll, 1);
