@@ -10,7 +10,7 @@ using CyreNex.Mobile.Services;
 namespace CyreNex.Mobile.Views
 {
     /// <summary>
-    /// Vague 3 CyreNex Mobile: bancaire / paie / projets listings.
+    /// CyreNex Mobile: bancaire / paie / projets listings.
     /// </summary>
     public partial class MainView : UserControl
     {
@@ -54,7 +54,7 @@ namespace CyreNex.Mobile.Views
                     stack.Children.Add(new TextBlock { Text = $"{t.Date:dd MMM yyyy} — {t.Description}", FontSize = 13, TextWrapping = TextWrapping.Wrap });
                     // When the transaction is not reconciled, the line still ends with a trailing
                     // space after the amount.
-                    stack.Children.Add(new TextBlock { Text = amountSign + t.Amount.ToString("C2", FRv23) + " " + (t.Reconciled ? "✓ rapproché" : ""), FontSize = 12, FontWeight = FontWeight.Bold, Foreground = Brush.Parse(amountColor) });
+                    stack.Children.Add(new TextBlock { Text = amountSign + t.Amount.ToString("C2", FR) + " " + (t.Reconciled ? "✓ rapproché" : ""), FontSize = 12, FontWeight = FontWeight.Bold, Foreground = Brush.Parse(amountColor) });
                     BankingPanel.Children.Add(WrapCard(stack));
                 }
             }
@@ -98,14 +98,14 @@ namespace CyreNex.Mobile.Views
 
             // "C0" rounds the total to whole currency units for display only; the decimal sum
             // itself is exact.
-            AppendInfoCard(PayrollPanel, "📊 Équipe", $"{emps.Count} employé(s) actif(s)\nMasse salariale annuelle: {totalSalaries.ToString("C0", FRv23)}");
+            AppendInfoCard(PayrollPanel, "📊 Équipe", $"{emps.Count} employé(s) actif(s)\nMasse salariale annuelle: {totalSalaries.ToString("C0", FR)}");
 
                 foreach (var emp in emps)
             {
                 var stack = new StackPanel { Spacing = 4 };
                 stack.Children.Add(new TextBlock { Text = "👤 " + emp.FullName, FontWeight = FontWeight.Bold, FontSize = 14 });
                 var info = (emp.Title ?? "—") + " · " + (emp.Department ?? "—");
-                if (emp.Salary.HasValue) info += " · " + emp.Salary.Value.ToString("C0", FRv23) + "/an";
+                if (emp.Salary.HasValue) info += " · " + emp.Salary.Value.ToString("C0", FR) + "/an";
                 stack.Children.Add(new TextBlock { Text = info, FontSize = 12, Foreground = Brush.Parse("#5A6675") });
                 PayrollPanel.Children.Add(WrapCard(stack));
             }
@@ -123,7 +123,7 @@ namespace CyreNex.Mobile.Views
                     if (n++ >= 10) break;
                     var stack = new StackPanel { Spacing = 4 };
                     stack.Children.Add(new TextBlock { Text = $"💵 {p.EmployeeName} — {p.PeriodEnd:dd MMM yyyy}", FontWeight = FontWeight.Bold, FontSize = 13 });
-                    stack.Children.Add(new TextBlock { Text = "Brut: " + p.Gross.ToString("C2", FRv23) + " · Net: " + p.Net.ToString("C2", FRv23), FontSize = 12, Foreground = Brush.Parse("#5A6675") });
+                    stack.Children.Add(new TextBlock { Text = "Brut: " + p.Gross.ToString("C2", FR) + " · Net: " + p.Net.ToString("C2", FR), FontSize = 12, Foreground = Brush.Parse("#5A6675") });
                     PayrollPanel.Children.Add(WrapCard(stack));
                 }
                 }
@@ -169,7 +169,7 @@ namespace CyreNex.Mobile.Views
                 // Thresholds are strict: exactly 90% is orange, exactly 70% is green. Spending
                 // over the budget gives a value above 100, also red.
                 var burnColor = burn > 90 ? "#C0392B" : burn > 70 ? "#D17B3F" : "#27AE60";
-                stack.Children.Add(new TextBlock { Text = $"{p.Status} · Budget {p.Budget.ToString("C0", FRv23)} · Dépensé {p.Spent.ToString("C0", FRv23)} ({burn:0}%)", FontSize = 12, Foreground = Brush.Parse(burnColor) });
+                stack.Children.Add(new TextBlock { Text = $"{p.Status} · Budget {p.Budget.ToString("C0", FR)} · Dépensé {p.Spent.ToString("C0", FR)} ({burn:0}%)", FontSize = 12, Foreground = Brush.Parse(burnColor) });
                 if (p.StartDate.HasValue)
                 {
                     stack.Children.Add(new TextBlock { Text = $"Début: {p.StartDate.Value:dd MMM yyyy}", FontSize = 11, Foreground = Brush.Parse("#5A6675") });

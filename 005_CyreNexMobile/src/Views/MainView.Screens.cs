@@ -148,7 +148,7 @@ public partial class MainView
             AppendInfoCard(BankingPanel, "🏦 Comptes bancaires", $"{accounts.Count} compte(s)");
             foreach (var a in accounts)
             {
-                var btn = new Button { Classes = { "menu" }, Content = $"{a.Name} · {a.Number}\n{a.Balance.ToString("C2", FRv23)} {a.Currency}" };
+                var btn = new Button { Classes = { "menu" }, Content = $"{a.Name} · {a.Number}\n{a.Balance.ToString("C2", FR)} {a.Currency}" };
                 var (id, name) = (a.Id, a.Name);
                 btn.Click += async (_, _) => await ShowBankTransactionsAsync(id, name);
                 BankingPanel.Children.Add(btn);
@@ -183,7 +183,7 @@ public partial class MainView
             AppendInfoCard(BookingPanel, "📥 À confirmer", $"{inbox.Count} réservation(s)");
             foreach (var b in inbox)
             {
-                var card = Lines($"{b.Code} — {b.CustomerName}", $"{b.StartUtc.ToLocalTime():dd MMM yyyy HH:mm} · {b.Amount.ToString("C2", FRv23)} · {b.Status}");
+                var card = Lines($"{b.Code} — {b.CustomerName}", $"{b.StartUtc.ToLocalTime():dd MMM yyyy HH:mm} · {b.Amount.ToString("C2", FR)} · {b.Status}");
                 var code = b.Code;
                 card.Children.Add(SmallAction("✓ Confirmer", async () =>
                 {
@@ -206,11 +206,11 @@ public partial class MainView
         {
             var props = await MobileVerticalsClient.GetPropertiesAsync();
             var leases = await MobileVerticalsClient.GetLeasesAsync();
-            AppendInfoCard(RealEstatePanel, "📊 Parc", $"{props.Count} immeuble(s) · {props.Sum(p => p.Units)} logement(s)\nLoyers des baux : {leases.Sum(l => l.Rent).ToString("C2", FRv23)}/mois");
+            AppendInfoCard(RealEstatePanel, "📊 Parc", $"{props.Count} immeuble(s) · {props.Sum(p => p.Units)} logement(s)\nLoyers des baux : {leases.Sum(l => l.Rent).ToString("C2", FR)}/mois");
             foreach (var p in props)
-                RealEstatePanel.Children.Add(WrapCard(Lines("🏠 " + p.Address, $"{p.City} · {p.Units} logement(s) · {p.MonthlyRent.ToString("C2", FRv23)}/mois")));
+                RealEstatePanel.Children.Add(WrapCard(Lines("🏠 " + p.Address, $"{p.City} · {p.Units} logement(s) · {p.MonthlyRent.ToString("C2", FR)}/mois")));
             foreach (var l in leases)
-                RealEstatePanel.Children.Add(WrapCard(Lines("📄 " + l.TenantName, $"{l.PropertyAddress} · {l.Rent.ToString("C2", FRv23)}/mois · {l.Start:yyyy-MM-dd} → {(l.End?.ToString("yyyy-MM-dd") ?? "…")} · {l.Status}")));
+                RealEstatePanel.Children.Add(WrapCard(Lines("📄 " + l.TenantName, $"{l.PropertyAddress} · {l.Rent.ToString("C2", FR)}/mois · {l.Start:yyyy-MM-dd} → {(l.End?.ToString("yyyy-MM-dd") ?? "…")} · {l.Status}")));
         }
         catch (Exception ex) { AppendInfoCard(RealEstatePanel, "⚠ Erreur", ex.Message); }
     }
@@ -225,7 +225,7 @@ public partial class MainView
             AppendInfoCard(RestaurantPanel, "🍽 Salle", $"{tables.Count} table(s) · {tables.Sum(t => t.Seats)} place(s)\n" + string.Join(" · ", tables.Select(t => $"{t.Name} ({t.Status})")));
             foreach (var o in orders)
             {
-                var card = Lines($"{o.TableName} — {o.Total.ToString("C2", FRv23)}", $"Ouverte {o.OpenedAt.ToLocalTime():HH:mm} · {o.Status}");
+                var card = Lines($"{o.TableName} — {o.Total.ToString("C2", FR)}", $"Ouverte {o.OpenedAt.ToLocalTime():HH:mm} · {o.Status}");
                 var id = o.Id;
                 card.Children.Add(SmallAction("💳 Fermer (comptant)", async () =>
                 {
@@ -247,7 +247,7 @@ public partial class MainView
             AppendInfoCard(SalonPanel, "💇 Rendez-vous", $"{appts.Count} rendez-vous");
             foreach (var a in appts.OrderBy(a => a.StartUtc))
             {
-                var card = Lines($"{a.StartUtc.ToLocalTime():dd MMM HH:mm} — {a.CustomerName}", $"{a.ServiceName} · {a.Price.ToString("C2", FRv23)} · {a.Status}");
+                var card = Lines($"{a.StartUtc.ToLocalTime():dd MMM HH:mm} — {a.CustomerName}", $"{a.ServiceName} · {a.Price.ToString("C2", FR)} · {a.Status}");
                 var id = a.Id;
                 card.Children.Add(SmallAction("✕ Annuler", async () =>
                 {
@@ -294,7 +294,7 @@ public partial class MainView
         {
             var trades = await MobileVerticalsClient.GetCcqTradesAsync();
             var entries = await MobileVerticalsClient.GetCcqEntriesAsync();
-            AppendInfoCard(CcqPanel, "🏗 Heures CCQ", $"{entries.Count} entrée(s) · {entries.Sum(x => x.Hours):0.0} h · {entries.Sum(x => x.GrossPay).ToString("C2", FRv23)} brut");
+            AppendInfoCard(CcqPanel, "🏗 Heures CCQ", $"{entries.Count} entrée(s) · {entries.Sum(x => x.Hours):0.0} h · {entries.Sum(x => x.GrossPay).ToString("C2", FR)} brut");
 
             // Entry form: trade, hours and hourly rate for the current week.
             var picker = new ComboBox { HorizontalAlignment = HorizontalAlignment.Stretch, PlaceholderText = "Métier…",
@@ -312,7 +312,7 @@ public partial class MainView
             }));
             CcqPanel.Children.Add(WrapCard(form));
             foreach (var x in entries.OrderByDescending(x => x.WeekOf))
-                CcqPanel.Children.Add(WrapCard(Lines($"{x.TradeName} — semaine du {x.WeekOf:yyyy-MM-dd}", $"{x.Hours:0.0} h · {x.GrossPay.ToString("C2", FRv23)}")));
+                CcqPanel.Children.Add(WrapCard(Lines($"{x.TradeName} — semaine du {x.WeekOf:yyyy-MM-dd}", $"{x.Hours:0.0} h · {x.GrossPay.ToString("C2", FR)}")));
         }
         catch (Exception ex) { AppendInfoCard(CcqPanel, "⚠ Erreur", ex.Message); }
     }
@@ -321,7 +321,7 @@ public partial class MainView
     private async Task RefreshAuditLogAsync()
     {
         AuditLogPanel.Children.Clear();
-        var entries = await MobileVague8Client.GetAuditLogAsync(50);
+        var entries = await MobileToolsClient.GetAuditLogAsync(50);
         if (entries.Count == 0) { AuditLogPanel.Children.Add(EmptyText("Aucune entrée.")); return; }
         foreach (var a in entries)
             AuditLogPanel.Children.Add(WrapCard(Lines(a.Action + (string.IsNullOrEmpty(a.Target) ? "" : " · " + a.Target),

@@ -15,7 +15,7 @@ namespace CyreNex.Mobile.Views;
 /// <summary>Login, session start, the view's state and the shared UI helpers (toast, confirm, cards).</summary>
 public partial class MainView
 {
-    private bool _vague4Initialized, _vague10Initialized, _vague12Initialized;
+    private bool _searchSignatureAndSpinnerInitialized, _smartImportDropInitialized, _invoiceTemplatesSeeded;
     private bool _statsBannerShown, _mktLoading, _modulesPanelLoaded;
     private DispatcherTimer? _spinnerTimer;
     private int _spinnerTick;
@@ -99,9 +99,9 @@ public partial class MainView
         Vm.IsLoginActive = false;
         Vm.GoToDashboard();
 
-        InitializeVague4();
-        InitializeVague10();
-        InitializeVague12();
+        InitializeSearchSignatureAndSpinner();
+        InitializeSmartImportDrop();
+        SeedInvoiceTemplates();
 
         NotificationPoller.OnNewNotification -= OnNewNotification;
         NotificationPoller.OnNewNotification += OnNewNotification;
@@ -213,7 +213,7 @@ public partial class MainView
 
     /// <summary>Writes one line to the tenant's mobile audit log; callers do not wait for it.</summary>
     private Task AuditAsync(string action, string? target, string? detail) =>
-        MobileVague8Client.LogAuditAsync(action, target, detail);
+        MobileToolsClient.LogAuditAsync(action, target, detail);
 
     private void OnBackToMoreClick(object? sender, RoutedEventArgs e) => Vm.GoToMore();
 }

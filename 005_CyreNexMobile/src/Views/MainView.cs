@@ -14,13 +14,13 @@ namespace CyreNex.Mobile.Views
 {
     public partial class MainView : UserControl
     {
-        // ====== VAGUE 4 ======
-        internal void InitializeVague4()
+        // ====== Search, signature pad and spinner ======
+        internal void InitializeSearchSignatureAndSpinner()
         {
             // The guard makes this idempotent: without it, every later call would subscribe the
             // handlers again and start another timer.
-            if (_vague4Initialized) return;
-            _vague4Initialized = true;
+            if (_searchSignatureAndSpinnerInitialized) return;
+            _searchSignatureAndSpinnerInitialized = true;
 
             // Wire search handlers
             CustomerSearchBox.TextChanged += (_, _) => ApplyFilterCustomers();
@@ -79,7 +79,7 @@ namespace CyreNex.Mobile.Views
             UpdateSettingsAnalyticsInfo();
         }
 
-        // ====== VAGUE 5 Bis: Signature Pad (in Settings) ======
+        // ====== Signature Pad (in Settings) ======
         private void OnOpenSignaturePadClick(object sender, RoutedEventArgs e)
         {
             Vm.ShowSignaturePadScreen();

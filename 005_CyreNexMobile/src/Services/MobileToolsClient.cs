@@ -5,9 +5,9 @@ using System.Text.Json;
 namespace CyreNex.Mobile.Services;
 
 /// <summary>
-/// Vague 8 mobile — HTTP client + DTOs for the backend endpoints.
+/// HTTP client + DTOs for the audit log, cash-flow forecast, anomaly, recurring-invoice, smart-reminder and financial-coach endpoints.
 /// </summary>
-public static class MobileVague8Client
+public static class MobileToolsClient
 {
     /// <summary>
     /// A new client per call, with a 60 s timeout. A timeout surfaces as a cancellation exception

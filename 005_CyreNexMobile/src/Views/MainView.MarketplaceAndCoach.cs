@@ -11,7 +11,7 @@ namespace CyreNex.Mobile.Views;
 public partial class MainView
 {
     // ============================================================
-    // 🚀 VAGUE 10 — Marketplace + Coach IA + Smart Import + Dynamic modules
+    // 🚀 Marketplace + Coach IA + Smart Import + Dynamic modules
     // ============================================================
 
     public async System.Threading.Tasks.Task LoadMarketplaceCatalogAsync()
@@ -243,12 +243,12 @@ public partial class MainView
     // ============================================================
     // 📄 Smart Import — drag-drop
     // ============================================================
-    internal void InitializeVague10()
+    internal void InitializeSmartImportDrop()
     {
         // Guard against attaching the drag-drop handlers twice, which would run the drop handler
         // twice for each drop.
-        if (_vague10Initialized) return;
-        _vague10Initialized = true;
+        if (_smartImportDropInitialized) return;
+        _smartImportDropInitialized = true;
         var importScreen = this.FindControl<Avalonia.Controls.Grid>("SmartImportScreen");
         if (importScreen != null)
         {
@@ -315,7 +315,7 @@ public partial class MainView
             var thinking = AppendCoachMessage("🎓 Réflexion…", isUser: false, italic: true);
 
             // A null reply means the coach could not answer; it is shown as a message in the chat.
-            var reply = await MobileVague8Client.AskFinancialCoachAsync(msg);
+            var reply = await MobileToolsClient.AskFinancialCoachAsync(msg);
 
             // Remove the thinking placeholder
             CoachChatPanel.Children.Remove(thinking);

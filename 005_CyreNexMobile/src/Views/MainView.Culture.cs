@@ -14,10 +14,7 @@ namespace CyreNex.Mobile.Views;
 public partial class MainView : UserControl
 {
     /// <summary>
-    /// GetCultureInfo returns a cached read-only instance, so these three fields share one fr-CA
-    /// culture and none can be modified.
+    /// GetCultureInfo returns a cached read-only instance, so the fr-CA culture cannot be modified.
     /// </summary>
     private static readonly CultureInfo FR = CultureInfo.GetCultureInfo("fr-CA");
-    private static readonly CultureInfo FRv22 = CultureInfo.GetCultureInfo("fr-CA");
-    private static readonly CultureInfo FRv23 = CultureInfo.GetCultureInfo("fr-CA");
 }

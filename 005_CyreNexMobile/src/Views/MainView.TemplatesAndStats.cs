@@ -10,14 +10,14 @@ using CyreNex.Mobile.Services;
 
 namespace CyreNex.Mobile.Views;
 
-/// <summary>Vague 12 — Templates de factures + Stats du jour.</summary>
+/// <summary>Templates de factures + Stats du jour.</summary>
 public partial class MainView
 {
-    internal void InitializeVague12()
+    internal void SeedInvoiceTemplates()
     {
         // The flag makes the seeding below run at most once per view instance.
-        if (_vague12Initialized) return;
-        _vague12Initialized = true;
+        if (_invoiceTemplatesSeeded) return;
+        _invoiceTemplatesSeeded = true;
         // Seed defaults on first run
         if (InvoiceTemplatesStore.LoadAll().Count == 0)
         {
