@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations;
 namespace CyreNex.Tenant.Domain.Entities;
 
 /// <summary>
-/// Phase 7.13.5 — Record of Employment (RoE) — Service Canada's form that an employer has to
+/// Record of Employment (RoE) — Service Canada's form that an employer has to
 /// submit within 5 calendar days of an employee's separation. Covers the e-filing portion of
 /// the separation workflow. The Service Canada e-filing xml is structured (Section A
 /// employer, Section B employee, Section C separation reason, Section D insurable
@@ -104,7 +104,7 @@ public sealed class RecordOfEmployment
 }
 
 /// <summary>
-/// Phase 7.13.5 — one pay period's worth of Section D insurable earnings. Service Canada
+/// One pay period's worth of Section D insurable earnings. Service Canada
 /// allows up to 18 (Section D is "PP1"–"PP18").
 /// </summary>
 public sealed class RecordOfEmploymentPeriod
@@ -127,7 +127,7 @@ public sealed class RecordOfEmploymentPeriod
 }
 
 /// <summary>
-/// Phase 7.13.5 — co-tenant on a real-estate lease, for leases with multiple co-tenants on the
+/// Co-tenant on a real-estate lease, for leases with multiple co-tenants on the
 /// same form. Child of <see cref="RealEstateLease"/>.
 /// </summary>
 public sealed class RealEstateLeaseCoTenant

@@ -25,7 +25,7 @@ public partial class VendorDetailWindow : Window
         // Must run first, because the named controls looked up below only exist once the XAML is
         // loaded.
         InitializeComponent();
-        // Inject custom fields panel (v0.3.33)
+        // Inject custom fields panel
         try
         {
             // The name must match x:Name in the XAML; when no control is found, the panel is left

@@ -6,7 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 namespace CyreNex.Mobile.Services;
 
 /// <summary>
-/// HttpClient factory com opções de certificate pinning. Backlog Sprint 4 e1 —
+/// HttpClient factory com opções de certificate pinning —
 /// fecha MITM em LAN compartilhada (wifi corporativa, captive portal).
 /// </summary>
 /// <remarks>

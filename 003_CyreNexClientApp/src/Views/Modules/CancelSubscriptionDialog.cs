@@ -8,7 +8,7 @@ using CyreNex.Tenant.Domain.Entities;
 namespace CyreNex.Client.App.Views.Modules;
 
 /// <summary>
-/// Dialogue d'annulation définitive d'un abonnement depuis l'agenda (#93). Demande la date
+/// Dialogue d'annulation définitive d'un abonnement depuis l'agenda. Demande la date
 /// de fin de service (défaut : aujourd'hui) et un motif facultatif. Résultat :
 /// Confirmed + EndDate + Reason.
 /// </summary>

@@ -13,7 +13,7 @@ using CyreNex.Tenant.Domain.Entities;
 namespace CyreNex.Client.App.Views.Modules;
 
 /// <summary>
-/// Module Texto — v0.15.2.
+/// Module Texto.
 ///
 /// Le texto part par la passerelle e-mail→SMS de l'opérateur du destinataire : on
 /// choisit un MODÈLE, le message s'affiche, un clic envoie. La seule confirmation
@@ -113,7 +113,7 @@ public partial class SmsView : UserControl
 		finally { _busy = false; SendBtn.IsEnabled = true; }
 	}
 
-	// ---- Réessai (v0.15.3) ----
+	// ---- Réessai ----
 
 	/// <summary>Renvoie un texto en échec (ou resté en attente plus de 10 min).</summary>
 	private async void OnRetryClick(object? sender, RoutedEventArgs e)
@@ -138,7 +138,7 @@ public partial class SmsView : UserControl
 		}
 	}
 
-	// ---- Envoi groupé (v0.15.5) ----
+	// ---- Envoi groupé ----
 
 	private async void OnBulkSend(object? sender, RoutedEventArgs e)
 	{
