@@ -185,9 +185,9 @@ public class AdminTests
         await Until(() => Affiche(vue, "préjudice non évalué"));
         Click(Bouton(vue, "Risque sérieux : oui"));
         await Until(() => Affiche(vue, "préjudice sérieux : OUI — avis CAI à faire, avis aux personnes à faire"));
-        var csv = Encoding.UTF8.GetString(await new TenantApiClient(AppState.Current).A2DownloadAsync("privacy/incidents/register?format=csv"));
+        var csv = Encoding.UTF8.GetString(await new TenantApiClient(AppState.Current).DownloadTenantAsync("privacy/incidents/register?format=csv"));
         Assert.Contains(";'=Courriel envoyé au mauvais client;", csv);
-        var json = Encoding.UTF8.GetString(await new TenantApiClient(AppState.Current).A2DownloadAsync($"privacy/portability/customer/{client}?format=json"));
+        var json = Encoding.UTF8.GetString(await new TenantApiClient(AppState.Current).DownloadTenantAsync($"privacy/portability/customer/{client}?format=json"));
         Assert.Contains("Client Loi 25", json);
 
         Click(Bouton(vue, "Politique de confidentialité"));

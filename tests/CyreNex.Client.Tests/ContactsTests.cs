@@ -33,7 +33,7 @@ public class ContactsTests
     {
         for (var i = 0; i < 250; i++)
         {
-            var sent = await new TenantApiClient(AppState.Current).A2GetAsync<List<JsonElement>>("sent-emails");
+            var sent = await new TenantApiClient(AppState.Current).GetTenantAsync<List<JsonElement>>("sent-emails");
             if (sent!.Any(m => m.GetProperty("to").GetString() == email)) return;
             Dispatcher.UIThread.RunJobs();
             await Task.Delay(20);

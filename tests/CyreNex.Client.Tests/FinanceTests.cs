@@ -161,8 +161,8 @@ public class FinanceTests
         Click(Bouton(vue, "Ajouter la société"));
         await Until(() => Affiche(vue, "Filiale essai — participation 100 %"));
         var api = new TenantApiClient(AppState.Current);
-        var filiale = (await api.A2GetAsync<List<JsonElement>>("consolidation/entities"))!.First(e => e.GetProperty("name").GetString() == "Filiale essai");
-        await api.A2SendAsync<JsonElement>(HttpMethod.Post, $"consolidation/entities/{filiale.GetProperty("id").GetString()}/import", new
+        var filiale = (await api.GetTenantAsync<List<JsonElement>>("consolidation/entities"))!.First(e => e.GetProperty("name").GetString() == "Filiale essai");
+        await api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"consolidation/entities/{filiale.GetProperty("id").GetString()}/import", new
         {
             asOf = new DateTime(2024, 12, 31),
             accounts = new[] { new { number = "1100", name = "Clients", type = 1, balance = 500m }, new { number = "4000", name = "Ventes", type = 4, balance = -400m } },

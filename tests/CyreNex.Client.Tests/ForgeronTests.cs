@@ -96,7 +96,7 @@ public class ForgeronTests
 
         Click(Bouton(aide, "Confirmer"));
         await Until(() => Montre(aide, $"✔ Client « {client} » créé (Lévis)."));
-        var clients = await Api.A2GetAsync<List<JsonElement>>("customers");
+        var clients = await Api.GetTenantAsync<List<JsonElement>>("customers");
         Assert.Contains(clients!, c => c.GetProperty("name").GetString() == client);
     }
 
@@ -128,7 +128,7 @@ public class ForgeronTests
         champ.Text = boite;
         Click(Bouton(vue, "💾"));
         await Until(() => TopLevel.GetTopLevel(champ) is null);
-        Assert.Contains((await Api.A2GetAsync<List<JsonElement>>("email-scans"))!, b => b.GetProperty("accountLabel").GetString() == boite);
+        Assert.Contains((await Api.GetTenantAsync<List<JsonElement>>("email-scans"))!, b => b.GetProperty("accountLabel").GetString() == boite);
 
         Click(Bouton(vue, "🚀 Démarrage rapide"));
         Click(Named<Button>(await Dialogue<QuickStartDialog>(shell), "ActiverRecommandes"));
@@ -153,7 +153,7 @@ public class ForgeronTests
         await Until(() => Montre(vue, "Automatisation enregistrée."));
         Click(Bouton(vue, "Balayer le stock bas maintenant"));
         await Until(() => Montre(vue, $"tâche « commander {produit} »"));
-        Assert.Contains((await Api.A2GetAsync<List<JsonElement>>("tasks"))!, t => t.GetProperty("title").GetString() == "commander " + produit);
+        Assert.Contains((await Api.GetTenantAsync<List<JsonElement>>("tasks"))!, t => t.GetProperty("title").GetString() == "commander " + produit);
 
         Click(Bouton(vue, "ARRÊTER TOUS LES AGENTS"));
         await Until(() => Tous(vue).OfType<Button>().Any(b => b.Content as string == "Studio ARRÊTÉ — cliquer pour reprendre"));

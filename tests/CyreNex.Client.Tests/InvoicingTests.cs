@@ -55,7 +55,7 @@ public class InvoicingTests
     private static string? Statut(Control racine) => racine.FindControl<TextBlock>("StatusText")!.Text;
 
     private static async Task<List<JsonElement>> Courriels(Guid lie) =>
-        (await Api.A2GetAsync<List<JsonElement>>("sent-emails") ?? []).Where(c => c.TryGetProperty("relatedId", out var r) && r.GetString() == lie.ToString()).ToList();
+        (await Api.GetTenantAsync<List<JsonElement>>("sent-emails") ?? []).Where(c => c.TryGetProperty("relatedId", out var r) && r.GetString() == lie.ToString()).ToList();
 
     [AvaloniaFact]
     public async Task Liste_recherche_page_suivante_et_filtres()
@@ -111,7 +111,7 @@ public class InvoicingTests
         await Until(() => champs.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text == "Chantier " + nom));
         Find<StackPanel>(champs, p => p.Children.OfType<TextBlock>().Any(t => t.Text == "Chantier " + nom)).Children.OfType<TextBox>().Single().Text = "Lot 12";
         Cliquer(champs, "💾 Enregistrer les champs");
-        await Until(async () => (await Api.A2GetAsync<List<JsonElement>>($"custom-fields/values?entity=Invoice&entityId={f.Id}"))!
+        await Until(async () => (await Api.GetTenantAsync<List<JsonElement>>($"custom-fields/values?entity=Invoice&entityId={f.Id}"))!
             .Any(v => v.GetProperty("value").GetString() == "Lot 12"));
     }
 

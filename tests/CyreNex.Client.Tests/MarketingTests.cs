@@ -28,7 +28,7 @@ public class MarketingTests
     }
 
     private static async Task<List<JsonElement>> Lire(string resource) =>
-        (await new TenantApiClient(AppState.Current).A2GetAsync<List<JsonElement>>(resource))!;
+        (await new TenantApiClient(AppState.Current).GetTenantAsync<List<JsonElement>>(resource))!;
 
     /// <summary>Waits for the text block's text to satisfy the condition; a failure shows the text it holds.</summary>
     private static async Task Voir(TextBlock t, Func<string, bool> ok)
@@ -58,9 +58,9 @@ public class MarketingTests
         await Voir(resultat, t => t.StartsWith("Échec : Numéro invalide"));
 
         var api = new TenantApiClient(AppState.Current);
-        var fiche = (await api.A2GetAsync<Customer>($"customers/{id}"))!;
+        var fiche = (await api.GetTenantAsync<Customer>($"customers/{id}"))!;
         fiche.Mobile = "418 555-0199";
-        await api.A2SendAsync<object?>(HttpMethod.Put, $"customers/{id}", fiche);
+        await api.SendTenantAsync<object?>(HttpMethod.Put, $"customers/{id}", fiche);
         Named<TabControl>(vue, "MainTabs").SelectedIndex = 1;
         await Until(() => Rows<SmsRow>(vue, "SmsList").Any(r => r.MobileTel == "Client " + Nom));
         var ligne = Rows<SmsRow>(vue, "SmsList").First(r => r.MobileTel == "Client " + Nom);

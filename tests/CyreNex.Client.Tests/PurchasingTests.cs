@@ -35,7 +35,7 @@ public class PurchasingTests
         return c;
     }
 
-    private static async Task<List<JsonElement>> Stored(string resource) => await Api.A2GetAsync<List<JsonElement>>(resource) ?? new();
+    private static async Task<List<JsonElement>> Stored(string resource) => await Api.GetTenantAsync<List<JsonElement>>(resource) ?? new();
 
     [AvaloniaFact]
     public async Task Vendor_bill_is_entered_refused_as_a_probable_duplicate_then_accepted_approved_and_paid()
@@ -142,7 +142,7 @@ public class PurchasingTests
         Pose<TextBox>(view, "Reçu maintenant", "4");
         Click(Bouton(view, "Enregistrer la réception"));
         await Until(() => Affiche(view, "commandé 10, déjà reçu 4, reste 6"));
-        var recu = await Api.A2GetAsync<PurchaseOrder>($"purchase-orders/{bc.GetProperty("id").GetString()}");
+        var recu = await Api.GetTenantAsync<PurchaseOrder>($"purchase-orders/{bc.GetProperty("id").GetString()}");
         Assert.Equal(PurchaseOrderStatus.PartiallyReceived, recu!.Status);
     }
 
@@ -220,7 +220,7 @@ public class PurchasingTests
         await Until(() => view.GetLogicalDescendants().OfType<Button>().Any(b => b.Tag == manque));
         Click(Find<Button>(view, b => b.Tag == manque));
         await Until(() => Named<TextBlock>(view, "NoticeText").Text?.EndsWith("× Plateau MRP.") == true);
-        Assert.Contains(await Api.A2GetAsync<List<ManufacturingOrder>>("mfg/orders") ?? new(), o => o.Product?.Name == "Plateau MRP" && o.QuantityToProduce == 2m);
+        Assert.Contains(await Api.GetTenantAsync<List<ManufacturingOrder>>("mfg/orders") ?? new(), o => o.Product?.Name == "Plateau MRP" && o.QuantityToProduce == 2m);
     }
 
     [AvaloniaFact]

@@ -120,7 +120,7 @@ public class QuotesTests
         Find<TextBox>(d, t => t.PlaceholderText == "Message au client (facultatif)").Text = "Bonne lecture";
         Cliquer(d, "✉ Envoyer le lien au client");
         await Until(() => Affiche(d, "Envoyé, pas encore ouvert") && Affiche(d, "valable jusqu'au " + DateTime.Today.AddDays(10).ToString("yyyy-MM-dd")));
-        var courriels = (await Api.A2GetAsync<List<JsonElement>>("sent-emails"))!.Where(c => c.TryGetProperty("relatedId", out var r) && r.GetString() == q.Id.ToString());
+        var courriels = (await Api.GetTenantAsync<List<JsonElement>>("sent-emails"))!.Where(c => c.TryGetProperty("relatedId", out var r) && r.GetString() == q.Id.ToString());
         Assert.StartsWith("Bonne lecture", Assert.Single(courriels).GetProperty("body").GetString());
 
         Cliquer(d, "Annuler le lien actif");

@@ -29,10 +29,10 @@ public class RestaurantTests
         return (vue, new TenantApiClient(AppState.Current));
     }
 
-    private static Task<RestaurantOrder> CommandeAsync(TenantApiClient api) => api.A2SendAsync<RestaurantOrder>(HttpMethod.Post, "restaurant/orders",
+    private static Task<RestaurantOrder> CommandeAsync(TenantApiClient api) => api.SendTenantAsync<RestaurantOrder>(HttpMethod.Post, "restaurant/orders",
         new RestaurantOrder { Covers = 2, Discount = 2, Items = { new() { LineNumber = 1, Description = "Poutine", UnitPrice = 12.5m, Quantity = 2 } } });
 
-    private static async Task<RestaurantOrder> LireAsync(TenantApiClient api, Guid id) => (await api.A2GetAsync<RestaurantOrder>($"restaurant/orders/{id}"))!;
+    private static async Task<RestaurantOrder> LireAsync(TenantApiClient api, Guid id) => (await api.GetTenantAsync<RestaurantOrder>($"restaurant/orders/{id}"))!;
 
     [AvaloniaFact]
     public async Task A_table_is_added_an_order_taken_there_and_sent_to_the_kitchen_which_marks_it_ready_and_served()
@@ -55,7 +55,7 @@ public class RestaurantTests
         await Until(() => A<TextBlock>(editeur, t => t.Text?.EndsWith("envoyée en cuisine.") == true));
         editeur.Close();
 
-        var commande = (await api.A2GetAsync<List<RestaurantOrder>>("restaurant/orders"))!.Single(o => o.TableLabel == "Table " + code);
+        var commande = (await api.GetTenantAsync<List<RestaurantOrder>>("restaurant/orders"))!.Single(o => o.TableLabel == "Table " + code);
         Assert.Equal((RestaurantOrderStatus.Sent, 14.38m), (commande.Status, commande.Total));
         Assert.True(commande.Items.Single().SentToKitchen);
 
@@ -83,11 +83,11 @@ public class RestaurantTests
 
         var fermee = await LireAsync(api, commande.Id);
         Assert.Equal((RestaurantOrderStatus.Closed, 3.45m, 1.15m, 2.29m), (fermee.Status, fermee.Tip, fermee.GstTotal, fermee.QstTotal));
-        var journal = (await api.A2GetAsync<List<JsonElement>>("restaurant/journal?take=40"))!;
+        var journal = (await api.GetTenantAsync<List<JsonElement>>("restaurant/journal?take=40"))!;
         Assert.Contains(journal, l => l.GetProperty("orderNumber").GetString() == commande.OrderNumber && l.GetProperty("total").GetDecimal() == 29.89m);
-        Assert.Contains((await api.A2GetAsync<List<PosTransaction>>("pos/transactions"))!, t => t.Total == 29.89m && t.PaymentMethod == PosPaymentMethod.Cash);
+        Assert.Contains((await api.GetTenantAsync<List<PosTransaction>>("pos/transactions"))!, t => t.Total == 29.89m && t.PaymentMethod == PosPaymentMethod.Cash);
 
-        var refus = await Assert.ThrowsAsync<ApiRefusException>(() => api.A2SendAsync<JsonElement>(HttpMethod.Post,
+        var refus = await Assert.ThrowsAsync<ApiRefusException>(() => api.SendTenantAsync<JsonElement>(HttpMethod.Post,
             $"restaurant/orders/{commande.Id}/close", new CloseOrderRequestDto("Cash", 0)));
         Assert.Equal((409, "Cette commande est déjà encaissée."), (refus.Status, refus.Message));
     }
@@ -97,8 +97,8 @@ public class RestaurantTests
     {
         var (vue, api) = await OuvrirAsync(3);
         var commande = await CommandeAsync(api);
-        var vente = await api.A2SendAsync<JsonElement>(HttpMethod.Post, $"restaurant/orders/{commande.Id}/close", new CloseOrderRequestDto("Debit", 0));
-        var seq = (await api.A2GetAsync<List<JsonElement>>("restaurant/journal?take=40"))!
+        var vente = await api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"restaurant/orders/{commande.Id}/close", new CloseOrderRequestDto("Debit", 0));
+        var seq = (await api.GetTenantAsync<List<JsonElement>>("restaurant/journal?take=40"))!
             .First(l => l.GetProperty("orderNumber").GetString() == commande.OrderNumber).GetProperty("sequence").GetInt64();
 
         Click(Bouton(vue, "Rapport Z"));
@@ -113,9 +113,9 @@ public class RestaurantTests
         await Until(() => A<TextBlock>(vue, t => t.Text?.StartsWith("Contre-écriture inscrite") == true));
         await Until(() => A<TextBlock>(vue, t => t.Text?.Contains($"(corrige la ligne {seq}) — Erreur de table") == true));
 
-        var csv = System.Text.Encoding.UTF8.GetString(await api.A2DownloadAsync("restaurant/journal/export"));
+        var csv = System.Text.Encoding.UTF8.GetString(await api.DownloadTenantAsync("restaurant/journal/export"));
         Assert.Contains($";Correction;{commande.OrderNumber};", csv);
-        var refus = await Assert.ThrowsAsync<ApiRefusException>(() => api.A2SendAsync<JsonElement>(HttpMethod.Post,
+        var refus = await Assert.ThrowsAsync<ApiRefusException>(() => api.SendTenantAsync<JsonElement>(HttpMethod.Post,
             $"restaurant/journal/{seq}/reverse", new { reason = "Encore une fois" }));
         Assert.Equal(409, refus.Status);
     }
@@ -125,19 +125,19 @@ public class RestaurantTests
     {
         var (_, api) = await OuvrirAsync(3);
         var commande = await CommandeAsync(api);
-        await api.A2SendAsync<JsonElement>(HttpMethod.Post, $"restaurant/orders/{commande.Id}/close", new CloseOrderRequestDto("Cash", 0));
-        var ligne = JsonNode.Parse((await api.A2GetAsync<List<JsonElement>>("restaurant/journal?take=40"))!
+        await api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"restaurant/orders/{commande.Id}/close", new CloseOrderRequestDto("Cash", 0));
+        var ligne = JsonNode.Parse((await api.GetTenantAsync<List<JsonElement>>("restaurant/journal?take=40"))!
             .First(l => l.GetProperty("orderNumber").GetString() == commande.OrderNumber).GetRawText())!.AsObject();
         var original = ligne.DeepClone();
         ligne["total"] = 1.00m;
-        await api.A2SendAsync<JsonElement>(HttpMethod.Put, $"restaurant/journal/{ligne["id"]}", ligne);
+        await api.SendTenantAsync<JsonElement>(HttpMethod.Put, $"restaurant/journal/{ligne["id"]}", ligne);
         try
         {
             var vue = Find<RestaurantView>(await ShellAsync(ModuleId.Restaurant));
             await Until(() => A<TextBlock>(vue, t => t.Text?.StartsWith("JOURNAL ALTÉRÉ à la ligne " + ligne["sequence"]) == true));
         }
-        finally { await api.A2SendAsync<JsonElement>(HttpMethod.Put, $"restaurant/journal/{ligne["id"]}", original); }
-        Assert.True((await api.A2GetAsync<JsonElement>("restaurant/journal/verify")).GetProperty("intact").GetBoolean());
+        finally { await api.SendTenantAsync<JsonElement>(HttpMethod.Put, $"restaurant/journal/{ligne["id"]}", original); }
+        Assert.True((await api.GetTenantAsync<JsonElement>("restaurant/journal/verify")).GetProperty("intact").GetBoolean());
     }
 
     [AvaloniaFact]
@@ -145,9 +145,9 @@ public class RestaurantTests
     {
         var (vue, api) = await OuvrirAsync(0);
         var commande = await CommandeAsync(api);
-        await api.A2SendAsync<JsonElement>(HttpMethod.Post, $"restaurant/orders/{commande.Id}/close", new CloseOrderRequestDto("Credit", 0));
+        await api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"restaurant/orders/{commande.Id}/close", new CloseOrderRequestDto("Credit", 0));
         Find<TabControl>(vue).SelectedIndex = 4;
-        var tx = (await api.A2GetAsync<List<PosTransaction>>("pos/transactions"))!.OrderByDescending(t => t.TxDate).First();
+        var tx = (await api.GetTenantAsync<List<PosTransaction>>("pos/transactions"))!.OrderByDescending(t => t.TxDate).First();
         await Until(() => A<TextBlock>(vue, t => t.Text == tx.TxNumber));
         var ligne = Find<TextBlock>(vue, t => t.Text == tx.TxNumber).Parent!;
         Click(Bouton((Control)ligne, "Annuler la vente"));
@@ -155,7 +155,7 @@ public class RestaurantTests
         Click(Find<Button>(vue, b => b.Content as string == "Annuler la vente" && b.Classes.Contains("primary")));
         await Until(() => A<TextBlock>(vue, t => t.Text == $"Vente {tx.TxNumber} annulée."));
 
-        var refus = await Assert.ThrowsAsync<ApiRefusException>(() => api.A2SendAsync<JsonElement>(HttpMethod.Post,
+        var refus = await Assert.ThrowsAsync<ApiRefusException>(() => api.SendTenantAsync<JsonElement>(HttpMethod.Post,
             $"pos/transactions/{tx.Id}/cancel", new PosCancelRequest("Encore")));
         Assert.Equal((409, "Cette vente est déjà annulée."), (refus.Status, refus.Message));
     }

@@ -31,7 +31,7 @@ public class SalonTests
     }
 
     private static Task<SalonAppointment> RdvAsync(Donnees d, DateTime debutLocal, decimal pourboire = 0) =>
-        d.Api.A2SendAsync<SalonAppointment>(HttpMethod.Post, "salon/appointments", new SalonAppointment
+        d.Api.SendTenantAsync<SalonAppointment>(HttpMethod.Post, "salon/appointments", new SalonAppointment
         { CustomerId = d.Client, EmployeeId = d.Employe, ServiceId = d.Service, ScheduledStartUtc = debutLocal.ToUniversalTime(), Tip = pourboire });
 
     private static void Onglet(Control vue, string titre) => Find<TabControl>(vue).SelectedItem = Find<TabItem>(vue, t => t.Header as string == titre);
@@ -47,7 +47,7 @@ public class SalonTests
         Named<NumericUpDown>(d.Vue, "SvcPriceBox").Value = 95m;
         Click(Bouton(d.Vue, "+ Ajouter"));
         await Until(() => Statut(d.Vue) == $"Service « Coloration {d.Nom} » ajouté.");
-        var s = Assert.Single((await d.Api.A2GetAsync<List<SalonService>>("salon/services"))!, s => s.Code == "C-" + d.Nom);
+        var s = Assert.Single((await d.Api.GetTenantAsync<List<SalonService>>("salon/services"))!, s => s.Code == "C-" + d.Nom);
         Assert.Equal((95m, 60, 40m), (s.Price, s.DurationMinutes, s.CommissionRate));
     }
 
@@ -69,7 +69,7 @@ public class SalonTests
         await Until(() => d.Vue.GetLogicalDescendants().OfType<Button>().Any(b => b.Content as string == "✓ Terminé" && (b.Tag as SalonAppointment)?.EmployeeId == d.Employe));
         Click(Find<Button>(d.Vue, b => b.Content as string == "✓ Terminé" && (b.Tag as SalonAppointment)?.EmployeeId == d.Employe));
         await Until(() => Statut(d.Vue).StartsWith("✓ RDV terminé"));
-        var rdv = (await d.Api.A2GetAsync<List<SalonAppointment>>("salon/appointments"))!.Single(a => a.EmployeeId == d.Employe);
+        var rdv = (await d.Api.GetTenantAsync<List<SalonAppointment>>("salon/appointments"))!.Single(a => a.EmployeeId == d.Employe);
         Assert.Equal((SalonAppointmentStatus.Completed, 58m, "Cliente " + d.Nom), (rdv.Status, rdv.TotalCharged, rdv.Customer?.Name));
 
         Onglet(d.Vue, "Journée");
@@ -101,7 +101,7 @@ public class SalonTests
 
         Click(Named<Button>(d.Vue, "ComSaveButton"));
         await Until(() => Statut(d.Vue).StartsWith("✓ Commission enregistrée"));
-        var c = Assert.Single((await d.Api.A2GetAsync<List<SalonCommission>>("salon/commissions"))!, c => c.EmployeeId == d.Employe);
+        var c = Assert.Single((await d.Api.GetTenantAsync<List<SalonCommission>>("salon/commissions"))!, c => c.EmployeeId == d.Employe);
         Assert.Equal((2, 100m, 40m, "Coiffeuse " + d.Nom), (c.AppointmentCount, c.ServicesRevenue, c.CommissionAmount, c.EmployeeName));
     }
 
@@ -138,8 +138,8 @@ public class SalonTests
         Assert.StartsWith("Offre envoyée par courriel.", await Offrir(pris.AddHours(2)));
         await Until(() => Affiche(panneau, "Place offerte : " + pris.AddHours(2).ToString("yyyy-MM-dd HH:mm")));
 
-        Assert.Equal(2, (await d.Api.A2GetAsync<List<SalonAppointment>>("salon/appointments"))!.Count(a => a.EmployeeId == d.Employe));
-        Assert.Contains((await d.Api.A2GetAsync<List<JsonElement>>("salon/outbox"))!, m => m.GetProperty("to").GetString() == d.Nom + "@exemple.ca");
+        Assert.Equal(2, (await d.Api.GetTenantAsync<List<SalonAppointment>>("salon/appointments"))!.Count(a => a.EmployeeId == d.Employe));
+        Assert.Contains((await d.Api.GetTenantAsync<List<JsonElement>>("salon/outbox"))!, m => m.GetProperty("to").GetString() == d.Nom + "@exemple.ca");
         Click(Bouton((Control)Find<TextBlock>(panneau, t => t.Text?.StartsWith($"Cliente {d.Nom}") == true).Parent!, "Retirer"));
         await Until(() => !Affiche(panneau, $"Cliente {d.Nom} — Coupe {d.Nom}"));
     }
@@ -164,9 +164,9 @@ public class SalonTests
         StatutPanneau(panneau).Text = "";
         Click(Bouton(panneau, "Envoyer les rappels dus maintenant"));
         await Until(() => StatutPanneau(panneau).Text?.StartsWith("Passage fait :") == true);
-        var envois = (await d.Api.A2GetAsync<List<JsonElement>>("salon/reminders/log"))!.Count(l => l.GetProperty("appointmentId").GetString() == rdv.Id.ToString());
+        var envois = (await d.Api.GetTenantAsync<List<JsonElement>>("salon/reminders/log"))!.Count(l => l.GetProperty("appointmentId").GetString() == rdv.Id.ToString());
         Assert.Equal(1, envois);
-        Assert.Equal(90, (await d.Api.A2GetAsync<JsonElement>("salon/reminders/settings")).GetProperty("offerMinutes").GetInt32());
+        Assert.Equal(90, (await d.Api.GetTenantAsync<JsonElement>("salon/reminders/settings")).GetProperty("offerMinutes").GetInt32());
     }
 
     /// <summary>The status line of a panel built by B4Ui.Racine: after its title and its note.</summary>

@@ -64,8 +64,8 @@ public class VerticalsTests
 
         Click(Bouton(vue, "▶ Générer paiements manquants"));
         var api = new TenantApiClient(AppState.Current);
-        var bail = (await api.A2GetAsync<List<JsonElement>>("real-estate/leases"))!.Last();
-        await Until(async () => (await api.A2GetAsync<List<JsonElement>>("real-estate/rent-payments"))!
+        var bail = (await api.GetTenantAsync<List<JsonElement>>("real-estate/leases"))!.Last();
+        await Until(async () => (await api.GetTenantAsync<List<JsonElement>>("real-estate/rent-payments"))!
             .Any(p => p.GetProperty("leaseId").GetString() == bail.GetProperty("id").GetString() && p.GetProperty("amountDue").GetDecimal() == 1250m));
     }
 
@@ -217,7 +217,7 @@ public class VerticalsTests
         Click(Named<Button>(vue, "QuoteBtn"));
         await Until(() => Named<TextBlock>(vue, "StatusText").Text?.StartsWith("Soumission SOU-") == true);
         // 1 h × 95 $ + pièce 200 $ majorée de 25 % = 345 $ ; TPS 4,75 + 12,50 et TVQ 9,48 + 24,94, arrondies ligne par ligne.
-        var soumission = (await api.A2GetAsync<List<JsonElement>>("quotes"))!.Last(q => q.GetProperty("bodyEstimateId").GetString() == id.ToString());
+        var soumission = (await api.GetTenantAsync<List<JsonElement>>("quotes"))!.Last(q => q.GetProperty("bodyEstimateId").GetString() == id.ToString());
         Assert.Equal((345m, 396.67m), (soumission.GetProperty("subtotal").GetDecimal(), soumission.GetProperty("total").GetDecimal()));
     }
 
@@ -228,7 +228,7 @@ public class VerticalsTests
         await ShellAsync(ModuleId.RealEstate);
         var api = new TenantApiClient(AppState.Current);
         var propriete = ApiStubHost.Seed(url, "real-estate/properties", new { code = "ER-1", name = "Plex", addressLine1 = "1 rue A", city = "Québec" });
-        var bail = await Assert.ThrowsAsync<ApiRefusException>(() => api.A2SendAsync<JsonElement>(HttpMethod.Post, "real-estate/leases", new
+        var bail = await Assert.ThrowsAsync<ApiRefusException>(() => api.SendTenantAsync<JsonElement>(HttpMethod.Post, "real-estate/leases", new
         {
             propertyId = propriete, tenantCustomerId = Guid.NewGuid(), monthlyRent = 800, startDate = new DateTime(2026, 7, 1), endDate = new DateTime(2026, 6, 30)
         }));

@@ -18,13 +18,13 @@ public static class ApiService
     private static TenantApiClient Api => new(AppState.Current);
 
     public static Task<List<SocialTarget>> ListSocialMediaSupportedAccountsAsync() =>
-        Task.Run(async () => await Api.A2GetAsync<List<SocialTarget>>("social/accounts/supported") ?? new());
+        Task.Run(async () => await Api.GetTenantAsync<List<SocialTarget>>("social/accounts/supported") ?? new());
 
     public static Task<List<SocialPostSummary>> ListSocialMediaManagerPostsAsync() =>
-        Task.Run(async () => await Api.A2GetAsync<List<SocialPostSummary>>("social/posts") ?? new());
+        Task.Run(async () => await Api.GetTenantAsync<List<SocialPostSummary>>("social/posts") ?? new());
 
     public static Task<List<SocialMediaManagerAccount>> ListSocialMediaManagerAccountsAsync() =>
-        Task.Run(async () => await Api.A2GetAsync<List<SocialMediaManagerAccount>>("social/accounts") ?? new());
+        Task.Run(async () => await Api.GetTenantAsync<List<SocialMediaManagerAccount>>("social/accounts") ?? new());
 
     /// <summary>
     /// Crée le post ; « queued » le publie tout de suite vers les comptes cibles, « scheduled » le garde pour l'heure dite.
@@ -32,12 +32,12 @@ public static class ApiService
     /// </summary>
     public static Task CreateSocialMediaManagerPostAsync(string host, string source, string title, string content,
         string hashtags, string[] targets, string status, DateTime when) =>
-        Task.Run(() => Api.A2SendAsync<object?>(HttpMethod.Post, "social/posts",
+        Task.Run(() => Api.SendTenantAsync<object?>(HttpMethod.Post, "social/posts",
             new { host, source, title, content, hashtags, targets, status, scheduledAt = when }));
 
     public static Task SaveSocialMediaManagerAccountAsync(string displayName, string platformKey, string accessToken) =>
-        Task.Run(() => Api.A2SendAsync<object?>(HttpMethod.Post, "social/accounts", new { displayName, platformKey, accessToken }));
+        Task.Run(() => Api.SendTenantAsync<object?>(HttpMethod.Post, "social/accounts", new { displayName, platformKey, accessToken }));
 
     public static Task DeleteSocialMediaManagerAccountAsync(CommandActor actor, string id) =>
-        Task.Run(() => Api.A2SendAsync<object?>(HttpMethod.Delete, $"social/accounts/{id}?by={Uri.EscapeDataString(actor.Email ?? "")}"));
+        Task.Run(() => Api.SendTenantAsync<object?>(HttpMethod.Delete, $"social/accounts/{id}?by={Uri.EscapeDataString(actor.Email ?? "")}"));
 }

@@ -12,7 +12,7 @@ public sealed class ForgeronService
         try
         {
             return Task.Run(() => new TenantApiClient(AppState.Current)
-                .A2SendAsync<ForgeronDraft>(HttpMethod.Post, "social/ai-draft", new { title, body, tone })).GetAwaiter().GetResult();
+                .SendTenantAsync<ForgeronDraft>(HttpMethod.Post, "social/ai-draft", new { title, body, tone })).GetAwaiter().GetResult();
         }
         catch (Exception) { return null; }
     }

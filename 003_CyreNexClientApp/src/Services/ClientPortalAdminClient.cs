@@ -11,8 +11,8 @@ public sealed class ClientPortalAdminClient(AppState state)
     private readonly TenantApiClient _api = new(state);
 
     public Task<PortalLink?> GenerateAsync(Guid customerId)
-        => _api.A2SendAsync<PortalLink?>(HttpMethod.Post, $"client-portal/customers/{customerId}/link");
+        => _api.SendTenantAsync<PortalLink?>(HttpMethod.Post, $"client-portal/customers/{customerId}/link");
 
     public Task<PortalMailResult?> SendMagicLinkMailAsync(Guid customerId)
-        => _api.A2SendAsync<PortalMailResult?>(HttpMethod.Post, $"client-portal/customers/{customerId}/send-link");
+        => _api.SendTenantAsync<PortalMailResult?>(HttpMethod.Post, $"client-portal/customers/{customerId}/send-link");
 }

@@ -10,5 +10,5 @@ public sealed class Customer360Client(AppState state)
 {
     private readonly TenantApiClient _api = new(state);
 
-    public Task<Customer360Bundle?> GetAsync(Guid customerId) => _api.A2GetAsync<Customer360Bundle>($"customers/{customerId}/360");
+    public Task<Customer360Bundle?> GetAsync(Guid customerId) => _api.GetTenantAsync<Customer360Bundle>($"customers/{customerId}/360");
 }

@@ -9,7 +9,7 @@ public sealed class CustomersClient(AppState state)
     /// <summary>Une page de clients (la première est 1) et le nombre rendu.</summary>
     public async Task<(IReadOnlyList<Customer> Items, int Total)> ListAsync(int page, int pageSize)
     {
-        var items = await _api.A2GetAsync<List<Customer>>($"customers?page={page}&pageSize={pageSize}") ?? new();
+        var items = await _api.GetTenantAsync<List<Customer>>($"customers?page={page}&pageSize={pageSize}") ?? new();
         return (items, items.Count);
     }
 }

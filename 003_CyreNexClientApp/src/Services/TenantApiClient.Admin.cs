@@ -7,21 +7,21 @@ namespace CyreNex.Client.App.Services;
 /// <summary>Appels nommés de l'administration : utilisateurs et accès, profil de l'entreprise.</summary>
 public partial class TenantApiClient
 {
-    public async Task<ListeUtilisateurs> ListerUtilisateursAsync() => (await A2GetAsync<ListeUtilisateurs>("users"))!;
-    public async Task<ProfilsUtilisateurs> ListerProfilsAsync() => (await A2GetAsync<ProfilsUtilisateurs>("users/profiles"))!;
+    public async Task<ListeUtilisateurs> ListerUtilisateursAsync() => (await GetTenantAsync<ListeUtilisateurs>("users"))!;
+    public async Task<ProfilsUtilisateurs> ListerProfilsAsync() => (await GetTenantAsync<ProfilsUtilisateurs>("users/profiles"))!;
 
     /// <summary>Crée le compte ; le serveur refuse au-delà du nombre d'utilisateurs de la licence et rend le mot de passe provisoire.</summary>
     public Task<ResultatMotDePasse> CreerUtilisateurAsync(string nom, string courriel, string role, string? gabarit, int[]? modules, bool tous) =>
-        A2SendAsync<ResultatMotDePasse>(HttpMethod.Post, "users", new { fullName = nom, email = courriel, role, gabarit, modules, tousLesModules = tous });
+        SendTenantAsync<ResultatMotDePasse>(HttpMethod.Post, "users", new { fullName = nom, email = courriel, role, gabarit, modules, tousLesModules = tous });
 
     public Task ModifierUtilisateurAsync(Guid id, string nom, string role, int[] modules, bool tous, bool actif) =>
-        A2SendAsync<JsonElement?>(HttpMethod.Put, $"users/{id}", new { fullName = nom, role, modules, tousLesModules = tous, isActive = actif });
+        SendTenantAsync<JsonElement?>(HttpMethod.Put, $"users/{id}", new { fullName = nom, role, modules, tousLesModules = tous, isActive = actif });
 
     public Task CreerGabaritAsync(string nom, string? description, int[] modules) =>
-        A2SendAsync<JsonElement?>(HttpMethod.Post, "users/templates", new { nom, description, modules });
+        SendTenantAsync<JsonElement?>(HttpMethod.Post, "users/templates", new { nom, description, modules });
 
     public Task<ResultatMotDePasse> ReinitialiserMotDePasseAsync(Guid id) =>
-        A2SendAsync<ResultatMotDePasse>(HttpMethod.Post, $"users/{id}/reset-password");
+        SendTenantAsync<ResultatMotDePasse>(HttpMethod.Post, $"users/{id}/reset-password");
 
     public Task DefinirActifUtilisateurAsync(Guid id, bool valeur) => DrapeauAsync(id, "active", valeur);
     public Task DefinirDeuxFacteursRequisAsync(Guid id, bool valeur) => DrapeauAsync(id, "two-factor-required", valeur);
@@ -29,10 +29,10 @@ public partial class TenantApiClient
     public Task DefinirVueRestreinteAsync(Guid id, bool valeur) => DrapeauAsync(id, "restricted-view", valeur);
 
     private Task DrapeauAsync(Guid id, string drapeau, bool valeur) =>
-        A2SendAsync<JsonElement?>(HttpMethod.Put, $"users/{id}/{drapeau}", new { value = valeur });
+        SendTenantAsync<JsonElement?>(HttpMethod.Put, $"users/{id}/{drapeau}", new { value = valeur });
 
     /// <summary>Le profil de l'entreprise ; null quand le serveur n'en tient aucun.</summary>
-    public Task<CompanyProfile?> GetCompanyAsync() => A2GetAsync<CompanyProfile>("company");
+    public Task<CompanyProfile?> GetCompanyAsync() => GetTenantAsync<CompanyProfile>("company");
 
-    public Task<CompanyProfile> SaveCompanyAsync(CompanyProfile profil) => A2SendAsync<CompanyProfile>(HttpMethod.Put, "company", profil);
+    public Task<CompanyProfile> SaveCompanyAsync(CompanyProfile profil) => SendTenantAsync<CompanyProfile>(HttpMethod.Put, "company", profil);
 }

@@ -6,54 +6,54 @@ namespace CyreNex.Client.App.Services;
 /// <summary>Appels nommés des écrans de finance : plan comptable, vieillissement, amortissement, banque, projets.</summary>
 public partial class TenantApiClient
 {
-    public async Task<List<Account>> ListAccountsAsync() => await A2GetAsync<List<Account>>("accounts") ?? [];
+    public async Task<List<Account>> ListAccountsAsync() => await GetTenantAsync<List<Account>>("accounts") ?? [];
 
-    public Task<AgingReport?> GetAgingReportAsync() => A2GetAsync<AgingReport>("reports/aging");
-    public Task<byte[]> DownloadAgingReportPdfAsync() => A2DownloadAsync("reports/aging/pdf");
-    public Task<byte[]> DownloadAgingReportExcelAsync() => A2DownloadAsync("reports/aging/excel");
+    public Task<AgingReport?> GetAgingReportAsync() => GetTenantAsync<AgingReport>("reports/aging");
+    public Task<byte[]> DownloadAgingReportPdfAsync() => DownloadTenantAsync("reports/aging/pdf");
+    public Task<byte[]> DownloadAgingReportExcelAsync() => DownloadTenantAsync("reports/aging/excel");
 
     /// <summary>Amortissement d'un mois : <paramref name="apercu"/> calcule sans rien passer.</summary>
     public Task<DepreciationResult> RunDepreciationAsync(int annee, int mois, bool apercu) =>
-        A2SendAsync<DepreciationResult>(HttpMethod.Post, "depreciation/run", new { year = annee, month = mois, dryRun = apercu });
-    public async Task<List<DepreciationRunSummary>> ListDepreciationRunsAsync() => await A2GetAsync<List<DepreciationRunSummary>>("depreciation/runs") ?? [];
-    public async Task<List<FixedAsset>> ListFixedAssetsAsync() => await A2GetAsync<List<FixedAsset>>("fixed-assets") ?? [];
+        SendTenantAsync<DepreciationResult>(HttpMethod.Post, "depreciation/run", new { year = annee, month = mois, dryRun = apercu });
+    public async Task<List<DepreciationRunSummary>> ListDepreciationRunsAsync() => await GetTenantAsync<List<DepreciationRunSummary>>("depreciation/runs") ?? [];
+    public async Task<List<FixedAsset>> ListFixedAssetsAsync() => await GetTenantAsync<List<FixedAsset>>("fixed-assets") ?? [];
     /// <summary>Tableau mois par mois d'une immobilisation : period, opening, amount, accumulated, closing, journalNumber.</summary>
-    public async Task<List<JsonElement>> GetDepreciationScheduleAsync(Guid id) => await A2GetAsync<List<JsonElement>>($"fixed-assets/{id}/schedule") ?? [];
+    public async Task<List<JsonElement>> GetDepreciationScheduleAsync(Guid id) => await GetTenantAsync<List<JsonElement>>($"fixed-assets/{id}/schedule") ?? [];
 
-    public async Task<List<BankAccount>> ListBankAccountsAsync() => await A2GetAsync<List<BankAccount>>("bank-accounts") ?? [];
-    public Task<List<TaxCodeInfo>?> ListTaxCodesAsync() => A2GetAsync<List<TaxCodeInfo>>("tax-codes");
+    public async Task<List<BankAccount>> ListBankAccountsAsync() => await GetTenantAsync<List<BankAccount>>("bank-accounts") ?? [];
+    public Task<List<TaxCodeInfo>?> ListTaxCodesAsync() => GetTenantAsync<List<TaxCodeInfo>>("tax-codes");
 
     /// <summary>Fractionne une transaction ; un doublon probable revient en ApiRefusException 409 tant qu'il n'est pas confirmé.</summary>
     public Task<N4Message> FractionnerTransactionAsync(Guid transaction, List<N4SplitLine> lignes, bool memoriser, bool confirmerDoublon) =>
-        A2SendAsync<N4Message>(HttpMethod.Post, $"bank-transactions/{transaction}/split", new { lines = lignes, memorize = memoriser, confirmDuplicate = confirmerDoublon });
+        SendTenantAsync<N4Message>(HttpMethod.Post, $"bank-transactions/{transaction}/split", new { lines = lignes, memorize = memoriser, confirmDuplicate = confirmerDoublon });
 
-    public async Task<List<N4LoanSummary>> ListerPretsBancairesAsync() => await A2GetAsync<List<N4LoanSummary>>("bank-loans") ?? [];
+    public async Task<List<N4LoanSummary>> ListerPretsBancairesAsync() => await GetTenantAsync<List<N4LoanSummary>>("bank-loans") ?? [];
 
     /// <summary>Apparie les versements échus aux sorties de banque ; <paramref name="essai"/> ne comptabilise rien.</summary>
     public async Task<string> ApparierPretAsync(Guid pret, bool essai) =>
-        (await A2SendAsync<JsonElement>(HttpMethod.Post, $"bank-loans/{pret}/match?dryRun={(essai ? "true" : "false")}")).GetProperty("message").GetString() ?? "";
+        (await SendTenantAsync<JsonElement>(HttpMethod.Post, $"bank-loans/{pret}/match?dryRun={(essai ? "true" : "false")}")).GetProperty("message").GetString() ?? "";
 
     /// <summary>Versement, intérêts totaux et tableau d'amortissement d'un prêt, sans le créer.</summary>
     public async Task<(decimal Versement, decimal Interets, IEnumerable<N4LoanRow> Lignes)> ApercuPretAsync(decimal capital, decimal taux, int parAn,
         int nombre, DateTime premier, Guid comptePassif, Guid compteInterets)
     {
-        var r = await A2SendAsync<JsonElement>(HttpMethod.Post, "bank-loans/preview",
+        var r = await SendTenantAsync<JsonElement>(HttpMethod.Post, "bank-loans/preview",
             new { principal = capital, annualRate = taux, paymentsPerYear = parAn, termPeriods = nombre, firstPaymentDate = premier, loanAccountId = comptePassif, interestAccountId = compteInterets });
         return (r.GetProperty("payment").GetDecimal(), r.GetProperty("totalInterest").GetDecimal(), r.GetProperty("rows").Deserialize<List<N4LoanRow>>(Json)!);
     }
 
     public Task CreerPretBancaireAsync(string nom, string? preteur, decimal capital, decimal taux, int parAn, int nombre, DateTime premier,
         Guid comptePassif, Guid compteInterets, string? texteReleve) =>
-        A2SendAsync<JsonElement>(HttpMethod.Post, "bank-loans", new
+        SendTenantAsync<JsonElement>(HttpMethod.Post, "bank-loans", new
         {
             name = nom, lender = preteur, principal = capital, annualRate = taux, paymentsPerYear = parAn, termPeriods = nombre,
             firstPaymentDate = premier, loanAccountId = comptePassif, interestAccountId = compteInterets, matchText = texteReleve,
         });
 
-    public async Task<List<ProjectCosting>> ListProjectCostingAsync() => await A2GetAsync<List<ProjectCosting>>("projects/costing") ?? [];
+    public async Task<List<ProjectCosting>> ListProjectCostingAsync() => await GetTenantAsync<List<ProjectCosting>>("projects/costing") ?? [];
     public Task<ProjectDashboard?> GetProjectDashboardAsync() => new ProjectDashboardService(Http).GetAsync();
-    public async Task<List<Project>> ListProjectsAsync() => await A2GetAsync<List<Project>>("projects") ?? [];
+    public async Task<List<Project>> ListProjectsAsync() => await GetTenantAsync<List<Project>>("projects") ?? [];
     /// <summary>Enregistre le budget (dollars et heures) du projet.</summary>
     public Task SaveProjectAsync(Project projet) =>
-        A2SendAsync<JsonElement?>(HttpMethod.Put, $"projects/{projet.Id}/budget", new { budget = projet.Budget, budgetHours = projet.BudgetHours });
+        SendTenantAsync<JsonElement?>(HttpMethod.Put, $"projects/{projet.Id}/budget", new { budget = projet.Budget, budgetHours = projet.BudgetHours });
 }

@@ -6,13 +6,13 @@ namespace CyreNex.Client.App.Services;
 public partial class TenantApiClient
 {
     public async Task<AutomationConfigDto> GetAutomationConfigAsync() =>
-        await A2GetAsync<AutomationConfigDto>("automations/config") ?? new AutomationConfigDto();
+        await GetTenantAsync<AutomationConfigDto>("automations/config") ?? new AutomationConfigDto();
 
     /// <summary>Enregistre les réglages ; rend ceux que le serveur garde.</summary>
     public Task<AutomationConfigDto> UpdateAutomationConfigAsync(AutomationConfigDto config) =>
-        A2SendAsync<AutomationConfigDto>(HttpMethod.Put, "automations/config", config);
+        SendTenantAsync<AutomationConfigDto>(HttpMethod.Put, "automations/config", config);
 
     /// <summary>Lance une automatisation tout de suite ; <paramref name="force"/> passe outre l'heure programmée.</summary>
     public Task<AutomationJobRunDto> RunAutomationJobNowAsync(string name, bool force) =>
-        A2SendAsync<AutomationJobRunDto>(HttpMethod.Post, $"automations/jobs/{Uri.EscapeDataString(name)}/run?force={(force ? "true" : "false")}");
+        SendTenantAsync<AutomationJobRunDto>(HttpMethod.Post, $"automations/jobs/{Uri.EscapeDataString(name)}/run?force={(force ? "true" : "false")}");
 }

@@ -6,33 +6,33 @@ namespace CyreNex.Client.App.Services;
 /// <summary>Achats : factures fournisseurs (approbation, paiements, crédits) et vieillissement.</summary>
 public partial class TenantApiClient
 {
-    public Task<Vendor?> GetVendorAsync(Guid id) => A2GetAsync<Vendor>($"vendors/{id}");
+    public Task<Vendor?> GetVendorAsync(Guid id) => GetTenantAsync<Vendor>($"vendors/{id}");
 
-    public Task<VendorBill?> GetVendorBillAsync(Guid id) => A2GetAsync<VendorBill>($"vendor-bills/{id}");
+    public Task<VendorBill?> GetVendorBillAsync(Guid id) => GetTenantAsync<VendorBill>($"vendor-bills/{id}");
 
     /// <summary>Approuve (et comptabilise) la facture ; null si le serveur refuse.</summary>
     public async Task<VendorBill?> ApproveVendorBillAsync(Guid id)
     {
-        try { return await A2SendAsync<VendorBill?>(HttpMethod.Post, $"vendor-bills/{id}/approve"); }
+        try { return await SendTenantAsync<VendorBill?>(HttpMethod.Post, $"vendor-bills/{id}/approve"); }
         catch (ApiRefusException) { return null; }
     }
 
-    public Task DeleteVendorBillAsync(Guid id) => A2SendAsync<object?>(HttpMethod.Delete, $"vendor-bills/{id}");
+    public Task DeleteVendorBillAsync(Guid id) => SendTenantAsync<object?>(HttpMethod.Delete, $"vendor-bills/{id}");
 
     public async Task<List<Vendor360PaymentDto>> ListVendorBillPaymentsAsync(Guid billId)
-        => await A2GetAsync<List<Vendor360PaymentDto>>($"vendor-bills/{billId}/payments") ?? new();
+        => await GetTenantAsync<List<Vendor360PaymentDto>>($"vendor-bills/{billId}/payments") ?? new();
 
     /// <summary>Paiement d'une facture fournisseur ; le serveur le refuse si le rapprochement trois voies est en écart.</summary>
     public Task RecordVendorBillPaymentAsync(Guid billId, decimal amount, PaymentMethod method, DateTime date, string? reference)
-        => A2SendAsync<object?>(HttpMethod.Post, $"vendor-bills/{billId}/payments",
+        => SendTenantAsync<object?>(HttpMethod.Post, $"vendor-bills/{billId}/payments",
             new { paymentDate = date.Date, amount, method = method.ToString(), reference });
 
     public async Task<List<Vendor360CreditDto>> ListVendorBillCreditsAsync(Guid billId)
-        => await A2GetAsync<List<Vendor360CreditDto>>($"vendor-bills/{billId}/credits") ?? new();
+        => await GetTenantAsync<List<Vendor360CreditDto>>($"vendor-bills/{billId}/credits") ?? new();
 
     public Task RecordVendorCreditAsync(Guid billId, decimal amount, VendorCreditReason reason, DateTime date, string? description)
-        => A2SendAsync<object?>(HttpMethod.Post, $"vendor-bills/{billId}/credits",
+        => SendTenantAsync<object?>(HttpMethod.Post, $"vendor-bills/{billId}/credits",
             new { issueDate = date.Date, amount, reason = reason.ToString(), description });
 
-    public Task<AgingPayableReport?> GetAgingPayableAsync() => A2GetAsync<AgingPayableReport>("vendor-bills/aging");
+    public Task<AgingPayableReport?> GetAgingPayableAsync() => GetTenantAsync<AgingPayableReport>("vendor-bills/aging");
 }

@@ -12,42 +12,42 @@ public sealed record SubscriptionInvoiceRow(
 /// <summary>Soumissions (et leur conversion en facture), factures récurrentes et abonnements.</summary>
 public partial class TenantApiClient
 {
-    public async Task<List<Quote>> ListQuotesAsync() => await A2GetAsync<List<Quote>>("quotes") ?? new();
+    public async Task<List<Quote>> ListQuotesAsync() => await GetTenantAsync<List<Quote>>("quotes") ?? new();
 
-    public Task<Quote?> GetQuoteAsync(Guid id) => A2GetAsync<Quote>($"quotes/{id}");
+    public Task<Quote?> GetQuoteAsync(Guid id) => GetTenantAsync<Quote>($"quotes/{id}");
 
     /// <summary>Crée ou met à jour la soumission ; le serveur rend la soumission calculée (numéro, taxes, totaux).</summary>
     public Task<Quote> SaveQuoteAsync(Quote soumission) => soumission.Id == Guid.Empty
-        ? A2SendAsync<Quote>(HttpMethod.Post, "quotes", soumission)
-        : A2SendAsync<Quote>(HttpMethod.Put, $"quotes/{soumission.Id}", soumission);
+        ? SendTenantAsync<Quote>(HttpMethod.Post, "quotes", soumission)
+        : SendTenantAsync<Quote>(HttpMethod.Put, $"quotes/{soumission.Id}", soumission);
 
-    public Task DeleteQuoteAsync(Guid id) => A2SendAsync<object?>(HttpMethod.Delete, $"quotes/{id}");
+    public Task DeleteQuoteAsync(Guid id) => SendTenantAsync<object?>(HttpMethod.Delete, $"quotes/{id}");
 
     public Task<string> DownloadQuotePdfAsync(Guid id, string numero) => PdfTemporaireAsync($"quotes/{id}/pdf", "soumission", id, numero);
 
     /// <summary>Envoie la soumission (PDF joint) au courriel du client ; rend l'adresse utilisée.</summary>
     public async Task<string> SendQuoteAsync(Guid id)
-        => (await A2SendAsync<JsonElement>(HttpMethod.Post, $"quotes/{id}/send")).GetProperty("sentTo").GetString() ?? "";
+        => (await SendTenantAsync<JsonElement>(HttpMethod.Post, $"quotes/{id}/send")).GetProperty("sentTo").GetString() ?? "";
 
     /// <summary>Crée la facture de la soumission (lignes et références reprises) ; rend le numéro de la facture.</summary>
     public async Task<string> ConvertQuoteAsync(Guid id)
-        => (await A2SendAsync<JsonElement>(HttpMethod.Post, $"quotes/{id}/convert")).GetProperty("number").GetString() ?? "";
+        => (await SendTenantAsync<JsonElement>(HttpMethod.Post, $"quotes/{id}/convert")).GetProperty("number").GetString() ?? "";
 
     // ── Facturation récurrente ───────────────────────────────
     public async Task<List<RecurringInvoiceTemplate>> ListRecurringAsync()
-        => await A2GetAsync<List<RecurringInvoiceTemplate>>("invoices/recurring") ?? new();
+        => await GetTenantAsync<List<RecurringInvoiceTemplate>>("invoices/recurring") ?? new();
 
     public Task SaveRecurringAsync(RecurringInvoiceTemplate modele) => modele.Id == Guid.Empty
-        ? A2SendAsync<JsonElement>(HttpMethod.Post, "invoices/recurring", modele)
-        : A2SendAsync<JsonElement>(HttpMethod.Put, $"invoices/recurring/{modele.Id}", modele);
+        ? SendTenantAsync<JsonElement>(HttpMethod.Post, "invoices/recurring", modele)
+        : SendTenantAsync<JsonElement>(HttpMethod.Put, $"invoices/recurring/{modele.Id}", modele);
 
     // ── Abonnements ──────────────────────────────────────────
-    public async Task<List<Subscription>> ListSubscriptionsAsync() => await A2GetAsync<List<Subscription>>("subscriptions") ?? new();
+    public async Task<List<Subscription>> ListSubscriptionsAsync() => await GetTenantAsync<List<Subscription>>("subscriptions") ?? new();
 
     public async Task<List<SubscriptionInvoiceRow>> ListSubscriptionInvoicesAsync(Guid id)
-        => await A2GetAsync<List<SubscriptionInvoiceRow>>($"subscriptions/{id}/invoices") ?? new();
+        => await GetTenantAsync<List<SubscriptionInvoiceRow>>($"subscriptions/{id}/invoices") ?? new();
 
     /// <summary>Annulation définitive : fin du service à cette date, motif facultatif.</summary>
     public Task<Subscription> CancelSubscriptionAsync(Guid id, DateTime fin, string? motif)
-        => A2SendAsync<Subscription>(HttpMethod.Post, $"subscriptions/{id}/cancel", new { endDate = fin.Date, reason = motif });
+        => SendTenantAsync<Subscription>(HttpMethod.Post, $"subscriptions/{id}/cancel", new { endDate = fin.Date, reason = motif });
 }

@@ -6,17 +6,17 @@ namespace CyreNex.Client.App.Services;
 public partial class TenantApiClient
 {
     public Task<SalonAppointment> UpdateSalonAppointmentAsync(SalonAppointment a) =>
-        A2SendAsync<SalonAppointment>(HttpMethod.Put, $"salon/appointments/{a.Id}", a);
+        SendTenantAsync<SalonAppointment>(HttpMethod.Put, $"salon/appointments/{a.Id}", a);
 
-    public Task DeleteSalonAppointmentAsync(Guid id) => A2SendAsync<object?>(HttpMethod.Delete, $"salon/appointments/{id}");
+    public Task DeleteSalonAppointmentAsync(Guid id) => SendTenantAsync<object?>(HttpMethod.Delete, $"salon/appointments/{id}");
 
-    public Task DeleteSalonServiceAsync(Guid id) => A2SendAsync<object?>(HttpMethod.Delete, $"salon/services/{id}");
+    public Task DeleteSalonServiceAsync(Guid id) => SendTenantAsync<object?>(HttpMethod.Delete, $"salon/services/{id}");
 
     /// <summary>Commission de l'employé(e) sur ses rendez-vous terminés entre les deux instants (heure locale).</summary>
     public Task<SalonCommissionPreviewDto?> ComputeSalonCommissionAsync(Guid employeeId, DateTime from, DateTime to) =>
-        A2GetAsync<SalonCommissionPreviewDto>(FormattableString.Invariant(
+        GetTenantAsync<SalonCommissionPreviewDto>(FormattableString.Invariant(
             $"salon/commissions/preview?employeeId={employeeId}&from={from:yyyy-MM-ddTHH:mm:ss}&to={to:yyyy-MM-ddTHH:mm:ss}"));
 
     public Task<SalonCommission> RecordSalonCommissionAsync(SalonCommission c) =>
-        A2SendAsync<SalonCommission>(HttpMethod.Post, "salon/commissions", c);
+        SendTenantAsync<SalonCommission>(HttpMethod.Post, "salon/commissions", c);
 }

@@ -7,5 +7,5 @@ public partial class TenantApiClient
 {
     /// <summary>Change le mot de passe de l'utilisateur connecté (l'ancien est vérifié par le serveur).</summary>
     public Task ChangerMonMotDePasseAsync(string ancien, string nouveau)
-        => A2SendAsync<JsonElement?>(HttpMethod.Post, "me/password", new { currentPassword = ancien, newPassword = nouveau });
+        => SendTenantAsync<JsonElement?>(HttpMethod.Post, "me/password", new { currentPassword = ancien, newPassword = nouveau });
 }

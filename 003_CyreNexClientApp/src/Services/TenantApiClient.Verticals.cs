@@ -59,19 +59,19 @@ public partial class TenantApiClient
     // ── Carrosserie : dossiers d'estimation, photos, lignes, soumission et réglages ──
 
     public async Task<List<BodyEstimateSummary>> ListBodyEstimatesAsync() =>
-        await A2GetAsync<List<BodyEstimateSummary>>("body-estimates") ?? new();
+        await GetTenantAsync<List<BodyEstimateSummary>>("body-estimates") ?? new();
 
-    public Task<BodyShopEstimate> GetBodyEstimateAsync(Guid id) => A2GetAsync<BodyShopEstimate>($"body-estimates/{id}")!;
+    public Task<BodyShopEstimate> GetBodyEstimateAsync(Guid id) => GetTenantAsync<BodyShopEstimate>($"body-estimates/{id}")!;
 
     public Task<BodyShopEstimate> CreateBodyEstimateAsync(CreateBodyEstimateDto dto) =>
-        A2SendAsync<BodyShopEstimate>(HttpMethod.Post, "body-estimates", dto);
+        SendTenantAsync<BodyShopEstimate>(HttpMethod.Post, "body-estimates", dto);
 
     public Task<BodyShopEstimate> UpdateBodyEstimateAsync(Guid id, UpdateBodyEstimateDto dto) =>
-        A2SendAsync<BodyShopEstimate>(HttpMethod.Put, $"body-estimates/{id}/header", dto);
+        SendTenantAsync<BodyShopEstimate>(HttpMethod.Put, $"body-estimates/{id}/header", dto);
 
-    public Task DeleteBodyEstimateAsync(Guid id) => A2SendAsync<JsonElement?>(HttpMethod.Delete, $"body-estimates/{id}");
+    public Task DeleteBodyEstimateAsync(Guid id) => SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"body-estimates/{id}");
 
-    public Task<VinInfoDto?> DecodeVinAsync(string vin) => A2GetAsync<VinInfoDto>($"body-estimates/vin/{Uri.EscapeDataString(vin)}");
+    public Task<VinInfoDto?> DecodeVinAsync(string vin) => GetTenantAsync<VinInfoDto>($"body-estimates/vin/{Uri.EscapeDataString(vin)}");
 
     /// <summary>Envoie les photos en un seul lot (multipart) ; le serveur liste celles qu'il écarte.</summary>
     public async Task<PhotoUploadResultDto?> UploadBodyPhotosAsync(Guid id, IEnumerable<(string Nom, byte[] Octets)> photos)
@@ -82,35 +82,35 @@ public partial class TenantApiClient
         return await resp.Content.ReadFromJsonAsync<PhotoUploadResultDto>(Json);
     }
 
-    public Task DeleteBodyPhotoAsync(Guid id, Guid photoId) => A2SendAsync<JsonElement?>(HttpMethod.Delete, $"body-estimates/{id}/photos/{photoId}");
+    public Task DeleteBodyPhotoAsync(Guid id, Guid photoId) => SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"body-estimates/{id}/photos/{photoId}");
 
     public Task<AnalysisOutcomeDto> AnalyzeBodyEstimateAsync(Guid id) =>
-        A2SendAsync<AnalysisOutcomeDto>(HttpMethod.Post, $"body-estimates/{id}/analyze");
+        SendTenantAsync<AnalysisOutcomeDto>(HttpMethod.Post, $"body-estimates/{id}/analyze");
 
-    public Task AddBodyLineAsync(Guid id, UpsertBodyLineDto dto) => A2SendAsync<JsonElement>(HttpMethod.Post, $"body-estimates/{id}/lines", dto);
+    public Task AddBodyLineAsync(Guid id, UpsertBodyLineDto dto) => SendTenantAsync<JsonElement>(HttpMethod.Post, $"body-estimates/{id}/lines", dto);
 
     public Task UpdateBodyLineAsync(Guid id, Guid lineId, UpsertBodyLineDto dto) =>
-        A2SendAsync<JsonElement>(HttpMethod.Put, $"body-estimates/{id}/lines/{lineId}", dto);
+        SendTenantAsync<JsonElement>(HttpMethod.Put, $"body-estimates/{id}/lines/{lineId}", dto);
 
-    public Task DeleteBodyLineAsync(Guid id, Guid lineId) => A2SendAsync<JsonElement?>(HttpMethod.Delete, $"body-estimates/{id}/lines/{lineId}");
+    public Task DeleteBodyLineAsync(Guid id, Guid lineId) => SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"body-estimates/{id}/lines/{lineId}");
 
-    public Task ReviewAllBodyLinesAsync(Guid id) => A2SendAsync<JsonElement>(HttpMethod.Post, $"body-estimates/{id}/lines/review-all");
+    public Task ReviewAllBodyLinesAsync(Guid id) => SendTenantAsync<JsonElement>(HttpMethod.Post, $"body-estimates/{id}/lines/review-all");
 
     public Task AttachPartToLineAsync(Guid id, Guid lineId, AttachPartDto part) =>
-        A2SendAsync<JsonElement>(HttpMethod.Post, $"body-estimates/{id}/lines/{lineId}/part", part);
+        SendTenantAsync<JsonElement>(HttpMethod.Post, $"body-estimates/{id}/lines/{lineId}/part", part);
 
     public Task<BodyTotalsDto> RecalculateBodyEstimateAsync(Guid id) =>
-        A2SendAsync<BodyTotalsDto>(HttpMethod.Post, $"body-estimates/{id}/recalculate");
+        SendTenantAsync<BodyTotalsDto>(HttpMethod.Post, $"body-estimates/{id}/recalculate");
 
     /// <summary>Produit la soumission ; <paramref name="acceptUnreviewed"/> porte l'accord donné pour les lignes non validées.</summary>
     public Task<GeneratedQuoteDto?> GenerateBodyQuoteAsync(Guid id, bool acceptUnreviewed) =>
-        A2SendAsync<GeneratedQuoteDto?>(HttpMethod.Post, $"body-estimates/{id}/quote", new { acceptUnreviewed });
+        SendTenantAsync<GeneratedQuoteDto?>(HttpMethod.Post, $"body-estimates/{id}/quote", new { acceptUnreviewed });
 
     public Task<PartsSearchResultDto?> SearchPartsAsync(int year, string make, string model, string panelCode) =>
-        A2GetAsync<PartsSearchResultDto>($"body-estimates/parts?year={year}&make={Uri.EscapeDataString(make)}" +
+        GetTenantAsync<PartsSearchResultDto>($"body-estimates/parts?year={year}&make={Uri.EscapeDataString(make)}" +
                                          $"&model={Uri.EscapeDataString(model)}&panel={Uri.EscapeDataString(panelCode)}");
 
-    public Task<BodyShopSettings?> GetBodyShopSettingsAsync() => A2GetAsync<BodyShopSettings>("body-shop/settings");
+    public Task<BodyShopSettings?> GetBodyShopSettingsAsync() => GetTenantAsync<BodyShopSettings>("body-shop/settings");
 
-    public Task SaveBodyShopSettingsAsync(BodyShopSettings s) => A2SendAsync<JsonElement>(HttpMethod.Put, "body-shop/settings", s);
+    public Task SaveBodyShopSettingsAsync(BodyShopSettings s) => SendTenantAsync<JsonElement>(HttpMethod.Put, "body-shop/settings", s);
 }

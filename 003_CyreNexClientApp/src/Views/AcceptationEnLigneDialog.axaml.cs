@@ -82,7 +82,7 @@ public sealed class AcceptationEnLigneDialog : Window
             // Cleared before the await so a reload after a send or cancel never shows old rows
             // next to new ones.
             _liste.Children.Clear();
-            var envois = await _api.A2GetAsync<List<System.Text.Json.JsonElement>>($"quotes/{_soumission.Id}/online");
+            var envois = await _api.GetTenantAsync<List<System.Text.Json.JsonElement>>($"quotes/{_soumission.Id}/online");
             // A null response is treated like an empty list, so the placeholder note still
             // appears.
             if ((envois ?? new()).Count == 0)
@@ -117,7 +117,7 @@ public sealed class AcceptationEnLigneDialog : Window
             _statut.Text = "Envoi en cours…";
             // A blank message is sent as null rather than as whitespace, so the optional text is
             // dropped when the user typed nothing.
-            await _api.A2SendAsync<System.Text.Json.JsonElement>(HttpMethod.Post, $"quotes/{_soumission.Id}/online/send",
+            await _api.SendTenantAsync<System.Text.Json.JsonElement>(HttpMethod.Post, $"quotes/{_soumission.Id}/online/send",
                 new { days = jours, message = string.IsNullOrWhiteSpace(_message.Text) ? null : _message.Text.Trim() });
             _statut.Text = "Lien envoyé au client. Les anciens liens de cette soumission sont annulés.";
             ToastService.Success("✓ Lien d'acceptation envoyé");
@@ -135,7 +135,7 @@ public sealed class AcceptationEnLigneDialog : Window
         _occupe = true;
         try
         {
-            await _api.A2SendAsync<System.Text.Json.JsonElement>(HttpMethod.Post, $"quotes/{_soumission.Id}/online/cancel");
+            await _api.SendTenantAsync<System.Text.Json.JsonElement>(HttpMethod.Post, $"quotes/{_soumission.Id}/online/cancel");
             _statut.Text = "Lien annulé : le client ne peut plus répondre avec ce lien.";
             await ChargerAsync();
         }

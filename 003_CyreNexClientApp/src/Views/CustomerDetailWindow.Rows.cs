@@ -54,7 +54,7 @@ public partial class CustomerDetailWindow
         if (InvoiceOf(sender) is not { } inv) return;
         try
         {
-            var bytes = await new TenantApiClient(AppState.Current).A2DownloadAsync($"invoices/{inv.Id}/pdf");
+            var bytes = await new TenantApiClient(AppState.Current).DownloadTenantAsync($"invoices/{inv.Id}/pdf");
             new PdfViewerWindow(new PdfViewModel($"facture_{inv.Number}.pdf", bytes)).Show(this);
         }
         catch (Exception ex) { ToastService.Error($"PDF de la facture : {ex.Message}"); }
@@ -66,7 +66,7 @@ public partial class CustomerDetailWindow
         if (InvoiceOf(sender) is not { } inv) return;
         try
         {
-            var bytes = await new TenantApiClient(AppState.Current).A2DownloadAsync($"invoices/{inv.Id}/pdf");
+            var bytes = await new TenantApiClient(AppState.Current).DownloadTenantAsync($"invoices/{inv.Id}/pdf");
             var chemin = Path.Combine(Path.GetTempPath(), $"facture_{inv.Number}.pdf");
             await File.WriteAllBytesAsync(chemin, bytes);
             EmailComposeLauncher.Open(this, (DataContext as Customer)?.Email ?? "", $"Facture {inv.Number}",

@@ -65,7 +65,7 @@ public sealed class EmailComposeWindow : Window
         try
         {
             var pieces = _files.Select(f => new { fileName = Path.GetFileName(f), contentBase64 = Convert.ToBase64String(File.ReadAllBytes(f)) }).ToList();
-            await new TenantApiClient(AppState.Current).A2SendAsync<JsonElement?>(HttpMethod.Post, "email/send",
+            await new TenantApiClient(AppState.Current).SendTenantAsync<JsonElement?>(HttpMethod.Post, "email/send",
                 new { to = _to.Text.Trim(), subject = _subject.Text ?? "", body = _body.Text ?? "", attachments = pieces });
             ToastService.Success($"Courriel envoyé à {_to.Text.Trim()}.");
             Close();

@@ -117,7 +117,7 @@ public sealed partial class ExpensePolicyDialog : Window
 
     private async Task ChargerReglesAsync()
     {
-        var regles = await _api.A2GetAsync<List<JsonElement>>("expenses/policy/rules") ?? [];
+        var regles = await _api.GetTenantAsync<List<JsonElement>>("expenses/policy/rules") ?? [];
 
         _regles.Children.Clear();
         // The template button is offered only to an administrator and only while the rule list is
@@ -163,7 +163,7 @@ public sealed partial class ExpensePolicyDialog : Window
                         // actifForce takes precedence over the En vigueur checkbox, so the toggle
                         // does not depend on that box's state.
                         var corps = CorpsRegle(actifForce: !actif);
-                        await _api.A2SendAsync<JsonElement>(HttpMethod.Put, $"expenses/policy/rules/{id}", corps);
+                        await _api.SendTenantAsync<JsonElement>(HttpMethod.Put, $"expenses/policy/rules/{id}", corps);
                         ReinitialiserRegle();
                         await ChargerReglesAsync();
                         await ChargerFileAsync();
@@ -171,7 +171,7 @@ public sealed partial class ExpensePolicyDialog : Window
                 ligne.Children.Add(A2Ui.Bouton("Supprimer", async (_, _) =>
                     await GuardAsync(async () =>
                     {
-                        await _api.A2SendAsync<JsonElement?>(HttpMethod.Delete, $"expenses/policy/rules/{id}", null);
+                        await _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"expenses/policy/rules/{id}", null);
                         // The form is cleared only if it holds the deleted rule. Otherwise a later
                         // save would PUT to an id that no longer exists.
                         if (_edition == id) { ReinitialiserRegle(); }
@@ -254,8 +254,8 @@ public sealed partial class ExpensePolicyDialog : Window
         // With no rule being edited the body creates a rule with POST. Otherwise it replaces the
         // rule loaded by Charger with PUT.
         var reponse = _edition is null
-            ? await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "expenses/policy/rules", corps)
-            : await _api.A2SendAsync<JsonElement>(HttpMethod.Put, $"expenses/policy/rules/{_edition}", corps);
+            ? await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "expenses/policy/rules", corps)
+            : await _api.SendTenantAsync<JsonElement>(HttpMethod.Put, $"expenses/policy/rules/{_edition}", corps);
 
         _statut.Text = $"Règle « {T(reponse, "name")} » enregistrée. Les dépenses des 90 derniers jours ont été réévaluées.";
         _statut.Foreground = Brushes.SeaGreen;
@@ -269,7 +269,7 @@ public sealed partial class ExpensePolicyDialog : Window
 
     private async Task InstallerModeleAsync()
     {
-        await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "expenses/policy/rules/template", new { });
+        await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "expenses/policy/rules/template", new { });
         _statut.Text = "Règles de départ installées : modifiez-les ou supprimez-les selon votre entreprise.";
         _statut.Foreground = Brushes.SeaGreen;
         await ChargerReglesAsync();
@@ -310,7 +310,7 @@ public sealed partial class ExpensePolicyDialog : Window
         // "open".
         var statut = Filtres[Math.Max(0, _filtreFile.SelectedIndex)].Valeur;
 
-        var liste = await _api.A2GetAsync<List<JsonElement>>($"expenses/policy/violations?status={statut}") ?? [];
+        var liste = await _api.GetTenantAsync<List<JsonElement>>($"expenses/policy/violations?status={statut}") ?? [];
 
         _file.Children.Clear();
         if (liste.Count == 0)
@@ -355,7 +355,7 @@ public sealed partial class ExpensePolicyDialog : Window
 
     private async Task ReevaluerAsync()
     {
-        var reponse = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "expenses/policy/evaluate", new { });
+        var reponse = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "expenses/policy/evaluate", new { });
         _statut.Text = $"{I(reponse, "evaluees")} dépense(s) réévaluée(s) ; {I(reponse, "nouveauxConstats")} nouveau(x) constat(s).";
         _statut.Foreground = Brushes.SeaGreen;
         await ChargerFileAsync();
@@ -373,7 +373,7 @@ public sealed partial class ExpensePolicyDialog : Window
             return;
         }
 
-        await _api.A2SendAsync<JsonElement>(HttpMethod.Post, $"expenses/policy/violations/{id}/review",
+        await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"expenses/policy/violations/{id}/review",
             new { approve = approuver, note, expenseTotal = total });
 
         _statut.Text = approuver ? "Constat approuvé : la dépense peut maintenant être comptabilisée." : "Constat rejeté : le créateur est prévenu.";
@@ -409,7 +409,7 @@ public sealed partial class ExpensePolicyDialog : Window
         var du = (_du.SelectedDate ?? new DateTimeOffset(new DateTime(DateTime.Today.Year, 1, 1))).Date;
         var au = (_au.SelectedDate ?? new DateTimeOffset(DateTime.Today)).Date;
 
-        var r = await _api.A2GetAsync<JsonElement>($"expenses/policy/report?from={du:yyyy-MM-dd}&to={au:yyyy-MM-dd}");
+        var r = await _api.GetTenantAsync<JsonElement>($"expenses/policy/report?from={du:yyyy-MM-dd}&to={au:yyyy-MM-dd}");
 
         _rapport.Children.Clear();
         // The percentage keeps the server's text and only swaps '.' for ','.

@@ -10,7 +10,7 @@ public partial class VendorDetailWindow
     private async Task<(PurchaseOrderRow Row, byte[] Pdf)?> OrderPdfAsync(object? sender)
     {
         if ((sender as Control)?.DataContext is not PurchaseOrderRow row) return null;
-        try { return (row, await _api.A2DownloadAsync($"purchase-orders/{row.Id}/pdf")); }
+        try { return (row, await _api.DownloadTenantAsync($"purchase-orders/{row.Id}/pdf")); }
         catch (Exception ex) { ToastService.Error($"PDF du bon de commande : {ex.Message}"); return null; }
     }
 

@@ -30,24 +30,24 @@ public sealed record MonthlyTrendPoint(string Month, decimal Revenue, decimal Ex
 /// <summary>Les données du tableau de bord, lues du serveur.</summary>
 public sealed class DashboardDataService(TenantApiClient api)
 {
-    public Task<DashboardKpis?> GetDashboardKpisAsync() => api.A2GetAsync<DashboardKpis>("dashboard/kpis");
+    public Task<DashboardKpis?> GetDashboardKpisAsync() => api.GetTenantAsync<DashboardKpis>("dashboard/kpis");
     public Task<AgingReport?> GetAgingSummaryAsync() => api.GetAgingReportAsync();
-    public async Task<List<MonthlyTrendPoint>> GetMonthlyRevenueAsync() => await api.A2GetAsync<List<MonthlyTrendPoint>>("reports/monthly-trend") ?? [];
-    public async Task<List<ActionItem>> GetActionItemsAsync() => await api.A2GetAsync<List<ActionItem>>("dashboard/action-items") ?? [];
-    public async Task<List<ActivityEntry>> GetRecentActivityAsync() => await api.A2GetAsync<List<ActivityEntry>>("dashboard/activity") ?? [];
+    public async Task<List<MonthlyTrendPoint>> GetMonthlyRevenueAsync() => await api.GetTenantAsync<List<MonthlyTrendPoint>>("reports/monthly-trend") ?? [];
+    public async Task<List<ActionItem>> GetActionItemsAsync() => await api.GetTenantAsync<List<ActionItem>>("dashboard/action-items") ?? [];
+    public async Task<List<ActivityEntry>> GetRecentActivityAsync() => await api.GetTenantAsync<List<ActivityEntry>>("dashboard/activity") ?? [];
 
     public async Task<(List<TopCustomer> Clients, List<TopProduct> Produits)> GetTopCardsAsync()
     {
-        var clients = await api.A2GetAsync<List<TopCustomer>>("dashboard/top-customers") ?? [];
+        var clients = await api.GetTenantAsync<List<TopCustomer>>("dashboard/top-customers") ?? [];
         // Les ventes par produit du mois en cours (du premier du mois à aujourd'hui), les 5 premières.
-        var ventes = await api.A2GetAsync<ProduitsVendus>($"reports/sales-by-product?from={DateTime.Today:yyyy-MM-01}&to={DateTime.Today:yyyy-MM-dd}&top=5");
+        var ventes = await api.GetTenantAsync<ProduitsVendus>($"reports/sales-by-product?from={DateTime.Today:yyyy-MM-01}&to={DateTime.Today:yyyy-MM-dd}&top=5");
         return (clients, ventes?.Rows ?? []);
     }
 
     /// <summary>Les 10 dernières factures (invoices/page), leur solde et leur statut en français.</summary>
     public async Task<List<RecentInvoice>> GetRecentInvoicesAsync()
     {
-        var page = await api.A2GetAsync<PageFactures>("invoices/page?skip=0&take=10");
+        var page = await api.GetTenantAsync<PageFactures>("invoices/page?skip=0&take=10");
         return page?.Items.Select(f => new RecentInvoice(f.Id, f.Number, f.CustomerName ?? "", f.IssueDate, f.Total, f.Total - f.AmountPaid,
             EnumFrConverter.Libelle(f.Status))).ToList() ?? [];
     }

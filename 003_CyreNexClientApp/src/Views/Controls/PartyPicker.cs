@@ -83,8 +83,8 @@ public sealed class PartyPicker : UserControl
         try
         {
             var parties = Kind == PartyKind.Vendor
-                ? (await _api.A2GetAsync<List<Vendor>>("vendors"))?.Cast<Party>()
-                : (await _api.A2GetAsync<List<Customer>>("customers"))?.Cast<Party>();
+                ? (await _api.GetTenantAsync<List<Vendor>>("vendors"))?.Cast<Party>()
+                : (await _api.GetTenantAsync<List<Customer>>("customers"))?.Cast<Party>();
             _items = (parties ?? []).Select(PartyItem.From).Where(p => p.IsActive).OrderBy(p => p.Name).ToList();
         }
         catch (Exception ex) { _items = new(); ToastService.Error("Liste non chargée : " + ex.Message); }

@@ -56,8 +56,8 @@ public sealed class AccountDialog : Window
         try
         {
             Saved = _compte.Id == Guid.Empty
-                ? await _api.A2SendAsync<Account>(HttpMethod.Post, "accounts", _compte)
-                : await _api.A2SendAsync<Account>(HttpMethod.Put, $"accounts/{_compte.Id}", _compte);
+                ? await _api.SendTenantAsync<Account>(HttpMethod.Post, "accounts", _compte)
+                : await _api.SendTenantAsync<Account>(HttpMethod.Put, $"accounts/{_compte.Id}", _compte);
             Close();
         }
         catch (Exception ex) { _erreur.Text = AccesReserve.Texte(ex); }

@@ -69,7 +69,7 @@ public sealed class AccountantAccessView : UserControl
             // failure midway leaves them partly filled.
             _liste.Children.Clear();
             _journal.Children.Clear();
-            foreach (var inv in await _api.A2GetAsync<List<JsonElement>>("accountant-access/invitations") ?? [])
+            foreach (var inv in await _api.GetTenantAsync<List<JsonElement>>("accountant-access/invitations") ?? [])
             {
                 // Captured per row so each Révoquer handler posts for its own invitation;
                 // Guid.Parse throws if "id" is missing, which aborts the whole load into the catch
@@ -97,7 +97,7 @@ public sealed class AccountantAccessView : UserControl
                     {
                         try
                         {
-                            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, $"accountant-access/invitations/{id}/revoke", new { });
+                            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, $"accountant-access/invitations/{id}/revoke", new { });
                             // Reloads after revoking so the row's status and button reflect the
                             // server.
                             await ChargerAsync();
@@ -109,7 +109,7 @@ public sealed class AccountantAccessView : UserControl
 
             // Unlike the other fields, "allowed" is read with GetProperty, so an entry without it
             // throws and stops the journal partway, leaving the rows already added.
-            foreach (var e in await _api.A2GetAsync<List<JsonElement>>("accountant-access/log?take=100") ?? [])
+            foreach (var e in await _api.GetTenantAsync<List<JsonElement>>("accountant-access/log?take=100") ?? [])
                 _journal.Children.Add(A2Ui.Note(
                     $"{Court(T(e, "atUtc"))} — {T(e, "email")} — {T(e, "method")} {T(e, "path")} — {(e.GetProperty("allowed").GetBoolean() ? "permis" : "REFUSÉ " + T(e, "detail"))} — {T(e, "ip")}"));
         }
@@ -123,7 +123,7 @@ public sealed class AccountantAccessView : UserControl
             // An empty or non-numeric entry parses to 0, which the request turns into the 90-day
             // default; "0" typed explicitly also becomes 90, while negatives are sent as is.
             int.TryParse(_jours.Text, out var jours);
-            var created = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "accountant-access/invitations", new
+            var created = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "accountant-access/invitations", new
             {
                 email = _mail.Text,
                 fullName = _nom.Text,

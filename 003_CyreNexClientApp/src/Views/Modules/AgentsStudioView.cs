@@ -73,7 +73,7 @@ public sealed class AgentsStudioView : UserControl
     {
         try
         {
-            await _api.A2SendAsync<JsonElement?>(m, route);
+            await _api.SendTenantAsync<JsonElement?>(m, route);
             _statut.Text = ok;
             await ChargerAsync();
         }
@@ -92,7 +92,7 @@ public sealed class AgentsStudioView : UserControl
     {
         try
         {
-            var r = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "agents/preview", new { text = _texte.Text });
+            var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "agents/preview", new { text = _texte.Text });
             _apercu.Text = B4Ui.Bool(r, "ok") ? "Phrase comprise." : B4Ui.Txt(r, "error");
             // A null brush returns the preview to its default colour after an earlier red error.
             _apercu.Foreground = B4Ui.Bool(r, "ok") ? null : Brushes.Firebrick;
@@ -104,7 +104,7 @@ public sealed class AgentsStudioView : UserControl
     {
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, "agents", new { name = _nom.Text, text = _texte.Text });
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "agents", new { name = _nom.Text, text = _texte.Text });
             // Fields are cleared only after the server accepts the rule; on failure the typed text
             // stays so the user can correct it.
             _texte.Text = ""; _nom.Text = ""; _apercu.Text = "";
@@ -123,12 +123,12 @@ public sealed class AgentsStudioView : UserControl
             // either and the next reload retries the examples.
             if (_exemples.Children.Count == 0)
             {
-                var lg = await _api.A2GetAsync<JsonElement>("agents/language");
+                var lg = await _api.GetTenantAsync<JsonElement>("agents/language");
                 _exemples.Children.Add(A2Ui.Note("Exemples :"));
                 foreach (var ex in lg.GetProperty("examples").EnumerateArray())
                     _exemples.Children.Add(A2Ui.Note("• " + ex.GetString()));
             }
-            var a = await _api.A2GetAsync<JsonElement>("agents");
+            var a = await _api.GetTenantAsync<JsonElement>("agents");
             _arrete = B4Ui.Bool(a, "stopped");
             _arret.Content = _arrete ? "Studio ARRÊTÉ — cliquer pour reprendre" : "ARRÊTER TOUS LES AGENTS";
             _arret.Background = _arrete ? Brushes.DarkGreen : Brushes.Firebrick;
@@ -147,12 +147,12 @@ public sealed class AgentsStudioView : UserControl
                 // afterwards rebuilds the row with fresh values.
                 ligne.Children.Add(A2Ui.Bouton(actif ? "Désactiver" : "Activer", async (_, _) =>
                 {
-                    try { await _api.A2SendAsync<JsonElement?>(HttpMethod.Put, $"agents/{id}", new { active = !actif }); await ChargerAsync(); }
+                    try { await _api.SendTenantAsync<JsonElement?>(HttpMethod.Put, $"agents/{id}", new { active = !actif }); await ChargerAsync(); }
                     catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
                 }));
                 ligne.Children.Add(A2Ui.Bouton("Supprimer", async (_, _) =>
                 {
-                    try { await _api.A2SendAsync<JsonElement?>(HttpMethod.Delete, $"agents/{id}"); await ChargerAsync(); }
+                    try { await _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"agents/{id}"); await ChargerAsync(); }
                     catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
                 }));
                 _liste.Children.Add(ligne);
@@ -160,7 +160,7 @@ public sealed class AgentsStudioView : UserControl
             _journal.Children.Clear();
             // A null runs response is treated as an empty list, leaving the journal blank rather
             // than failing the whole load.
-            foreach (var r in await _api.A2GetAsync<List<JsonElement>>("agents/runs?limit=100") ?? new List<JsonElement>())
+            foreach (var r in await _api.GetTenantAsync<List<JsonElement>>("agents/runs?limit=100") ?? new List<JsonElement>())
             {
                 var issue = B4Ui.Txt(r, "outcome");
                 _journal.Children.Add(B4Ui.Texte(

@@ -63,7 +63,7 @@ public sealed class ApprovalWorkflowView : UserControl
             // Both lists are emptied first because every successful action calls this again, so
             // rows would otherwise pile up.
             _regles.Children.Clear(); _demandes.Children.Clear();
-            foreach (var r in await _api.A2GetAsync<List<JsonElement>>("approvals/rules") ?? new())
+            foreach (var r in await _api.GetTenantAsync<List<JsonElement>>("approvals/rules") ?? new())
             {
                 // Guid.Parse throws if an id is missing or malformed; the catch below then reports
                 // it and the rest of the lists are not built.
@@ -77,7 +77,7 @@ public sealed class ApprovalWorkflowView : UserControl
                 ligne.Children.Add(A2Ui.Bouton("Supprimer", async (_, _) => await Envoyer(HttpMethod.Delete, $"approvals/rules/{id}", null), false));
                 _regles.Children.Add(ligne);
             }
-            foreach (var d in await _api.A2GetAsync<List<JsonElement>>("approvals/requests") ?? new())
+            foreach (var d in await _api.GetTenantAsync<List<JsonElement>>("approvals/requests") ?? new())
             {
                 var id = Guid.Parse(T(d, "id"));
                 var st = T(d, "status");
@@ -103,7 +103,7 @@ public sealed class ApprovalWorkflowView : UserControl
     {
         // The status is cleared and both lists reloaded only after a successful call; on failure
         // the lists stay as they were and the error text is shown.
-        try { await _api.A2SendAsync<JsonElement?>(m, route, corps); _statut.Text = ""; await ChargerAsync(); }
+        try { await _api.SendTenantAsync<JsonElement?>(m, route, corps); _statut.Text = ""; await ChargerAsync(); }
         catch (Exception e) { _statut.Text = AccesReserve.Texte(e); }
     }
     private async void OnAdd(object? s, RoutedEventArgs e)

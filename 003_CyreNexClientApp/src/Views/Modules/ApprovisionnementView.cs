@@ -68,19 +68,19 @@ public sealed class ApprovisionnementView : UserControl
     {
         try
         {
-            _vendors = await _api.A2GetAsync<List<JsonElement>>("vendors") ?? new();
+            _vendors = await _api.GetTenantAsync<List<JsonElement>>("vendors") ?? new();
             _fournisseur.ItemsSource = _vendors.Select(Nom).ToList();
-            var pos = await _api.A2GetAsync<List<JsonElement>>("purchase-orders") ?? new();
+            var pos = await _api.GetTenantAsync<List<JsonElement>>("purchase-orders") ?? new();
             // The list is trimmed before the combo is filled, so the combo and _pos always have
             // the same length and a selected index maps to the right order.
             _pos = pos.Take(100).ToList();
             _bc.ItemsSource = _pos.Select(p => $"{B4Ui.Txt(p, "number")} — {B4Ui.Dt(p, "issueDate")}").ToList();
-            var bills = await _api.A2GetAsync<List<JsonElement>>("vendor-bills") ?? new();
+            var bills = await _api.GetTenantAsync<List<JsonElement>>("vendor-bills") ?? new();
             _bills = bills.Take(100).ToList();
             _facture.ItemsSource = _bills.Select(b => $"{B4Ui.Txt(b, "number")} — {PaiementsFmt.Argent(B4Ui.Nb(b, "total"))}").ToList();
 
             _demandes.Children.Clear();
-            var reqs = await _api.A2GetAsync<List<JsonElement>>("procurement/requisitions") ?? new();
+            var reqs = await _api.GetTenantAsync<List<JsonElement>>("procurement/requisitions") ?? new();
             if (reqs.Count == 0) _demandes.Children.Add(A2Ui.Note("Aucune demande d'achat."));
             foreach (var r in reqs.Take(40))
             {
@@ -145,7 +145,7 @@ public sealed class ApprovisionnementView : UserControl
         try
         {
             var poId = B4Ui.Id(_pos[_bc.SelectedIndex], "id");
-            var orderRecv = await _api.A2GetAsync<JsonElement>($"procurement/orders/{poId}/receiving");
+            var orderRecv = await _api.GetTenantAsync<JsonElement>($"procurement/orders/{poId}/receiving");
             var champs = new List<(Guid id, TextBox q)>();
             foreach (var l in orderRecv.GetProperty("lines").EnumerateArray())
             {
@@ -163,7 +163,7 @@ public sealed class ApprovisionnementView : UserControl
                     // list is still posted.
                     var lignes = champs.Select(c => new { purchaseOrderLineId = c.id, quantity = B4Ui.SaisieOuZero(c.q.Text) })
                         .Where(x => x.quantity > 0).ToList();
-                    await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, "procurement/receipts",
+                    await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "procurement/receipts",
                         new { purchaseOrderId = poId, lines = lignes });
                     _statut.Text = "Réception enregistrée (stock mis à jour pour les produits suivis).";
                     // Reloading rebuilds the fields from the server, so "déjà reçu" and "reste"
@@ -183,7 +183,7 @@ public sealed class ApprovisionnementView : UserControl
         { _statut.Text = "Choisissez le bon de commande et la facture."; return; }
         try
         {
-            var resultat = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "procurement/matches/evaluate",
+            var resultat = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "procurement/matches/evaluate",
                 new
                 {
                     purchaseOrderId = B4Ui.Id(_pos[_bc.SelectedIndex], "id"),
@@ -205,7 +205,7 @@ public sealed class ApprovisionnementView : UserControl
                     {
                         try
                         {
-                            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, $"procurement/matches/{id}/override", new { justification = note.Text });
+                            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, $"procurement/matches/{id}/override", new { justification = note.Text });
                             // Clearing the results removes the override button, so the same match
                             // cannot be overridden twice from this screen.
                             _statut.Text = "Écart accepté et consigné."; _resultat.Children.Clear();
@@ -221,7 +221,7 @@ public sealed class ApprovisionnementView : UserControl
     {
         // Every successful action reloads every list. That refreshes statuses and buttons, but it
         // also resets the combo contents.
-        try { await _api.A2SendAsync<JsonElement?>(m, route, corps); _statut.Text = "Fait."; await ChargerAsync(); }
+        try { await _api.SendTenantAsync<JsonElement?>(m, route, corps); _statut.Text = "Fait."; await ChargerAsync(); }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }
 }

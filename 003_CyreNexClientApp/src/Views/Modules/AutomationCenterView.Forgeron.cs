@@ -29,7 +29,7 @@ public partial class AutomationCenterView
 
     private async Task LoadStatsAsync()
     {
-        var stats = await _api.A2GetAsync<JsonElement>("automations/stats?days=7");
+        var stats = await _api.GetTenantAsync<JsonElement>("automations/stats?days=7");
         StatsSummary.Text = $"{B4Ui.Txt(stats, "totalRuns")} exécution(s), {B4Ui.Txt(stats, "totalItems")} élément(s) traité(s).";
         StatsList.ItemTemplate ??= new FuncDataTemplate<LigneAutomatisation>((_, _) => CreerLigneAutomatisation());
         StatsList.ItemsSource = stats.GetProperty("jobs").EnumerateArray().Select(j => new LigneAutomatisation(
@@ -43,7 +43,7 @@ public partial class AutomationCenterView
 
     private async Task LoadEmailScanAccountsAsync()
     {
-        var comptes = await _api.A2GetAsync<List<EmailScanAccountDto>>("email-scans") ?? [];
+        var comptes = await _api.GetTenantAsync<List<EmailScanAccountDto>>("email-scans") ?? [];
         _scanAccounts.Clear();
         _scanAccounts.AddRange(comptes);
         RenderEmailScanList();
@@ -76,13 +76,13 @@ public partial class AutomationCenterView
             compte.MailboxFolder = dossier.Text ?? "";
             compte.IsActive = active.IsChecked == true;
             await SurBoiteAsync(() => compte.Id is { } id
-                ? _api.A2SendAsync<EmailScanAccountDto>(HttpMethod.Put, $"email-scans/{id}", compte)
-                : _api.A2SendAsync<EmailScanAccountDto>(HttpMethod.Post, "email-scans", compte));
+                ? _api.SendTenantAsync<EmailScanAccountDto>(HttpMethod.Put, $"email-scans/{id}", compte)
+                : _api.SendTenantAsync<EmailScanAccountDto>(HttpMethod.Post, "email-scans", compte));
         };
         var supprimer = new Button { Content = "🗑", Margin = new Thickness(0, 0, 4, 4) };
         supprimer.Click += async (_, _) =>
         {
-            if (compte.Id is { } id) await SurBoiteAsync(() => _api.A2SendAsync<object?>(HttpMethod.Delete, $"email-scans/{id}"));
+            if (compte.Id is { } id) await SurBoiteAsync(() => _api.SendTenantAsync<object?>(HttpMethod.Delete, $"email-scans/{id}"));
             else { _scanAccounts.Remove(compte); RenderEmailScanList(); }
         };
         return new WrapPanel { Children = { libelle, hote, port, usager, dossier, active, enregistrer, supprimer } };

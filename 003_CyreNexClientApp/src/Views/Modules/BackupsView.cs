@@ -34,13 +34,13 @@ public sealed class BackupsView : UserControl
     {
         try
         {
-            var s = await _api.A2GetAsync<BackupStats>("backups/stats");
+            var s = await _api.GetTenantAsync<BackupStats>("backups/stats");
             if (s != null)
                 _contenu.Text = $"Contenu de la base : {s.Customers} clients, {s.Vendors} fournisseurs, {s.Invoices} factures, {s.Quotes} soumissions, " +
                                 $"{s.PurchaseOrders} bons de commande, {s.VendorBills} factures fournisseurs, {s.Products} produits, {s.Accounts} comptes, " +
                                 $"{s.JournalEntries} écritures, {s.BankTransactions} transactions bancaires, {s.Expenses} dépenses, {s.Employees} employés, {s.FixedAssets} immobilisations.";
             _liste.Children.Clear();
-            var liste = await _api.A2GetAsync<List<BackupRecordDto>>("backups") ?? [];
+            var liste = await _api.GetTenantAsync<List<BackupRecordDto>>("backups") ?? [];
             if (liste.Count == 0) _liste.Children.Add(A2Ui.Note("Aucune sauvegarde."));
             foreach (var b in liste.OrderByDescending(b => b.StartedAtUtc))
             {
@@ -62,7 +62,7 @@ public sealed class BackupsView : UserControl
     {
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, "backups", new { });
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "backups", new { });
             await ChargerAsync();
             _statut.Text = "Sauvegarde terminée.";
         }
@@ -77,7 +77,7 @@ public sealed class BackupsView : UserControl
             var nom = (await _api.GetCompanyAsync())?.LegalName ?? "";
             var confirmation = await new RestoreBackupDialog(b, nom).ShowDialog<string?>(fenetre);
             if (confirmation is null) return;
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, $"backups/{b.Id}/restore", new BackupRestoreRequest(confirmation));
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, $"backups/{b.Id}/restore", new BackupRestoreRequest(confirmation));
             await ChargerAsync();
             _statut.Text = $"Sauvegarde du {RestoreBackupDialog.QuandLocal(b.StartedAtUtc)} restaurée.";
         }

@@ -33,7 +33,7 @@ public sealed class BankFeedsView : UserControl
     {
         try
         {
-            var transactions = await _api.A2GetAsync<List<BankTransaction>>("bank-transactions") ?? [];
+            var transactions = await _api.GetTenantAsync<List<BankTransaction>>("bank-transactions") ?? [];
             _liste.Children.Clear();
             foreach (var tx in transactions.OrderByDescending(t => t.Date))
                 _liste.Children.Add(A2Ui.Ligne(

@@ -115,7 +115,7 @@ public sealed class ConsolidationView : UserControl
     {
         try
         {
-            var ents = await _api.A2GetAsync<List<JsonElement>>("consolidation/entities") ?? [];
+            var ents = await _api.GetTenantAsync<List<JsonElement>>("consolidation/entities") ?? [];
             // _ents keeps the server order; the A and B combos index straight into it, and the
             // import combo uses the same order filtered on IsSelf. A malformed id makes Guid.Parse
             // throw, and the whole load then ends in the catch.
@@ -143,7 +143,7 @@ public sealed class ConsolidationView : UserControl
                                 $"Retirer « {Txt(x, "name")} » et ses règles ? Les balances importées seront perdues.", "Retirer")) return;
                         // The list is reloaded after removal so that the combos and rules drop the
                         // company.
-                        try { await _api.A2SendAsync<JsonElement?>(HttpMethod.Delete, $"consolidation/entities/{id}"); await ChargerAsync(); }
+                        try { await _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"consolidation/entities/{id}"); await ChargerAsync(); }
                         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
                     }));
                 _entites.Children.Add(ligne);
@@ -161,7 +161,7 @@ public sealed class ConsolidationView : UserControl
             // single company B stays empty.
             if (_b.SelectedIndex < 0 && noms.Count > 1) _b.SelectedIndex = 1;
 
-            var rules = await _api.A2GetAsync<List<JsonElement>>("consolidation/pairs") ?? [];
+            var rules = await _api.GetTenantAsync<List<JsonElement>>("consolidation/pairs") ?? [];
             _regles.Children.Clear();
             if (rules.Count == 0)
                 _regles.Children.Add(A2Ui.Note("Aucune règle."));
@@ -180,7 +180,7 @@ public sealed class ConsolidationView : UserControl
                 {
                     try
                     {
-                        await _api.A2SendAsync<JsonElement?>(HttpMethod.Delete, $"consolidation/pairs/{id}");
+                        await _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"consolidation/pairs/{id}");
                         await ChargerAsync();
                     }
                     catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
@@ -200,7 +200,7 @@ public sealed class ConsolidationView : UserControl
         if (!partOk) { _statut.Text = "Participation invalide."; return; }
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, "consolidation/entities",
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "consolidation/entities",
                 new { name = _nomSoc.Text, ownershipPercent = part });
             _nomSoc.Text = ""; _statut.Text = "Société ajoutée."; await ChargerAsync();
         }
@@ -213,7 +213,7 @@ public sealed class ConsolidationView : UserControl
         if (!DateOk) { _statut.Text = "Date invalide (AAAA-MM-JJ)."; return; }
         try
         {
-            var x = await _api.A2SendAsync<JsonElement>(HttpMethod.Post,
+            var x = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post,
                 $"consolidation/self-snapshot?asOf={DateTxt}");
             // The server reply's "accounts" value is shown as it comes, which is the number of
             // accounts read.
@@ -229,7 +229,7 @@ public sealed class ConsolidationView : UserControl
         if (!DateOk) { _statut.Text = "Date invalide (AAAA-MM-JJ)."; return; }
         try
         {
-            var bytes = await _api.A2DownloadAsync($"consolidation/trial-balance-export?asOf={DateTxt}");
+            var bytes = await _api.DownloadTenantAsync($"consolidation/trial-balance-export?asOf={DateTxt}");
             await A2Ui.EnregistrerAsync(this, $"balance-verification-{DateTxt}.json", bytes);
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
@@ -281,7 +281,7 @@ public sealed class ConsolidationView : UserControl
                 type = x.TryGetProperty("type", out var t) ? t.GetInt32() : 0,
                 balance = Dec(x, "balance"),
             }).ToList();
-            var r = await _api.A2SendAsync<JsonElement>(HttpMethod.Post,
+            var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post,
                 $"consolidation/entities/{soc.Id}/import", new { asOf = date, accounts = rows });
             // The screen date is aligned on the imported date, so a following Calculate asks for
             // the report at the same closing date.
@@ -298,7 +298,7 @@ public sealed class ConsolidationView : UserControl
         { _statut.Text = "Choisissez les deux sociétés."; return; }
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, "consolidation/pairs", new
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "consolidation/pairs", new
             {
                 label = _libelle.Text,
                 entityAId = _ents[_a.SelectedIndex].Id, accountA = _cptA.Text,
@@ -319,7 +319,7 @@ public sealed class ConsolidationView : UserControl
         {
             // GetProperty throws if the reply lacks a section; the catch then reports it and the
             // report keeps only what was added before.
-            var r = await _api.A2GetAsync<JsonElement>($"consolidation/report?asOf={DateTxt}");
+            var r = await _api.GetTenantAsync<JsonElement>($"consolidation/report?asOf={DateTxt}");
             _rapport.Children.Clear();
             foreach (var m in r.GetProperty("missingEntities").EnumerateArray())
                 _rapport.Children.Add(new TextBlock

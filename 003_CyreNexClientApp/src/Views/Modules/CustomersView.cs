@@ -60,7 +60,7 @@ public sealed class CustomersView : UserControl
             var dossier = await new Customer360Client(AppState.Current).GetAsync(_clients[_liste.SelectedIndex].Id);
             if (dossier is null) return;
             var c = dossier.Customer;
-            var soumissions = await _api.A2GetAsync<List<Quote>>($"customers/{c.Id}/quotes") ?? new();
+            var soumissions = await _api.GetTenantAsync<List<Quote>>($"customers/{c.Id}/quotes") ?? new();
             var entreprise = await _api.GetCompanyAsync();
             var fiche = new CustomerDetailWindow { DataContext = c, TenantProfileProvider = () => EnTete(entreprise) };
             fiche.LoadCustomer(c, dossier.Invoices, dossier.Payments);

@@ -44,7 +44,7 @@ public partial class DaycareView : UserControl
     {
         try
         {
-            _enfants = await _api.A2GetAsync<List<DaycareChild>>("daycare/children") ?? new();
+            _enfants = await _api.GetTenantAsync<List<DaycareChild>>("daycare/children") ?? new();
             ChildrenList.ItemsSource = _enfants;
             StatusText.Text = $"{_enfants.Count} enfant(s) inscrit(s)";
             var alertes = _enfants.Where(c => !string.IsNullOrWhiteSpace(c.Allergies) || !string.IsNullOrWhiteSpace(c.MedicalConditions))
@@ -59,7 +59,7 @@ public partial class DaycareView : UserControl
 
     private async Task ChargerPresencesAsync()
     {
-        var presences = await _api.A2GetAsync<List<DaycareAttendance>>($"daycare/attendance?date={DateChoisie:yyyy-MM-dd}") ?? new();
+        var presences = await _api.GetTenantAsync<List<DaycareAttendance>>($"daycare/attendance?date={DateChoisie:yyyy-MM-dd}") ?? new();
         AttendanceList.ItemsSource = presences;
         AttendanceEntryList.ItemsSource = _enfants.Select(c =>
         {
@@ -80,7 +80,7 @@ public partial class DaycareView : UserControl
     {
         try
         {
-            await _api.A2SendAsync<DaycareChild>(HttpMethod.Post, "daycare/children", new DaycareChild
+            await _api.SendTenantAsync<DaycareChild>(HttpMethod.Post, "daycare/children", new DaycareChild
             {
                 FirstName = FirstNameBox.Text?.Trim() ?? "", LastName = LastNameBox.Text?.Trim() ?? "",
                 BirthDate = BirthPicker.SelectedDate?.Date ?? default, ParentCustomerId = ParentPicker.SelectedId,
@@ -100,7 +100,7 @@ public partial class DaycareView : UserControl
         if (sender is not Control { DataContext: DaycareChild c }) return;
         try
         {
-            await _api.A2SendAsync<JsonElement>(HttpMethod.Put, $"daycare/children/{c.Id}/parent-sin", new { sin = ParentSinBox.Text?.Trim() });
+            await _api.SendTenantAsync<JsonElement>(HttpMethod.Put, $"daycare/children/{c.Id}/parent-sin", new { sin = ParentSinBox.Text?.Trim() });
             ParentSinBox.Text = "";
             await ChargerAsync();
             StatusText.Text = $"NAS du parent enregistré pour {c.DisplayName}.";
@@ -113,7 +113,7 @@ public partial class DaycareView : UserControl
         if (sender is not Control { DataContext: DaycareChild c }) return;
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Delete, $"daycare/children/{c.Id}/parent-sin");
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"daycare/children/{c.Id}/parent-sin");
             await ChargerAsync();
             StatusText.Text = $"NAS du parent effacé pour {c.DisplayName}.";
         }
@@ -132,7 +132,7 @@ public partial class DaycareView : UserControl
         static TimeSpan? Heure(decimal? h, decimal? m) => h is { } hh ? new TimeSpan((int)hh, (int)(m ?? 0m), 0) : null;
         try
         {
-            await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "daycare/attendance", new DaycareAttendance
+            await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "daycare/attendance", new DaycareAttendance
             {
                 ChildId = r.ChildId, Date = DateChoisie, HasMeal = r.PendingHasMeal,
                 TimeIn = Heure(r.PendingEntryHour, r.PendingEntryMinute), TimeOut = Heure(r.PendingExitHour, r.PendingExitMinute),
@@ -149,7 +149,7 @@ public partial class DaycareView : UserControl
         var annee = (int)(YearBox.Value ?? DateTime.Today.Year);
         try
         {
-            var r = await _api.A2GetAsync<JsonElement>($"daycare/summary/{annee}");
+            var r = await _api.GetTenantAsync<JsonElement>($"daycare/summary/{annee}");
             var enfants = r.GetProperty("children").Deserialize<List<DaycareChildSummaryDto>>(TenantApiClient.Json) ?? new();
             var subventionnes = A1Commun.Textes(r, "subsidized").ToList();
             SummaryList.ItemsSource = enfants;

@@ -262,7 +262,7 @@ public partial class EcommerceView
         if (!await dlg.ShowDialog<bool>(owner)) return;
         try
         {
-            await _api.A2SendAsync<object?>(HttpMethod.Put, $"ecommerce/stores/{s.Id}", new EcommerceStoreRequest(
+            await _api.SendTenantAsync<object?>(HttpMethod.Put, $"ecommerce/stores/{s.Id}", new EcommerceStoreRequest(
                 nom.Text?.Trim() is { Length: > 0 } n ? n : s.Name, s.Provider, s.StoreUrl,
                 string.IsNullOrWhiteSpace(cle.Text) ? null : cle.Text.Trim(), null, null, false,
                 auto.IsChecked == true, (int)(heures.Value ?? s.SyncIntervalHours), true, false, null, actif.IsChecked == true));
@@ -280,7 +280,7 @@ public partial class EcommerceView
         if (!ok) return;
         try
         {
-            await _api.A2SendAsync<object?>(HttpMethod.Delete, $"ecommerce/stores/{row.Id}");
+            await _api.SendTenantAsync<object?>(HttpMethod.Delete, $"ecommerce/stores/{row.Id}");
             Done($"✓ {row.Host} : boutique supprimée.");
             await LoadAsync();
         }

@@ -118,7 +118,7 @@ public sealed class EftPaymentsView : UserControl
     {
         try
         {
-            var sets = await _api.A2GetAsync<JsonElement>("eft/settings");
+            var sets = await _api.GetTenantAsync<JsonElement>("eft/settings");
             // When "settings" is missing or not an object, s is a default JsonElement and the
             // fields below are filled only if "configured" is true.
             var s = sets.TryGetProperty("settings", out var v) && v.ValueKind == JsonValueKind.Object ? v : default;
@@ -142,7 +142,7 @@ public sealed class EftPaymentsView : UserControl
             await ChargerLotsAsync();
             await ChargerAlertesAsync();
 
-            var liste = await _api.A2GetAsync<List<JsonElement>>("vendors/lookup?take=50") ?? new();
+            var liste = await _api.GetTenantAsync<List<JsonElement>>("vendors/lookup?take=50") ?? new();
             // Guid.Parse throws on a missing or malformed id, which ends the whole load in the
             // catch below, after batches and alerts were already shown.
             _fournisseurs = liste.Select(x => (Guid.Parse(Txt(x, "id")), Txt(x, "name"))).ToList();
@@ -158,7 +158,7 @@ public sealed class EftPaymentsView : UserControl
     {
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Put, "eft/settings", new
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Put, "eft/settings", new
             {
                 originatorId = _orig.Text, destinationDataCentre = _dest.Text, originatorDataCentre = _centre.Text,
                 shortName = _court.Text, longName = _long.Text, returnInstitutionId = _instRet.Text,
@@ -188,7 +188,7 @@ public sealed class EftPaymentsView : UserControl
         {
             _candidats.Children.Clear(); _cases.Clear(); _resultat.Children.Clear();
             _genreCandidats = Genre;
-            var liste = await _api.A2GetAsync<List<JsonElement>>("eft/candidates?kind=" + Genre) ?? new();
+            var liste = await _api.GetTenantAsync<List<JsonElement>>("eft/candidates?kind=" + Genre) ?? new();
             if (liste.Count == 0) _candidats.Children.Add(A2Ui.Note(Genre == "payroll"
                 ? "Aucune fiche de paie approuvée à payer." : "Aucune facture fournisseur approuvée à payer."));
             foreach (var c in liste)
@@ -227,7 +227,7 @@ public sealed class EftPaymentsView : UserControl
         if (demande == null) { _statut.Text = erreur ?? ""; return; }
         try
         {
-            var r = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "eft/batches/preview", demande);
+            var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "eft/batches/preview", demande);
             _resultat.Children.Clear();
             bool ok = r.TryGetProperty("valid", out var v) && v.ValueKind == JsonValueKind.True;
             _resultat.Children.Add(new TextBlock
@@ -251,7 +251,7 @@ public sealed class EftPaymentsView : UserControl
         if (demande == null) { _statut.Text = erreur ?? ""; return; }
         try
         {
-            var r = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "eft/batches", demande);
+            var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "eft/batches", demande);
             _statut.Text = $"Fichier n° {Txt(r, "fileCreationNumber")} généré : {Txt(r, "count")} paiement(s), total {PaiementsFmt.Cents(PaiementsFmt.Dec(r, "totalCents"))}. Téléchargez-le ci-dessous, déposez-le à la banque, puis confirmez l'envoi.";
             // Candidates are reloaded after generation because the items just put in a file are no
             // longer offered, since each file is exclusive.
@@ -268,7 +268,7 @@ public sealed class EftPaymentsView : UserControl
     private async System.Threading.Tasks.Task ChargerLotsAsync()
     {
         _lots.Children.Clear();
-        var liste = await _api.A2GetAsync<List<JsonElement>>("eft/batches") ?? new();
+        var liste = await _api.GetTenantAsync<List<JsonElement>>("eft/batches") ?? new();
         if (liste.Count == 0) _lots.Children.Add(A2Ui.Note("Aucun fichier généré."));
         foreach (var l in liste)
         {
@@ -298,7 +298,7 @@ public sealed class EftPaymentsView : UserControl
     {
         try
         {
-            var octets = await _api.A2DownloadAsync($"eft/batches/{id}/file");
+            var octets = await _api.DownloadTenantAsync($"eft/batches/{id}/file");
             // When the creation date cannot be parsed, today's date is used so a file name can
             // still be formed.
             var date = DateTime.TryParse(dateCreation, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) ? d : DateTime.Today;
@@ -318,7 +318,7 @@ public sealed class EftPaymentsView : UserControl
         try
         {
             // The action routes receive an empty object when no body is given, never null.
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, route, corps ?? new { });
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, route, corps ?? new { });
             _statut.Text = succes;
             _raison.Text = "";
             await ChargerLotsAsync();
@@ -336,7 +336,7 @@ public sealed class EftPaymentsView : UserControl
     private async System.Threading.Tasks.Task ChargerAlertesAsync()
     {
         _alertes.Children.Clear();
-        var liste = await _api.A2GetAsync<List<JsonElement>>("vendor-bank/alerts") ?? new();
+        var liste = await _api.GetTenantAsync<List<JsonElement>>("vendor-bank/alerts") ?? new();
         if (liste.Count == 0) _alertes.Children.Add(A2Ui.Note("Aucune coordonnée bancaire en attente d'approbation."));
         foreach (var a in liste)
         {
@@ -368,7 +368,7 @@ public sealed class EftPaymentsView : UserControl
         {
             // The vendor id is taken from _fournisseurs at the same index as the display list, so
             // both lists must stay in the same order.
-            var r = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, $"vendor-bank/{_fournisseurs[_fournisseur.SelectedIndex].Id}",
+            var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"vendor-bank/{_fournisseurs[_fournisseur.SelectedIndex].Id}",
                 new { institutionId = _inst.Text, transitNumber = _transit.Text, accountNumber = _compte.Text });
             _statut.Text = Txt(r, "isChange") == "True"
                 ? "Changement de coordonnées proposé : deux administrateurs doivent l'approuver. Vérifiez auprès du fournisseur par un numéro connu."

@@ -29,7 +29,7 @@ public sealed class ExpensesView : UserControl
     {
         try
         {
-            var depenses = await _api.A2GetAsync<List<Expense>>("expenses") ?? [];
+            var depenses = await _api.GetTenantAsync<List<Expense>>("expenses") ?? [];
             _liste.Children.Clear();
             foreach (var d in depenses.OrderByDescending(d => d.Date))
                 _liste.Children.Add(new TextBlock { Text = $"{d.Date:yyyy-MM-dd} · {d.Description} · {ExpenseMath.CategoryLabel(d.Category)} · {d.Amount + d.TaxAmount:N2} $" });

@@ -62,10 +62,10 @@ public sealed class ListeAttentePanel : UserControl
             // reload after an offer or a removal. OnAjouter empties the list to force a fresh
             // fetch.
             if (_clients.Count == 0)
-                _clients = await _api.A2GetAsync<List<JsonElement>>("customers/lookup?take=50") ?? [];
-            _services = (await _api.A2GetAsync<List<JsonElement>>("salon/services") ?? [])
+                _clients = await _api.GetTenantAsync<List<JsonElement>>("customers/lookup?take=50") ?? [];
+            _services = (await _api.GetTenantAsync<List<JsonElement>>("salon/services") ?? [])
                 .Where(x => B4.Txt(x, "isActive") != "False").ToList();
-            _employes = await _api.A2GetAsync<List<JsonElement>>("employees/directory") ?? [];
+            _employes = await _api.GetTenantAsync<List<JsonElement>>("employees/directory") ?? [];
             Remplir(_client, _clients.Select(Nom), "Client *");
             Remplir(_service, _services.Select(c => $"{B4.Txt(c, "name")} ({B4.Txt(c, "durationMinutes")} min)"),
                 "Service *");
@@ -74,7 +74,7 @@ public sealed class ListeAttentePanel : UserControl
             // Rows are cleared before the fetch. If the request fails, the panel shows no rows and
             // the error appears in the status line.
             _liste.Children.Clear();
-            var waits = await _api.A2GetAsync<List<JsonElement>>("salon/waitlist") ?? [];
+            var waits = await _api.GetTenantAsync<List<JsonElement>>("salon/waitlist") ?? [];
             if (waits.Count == 0)
                 _liste.Children.Add(W.Note("Personne n'est en attente."));
             foreach (var w in waits)
@@ -124,7 +124,7 @@ public sealed class ListeAttentePanel : UserControl
         try
         {
             var q = (_cherche.Text ?? "").Trim();
-            _clients = await _api.A2GetAsync<List<JsonElement>>(
+            _clients = await _api.GetTenantAsync<List<JsonElement>>(
                 "customers/lookup?take=50" + (q.Length > 0 ? "&q=" + Uri.EscapeDataString(q) : "")) ?? [];
             // Reset to -1 before refilling so Remplir does not keep an old index that would now
             // point at a different customer.
@@ -161,7 +161,7 @@ public sealed class ListeAttentePanel : UserControl
         { _statut.Text = "Entrez la date et l'heure du créneau (AAAA-MM-JJ HH:MM)."; return; }
         try
         {
-            await _api.A2SendAsync<JsonElement>(HttpMethod.Post, $"salon/waitlist/{id}/offer",
+            await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"salon/waitlist/{id}/offer",
                 new { employeeId = B4.Id(_employes[emp.SelectedIndex - 1], "id"), start = debut.Value });
             _statut.Text = "Offre envoyée par courriel. Le client a quelques heures pour l'accepter.";
             await ChargerAsync();
@@ -173,7 +173,7 @@ public sealed class ListeAttentePanel : UserControl
     {
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Delete, $"salon/waitlist/{id}", null);
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"salon/waitlist/{id}", null);
             _statut.Text = "Retiré de la liste.";
             await ChargerAsync();
         }
@@ -199,7 +199,7 @@ public sealed class ListeAttentePanel : UserControl
             : B4.Id(_employes[_employe.SelectedIndex - 1], "id");
         try
         {
-            await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "salon/waitlist", new
+            await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "salon/waitlist", new
             {
                 customerId = B4.Id(_clients[_client.SelectedIndex - 1], "id"),
                 serviceId = B4.Id(_services[_service.SelectedIndex - 1], "id"),

@@ -33,15 +33,15 @@ public partial class ManufacturingMrpView
         try
         {
             ErrorBanner.IsVisible = false;
-            _boms = await _api.A2GetAsync<List<JsonElement>>("mfg/boms") ?? new();
+            _boms = await _api.GetTenantAsync<List<JsonElement>>("mfg/boms") ?? new();
             BomCombo.ItemsSource = _boms.Select(b => $"{B4Ui.Txt(b, "productName")} — {B4Ui.Txt(b, "name")} ({B4Ui.Txt(b, "componentCount")} composants)").ToList();
             NoBomHint.IsVisible = _boms.Count == 0;
-            _ordres = await _api.A2GetAsync<List<ManufacturingOrder>>("mfg/orders") ?? new();
+            _ordres = await _api.GetTenantAsync<List<ManufacturingOrder>>("mfg/orders") ?? new();
             AfficherOrdres();
-            var postes = await _api.A2GetAsync<List<WorkCenter>>("mfg/work-centers") ?? new();
+            var postes = await _api.GetTenantAsync<List<WorkCenter>>("mfg/work-centers") ?? new();
             WorkCentersList.ItemsSource = postes.OrderBy(w => w.Code).ToList();
             WcEmptyText.IsVisible = postes.Count == 0;
-            AfficherMrp(await _api.A2GetAsync<MrpRunOutcome>("mfg/mrp/last"));
+            AfficherMrp(await _api.GetTenantAsync<MrpRunOutcome>("mfg/mrp/last"));
         }
         catch (Exception ex) { Erreur(ex); }
     }
@@ -98,7 +98,7 @@ public partial class ManufacturingMrpView
         {
             try
             {
-                var o = await _api.A2SendAsync<ManufacturingOrder>(HttpMethod.Post, "mfg/orders", new
+                var o = await _api.SendTenantAsync<ManufacturingOrder>(HttpMethod.Post, "mfg/orders", new
                 {
                     bomId = B4Ui.Id(_boms[BomCombo.SelectedIndex]), quantityToProduce = QtyBox.Value,
                     scheduledStartUtc = StartDateBox.SelectedDate?.UtcDateTime, scheduledEndUtc = EndDateBox.SelectedDate?.UtcDateTime,
@@ -119,7 +119,7 @@ public partial class ManufacturingMrpView
         if ((s as Control)?.Tag is not MfgOrderRow row) return;
         try
         {
-            var composants = await _api.A2GetAsync<List<JsonElement>>($"mfg/orders/{row.Order.Id}/components") ?? new();
+            var composants = await _api.GetTenantAsync<List<JsonElement>>($"mfg/orders/{row.Order.Id}/components") ?? new();
             Avis(composants.Count == 0 ? $"{row.Number} : aucun composant dans la nomenclature."
                 : $"{row.Number} — composants {(row.Order.Status == WorkOrderStatus.Completed ? "utilisés" : "prévus")} : "
                   + string.Join(", ", composants.Select(c => $"{F(B4Ui.Nb(c, "quantity"))} × {B4Ui.Txt(c, "name")}")));
@@ -142,7 +142,7 @@ public partial class ManufacturingMrpView
         if ((s as Control)?.Tag is not MfgOrderRow row) return;
         try
         {
-            var o = await _api.A2SendAsync<ManufacturingOrder>(HttpMethod.Post, $"mfg/orders/{row.Order.Id}/{action}");
+            var o = await _api.SendTenantAsync<ManufacturingOrder>(HttpMethod.Post, $"mfg/orders/{row.Order.Id}/{action}");
             Avis($"Ordre {o.Number} : {StatusFr(o.Status).ToLowerInvariant()}.");
             await RefreshAsync();
         }
@@ -157,7 +157,7 @@ public partial class ManufacturingMrpView
         { WcErrorText.Text = "Le code et le nom sont requis."; WcErrorText.IsVisible = true; return; }
         try
         {
-            await _api.A2SendAsync<WorkCenter>(HttpMethod.Post, "mfg/work-centers", new WorkCenter
+            await _api.SendTenantAsync<WorkCenter>(HttpMethod.Post, "mfg/work-centers", new WorkCenter
             {
                 Code = WcCodeBox.Text.Trim(), Name = WcNameBox.Text.Trim(), CostPerHour = WcCostBox.Value ?? 0m,
                 CapacityMinutesPerDay = (WcCapacityBox.Value ?? 0m) * Capacite.HeuresParJourParDefaut * 60m,
@@ -171,7 +171,7 @@ public partial class ManufacturingMrpView
     private async void OnRunMrp(object? s, RoutedEventArgs e)
     {
         RunMrpButton.IsEnabled = false;
-        try { AfficherMrp(await _api.A2SendAsync<MrpRunOutcome>(HttpMethod.Post, "mfg/mrp/run")); }
+        try { AfficherMrp(await _api.SendTenantAsync<MrpRunOutcome>(HttpMethod.Post, "mfg/mrp/run")); }
         catch (Exception ex) { Erreur(ex); }
         finally { RunMrpButton.IsEnabled = true; }
     }
@@ -181,7 +181,7 @@ public partial class ManufacturingMrpView
         if ((s as Control)?.Tag is not MrpProposalRow row) return;
         try
         {
-            var o = await _api.A2SendAsync<ManufacturingOrder>(HttpMethod.Post, $"mfg/mrp/proposals/{row.Proposal.Id}/convert");
+            var o = await _api.SendTenantAsync<ManufacturingOrder>(HttpMethod.Post, $"mfg/mrp/proposals/{row.Proposal.Id}/convert");
             Avis($"Ordre {o.Number} créé pour {F(row.Proposal.ShortageQuantity)} × {row.Proposal.ProductName}.");
             await RefreshAsync();
         }

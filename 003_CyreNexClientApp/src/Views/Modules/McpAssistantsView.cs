@@ -51,7 +51,7 @@ public sealed class McpAssistantsView : UserControl
     {
         try
         {
-            var etat = await _api.A2GetAsync<System.Text.Json.JsonElement>("mcp/status");
+            var etat = await _api.GetTenantAsync<System.Text.Json.JsonElement>("mcp/status");
             // The "DÉSACTIVÉE" warning appears only when externalAiAllowed is false. Existing
             // tokens are still listed.
             _statut.Text = $"Adresse du serveur : {AppState.Current.ApiBaseUrl.TrimEnd('/')}{B.Txt(etat, "endpoint")}  |  jetons actifs : {B.Txt(etat, "activeTokens")}  |  propositions en attente : {B.Txt(etat, "pending")}"
@@ -62,7 +62,7 @@ public sealed class McpAssistantsView : UserControl
             // ticks.
             if (_cases.Count == 0)
             {
-                var scopes = await _api.A2GetAsync<List<System.Text.Json.JsonElement>>("mcp/scopes") ?? new List<System.Text.Json.JsonElement>();
+                var scopes = await _api.GetTenantAsync<List<System.Text.Json.JsonElement>>("mcp/scopes") ?? new List<System.Text.Json.JsonElement>();
                 foreach (var sc in scopes)
                 {
                     // Read scopes start ticked and write scopes start unticked, so a new token can
@@ -75,7 +75,7 @@ public sealed class McpAssistantsView : UserControl
             // The list is cleared before the request. If the request fails, the section stays
             // empty and the error appears in _statut.
             _jetons.Children.Clear();
-            var tokens = await _api.A2GetAsync<List<System.Text.Json.JsonElement>>("mcp/tokens") ?? new List<System.Text.Json.JsonElement>();
+            var tokens = await _api.GetTenantAsync<List<System.Text.Json.JsonElement>>("mcp/tokens") ?? new List<System.Text.Json.JsonElement>();
             if (tokens.Count == 0) _jetons.Children.Add(A2Ui.Note("Aucun jeton."));
             foreach (var token in tokens)
             {
@@ -89,7 +89,7 @@ public sealed class McpAssistantsView : UserControl
             }
             _pending.Children.Clear();
             // At most 30 proposals are shown, even if the server returns more.
-            var brouillons = (await _api.A2GetAsync<List<System.Text.Json.JsonElement>>("mcp/pending") ?? new List<System.Text.Json.JsonElement>()).Take(30).ToList();
+            var brouillons = (await _api.GetTenantAsync<List<System.Text.Json.JsonElement>>("mcp/pending") ?? new List<System.Text.Json.JsonElement>()).Take(30).ToList();
             if (brouillons.Count == 0) _pending.Children.Add(A2Ui.Note("Aucune proposition."));
             foreach (var p in brouillons)
             {
@@ -106,7 +106,7 @@ public sealed class McpAssistantsView : UserControl
                 _pending.Children.Add(ligne);
             }
             _audit.Children.Clear();
-            var appels = await _api.A2GetAsync<List<System.Text.Json.JsonElement>>("mcp/audit?limit=50") ?? new List<System.Text.Json.JsonElement>();
+            var appels = await _api.GetTenantAsync<List<System.Text.Json.JsonElement>>("mcp/audit?limit=50") ?? new List<System.Text.Json.JsonElement>();
             foreach (var a in appels)
                 _audit.Children.Add(B.Texte($"{A2Ui.Local(B.Txt(a, "atUtc"), true)} — {B.Txt(a, "tokenName")} — {B.Txt(a, "tool")}{B.Txt(a, "method")} — {B.Txt(a, "outcome")} ({B.Txt(a, "httpStatus")})", B.Txt(a, "outcome") != "ok"));
         }
@@ -117,7 +117,7 @@ public sealed class McpAssistantsView : UserControl
     {
         // Any revoke, approve or refuse clears and hides the token shown after creation, then
         // reloads every section.
-        try { await _api.A2SendAsync<System.Text.Json.JsonElement?>(m, route, null); _info = "Fait."; _nouveau.Text = ""; _nouveau.IsVisible = false; await ChargerAsync(); }
+        try { await _api.SendTenantAsync<System.Text.Json.JsonElement?>(m, route, null); _info = "Fait."; _nouveau.Text = ""; _nouveau.IsVisible = false; await ChargerAsync(); }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }
 
@@ -132,7 +132,7 @@ public sealed class McpAssistantsView : UserControl
         if (!int.TryParse(_jours.Text, out var jours) || jours < 1 || jours > 3650) { _statut.Text = "Durée invalide : entrez un nombre de jours entre 1 et 3650."; return; }
         try
         {
-            var resultat = await _api.A2SendAsync<System.Text.Json.JsonElement>(HttpMethod.Post, "mcp/tokens", new { name = _nom.Text, scopes = portees, expiresInDays = jours });
+            var resultat = await _api.SendTenantAsync<System.Text.Json.JsonElement>(HttpMethod.Post, "mcp/tokens", new { name = _nom.Text, scopes = portees, expiresInDays = jours });
             // The secret comes back only in this response. It stays visible until the next Envoyer
             // call hides it.
             _nouveau.Text = B.Txt(resultat, "token");

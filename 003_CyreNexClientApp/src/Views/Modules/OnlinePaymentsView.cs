@@ -62,7 +62,7 @@ public sealed class OnlinePaymentsView : UserControl
             // Both panels are cleared before the awaits, so a reload starts with empty panels. Two
             // loads running at once could each add rows.
             _fournisseurs.Children.Clear(); _demandes.Children.Clear();
-            var providers = await _api.A2GetAsync<List<JsonElement>>("online-payments/providers") ?? [];
+            var providers = await _api.GetTenantAsync<List<JsonElement>>("online-payments/providers") ?? [];
             // This full list, disabled providers included, is replaced further down. Only the
             // filtered list built after it is read by OnCreer.
             _fourn = providers.Select(x => (Txt(x, "id"), Txt(x, "enabled") == "True")).ToList();
@@ -87,7 +87,7 @@ public sealed class OnlinePaymentsView : UserControl
             else _fournisseurs.Children.Add(A2Ui.Note("Aucun mode de paiement n'est configuré sur le serveur : contactez le soutien CyreNex (555 555-0100) pour l'activer."));
 
             // Factures payables : envoyées, partiellement payées ou en retard, avec un solde.
-            var factures = await _api.A2GetAsync<List<JsonElement>>("invoices?take=200") ?? [];
+            var factures = await _api.GetTenantAsync<List<JsonElement>>("invoices?take=200") ?? [];
             // The status may come back as a name or as a number, so both forms are accepted. An
             // invoice counts as payable only if its balance is above 0.004, which skips rounding
             // residue; for example, total 100.00 with 99.997 paid is not offered.
@@ -105,7 +105,7 @@ public sealed class OnlinePaymentsView : UserControl
             // ToDictionary throws if two invoices share an id, and the catch block would then show
             // the error. Requests whose invoice is outside the 200 fetched show an empty number.
             var noms = factures.ToDictionary(x => Txt(x, "id"), x => Txt(x, "number"));
-            var demandes = await _api.A2GetAsync<List<JsonElement>>("online-payments/requests") ?? [];
+            var demandes = await _api.GetTenantAsync<List<JsonElement>>("online-payments/requests") ?? [];
             if (demandes.Count == 0) _demandes.Children.Add(A2Ui.Note("Aucune demande de paiement."));
             foreach (var d in demandes)
             {
@@ -136,7 +136,7 @@ public sealed class OnlinePaymentsView : UserControl
         { _statut.Text = "Aucun mode de paiement n'est activé."; return; }
         try
         {
-            var r = await _api.A2SendAsync<JsonElement>(HttpMethod.Post,
+            var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post,
                 $"invoices/{_liste[_factures.SelectedIndex].id}/pay-online", new { provider = _fourn[_fournisseur.SelectedIndex].id });
             // A missing payUrl yields an empty string, and the link box then stays hidden.
             _lien.Text = Txt(r, "payUrl");

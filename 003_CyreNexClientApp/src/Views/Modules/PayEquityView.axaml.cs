@@ -106,7 +106,7 @@ public sealed class PayEquityView : UserControl
             _facs.Children.Clear();
             _analyse.Children.Clear();
             _ajust.Children.Clear();
-            var cats = await _api.A2GetAsync<List<JsonElement>>("pay-equity/categories") ?? new();
+            var cats = await _api.GetTenantAsync<List<JsonElement>>("pay-equity/categories") ?? new();
             // _catL is rebuilt in the same order as the category rows and the combo box items, so
             // _scCat.SelectedIndex can be used as an index into it in OnScore; any filtering or
             // sorting must be applied to both together.
@@ -119,7 +119,7 @@ public sealed class PayEquityView : UserControl
                 row.Children.Add(A2Ui.Bouton("Supprimer", async (_, _) => { if (await ConfirmerSuppression.DemanderAsync(this, "Supprimer la catégorie", $"Supprimer la catégorie « {Txt(k, "name")} » et ses pointages ?", "Supprimer")) await Suppr($"pay-equity/categories/{id}"); }, false));
                 _cats.Children.Add(row);
             }
-            var facs = await _api.A2GetAsync<List<JsonElement>>("pay-equity/factors") ?? new();
+            var facs = await _api.GetTenantAsync<List<JsonElement>>("pay-equity/factors") ?? new();
             _facL = facs.Select(f => (Guid.Parse(Txt(f, "id")), Txt(f, "name"))).ToList();
             foreach (var f in facs)
             {
@@ -133,7 +133,7 @@ public sealed class PayEquityView : UserControl
             _scCat.ItemsSource = _catL.Select(x => x.nom).ToList();
             _scFac.ItemsSource = _facL.Select(x => x.nom).ToList();
 
-            var a = await _api.A2GetAsync<JsonElement>("pay-equity/analysis");
+            var a = await _api.GetTenantAsync<JsonElement>("pay-equity/analysis");
             // thresholdReached and verified are read with GetProperty, so if the analysis response
             // lacks either one an exception is thrown and handled by the catch below.
             var seuil = a.GetProperty("thresholdReached").GetBoolean();
@@ -150,7 +150,7 @@ public sealed class PayEquityView : UserControl
                 _analyse.Children.Add(tb);
             }
 
-            var adj = await _api.A2GetAsync<List<JsonElement>>("pay-equity/adjustments") ?? new();
+            var adj = await _api.GetTenantAsync<List<JsonElement>>("pay-equity/adjustments") ?? new();
             foreach (var x in adj)
             {
                 var id = Guid.Parse(Txt(x, "id"));
@@ -170,7 +170,7 @@ public sealed class PayEquityView : UserControl
                 // date as the effective date.
                 if (st < 3) row.Children.Add(A2Ui.Bouton(st == 1 ? "Approuver" : "Marquer appliqué", async (_, _) =>
                 {
-                    try { await _api.A2SendAsync<JsonElement?>(HttpMethod.Put, $"pay-equity/adjustments/{id}", new { status = st + 1, annualAmount = amt, effectiveDate = DateTime.Today, note }); await ChargerAsync(); }
+                    try { await _api.SendTenantAsync<JsonElement?>(HttpMethod.Put, $"pay-equity/adjustments/{id}", new { status = st + 1, annualAmount = amt, effectiveDate = DateTime.Today, note }); await ChargerAsync(); }
                     catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
                 }, false));
                 _ajust.Children.Add(row);
@@ -184,7 +184,7 @@ public sealed class PayEquityView : UserControl
 
     private async Task Suppr(string route)
     {
-        try { await _api.A2SendAsync<JsonElement?>(HttpMethod.Delete, route, null); await ChargerAsync(); }
+        try { await _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, route, null); await ChargerAsync(); }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }
 
@@ -195,7 +195,7 @@ public sealed class PayEquityView : UserControl
             // An empty or non-numeric headcount quietly becomes 0.
             int.TryParse(_catF.Text, out var f);
             int.TryParse(_catH.Text, out var h);
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, "pay-equity/categories", new { name = _catNom.Text, femaleCount = f, maleCount = h, annualSalary = Dec(_catSal.Text) });
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "pay-equity/categories", new { name = _catNom.Text, femaleCount = f, maleCount = h, annualSalary = Dec(_catSal.Text) });
             _catNom.Text = ""; _catF.Text = ""; _catH.Text = ""; _catSal.Text = "";
             await ChargerAsync();
         }
@@ -207,7 +207,7 @@ public sealed class PayEquityView : UserControl
         try
         {
             // An empty weight defaults to 1, but text that does not parse becomes 0 through Dec.
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, "pay-equity/factors", new { name = _facNom.Text, dimension = _facDim.SelectedItem as string, weight = string.IsNullOrWhiteSpace(_facPoids.Text) ? 1m : Dec(_facPoids.Text) });
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "pay-equity/factors", new { name = _facNom.Text, dimension = _facDim.SelectedItem as string, weight = string.IsNullOrWhiteSpace(_facPoids.Text) ? 1m : Dec(_facPoids.Text) });
             _facNom.Text = ""; _facPoids.Text = "";
             await ChargerAsync();
         }
@@ -220,7 +220,7 @@ public sealed class PayEquityView : UserControl
         if (_scCat.SelectedIndex < 0 || _scFac.SelectedIndex < 0) { _statut.Text = "Choisissez une catégorie et un facteur."; return; }
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Put, "pay-equity/scores", new { categoryId = _catL[_scCat.SelectedIndex].id, factorId = _facL[_scFac.SelectedIndex].id, points = Dec(_scPts.Text) });
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Put, "pay-equity/scores", new { categoryId = _catL[_scCat.SelectedIndex].id, factorId = _facL[_scFac.SelectedIndex].id, points = Dec(_scPts.Text) });
             await ChargerAsync();
             // The message is set after the reload, because ChargerAsync overwrites _statut with
             // the analysis summary.
@@ -233,7 +233,7 @@ public sealed class PayEquityView : UserControl
     {
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, "pay-equity/adjustments/generate", null);
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "pay-equity/adjustments/generate", null);
             await ChargerAsync();
             // Set after the reload for the same reason as in OnScore.
             _statut.Text = "Ajustements proposés calculés : voir la liste ci-dessus.";
@@ -247,7 +247,7 @@ public sealed class PayEquityView : UserControl
         {
             // post=false only previews the report. post=true freezes it, and only then is a next
             // review date shown.
-            var r = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, $"pay-equity/posting?post={(figer ? "true" : "false")}", null);
+            var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"pay-equity/posting?post={(figer ? "true" : "false")}", null);
             _rapport.Text = Txt(r, "report");
             if (figer) _statut.Text = "Rapport figé. Prochaine évaluation du maintien : " + A2Ui.Local(Txt(r, "nextReviewDueUtc"), false) + ".";
         }

@@ -71,7 +71,7 @@ public sealed class PeppolInvoiceView : UserControl
     {
         try
         {
-            var own = await _api.A2GetAsync<JsonElement>("peppol/own-endpoint");
+            var own = await _api.GetTenantAsync<JsonElement>("peppol/own-endpoint");
             _monSchema.Text = Txt(own, "schemeId");
             _maValeur.Text = Txt(own, "value");
             // The invoices load only after the own address succeeds, so a failure there leaves the
@@ -87,7 +87,7 @@ public sealed class PeppolInvoiceView : UserControl
         {
             // Only the first 200 invoices are requested. A null response is treated as an empty
             // list.
-            var factures = await _api.A2GetAsync<List<JsonElement>>("invoices?take=200") ?? new List<JsonElement>();
+            var factures = await _api.GetTenantAsync<List<JsonElement>>("invoices?take=200") ?? new List<JsonElement>();
             // Brouillons et annulées : non transmissibles.
             _liste = factures.Where(x => Txt(x, "status") is not ("0" or "5" or "Draft" or "Cancelled"))
                 .Select(x => (Guid.Parse(Txt(x, "id")), Guid.Parse(Txt(x, "customerId")), Txt(x, "number"))).ToList();
@@ -112,7 +112,7 @@ public sealed class PeppolInvoiceView : UserControl
         if (Choix is not var (_, customerId, _)) return;
         try
         {
-            var c = await _api.A2GetAsync<JsonElement>($"peppol/customers/{customerId}/endpoint");
+            var c = await _api.GetTenantAsync<JsonElement>($"peppol/customers/{customerId}/endpoint");
             _clSchema.Text = Txt(c, "schemeId");
             _clValeur.Text = Txt(c, "value");
         }
@@ -127,7 +127,7 @@ public sealed class PeppolInvoiceView : UserControl
     {
         try
         {
-            await _api.A2SendAsync<JsonElement?>(System.Net.Http.HttpMethod.Put, "peppol/own-endpoint", new { schemeId = _monSchema.Text, value = _maValeur.Text });
+            await _api.SendTenantAsync<JsonElement?>(System.Net.Http.HttpMethod.Put, "peppol/own-endpoint", new { schemeId = _monSchema.Text, value = _maValeur.Text });
             _statut.Text = "Adresse enregistrée.";
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
@@ -138,7 +138,7 @@ public sealed class PeppolInvoiceView : UserControl
         if (Choix is not var (_, customerId, _)) { _statut.Text = "Choisissez une facture."; return; }
         try
         {
-            await _api.A2SendAsync<JsonElement?>(System.Net.Http.HttpMethod.Put, $"peppol/customers/{customerId}/endpoint", new { schemeId = _clSchema.Text, value = _clValeur.Text });
+            await _api.SendTenantAsync<JsonElement?>(System.Net.Http.HttpMethod.Put, $"peppol/customers/{customerId}/endpoint", new { schemeId = _clSchema.Text, value = _clValeur.Text });
             _statut.Text = "Adresse du client enregistrée.";
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
@@ -149,7 +149,7 @@ public sealed class PeppolInvoiceView : UserControl
         if (Choix is not var (id, _, _)) { _statut.Text = "Choisissez une facture."; return; }
         try
         {
-            var v = await _api.A2GetAsync<JsonElement>($"peppol/invoices/{id}/validate{RefQuery}");
+            var v = await _api.GetTenantAsync<JsonElement>($"peppol/invoices/{id}/validate{RefQuery}");
             // If "problems" or "valid" is missing, GetProperty throws, and the catch reports it in
             // the status.
             Afficher(v.GetProperty("problems"), v.GetProperty("valid").GetBoolean());
@@ -179,7 +179,7 @@ public sealed class PeppolInvoiceView : UserControl
         {
             // If the download fails, the status shows the error, and then validation runs again so
             // the listed problems explain the refusal.
-            var bytes = await _api.A2DownloadAsync($"peppol/invoices/{id}/xml{RefQuery}");
+            var bytes = await _api.DownloadTenantAsync($"peppol/invoices/{id}/xml{RefQuery}");
             await A2Ui.EnregistrerAsync(this, "peppol-" + numero + ".xml", bytes);
         }
         catch (Exception ex)
@@ -196,7 +196,7 @@ public sealed class PeppolInvoiceView : UserControl
         {
             // Failures here are swallowed so the export error already shown in the status is not
             // overwritten.
-            var v = await _api.A2GetAsync<JsonElement>($"peppol/invoices/{id}/validate{RefQuery}");
+            var v = await _api.GetTenantAsync<JsonElement>($"peppol/invoices/{id}/validate{RefQuery}");
             Afficher(v.GetProperty("problems"), v.GetProperty("valid").GetBoolean());
         }
         catch { }

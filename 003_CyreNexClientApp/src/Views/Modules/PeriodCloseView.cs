@@ -56,7 +56,7 @@ public sealed class PeriodCloseView : UserControl
             // Text that does not parse falls back to the current year, and _year is updated before
             // the request, so later detail calls use this year.
             _year = int.TryParse(_annee.Text, out var y) ? y : DateTime.Today.Year;
-            var d = await _api.A2GetAsync<JsonElement>($"closing/periods?year={_year}");
+            var d = await _api.GetTenantAsync<JsonElement>($"closing/periods?year={_year}");
             _periodes.Children.Clear();
             foreach (var kind in new[] { "quarters", "months" })
             {
@@ -92,7 +92,7 @@ public sealed class PeriodCloseView : UserControl
         _kind = kind; _index = index;
         try
         {
-            var d = await _api.A2GetAsync<JsonElement>($"closing/periods/{kind}/{_year}/{index}");
+            var d = await _api.GetTenantAsync<JsonElement>($"closing/periods/{kind}/{_year}/{index}");
             Afficher(d); _statut.Text = "";
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
@@ -173,7 +173,7 @@ public sealed class PeriodCloseView : UserControl
         try
         {
             // The server answers with the updated period, so it is redrawn without a second fetch.
-            var d = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, $"closing/periods/{id}/tasks/{cle}/attest",
+            var d = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"closing/periods/{id}/tasks/{cle}/attest",
                 new { attested, waived, note = _motif.Text });
             Afficher(d);
         }
@@ -184,7 +184,7 @@ public sealed class PeriodCloseView : UserControl
     {
         try
         {
-            var d = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, $"closing/periods/{id}/{action}", corps ?? new { });
+            var d = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"closing/periods/{id}/{action}", corps ?? new { });
             Afficher(d);
             // The year is reloaded after close or reopen so the lock icon on the period buttons
             // follows the new status; this also refetches the open period.

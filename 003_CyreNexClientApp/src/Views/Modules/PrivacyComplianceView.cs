@@ -92,7 +92,7 @@ public sealed class PrivacyComplianceView : UserControl
             // A JsonException here is swallowed so that an empty response body, meaning no officer
             // has been set, shows the "no officer" message. Otherwise the whole load would fail
             // into the catch below.
-            try { officer = await _api.A2GetAsync<JsonElement?>("privacy/officer"); }
+            try { officer = await _api.GetTenantAsync<JsonElement?>("privacy/officer"); }
             catch (JsonException) { /* corps vide si aucun */ }
             if (officer is { ValueKind: JsonValueKind.Object } o)
             {
@@ -149,7 +149,7 @@ public sealed class PrivacyComplianceView : UserControl
     {
         try
         {
-            var list = await _api.A2GetAsync<List<JsonElement>>(TypeRoute) ?? new List<JsonElement>();
+            var list = await _api.GetTenantAsync<List<JsonElement>>(TypeRoute) ?? new List<JsonElement>();
             // Employees are named from first and last name. For example, "Anne" and "" give "Anne"
             // after Trim. Customers and vendors use the single name field.
             var emp = _type.SelectedIndex == 1;
@@ -168,7 +168,7 @@ public sealed class PrivacyComplianceView : UserControl
     {
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Put, "privacy/officer", new
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Put, "privacy/officer", new
             {
                 name = _offNom.Text, title = _offTitre.Text, email = _offCourriel.Text, phone = _offTel.Text
             });
@@ -186,7 +186,7 @@ public sealed class PrivacyComplianceView : UserControl
         var (id, nom) = _gens[_personne.SelectedIndex];
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, "privacy/requests", new
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "privacy/requests", new
             {
                 kind = _genre.SelectedIndex + 1, subjectType = _type.SelectedIndex + 1,
                 subjectId = id, subjectName = nom,
@@ -204,7 +204,7 @@ public sealed class PrivacyComplianceView : UserControl
     private async Task ChargerDemandesAsync()
     {
         _demandes.Children.Clear();
-        var l = await _api.A2GetAsync<List<JsonElement>>("privacy/requests") ?? new List<JsonElement>();
+        var l = await _api.GetTenantAsync<List<JsonElement>>("privacy/requests") ?? new List<JsonElement>();
         if (l.Count == 0) _demandes.Children.Add(A2Ui.Note("Aucune demande au registre."));
         foreach (var item in l)
         {
@@ -252,7 +252,7 @@ public sealed class PrivacyComplianceView : UserControl
         try
         {
             // The status is sent as the enum's integer value, not its name.
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Put, $"privacy/requests/{id}", new { status = (int)st, notes = Txt(r, "notes") });
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Put, $"privacy/requests/{id}", new { status = (int)st, notes = Txt(r, "notes") });
             await ChargerDemandesAsync();
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
@@ -268,7 +268,7 @@ public sealed class PrivacyComplianceView : UserControl
         int.TryParse(_incNb.Text, out var nb);
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, "privacy/incidents", new
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "privacy/incidents", new
             {
                 description = _incDesc.Text, informationTypes = _incTypes.Text, personsAffected = Math.Max(0, nb),
                 externalExposure = 1, selectedIatEntryIds = 1
@@ -282,7 +282,7 @@ public sealed class PrivacyComplianceView : UserControl
     private async Task ChargerIncidentsAsync()
     {
         _incidents.Children.Clear();
-        var l = await _api.A2GetAsync<List<JsonElement>>("privacy/incidents") ?? new List<JsonElement>();
+        var l = await _api.GetTenantAsync<List<JsonElement>>("privacy/incidents") ?? new List<JsonElement>();
         if (l.Count == 0) _incidents.Children.Add(A2Ui.Note("Aucun incident au registre."));
         foreach (var r in l)
         {
@@ -315,7 +315,7 @@ public sealed class PrivacyComplianceView : UserControl
     {
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, $"privacy/incidents/{id}/assess", new { risquePrejudiceSerieux = oui, rationale = (string?)null });
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, $"privacy/incidents/{id}/assess", new { risquePrejudiceSerieux = oui, rationale = (string?)null });
             await ChargerIncidentsAsync();
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
@@ -327,7 +327,7 @@ public sealed class PrivacyComplianceView : UserControl
         {
             // kind must be "cai" or "individuals" and becomes part of the route. No request body
             // is sent.
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, $"privacy/incidents/{id}/notified/{kind}", null);
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, $"privacy/incidents/{id}/notified/{kind}", null);
             await ChargerIncidentsAsync();
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
@@ -339,7 +339,7 @@ public sealed class PrivacyComplianceView : UserControl
     {
         try
         {
-            var bytes = await _api.A2DownloadAsync(route);
+            var bytes = await _api.DownloadTenantAsync(route);
             // The file is saved only when the sender is a Control, which is needed to reach the
             // save dialog. Otherwise the downloaded bytes are dropped.
             if (source is Control c)

@@ -77,7 +77,7 @@ public sealed class QualiteCapaciteView : UserControl
     {
         try
         {
-            await _api.A2SendAsync<JsonElement?>(m, route, corps);
+            await _api.SendTenantAsync<JsonElement?>(m, route, corps);
             _info = ok ?? "";
             await ChargerAsync();
         }
@@ -134,7 +134,7 @@ public sealed class QualiteCapaciteView : UserControl
     {
         try
         {
-            var q = await _api.A2GetAsync<JsonElement>("quality/summary");
+            var q = await _api.GetTenantAsync<JsonElement>("quality/summary");
             // A missing pass rate is shown as "—" rather than 0 %. Values are formatted with the
             // fr-CA culture, for example 87.5 becomes "87,5 %".
             _statut.Text = $"Taux de réussite des inspections (90 j) : {B4Ui.Txt(q, "passRatePercent") switch { var t when string.IsNullOrEmpty(t) => "—", var t => B4Ui.Nb(q, "passRatePercent").ToString("0.#", CultureInfo.GetCultureInfo("fr-CA")) + " %" }}  |  non-conformités ouvertes : {B4Ui.Txt(q, "openNonConformities")} (dont {B4Ui.Txt(q, "openCritical")} critiques)  |  actions en retard : {B4Ui.Txt(q, "overdueActions")}" + (_info != "" ? "\n" + _info : "");
@@ -142,13 +142,13 @@ public sealed class QualiteCapaciteView : UserControl
             // The list is cleared before the request. If the request fails, the panel stays empty
             // while the error is shown.
             _liste.Children.Clear();
-            var liste = await _api.A2GetAsync<List<JsonElement>>("quality/nonconformities?open=true") ?? new();
+            var liste = await _api.GetTenantAsync<List<JsonElement>>("quality/nonconformities?open=true") ?? new();
             if (liste.Count == 0) _liste.Children.Add(A2Ui.Note("Aucune non-conformité ouverte."));
             foreach (var nc in liste) _liste.Children.Add(Carte(nc));
 
             _capacite.Children.Clear();
             // The horizon is fixed at 8 weeks to match the section title.
-            var cap = await _api.A2GetAsync<JsonElement>("mfg/capacity?weeks=8");
+            var cap = await _api.GetTenantAsync<JsonElement>("mfg/capacity?weeks=8");
             if (cap.TryGetProperty("workCenters", out var centres))
             {
                 foreach (var c in centres.EnumerateArray())

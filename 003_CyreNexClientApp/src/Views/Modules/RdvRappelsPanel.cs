@@ -59,7 +59,7 @@ public sealed class RdvRappelsPanel : UserControl
     {
         try
         {
-            var reglages = await _api.A2GetAsync<JsonElement>("salon/reminders/settings");
+            var reglages = await _api.GetTenantAsync<JsonElement>("salon/reminders/settings");
             _actif.IsChecked = B4Ui.Bool(reglages, "enabled");
             _lien.IsChecked = B4Ui.Bool(reglages, "includeConfirmLink");
             _attente.IsChecked = B4Ui.Bool(reglages, "waitlistEnabled");
@@ -73,7 +73,7 @@ public sealed class RdvRappelsPanel : UserControl
             _liste.Children.Clear();
             // A null response is treated as an empty list, so the empty-period note is shown
             // instead of failing.
-            var rdv = await _api.A2GetAsync<List<JsonElement>>("salon/reminders") ?? new List<JsonElement>();
+            var rdv = await _api.GetTenantAsync<List<JsonElement>>("salon/reminders") ?? new List<JsonElement>();
             if (rdv.Count == 0)
                 _liste.Children.Add(A2Ui.Note("Aucun rendez-vous dans les 14 prochains jours."));
             foreach (var r in rdv)
@@ -112,7 +112,7 @@ public sealed class RdvRappelsPanel : UserControl
         {
             // After a successful send the whole list reloads, so the reminder count and button
             // state reflect the server.
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, $"salon/appointments/{id}/remind");
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, $"salon/appointments/{id}/remind");
             _statut.Text = "Rappel envoyé au client.";
             await ChargerAsync();
         }
@@ -127,7 +127,7 @@ public sealed class RdvRappelsPanel : UserControl
     {
         try
         {
-            var res = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "salon/reminders/process");
+            var res = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "salon/reminders/process");
             _statut.Text =
                 $"Passage fait : {B4Ui.Txt(res, "reminders")} rappel(s) envoyé(s), " +
                 $"{B4Ui.Txt(res, "expiredOffers")} offre(s) expirée(s), {B4Ui.Txt(res, "newOffers")} nouvelle(s) offre(s).";
@@ -164,7 +164,7 @@ public sealed class RdvRappelsPanel : UserControl
             // clearSecondReminder is sent together with a null secondHoursBefore, so emptying the
             // field is an explicit request to remove the second reminder rather than a value that
             // is simply absent.
-            await _api.A2SendAsync<JsonElement>(HttpMethod.Put, "salon/reminders/settings", new
+            await _api.SendTenantAsync<JsonElement>(HttpMethod.Put, "salon/reminders/settings", new
             {
                 enabled = _actif.IsChecked == true,
                 hoursBefore = heures,

@@ -27,10 +27,10 @@ public partial class RealEstateView : UserControl
     {
         try
         {
-            _proprietes = await _api.A2GetAsync<List<RealEstateProperty>>("real-estate/properties") ?? new();
-            _clients = await _api.A2GetAsync<List<JsonElement>>("customers") ?? new();
-            var baux = await _api.A2GetAsync<List<RealEstateLease>>("real-estate/leases") ?? new();
-            var retards = await _api.A2GetAsync<List<OverdueRow>>("real-estate/rent-payments/overdue") ?? new();
+            _proprietes = await _api.GetTenantAsync<List<RealEstateProperty>>("real-estate/properties") ?? new();
+            _clients = await _api.GetTenantAsync<List<JsonElement>>("customers") ?? new();
+            var baux = await _api.GetTenantAsync<List<RealEstateLease>>("real-estate/leases") ?? new();
+            var retards = await _api.GetTenantAsync<List<OverdueRow>>("real-estate/rent-payments/overdue") ?? new();
             PropertiesList.ItemsSource = _proprietes.Select(p => new PropertyRow(p)).ToList();
             LeasesList.ItemsSource = baux.Select(b => new LeaseRow(b,
                 _proprietes.FirstOrDefault(p => p.Id == b.PropertyId)?.Name ?? "—", NomClient(b.TenantCustomerId))).ToList();
@@ -60,7 +60,7 @@ public partial class RealEstateView : UserControl
     {
         try
         {
-            var r = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "real-estate/rent-payments/generate",
+            var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "real-estate/rent-payments/generate",
                 new { year = DateTime.Today.Year, month = DateTime.Today.Month });
             ToastService.Success($"{A1Commun.Dec(r, "created"):0} paiement(s) de loyer généré(s) pour {DateTime.Today:MM/yyyy}.");
             await ChargerAsync();
@@ -73,7 +73,7 @@ public partial class RealEstateView : UserControl
         if (sender is not Button { Tag: Guid id }) return;
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Delete, $"real-estate/properties/{id}");
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"real-estate/properties/{id}");
             await ChargerAsync();
         }
         catch (Exception ex) { ToastService.Error("Propriété non supprimée : " + ModuleFormParts.Friendly(ex)); }
@@ -84,7 +84,7 @@ public partial class RealEstateView : UserControl
         if (sender is not Button { Tag: Guid id }) return;
         try
         {
-            await _api.A2SendAsync<JsonElement>(HttpMethod.Post, $"real-estate/leases/{id}/terminate", new { reason = "Résilié depuis le module Immobilier" });
+            await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"real-estate/leases/{id}/terminate", new { reason = "Résilié depuis le module Immobilier" });
             await ChargerAsync();
         }
         catch (Exception ex) { ToastService.Error("Bail non résilié : " + ModuleFormParts.Friendly(ex)); }
@@ -96,7 +96,7 @@ public partial class RealEstateView : UserControl
         AnnualSummaryPanel.Children.Clear();
         try
         {
-            var s = await _api.A2GetAsync<JsonElement>($"real-estate/t776/{(int)(YearNum.Value ?? DateTime.Today.Year)}");
+            var s = await _api.GetTenantAsync<JsonElement>($"real-estate/t776/{(int)(YearNum.Value ?? DateTime.Today.Year)}");
             foreach (var p in A1Commun.Prop(s, "properties").EnumerateArray())
                 AnnualSummaryPanel.Children.Add(new TextBlock
                 {
@@ -131,7 +131,7 @@ public partial class RealEstateView : UserControl
         var prix = ModuleFormParts.LabeledTextBox(pile, "PRIX D'ACHAT");
         var taxes = ModuleFormParts.LabeledTextBox(pile, "TAXES MUNICIPALES / AN");
         var assurance = ModuleFormParts.LabeledTextBox(pile, "ASSURANCE / AN");
-        await BoiteAsync(dlg, pile, () => _api.A2SendAsync<JsonElement>(HttpMethod.Post, "real-estate/properties", new RealEstateProperty
+        await BoiteAsync(dlg, pile, () => _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "real-estate/properties", new RealEstateProperty
         {
             Code = code.Text?.Trim() ?? "", Name = nom.Text?.Trim() ?? "", Type = (PropertyType)((ComboBoxItem)type.SelectedItem!).Tag!,
             AddressLine1 = adresse.Text?.Trim() ?? "", City = ville.Text?.Trim() ?? "", PostalCode = postal.Text?.Trim() ?? "",
@@ -162,7 +162,7 @@ public partial class RealEstateView : UserControl
             if (propriete.SelectedItem is not ComboBoxItem { Tag: Guid pid } || locataire.SelectedItem is not ComboBoxItem { Tag: Guid cid })
                 throw new InvalidOperationException("Choisissez la propriété et le locataire.");
             if (debut.SelectedDate is null || fin.SelectedDate is null) throw new InvalidOperationException("Les dates de début et de fin sont requises.");
-            return _api.A2SendAsync<JsonElement>(HttpMethod.Post, "real-estate/leases", new RealEstateLease
+            return _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "real-estate/leases", new RealEstateLease
             {
                 PropertyId = pid, TenantCustomerId = cid, UnitLabel = unite.Text?.Trim() ?? "",
                 StartDate = debut.SelectedDate.Value.Date, EndDate = fin.SelectedDate.Value.Date,

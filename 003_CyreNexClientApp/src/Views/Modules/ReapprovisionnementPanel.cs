@@ -77,13 +77,13 @@ internal sealed class ReapprovisionnementPanel : StackPanel
         try
         {
             _chargement = true;
-            _vendors = await _api.A2GetAsync<List<JsonElement>>("vendors") ?? new();
+            _vendors = await _api.GetTenantAsync<List<JsonElement>>("vendors") ?? new();
             // Falls back to the vendor number when the name is missing or empty.
             _fournisseur.ItemsSource = _vendors.Select(v => B4Ui.Txt(v, "name") is { Length: > 0 } nom ? nom : B4Ui.Txt(v, "number")).ToList();
-            _produits = await _api.A2GetAsync<List<JsonElement>>("procurement/replenishment/rules") ?? new();
+            _produits = await _api.GetTenantAsync<List<JsonElement>>("procurement/replenishment/rules") ?? new();
             _produit.ItemsSource = _produits.Select(p => B4Ui.Txt(p, "sku") + " — " + B4Ui.Txt(p, "name")).ToList();
 
-            var sug = await _api.A2GetAsync<JsonElement>("procurement/replenishment/suggestions");
+            var sug = await _api.GetTenantAsync<JsonElement>("procurement/replenishment/suggestions");
             _auto.IsChecked = B4Ui.Bool(sug, "autoDraftEnabled");
             _suggestions.Children.Clear();
             int n = 0;
@@ -129,7 +129,7 @@ internal sealed class ReapprovisionnementPanel : StackPanel
     {
         try
         {
-            var result = await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, "procurement/replenishment/create-drafts", new { productIds = ids });
+            var result = await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "procurement/replenishment/create-drafts", new { productIds = ids });
             // A null body or a missing "created" field counts as zero drafts, shown as "nothing to
             // create".
             int crees = result?.TryGetProperty("created", out var c) == true ? c.GetInt32() : 0;
@@ -147,7 +147,7 @@ internal sealed class ReapprovisionnementPanel : StackPanel
     {
         // Every successful save reloads the whole panel so suggestions reflect the new rule or
         // terms.
-        try { await _api.A2SendAsync<JsonElement?>(m, route, corps); _statut.Text = "Enregistré."; await ChargerAsync(); }
+        try { await _api.SendTenantAsync<JsonElement?>(m, route, corps); _statut.Text = "Enregistré."; await ChargerAsync(); }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }
 

@@ -39,7 +39,7 @@ public sealed class RecurringVendorBillsView : UserControl
     {
         try
         {
-            var modeles = await _api.A2GetAsync<List<JsonElement>>("recurring-vendor-bills") ?? new();
+            var modeles = await _api.GetTenantAsync<List<JsonElement>>("recurring-vendor-bills") ?? new();
             _modeles.Children.Clear();
             if (modeles.Count == 0) _modeles.Children.Add(A2Ui.Note("Aucun modèle."));
             foreach (var m in modeles)
@@ -65,7 +65,7 @@ public sealed class RecurringVendorBillsView : UserControl
     {
         try
         {
-            var r = await _api.A2SendAsync<JsonElement?>(m, route, corps);
+            var r = await _api.SendTenantAsync<JsonElement?>(m, route, corps);
             _statut.Text = r is { } j && j.TryGetProperty("created", out var n) ? $"{n.GetInt32()} facture(s) générée(s)." : "Enregistré.";
             await ChargerAsync();
         }

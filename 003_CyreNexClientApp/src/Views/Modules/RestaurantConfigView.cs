@@ -50,8 +50,8 @@ public sealed class RestaurantConfigView : UserControl
         table.Capacity = places;
         try
         {
-            if (_table is null) await ApiClient.A2SendAsync<RestaurantTable>(HttpMethod.Post, "restaurant/tables", table);
-            else await ApiClient.A2SendAsync<RestaurantTable>(HttpMethod.Put, $"restaurant/tables/{table.Id}", table);
+            if (_table is null) await ApiClient.SendTenantAsync<RestaurantTable>(HttpMethod.Post, "restaurant/tables", table);
+            else await ApiClient.SendTenantAsync<RestaurantTable>(HttpMethod.Put, $"restaurant/tables/{table.Id}", table);
             _statut.Text = $"Table {table.Code} enregistrée.";
             _table = null;
             _code.Text = _zone.Text = _places.Text = "";

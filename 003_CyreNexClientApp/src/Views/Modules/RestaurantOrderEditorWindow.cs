@@ -139,7 +139,7 @@ public sealed class RestaurantOrderEditorWindow : Window
     {
         try
         {
-            var tables = await _api.A2GetAsync<List<RestaurantTable>>("restaurant/tables") ?? new();
+            var tables = await _api.GetTenantAsync<List<RestaurantTable>>("restaurant/tables") ?? new();
             var choix = new List<TableChoice> { new(null, "Comptoir (sans table)", true) };
             choix.AddRange(tables.Where(t => t.IsActive).OrderBy(t => t.Code).Select(t =>
             {
@@ -150,12 +150,12 @@ public sealed class RestaurantOrderEditorWindow : Window
             _table.ItemsSource = choix;
             _table.SelectedItem = choix.FirstOrDefault(c => c.Table?.Id == _tableVoulue) ?? choix[0];
 
-            var serveurs = (await _api.A2GetAsync<List<Employee>>("employees") ?? new())
+            var serveurs = (await _api.GetTenantAsync<List<Employee>>("employees") ?? new())
                 .Where(e => e.IsActive).Select(e => new ServerChoice(e, e.FullName)).ToList();
             _serveur.ItemsSource = serveurs;
             _serveur.SelectedItem = serveurs.FirstOrDefault(s => s.Employee.Id == _commande.ServerId);
 
-            _produit.ItemsSource = (await _api.A2GetAsync<List<Product>>("products") ?? new())
+            _produit.ItemsSource = (await _api.GetTenantAsync<List<Product>>("products") ?? new())
                 .OrderBy(p => p.Name).Select(p => new ProductChoice(p)).ToList();
             if (_commande.Id != Guid.Empty) await AdditionAsync();
         }
@@ -205,8 +205,8 @@ public sealed class RestaurantOrderEditorWindow : Window
         try
         {
             _commande = _commande.Id == Guid.Empty
-                ? await _api.A2SendAsync<RestaurantOrder>(HttpMethod.Post, "restaurant/orders", _commande)
-                : await _api.A2SendAsync<RestaurantOrder>(HttpMethod.Put, $"restaurant/orders/{_commande.Id}", _commande);
+                ? await _api.SendTenantAsync<RestaurantOrder>(HttpMethod.Post, "restaurant/orders", _commande)
+                : await _api.SendTenantAsync<RestaurantOrder>(HttpMethod.Put, $"restaurant/orders/{_commande.Id}", _commande);
             Title = "Commande " + _commande.OrderNumber;
             _statut.Text = $"Commande {_commande.OrderNumber} enregistrée.";
             MontrerLignes();
@@ -221,7 +221,7 @@ public sealed class RestaurantOrderEditorWindow : Window
         if (!await EnregistrerAsync()) return;
         try
         {
-            _commande = await _api.A2SendAsync<RestaurantOrder>(HttpMethod.Post, $"restaurant/orders/{_commande.Id}/send");
+            _commande = await _api.SendTenantAsync<RestaurantOrder>(HttpMethod.Post, $"restaurant/orders/{_commande.Id}/send");
             _statut.Text = $"Commande {_commande.OrderNumber} envoyée en cuisine.";
             MontrerLignes();
         }
@@ -230,7 +230,7 @@ public sealed class RestaurantOrderEditorWindow : Window
 
     private async Task AdditionAsync()
     {
-        var lignes = await _api.A2GetAsync<List<RestaurantBillLineDto>>($"restaurant/orders/{_commande.Id}/bill") ?? new();
+        var lignes = await _api.GetTenantAsync<List<RestaurantBillLineDto>>($"restaurant/orders/{_commande.Id}/bill") ?? new();
         _facture.ItemsSource = lignes.Select(l => new BillLineRow(l)).ToList();
         _totaux.Text = $"Sous-total {RestaurantFr.Money(_commande.Subtotal)} · rabais {RestaurantFr.Money(_commande.Discount)}\n"
             + $"TPS {RestaurantFr.Money(_commande.GstTotal)} · TVQ {RestaurantFr.Money(_commande.QstTotal)}\nTotal {RestaurantFr.Money(_commande.Total)}";

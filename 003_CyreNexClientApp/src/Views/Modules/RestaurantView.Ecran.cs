@@ -105,9 +105,9 @@ public partial class RestaurantView
         var numero = ++_chargement;
         try
         {
-            var tables = await _api.A2GetAsync<List<RestaurantTable>>("restaurant/tables") ?? new();
-            var commandes = await _api.A2GetAsync<List<RestaurantOrder>>("restaurant/orders") ?? new();
-            var caisse = await _api.A2GetAsync<List<PosTransaction>>("pos/transactions") ?? new();
+            var tables = await _api.GetTenantAsync<List<RestaurantTable>>("restaurant/tables") ?? new();
+            var commandes = await _api.GetTenantAsync<List<RestaurantOrder>>("restaurant/orders") ?? new();
+            var caisse = await _api.GetTenantAsync<List<PosTransaction>>("pos/transactions") ?? new();
             if (numero != _chargement) return;
             var ouvertes = commandes.Where(c => c.Status is not (RestaurantOrderStatus.Closed or RestaurantOrderStatus.Voided)).ToList();
             _tables.ItemsSource = tables.OrderBy(t => !t.IsActive).ThenBy(t => t.Code)
@@ -235,7 +235,7 @@ public partial class RestaurantView
     private async Task ChangerTableAsync(object? sender, TableStatus statut, string texte)
     {
         if (Ligne<TableRow>(sender) is not { } t) return;
-        await AgirAsync(() => _api.A2SendAsync<JsonElement>(HttpMethod.Put, $"restaurant/tables/{t.Table.Id}/status", new TableStatusRequestDto(statut)),
+        await AgirAsync(() => _api.SendTenantAsync<JsonElement>(HttpMethod.Put, $"restaurant/tables/{t.Table.Id}/status", new TableStatusRequestDto(statut)),
             $"Table {t.Code} : {texte}.");
     }
 
@@ -248,7 +248,7 @@ public partial class RestaurantView
     {
         if (Ligne<TableRow>(sender) is not { } t) return;
         if (!await ConfirmerSuppression.DemanderAsync(this, "Supprimer la table", $"Supprimer la table {t.Code} ? Une table qui a des commandes est archivée.", "Supprimer")) return;
-        await AgirAsync(() => _api.A2SendAsync<JsonElement?>(HttpMethod.Delete, $"restaurant/tables/{t.Table.Id}"), $"Table {t.Code} retirée de la salle.");
+        await AgirAsync(() => _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"restaurant/tables/{t.Table.Id}"), $"Table {t.Code} retirée de la salle.");
     }
 
     // ---------- Commandes et cuisine ----------
@@ -274,7 +274,7 @@ public partial class RestaurantView
     private async Task EtapeAsync(object? sender, string etape, string texte)
     {
         if (Ligne<RestaurantOrderRow>(sender) is not { } c) return;
-        await AgirAsync(() => _api.A2SendAsync<RestaurantOrder>(HttpMethod.Post, $"restaurant/orders/{c.Order.Id}/{etape}"),
+        await AgirAsync(() => _api.SendTenantAsync<RestaurantOrder>(HttpMethod.Post, $"restaurant/orders/{c.Order.Id}/{etape}"),
             $"Commande {c.OrderNumber} {texte}.");
     }
 
@@ -283,7 +283,7 @@ public partial class RestaurantView
         if (Ligne<RestaurantOrderRow>(sender) is not { } c) return;
         MontrerMotif($"Annuler la commande {c.OrderNumber}", "Annuler la commande", async motif =>
         {
-            await _api.A2SendAsync<RestaurantOrder>(HttpMethod.Post, $"restaurant/orders/{c.Order.Id}/void", new VoidOrderRequestDto(motif));
+            await _api.SendTenantAsync<RestaurantOrder>(HttpMethod.Post, $"restaurant/orders/{c.Order.Id}/void", new VoidOrderRequestDto(motif));
             return $"Commande {c.OrderNumber} annulée.";
         });
     }
@@ -316,7 +316,7 @@ public partial class RestaurantView
         if (Ligne<RestaurantOrderRow>(sender) is not { } c) return;
         try
         {
-            var lignes = await _api.A2GetAsync<List<RestaurantBillLineDto>>($"restaurant/orders/{c.Order.Id}/bill") ?? new();
+            var lignes = await _api.GetTenantAsync<List<RestaurantBillLineDto>>($"restaurant/orders/{c.Order.Id}/bill") ?? new();
             ShowOverlay(Addition(c.Order, lignes));
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
@@ -341,7 +341,7 @@ public partial class RestaurantView
             var code = new[] { "Cash", "Debit", "Credit", "Other" }[Math.Max(0, mode.SelectedIndex)];
             try
             {
-                var r = await _api.A2SendAsync<RestaurantCloseResultDto>(HttpMethod.Post, $"restaurant/orders/{o.Id}/close", new CloseOrderRequestDto(code, tip));
+                var r = await _api.SendTenantAsync<RestaurantCloseResultDto>(HttpMethod.Post, $"restaurant/orders/{o.Id}/close", new CloseOrderRequestDto(code, tip));
                 _statut.Text = $"Commande {o.OrderNumber} encaissée ({RestaurantFr.Mode(code)}) : {RestaurantFr.Money(r.Order.Total)}, facture {r.InvoiceNumber}."
                     + string.Concat(r.Warnings.Select(w => " " + w));
                 OnOverlayClosed();
@@ -376,7 +376,7 @@ public partial class RestaurantView
         if (p.CanCancel)
             ligne.Children.Add(A2Ui.Bouton("Annuler la vente", (_, _) => MontrerMotif($"Annuler la vente {p.Number}", "Annuler la vente", async motif =>
             {
-                await _api.A2SendAsync<PosTransaction>(HttpMethod.Post, $"pos/transactions/{p.Tx.Id}/cancel", new PosCancelRequest(motif));
+                await _api.SendTenantAsync<PosTransaction>(HttpMethod.Post, $"pos/transactions/{p.Tx.Id}/cancel", new PosCancelRequest(motif));
                 return $"Vente {p.Number} annulée.";
             })));
         return ligne;

@@ -18,7 +18,7 @@ public partial class RestaurantView : UserControl
     {
         try
         {
-            var lignes = await _api.A2GetAsync<List<JsonElement>>("restaurant/journal?take=40") ?? new List<JsonElement>();
+            var lignes = await _api.GetTenantAsync<List<JsonElement>>("restaurant/journal?take=40") ?? new List<JsonElement>();
             _jLignes.Children.Clear();
             if (lignes.Count == 0) { _jLignes.Children.Add(A2Ui.Note("Aucune ligne au journal pour le mois en cours.")); }
             foreach (var l in lignes)
@@ -44,7 +44,7 @@ public partial class RestaurantView : UserControl
     {
         try
         {
-            var r = await _api.A2GetAsync<JsonElement>("restaurant/journal/verify");
+            var r = await _api.GetTenantAsync<JsonElement>("restaurant/journal/verify");
             // Anything other than a JSON true, including a missing property, counts as altered.
             var intact = r.TryGetProperty("intact", out var b) && b.ValueKind == JsonValueKind.True;
             _jStatut.Text = intact ? "Journal intact : " + JT(r, "lines") + " ligne(s), aucun trou de séquence, empreintes cohérentes." : "JOURNAL ALTÉRÉ à la ligne " + JT(r, "firstAnomalySequence") + " : " + JT(r, "message");
@@ -60,7 +60,7 @@ public partial class RestaurantView : UserControl
         if (!DateTime.TryParseExact((_jJour.Text ?? "").Trim(), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var jour)) { _jStatut.Text = "Date invalide (AAAA-MM-JJ)."; return; }
         try
         {
-            var z = await _api.A2GetAsync<JsonElement>($"restaurant/journal/end-of-day?day={jour:yyyy-MM-dd}");
+            var z = await _api.GetTenantAsync<JsonElement>($"restaurant/journal/end-of-day?day={jour:yyyy-MM-dd}");
             _jZ.Children.Clear();
             _jZ.Children.Add(new TextBlock { Text = $"Journée du {jour:yyyy-MM-dd} : {JT(z, "ventes")} vente(s), {JT(z, "annulations")} commande(s) annulée(s), {JT(z, "contreEcritures")} contre-écriture(s).", FontWeight = Avalonia.Media.FontWeight.SemiBold, TextWrapping = Avalonia.Media.TextWrapping.Wrap });
             _jZ.Children.Add(new TextBlock { Text = $"Sous-total {RestaurantFr.Money(JD(z, "subtotal"))} · rabais {RestaurantFr.Money(JD(z, "discount"))} · TPS {RestaurantFr.Money(JD(z, "gst"))} · TVQ {RestaurantFr.Money(JD(z, "qst"))} · pourboires {RestaurantFr.Money(JD(z, "tip"))} · TOTAL {RestaurantFr.Money(JD(z, "total"))}", TextWrapping = Avalonia.Media.TextWrapping.Wrap });
@@ -80,7 +80,7 @@ public partial class RestaurantView : UserControl
     private async Task JExporterAsync()
     {
         // The file name uses the local date, for example journal-ventes-20240315.csv on that day.
-        try { var octets = await _api.A2DownloadAsync("restaurant/journal/export"); await A2Ui.EnregistrerAsync(this, $"journal-ventes-{DateTime.Today:yyyyMMdd}.csv", octets); }
+        try { var octets = await _api.DownloadTenantAsync("restaurant/journal/export"); await A2Ui.EnregistrerAsync(this, $"journal-ventes-{DateTime.Today:yyyyMMdd}.csv", octets); }
         catch (Exception ex) { _jStatut.Text = AccesReserve.Texte(ex); }
     }
 
@@ -96,7 +96,7 @@ public partial class RestaurantView : UserControl
         if (!await ConfirmerSuppression.DemanderAsync(this, "Contre-passer la vente", $"Inscrire une contre-écriture pour la vente n° {seq} ? Elle ne peut pas être retirée du journal.", "Contre-passer")) { return; }
         try
         {
-            var r = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, $"restaurant/journal/{seq}/reverse", new { reason = _jRaison.Text });
+            var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"restaurant/journal/{seq}/reverse", new { reason = _jRaison.Text });
             _jStatut.Text = "Contre-écriture inscrite (ligne " + JT(r, "sequence") + "). " + JT(r, "warning");
             // Inputs are cleared and the journal reloaded only after the server accepts, so the
             // new line appears.

@@ -115,7 +115,7 @@ public sealed class RevenueRecognitionView : UserControl
     {
         try
         {
-            var rapport = await _api.A2GetAsync<System.Text.Json.JsonElement>("revenue-recognition/report");
+            var rapport = await _api.GetTenantAsync<System.Text.Json.JsonElement>("revenue-recognition/report");
             _rapport.Children.Clear();
             _rapport.Children.Add(new TextBlock
             {
@@ -132,7 +132,7 @@ public sealed class RevenueRecognitionView : UserControl
             }
             else _rapport.Children.Add(A2Ui.Note("Rien à venir."));
 
-            var liste = await _api.A2GetAsync<List<System.Text.Json.JsonElement>>("revenue-recognition/contracts") ?? new List<System.Text.Json.JsonElement>();
+            var liste = await _api.GetTenantAsync<List<System.Text.Json.JsonElement>>("revenue-recognition/contracts") ?? new List<System.Text.Json.JsonElement>();
             _liste.Children.Clear();
             if (liste.Count == 0) _liste.Children.Add(A2Ui.Note("Aucun contrat."));
             foreach (var c in liste)
@@ -165,7 +165,7 @@ public sealed class RevenueRecognitionView : UserControl
         {
             // Cancelling posts no body and shows the server's message, then reloads so the row
             // loses its button.
-            var r = await _api.A2SendAsync<System.Text.Json.JsonElement>(HttpMethod.Post, $"revenue-recognition/contracts/{id}/cancel", null);
+            var r = await _api.SendTenantAsync<System.Text.Json.JsonElement>(HttpMethod.Post, $"revenue-recognition/contracts/{id}/cancel", null);
             _statut.Text = Txt(r, "message");
             await ChargerAsync();
         }
@@ -186,7 +186,7 @@ public sealed class RevenueRecognitionView : UserControl
         if (!int.TryParse(_mois.Text, out var mois)) { _statut.Text = "Nombre de mois invalide."; return; }
         try
         {
-            await _api.A2SendAsync<System.Text.Json.JsonElement?>(HttpMethod.Post, "revenue-recognition/contracts", new
+            await _api.SendTenantAsync<System.Text.Json.JsonElement?>(HttpMethod.Post, "revenue-recognition/contracts", new
             {
                 name = _nom.Text,
                 customerName = _client.Text,
@@ -211,7 +211,7 @@ public sealed class RevenueRecognitionView : UserControl
         {
             // Posts the due periods now instead of waiting for the nightly run. The list is
             // reloaded afterwards because totals move from deferred to recognised.
-            var r = await _api.A2SendAsync<System.Text.Json.JsonElement>(HttpMethod.Post, "revenue-recognition/run", null);
+            var r = await _api.SendTenantAsync<System.Text.Json.JsonElement>(HttpMethod.Post, "revenue-recognition/run", null);
             _statut.Text = Txt(r, "message");
             await ChargerAsync();
         }

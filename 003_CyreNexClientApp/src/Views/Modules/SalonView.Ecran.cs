@@ -87,7 +87,7 @@ public partial class SalonView
     {
         try
         {
-            var employes = (await _api.A2GetAsync<List<Employee>>("employees") ?? new()).Where(e => e.IsActive).OrderBy(e => e.FullName).ToList();
+            var employes = (await _api.GetTenantAsync<List<Employee>>("employees") ?? new()).Where(e => e.IsActive).OrderBy(e => e.FullName).ToList();
             ApptEmployeeCombo.ItemsSource = employes;
             ComEmployeeCombo.ItemsSource = employes;
             await LoadServicesAsync();
@@ -99,17 +99,17 @@ public partial class SalonView
 
     private async Task LoadServicesAsync()
     {
-        var services = (await _api.A2GetAsync<List<SalonService>>("salon/services") ?? new()).OrderBy(s => s.Code).ToList();
+        var services = (await _api.GetTenantAsync<List<SalonService>>("salon/services") ?? new()).OrderBy(s => s.Code).ToList();
         ServicesList.ItemsSource = services;
         ApptServiceCombo.ItemsSource = services.Where(s => s.IsActive).ToList();
     }
 
     private async Task LoadAppointmentsAsync() =>
-        AppointmentsList.ItemsSource = (await _api.A2GetAsync<List<SalonAppointment>>("salon/appointments") ?? new())
+        AppointmentsList.ItemsSource = (await _api.GetTenantAsync<List<SalonAppointment>>("salon/appointments") ?? new())
             .OrderByDescending(a => a.ScheduledStartUtc).ToList();
 
     private async Task LoadCommissionsAsync() =>
-        CommissionsList.ItemsSource = (await _api.A2GetAsync<List<SalonCommission>>("salon/commissions") ?? new())
+        CommissionsList.ItemsSource = (await _api.GetTenantAsync<List<SalonCommission>>("salon/commissions") ?? new())
             .OrderByDescending(c => c.PeriodEnd).ToList();
 
     private static Guid? SelectedId(ComboBox combo) => (combo.SelectedItem as Employee)?.Id;
@@ -141,7 +141,7 @@ public partial class SalonView
         };
         try
         {
-            await _api.A2SendAsync<SalonService>(HttpMethod.Post, "salon/services", s);
+            await _api.SendTenantAsync<SalonService>(HttpMethod.Post, "salon/services", s);
             SvcCodeBox.Text = SvcNameBox.Text = SvcCategoryBox.Text = "";
             await LoadServicesAsync();
             StatusText.Text = $"Service « {s.Name} » ajouté.";
@@ -169,7 +169,7 @@ public partial class SalonView
         };
         try
         {
-            await _api.A2SendAsync<SalonAppointment>(HttpMethod.Post, "salon/appointments", rdv);
+            await _api.SendTenantAsync<SalonAppointment>(HttpMethod.Post, "salon/appointments", rdv);
             ApptNotesBox.Text = "";
             await LoadAppointmentsAsync();
             StatusText.Text = $"✓ RDV pris le {debut:yyyy-MM-dd HH:mm} — {service.Name}";
@@ -182,7 +182,7 @@ public partial class SalonView
         var jour = DayDatePicker.SelectedDate?.Date ?? DateTime.Today;
         try
         {
-            var journee = await _api.A2GetAsync<List<SalonEmployeeScheduleDto>>($"salon/schedule?day={jour.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}") ?? new();
+            var journee = await _api.GetTenantAsync<List<SalonEmployeeScheduleDto>>($"salon/schedule?day={jour.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}") ?? new();
             DayScheduleList.ItemsSource = journee;
             DaySummaryText.Text = $"{jour:yyyy-MM-dd} : {journee.Sum(j => j.AppointmentCount)} RDV · {journee.Sum(j => j.TotalMinutes)} min · {journee.Sum(j => j.TotalRevenue):C2}";
         }

@@ -158,7 +158,7 @@ public sealed class ScheduledReportsView : UserControl
         {
             // The report and recipient checkboxes must exist before the lists load, because
             // "Modifier" ticks them by key.
-            var catalog = await _api.A2GetAsync<JsonElement>("report-catalog");
+            var catalog = await _api.GetTenantAsync<JsonElement>("report-catalog");
             _rapports.Children.Clear();
             _casesRapports.Clear();
             foreach (var rep in catalog.GetProperty("reports").EnumerateArray())
@@ -170,7 +170,7 @@ public sealed class ScheduledReportsView : UserControl
 
             _destinataires.Children.Clear();
             _casesDest.Clear();
-            var candidats = await _api.A2GetAsync<List<JsonElement>>("report-subscriptions/candidates") ?? [];
+            var candidats = await _api.GetTenantAsync<List<JsonElement>>("report-subscriptions/candidates") ?? [];
             foreach (var c in candidats)
             {
                 var cb = new CheckBox { Content = $"{T(c, "name")} <{T(c, "email")}>{(T(c, "kind") == "accountant" ? " — comptable invité" : "")}" };
@@ -189,7 +189,7 @@ public sealed class ScheduledReportsView : UserControl
         _liste.Children.Clear();
         _journal.Children.Clear();
 
-        var subs = await _api.A2GetAsync<List<JsonElement>>("report-subscriptions") ?? [];
+        var subs = await _api.GetTenantAsync<List<JsonElement>>("report-subscriptions") ?? [];
         foreach (var s in subs)
         {
             // id and snap are captured by the row's button handlers, so each row acts on its own
@@ -218,7 +218,7 @@ public sealed class ScheduledReportsView : UserControl
                 {
                     try
                     {
-                        var r = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, $"report-subscriptions/{id}/send-now", new { });
+                        var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"report-subscriptions/{id}/send-now", new { });
                         _statut.Text = T(r, "message");
                         await ChargerListeAsync();
                     }
@@ -231,7 +231,7 @@ public sealed class ScheduledReportsView : UserControl
                     {
                         // Sends the inverse of the state shown when the row was built, then
                         // reloads the list so the button label follows the new state.
-                        await _api.A2SendAsync<JsonElement?>(HttpMethod.Put, $"report-subscriptions/{id}", Corps(snap, !actif));
+                        await _api.SendTenantAsync<JsonElement?>(HttpMethod.Put, $"report-subscriptions/{id}", Corps(snap, !actif));
                         await ChargerListeAsync();
                     }
                     catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
@@ -240,7 +240,7 @@ public sealed class ScheduledReportsView : UserControl
                 {
                     try
                     {
-                        await _api.A2SendAsync<JsonElement?>(HttpMethod.Delete, $"report-subscriptions/{id}");
+                        await _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"report-subscriptions/{id}");
                         // If the deleted subscription is the one being edited, the form is cleared
                         // so a later save does not PUT to the deleted id.
                         if (_edition == id) Reinitialiser();
@@ -252,7 +252,7 @@ public sealed class ScheduledReportsView : UserControl
         }
 
         // take=100 matches the "100 derniers" title of the log section.
-        var deliveries = await _api.A2GetAsync<List<JsonElement>>("report-deliveries?take=100") ?? [];
+        var deliveries = await _api.GetTenantAsync<List<JsonElement>>("report-deliveries?take=100") ?? [];
         foreach (var d in deliveries)
             _journal.Children.Add(A2Ui.Note($"{Court(T(d, "atUtc"))} UTC — {T(d, "subscriptionName")} — "
                 + $"{T(d, "recipient")} — {LibelleStatut(T(d, "status"))} (essai {T(d, "attempt")}) — "
@@ -345,9 +345,9 @@ public sealed class ScheduledReportsView : UserControl
             // _edition decides between creating a subscription (POST) and replacing an existing
             // one (PUT).
             if (_edition is null)
-                await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "report-subscriptions", corps);
+                await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "report-subscriptions", corps);
             else
-                await _api.A2SendAsync<JsonElement>(HttpMethod.Put, $"report-subscriptions/{_edition}", corps);
+                await _api.SendTenantAsync<JsonElement>(HttpMethod.Put, $"report-subscriptions/{_edition}", corps);
             _statut.Text = "Abonnement enregistré.";
             // The form is reset before the list is reloaded, so the next save creates a new
             // subscription unless "Modifier" is used again.
@@ -373,7 +373,7 @@ public sealed class ScheduledReportsView : UserControl
         _tableaux.Children.Clear();
 
         // Les éléments non permis sont désactivés, jamais masqués.
-        var catalogue = await _api.A2GetAsync<List<JsonElement>>("dashboards/catalog") ?? [];
+        var catalogue = await _api.GetTenantAsync<List<JsonElement>>("dashboards/catalog") ?? [];
         foreach (var w in catalogue)
         {
             // Widgets that are not permitted stay in the list, but their checkbox is disabled.
@@ -387,7 +387,7 @@ public sealed class ScheduledReportsView : UserControl
             _widgets.Children.Add(cb);
         }
 
-        var tableaux = await _api.A2GetAsync<List<JsonElement>>("dashboards") ?? [];
+        var tableaux = await _api.GetTenantAsync<List<JsonElement>>("dashboards") ?? [];
         foreach (var tb in tableaux)
         {
             var id = Guid.Parse(T(tb, "id"));
@@ -411,7 +411,7 @@ public sealed class ScheduledReportsView : UserControl
                 {
                     try
                     {
-                        await _api.A2SendAsync<JsonElement?>(HttpMethod.Delete, $"dashboards/{id}");
+                        await _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"dashboards/{id}");
                         // Any dashboard data on display is cleared, since it may belong to the
                         // deleted dashboard.
                         _donnees.Children.Clear();
@@ -428,7 +428,7 @@ public sealed class ScheduledReportsView : UserControl
         try
         {
             _donnees.Children.Clear();
-            var data = await _api.A2GetAsync<JsonElement>($"dashboards/{id}/data");
+            var data = await _api.GetTenantAsync<JsonElement>($"dashboards/{id}/data");
             _donnees.Children.Add(new TextBlock
             {
                 Text = $"{T(data, "name")} — au {T(data, "asOf").Substring(0, Math.Min(10, T(data, "asOf").Length))}",
@@ -487,9 +487,9 @@ public sealed class ScheduledReportsView : UserControl
             // _tbEdition decides between creating a dashboard (POST) and replacing an existing one
             // (PUT), in the same way as _edition does for subscriptions.
             if (_tbEdition is null)
-                await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "dashboards", corps);
+                await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "dashboards", corps);
             else
-                await _api.A2SendAsync<JsonElement>(HttpMethod.Put, $"dashboards/{_tbEdition}", corps);
+                await _api.SendTenantAsync<JsonElement>(HttpMethod.Put, $"dashboards/{_tbEdition}", corps);
             _statut.Text = "Tableau de bord enregistré.";
             ReinitialiserTableau();
             await ChargerTableauxAsync();

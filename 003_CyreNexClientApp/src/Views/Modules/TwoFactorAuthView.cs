@@ -38,7 +38,7 @@ public sealed class TwoFactorAuthView : UserControl
     {
         try
         {
-            var r = await _api.A2SendAsync<JsonElement>(HttpMethod.Post, "me/2fa/setup", new { });
+            var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "me/2fa/setup", new { });
             _secret.Text = r.GetProperty("secret").GetString();
             _qr.Text = r.GetProperty("otpauthUri").GetString();
         }
@@ -49,7 +49,7 @@ public sealed class TwoFactorAuthView : UserControl
     {
         try
         {
-            await _api.A2SendAsync<JsonElement?>(HttpMethod.Post, "me/2fa/verify", new { code = (_code.Text ?? "").Trim() });
+            await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "me/2fa/verify", new { code = (_code.Text ?? "").Trim() });
             _statut.Foreground = AccesUi.Br("#1E8E5A");
             _statut.Text = "✔ Double authentification activée : le code sera demandé à chaque connexion.";
         }

@@ -63,7 +63,7 @@ public sealed class VendorsView : UserControl
     {
         try
         {
-            var fournisseurs = await _api.A2GetAsync<List<Vendor>>("vendors") ?? new();
+            var fournisseurs = await _api.GetTenantAsync<List<Vendor>>("vendors") ?? new();
             var factures = (await _api.ListVendorBillsAsync()).ToLookup(b => b.VendorId);
             _liste.ItemsSource = fournisseurs.OrderBy(v => v.Name).Select(v => new VendorListItem
             {
