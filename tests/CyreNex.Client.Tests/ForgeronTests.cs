@@ -31,7 +31,7 @@ public class ForgeronTests
 
     private static bool Montre(Control root, string morceau) => Tous(root).OfType<TextBlock>().Any(t => Texte(t).Contains(morceau));
 
-    /// <summary>The row (A2Ui.Ligne) whose text holds that piece.</summary>
+    /// <summary>The row (ModuleUi.Ligne) whose text holds that piece.</summary>
     private static WrapPanel Ligne(Control root, string morceau) =>
         Tous(root).OfType<WrapPanel>().First(w => w.Children.OfType<TextBlock>().Any(t => Texte(t).Contains(morceau)));
 

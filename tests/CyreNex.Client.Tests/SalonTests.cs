@@ -169,6 +169,6 @@ public class SalonTests
         Assert.Equal(90, (await d.Api.GetTenantAsync<JsonElement>("salon/reminders/settings")).GetProperty("offerMinutes").GetInt32());
     }
 
-    /// <summary>The status line of a panel built by B4Ui.Racine: after its title and its note.</summary>
+    /// <summary>The status line of a panel built by LectureUi.Racine: after its title and its note.</summary>
     private static TextBlock StatutPanneau(UserControl p) => (TextBlock)((StackPanel)((ScrollViewer)p.Content!).Content!).Children[2];
 }

@@ -24,22 +24,22 @@ public partial class TenantApiClient
     public Task<List<TaxCodeInfo>?> ListTaxCodesAsync() => GetTenantAsync<List<TaxCodeInfo>>("tax-codes");
 
     /// <summary>Fractionne une transaction ; un doublon probable revient en ApiRefusException 409 tant qu'il n'est pas confirmé.</summary>
-    public Task<N4Message> FractionnerTransactionAsync(Guid transaction, List<N4SplitLine> lignes, bool memoriser, bool confirmerDoublon) =>
-        SendTenantAsync<N4Message>(HttpMethod.Post, $"bank-transactions/{transaction}/split", new { lines = lignes, memorize = memoriser, confirmDuplicate = confirmerDoublon });
+    public Task<SplitMessage> FractionnerTransactionAsync(Guid transaction, List<SplitLineRequest> lignes, bool memoriser, bool confirmerDoublon) =>
+        SendTenantAsync<SplitMessage>(HttpMethod.Post, $"bank-transactions/{transaction}/split", new { lines = lignes, memorize = memoriser, confirmDuplicate = confirmerDoublon });
 
-    public async Task<List<N4LoanSummary>> ListerPretsBancairesAsync() => await GetTenantAsync<List<N4LoanSummary>>("bank-loans") ?? [];
+    public async Task<List<LoanSummary>> ListerPretsBancairesAsync() => await GetTenantAsync<List<LoanSummary>>("bank-loans") ?? [];
 
     /// <summary>Apparie les versements échus aux sorties de banque ; <paramref name="essai"/> ne comptabilise rien.</summary>
     public async Task<string> ApparierPretAsync(Guid pret, bool essai) =>
         (await SendTenantAsync<JsonElement>(HttpMethod.Post, $"bank-loans/{pret}/match?dryRun={(essai ? "true" : "false")}")).GetProperty("message").GetString() ?? "";
 
     /// <summary>Versement, intérêts totaux et tableau d'amortissement d'un prêt, sans le créer.</summary>
-    public async Task<(decimal Versement, decimal Interets, IEnumerable<N4LoanRow> Lignes)> ApercuPretAsync(decimal capital, decimal taux, int parAn,
+    public async Task<(decimal Versement, decimal Interets, IEnumerable<LoanRow> Lignes)> ApercuPretAsync(decimal capital, decimal taux, int parAn,
         int nombre, DateTime premier, Guid comptePassif, Guid compteInterets)
     {
         var r = await SendTenantAsync<JsonElement>(HttpMethod.Post, "bank-loans/preview",
             new { principal = capital, annualRate = taux, paymentsPerYear = parAn, termPeriods = nombre, firstPaymentDate = premier, loanAccountId = comptePassif, interestAccountId = compteInterets });
-        return (r.GetProperty("payment").GetDecimal(), r.GetProperty("totalInterest").GetDecimal(), r.GetProperty("rows").Deserialize<List<N4LoanRow>>(Json)!);
+        return (r.GetProperty("payment").GetDecimal(), r.GetProperty("totalInterest").GetDecimal(), r.GetProperty("rows").Deserialize<List<LoanRow>>(Json)!);
     }
 
     public Task CreerPretBancaireAsync(string nom, string? preteur, decimal capital, decimal taux, int parAn, int nombre, DateTime premier,

@@ -8,7 +8,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using CyreNex.Client.App.Services;
 using CyreNex.Client.App.Views.Modules;
-using A2Ui = CyreNex.Client.App.Views.Modules.A2Ui;
+using ModuleUi = CyreNex.Client.App.Views.Modules.ModuleUi;
 
 namespace CyreNex.Client.App.Views;
 
@@ -20,7 +20,7 @@ public sealed class AcceptationEnLigneDialog : Window
     private readonly Client.App.Services.TenantApiClient _api = new Client.App.Services.TenantApiClient(Client.App.Services.AppState.Current);
     private readonly CyreNex.Tenant.Domain.Entities.Quote _soumission;
     private readonly TextBlock _statut = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, Opacity = 0.9 };
-    private readonly TextBox _jours = A2Ui.Champ("Valable (jours)", 140);
+    private readonly TextBox _jours = ModuleUi.Champ("Valable (jours)", 140);
     private readonly TextBox _message = new TextBox { PlaceholderText = "Message au client (facultatif)", AcceptsReturn = true, Height = 70, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
     private readonly StackPanel _liste = new StackPanel { Spacing = 6 };
     /// <summary>
@@ -40,19 +40,19 @@ public sealed class AcceptationEnLigneDialog : Window
         _jours.Text = "14";
 
         var panel = new StackPanel { Margin = new Thickness(24, 18), Spacing = 8 };
-        panel.Children.Add(A2Ui.Titre($"Soumission {soumission.Number}" +
+        panel.Children.Add(ModuleUi.Titre($"Soumission {soumission.Number}" +
             (string.IsNullOrWhiteSpace(soumission.Customer?.Name) ? "" : " — " + soumission.Customer!.Name)));
-        panel.Children.Add(A2Ui.Note("Le client reçoit un courriel avec un lien sécurisé. Il lit la soumission, "
+        panel.Children.Add(ModuleUi.Note("Le client reçoit un courriel avec un lien sécurisé. Il lit la soumission, "
             + "l'accepte (nom et consentement) ou la refuse, sans créer de compte. "
             + "Si vous modifiez la soumission après l'envoi, le lien cesse de fonctionner : renvoyez-en un nouveau."));
         panel.Children.Add(_statut);
-        panel.Children.Add(A2Ui.Ligne(_jours));
+        panel.Children.Add(ModuleUi.Ligne(_jours));
         panel.Children.Add(_message);
-        panel.Children.Add(A2Ui.Ligne(
-            A2Ui.Bouton("✉ Envoyer le lien au client", OnEnvoyer, primaire: true),
-            A2Ui.Bouton("Annuler le lien actif", OnAnnuler),
-            A2Ui.Bouton("Fermer", (_, _) => Close())));
-        panel.Children.Add(A2Ui.Titre("Envois"));
+        panel.Children.Add(ModuleUi.Ligne(
+            ModuleUi.Bouton("✉ Envoyer le lien au client", OnEnvoyer, primaire: true),
+            ModuleUi.Bouton("Annuler le lien actif", OnAnnuler),
+            ModuleUi.Bouton("Fermer", (_, _) => Close())));
+        panel.Children.Add(ModuleUi.Titre("Envois"));
         panel.Children.Add(_liste);
         Content = new ScrollViewer { Content = panel };
         // Fire-and-forget load from the constructor; ChargerAsync catches its own exceptions and
@@ -86,19 +86,19 @@ public sealed class AcceptationEnLigneDialog : Window
             // A null response is treated like an empty list, so the placeholder note still
             // appears.
             if ((envois ?? new()).Count == 0)
-                _liste.Children.Add(A2Ui.Note("Aucun envoi pour cette soumission."));
+                _liste.Children.Add(ModuleUi.Note("Aucun envoi pour cette soumission."));
             foreach (var x in envois ?? new())
             {
                 // One line per send; optional parts (opened, answered, signer, comment) are added
                 // only when the field is not empty, and the expiry date only while the link is
                 // active.
-                _liste.Children.Add(B4Ui.Texte(A2Ui.Local(B4Ui.Txt(x, "createdAtUtc"), true) + " — " + Etat(B4Ui.Txt(x, "status"))
-                    + " — envoyé à " + B4Ui.Txt(x, "sentTo")
-                    + (string.IsNullOrEmpty(B4Ui.Dt(x, "viewedAtUtc")) ? "" : " — ouvert le " + A2Ui.Local(B4Ui.Txt(x, "viewedAtUtc"), true))
-                    + (string.IsNullOrEmpty(B4Ui.Txt(x, "respondedAtUtc")) ? "" : " — réponse le " + A2Ui.Local(B4Ui.Txt(x, "respondedAtUtc"), true))
-                    + (string.IsNullOrEmpty(B4Ui.Txt(x, "signedName")) ? "" : " — signée par " + B4Ui.Txt(x, "signedName"))
-                    + (string.IsNullOrEmpty(B4Ui.Txt(x, "clientComment")) ? "" : " — « " + B4Ui.Txt(x, "clientComment") + " »")
-                    + (B4Ui.Bool(x, "active") ? " — valable jusqu'au " + A2Ui.Local(B4Ui.Txt(x, "expiresAtUtc"), true) : "")));
+                _liste.Children.Add(LectureUi.Texte(ModuleUi.Local(LectureUi.Txt(x, "createdAtUtc"), true) + " — " + Etat(LectureUi.Txt(x, "status"))
+                    + " — envoyé à " + LectureUi.Txt(x, "sentTo")
+                    + (string.IsNullOrEmpty(LectureUi.Dt(x, "viewedAtUtc")) ? "" : " — ouvert le " + ModuleUi.Local(LectureUi.Txt(x, "viewedAtUtc"), true))
+                    + (string.IsNullOrEmpty(LectureUi.Txt(x, "respondedAtUtc")) ? "" : " — réponse le " + ModuleUi.Local(LectureUi.Txt(x, "respondedAtUtc"), true))
+                    + (string.IsNullOrEmpty(LectureUi.Txt(x, "signedName")) ? "" : " — signée par " + LectureUi.Txt(x, "signedName"))
+                    + (string.IsNullOrEmpty(LectureUi.Txt(x, "clientComment")) ? "" : " — « " + LectureUi.Txt(x, "clientComment") + " »")
+                    + (LectureUi.Bool(x, "active") ? " — valable jusqu'au " + ModuleUi.Local(LectureUi.Txt(x, "expiresAtUtc"), true) : "")));
             }
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }

@@ -14,7 +14,7 @@ namespace CyreNex.Client.App.Views;
 public partial class BankLoansDialog : Window
 {
     private readonly TenantApiClient _api;
-    private List<N4LoanSummary> _prets = new();
+    private List<LoanSummary> _prets = new();
     private static readonly IBrush Vert = new SolidColorBrush(Color.Parse("#1E7B45"));
     private static readonly IBrush Rouge = new SolidColorBrush(Color.Parse("#B3261E"));
 
@@ -95,7 +95,7 @@ public partial class BankLoansDialog : Window
     /// With no loans, the list shows one placeholder string at index 0. The bounds check against
     /// _prets makes that row yield null instead of a loan.
     /// </summary>
-    private N4LoanSummary? PretChoisi =>
+    private LoanSummary? PretChoisi =>
         LoansList.SelectedIndex >= 0 && LoansList.SelectedIndex < _prets.Count
             ? _prets[LoansList.SelectedIndex] : null;
 

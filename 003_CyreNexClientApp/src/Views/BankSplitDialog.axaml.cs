@@ -163,7 +163,7 @@ public partial class BankSplitDialog : Window
         {
             // The cast relies on ApplyBtn being enabled only when every line has an AccOpt
             // selected. A tax selection with no TaxOpt is sent as a null id.
-            var lignes = _rows.Select(r => new N4SplitLine(
+            var lignes = _rows.Select(r => new SplitLineRequest(
                 ((AccOpt)r.Compte.SelectedItem!).Id,
                 (r.Taxe.SelectedItem as TaxOpt)?.Id,
                 C(r.Montant))).ToList();

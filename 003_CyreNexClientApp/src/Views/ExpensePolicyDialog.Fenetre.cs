@@ -17,7 +17,7 @@ public sealed partial class ExpensePolicyDialog
     {
         _api = api;
         _admin = ExpenseUi.EstAdmin();
-        _modele = A2Ui.Bouton("Installer les règles de départ", async (_, _) => await GuardAsync(InstallerModeleAsync));
+        _modele = ModuleUi.Bouton("Installer les règles de départ", async (_, _) => await GuardAsync(InstallerModeleAsync));
         Title = "Politique de dépenses";
         Width = 1000;
         Height = 720;

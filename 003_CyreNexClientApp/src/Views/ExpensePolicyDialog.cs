@@ -99,18 +99,18 @@ public sealed partial class ExpensePolicyDialog : Window
 
         if (_admin)
         {
-            page.Children.Add(A2Ui.Titre("Règle"));
-            page.Children.Add(A2Ui.Ligne(_nom, _categorie, _role));
-            page.Children.Add(A2Ui.Ligne(_plafond, _mensuel, _recu, _appro));
-            page.Children.Add(A2Ui.Ligne(_weekend, _doublon, _actif));
-            page.Children.Add(A2Ui.Note("Les montants s'entendent taxes comprises, en dollars canadiens. Laissez un champ vide pour ne pas contrôler ce point. Une dépense en devise étrangère n'est pas comparée aux seuils en dollars."));
-            page.Children.Add(A2Ui.Ligne(
-                A2Ui.Bouton("Enregistrer la règle", async (_, _) => await GuardAsync(EnregistrerRegleAsync), primaire: true),
-                A2Ui.Bouton("Nouvelle règle", (_, _) => ReinitialiserRegle()),
+            page.Children.Add(ModuleUi.Titre("Règle"));
+            page.Children.Add(ModuleUi.Ligne(_nom, _categorie, _role));
+            page.Children.Add(ModuleUi.Ligne(_plafond, _mensuel, _recu, _appro));
+            page.Children.Add(ModuleUi.Ligne(_weekend, _doublon, _actif));
+            page.Children.Add(ModuleUi.Note("Les montants s'entendent taxes comprises, en dollars canadiens. Laissez un champ vide pour ne pas contrôler ce point. Une dépense en devise étrangère n'est pas comparée aux seuils en dollars."));
+            page.Children.Add(ModuleUi.Ligne(
+                ModuleUi.Bouton("Enregistrer la règle", async (_, _) => await GuardAsync(EnregistrerRegleAsync), primaire: true),
+                ModuleUi.Bouton("Nouvelle règle", (_, _) => ReinitialiserRegle()),
                 _modele));
         }
 
-        page.Children.Add(A2Ui.Titre("Règles en vigueur"));
+        page.Children.Add(ModuleUi.Titre("Règles en vigueur"));
         page.Children.Add(_regles);
         return page;
     }
@@ -126,7 +126,7 @@ public sealed partial class ExpensePolicyDialog : Window
 
         if (regles.Count == 0)
         {
-            _regles.Children.Add(A2Ui.Note(_admin
+            _regles.Children.Add(ModuleUi.Note(_admin
                 ? "Aucune règle pour l'instant : toutes les dépenses sont acceptées. Installez les règles de départ ou créez la vôtre."
                 : "Aucune règle de dépenses n'est en vigueur."));
         }
@@ -142,7 +142,7 @@ public sealed partial class ExpensePolicyDialog : Window
             // Réactiver handlers can still read the rule after the list is reloaded.
             var snap = r.Clone();
 
-            var ligne = A2Ui.Ligne(new TextBlock
+            var ligne = ModuleUi.Ligne(new TextBlock
             {
                 Text = $"{T(r, "name")}{(actif ? "" : " (SUSPENDUE)")} — {PolitiqueDepensesUi.ResumeRegle(r)}",
                 VerticalAlignment = VerticalAlignment.Center, TextWrapping = TextWrapping.Wrap, MaxWidth = 640,
@@ -151,8 +151,8 @@ public sealed partial class ExpensePolicyDialog : Window
 
             if (_admin)
             {
-                ligne.Children.Add(A2Ui.Bouton("Modifier", (_, _) => Charger(snap)));
-                ligne.Children.Add(A2Ui.Bouton(actif ? "Suspendre" : "Réactiver", async (_, _) =>
+                ligne.Children.Add(ModuleUi.Bouton("Modifier", (_, _) => Charger(snap)));
+                ligne.Children.Add(ModuleUi.Bouton(actif ? "Suspendre" : "Réactiver", async (_, _) =>
                     await GuardAsync(async () =>
                     {
                         // Suspendre and Réactiver reuse the form. The stored rule is loaded into
@@ -168,7 +168,7 @@ public sealed partial class ExpensePolicyDialog : Window
                         await ChargerReglesAsync();
                         await ChargerFileAsync();
                     })));
-                ligne.Children.Add(A2Ui.Bouton("Supprimer", async (_, _) =>
+                ligne.Children.Add(ModuleUi.Bouton("Supprimer", async (_, _) =>
                     await GuardAsync(async () =>
                     {
                         await _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"expenses/policy/rules/{id}", null);
@@ -294,12 +294,12 @@ public sealed partial class ExpensePolicyDialog : Window
     {
         var page = new StackPanel { Margin = new Thickness(0, 12), Spacing = 8, MaxWidth = 960, HorizontalAlignment = HorizontalAlignment.Left };
 
-        page.Children.Add(A2Ui.Ligne(
+        page.Children.Add(ModuleUi.Ligne(
             _filtreFile,
-            A2Ui.Bouton("↻ Actualiser", async (_, _) => await GuardAsync(ChargerFileAsync)),
-            A2Ui.Bouton("Réévaluer les 12 derniers mois", async (_, _) => await GuardAsync(ReevaluerAsync))));
-        page.Children.Add(A2Ui.Note("Approuver autorise la comptabilisation de la dépense (consigné au journal d'audit). Rejeter la laisse en brouillon et prévient son créateur avec votre note. Vous ne pouvez pas juger votre propre dépense."));
-        page.Children.Add(A2Ui.Ligne(_note));
+            ModuleUi.Bouton("↻ Actualiser", async (_, _) => await GuardAsync(ChargerFileAsync)),
+            ModuleUi.Bouton("Réévaluer les 12 derniers mois", async (_, _) => await GuardAsync(ReevaluerAsync))));
+        page.Children.Add(ModuleUi.Note("Approuver autorise la comptabilisation de la dépense (consigné au journal d'audit). Rejeter la laisse en brouillon et prévient son créateur avec votre note. Vous ne pouvez pas juger votre propre dépense."));
+        page.Children.Add(ModuleUi.Ligne(_note));
         page.Children.Add(_file);
         return page;
     }
@@ -315,7 +315,7 @@ public sealed partial class ExpensePolicyDialog : Window
         _file.Children.Clear();
         if (liste.Count == 0)
         {
-            _file.Children.Add(A2Ui.Note(statut == "open"
+            _file.Children.Add(ModuleUi.Note(statut == "open"
                 ? "Rien à examiner : toutes les dépenses respectent la politique ou ont été jugées."
                 : "Aucun constat dans cette catégorie."));
         }
@@ -328,25 +328,25 @@ public sealed partial class ExpensePolicyDialog : Window
             var total = N(c, "expenseTotal");
 
             var detail = $"[{PolitiqueDepensesUi.StatutFr(etat)}] {T(c, "message")}\n" +
-                         $"   Dépense : {T(c, "expenseDescription")} · {A2Ui.Jour(T(c, "expenseDate"))} · " +
+                         $"   Dépense : {T(c, "expenseDescription")} · {ModuleUi.Jour(T(c, "expenseDate"))} · " +
                          $"{PolitiqueDepensesUi.CategorieFr(T(c, "expenseCategory"))} · {PolitiqueDepensesUi.Argent(N(c, "expenseTotal"))} · " +
                          $"saisie par {T(c, "expenseCreatedBy")}" +
                          (T(c, "reviewedByEmail").Length > 0
-                             ? $"\n   Jugé par {T(c, "reviewedByEmail")} le {A2Ui.Local(T(c, "reviewedAtUtc"))}" +
+                             ? $"\n   Jugé par {T(c, "reviewedByEmail")} le {ModuleUi.Local(T(c, "reviewedAtUtc"))}" +
                                (T(c, "reviewNote").Length > 0 ? $" : {T(c, "reviewNote")}" : "")
                              : "");
 
-            var ligne = A2Ui.Ligne(new TextBlock { Text = detail, TextWrapping = TextWrapping.Wrap, MaxWidth = 640, VerticalAlignment = VerticalAlignment.Center });
+            var ligne = ModuleUi.Ligne(new TextBlock { Text = detail, TextWrapping = TextWrapping.Wrap, MaxWidth = 640, VerticalAlignment = VerticalAlignment.Center });
             // A finding can be approved while it is open or rejected. Rejection is offered only
             // while it is open, so an approved finding has no buttons.
             if (etat != "approved")
             {
-                ligne.Children.Add(A2Ui.Bouton("Approuver", async (_, _) =>
+                ligne.Children.Add(ModuleUi.Bouton("Approuver", async (_, _) =>
                     await GuardAsync(() => JugerAsync(id, true, total)), primaire: true));
             }
             if (etat == "open")
             {
-                ligne.Children.Add(A2Ui.Bouton("Rejeter", async (_, _) =>
+                ligne.Children.Add(ModuleUi.Bouton("Rejeter", async (_, _) =>
                     await GuardAsync(() => JugerAsync(id, false, total))));
             }
             _file.Children.Add(ligne);
@@ -392,12 +392,12 @@ public sealed partial class ExpensePolicyDialog : Window
     {
         var page = new StackPanel { Margin = new Thickness(0, 12), Spacing = 8, MaxWidth = 960, HorizontalAlignment = HorizontalAlignment.Left };
 
-        page.Children.Add(A2Ui.Ligne(
+        page.Children.Add(ModuleUi.Ligne(
             new TextBlock { Text = "Du", VerticalAlignment = VerticalAlignment.Center },
             _du,
             new TextBlock { Text = "au", VerticalAlignment = VerticalAlignment.Center },
             _au,
-            A2Ui.Bouton("Produire le rapport", async (_, _) => await GuardAsync(ChargerRapportAsync), primaire: true)));
+            ModuleUi.Bouton("Produire le rapport", async (_, _) => await GuardAsync(ChargerRapportAsync), primaire: true)));
         page.Children.Add(_rapport);
         return page;
     }
@@ -413,7 +413,7 @@ public sealed partial class ExpensePolicyDialog : Window
 
         _rapport.Children.Clear();
         // The percentage keeps the server's text and only swaps '.' for ','.
-        _rapport.Children.Add(A2Ui.Titre($"Conformité : {T(r, "conformitePct").Replace('.', ',')} %"));
+        _rapport.Children.Add(ModuleUi.Titre($"Conformité : {T(r, "conformitePct").Replace('.', ',')} %"));
         _rapport.Children.Add(new TextBlock
         {
             Text = $"{I(r, "depenses")} dépense(s) pour {PolitiqueDepensesUi.Argent(N(r, "montant"))}. " +
@@ -437,14 +437,14 @@ public sealed partial class ExpensePolicyDialog : Window
 
     private void Section(JsonElement r, string cle, string titre, string[] entetes, Func<JsonElement, string[]> ligne)
     {
-        _rapport.Children.Add(A2Ui.Titre(titre));
+        _rapport.Children.Add(ModuleUi.Titre(titre));
 
         // GetProperty throws if the section key is absent. The exception stops the rest of the
         // report and is shown by GuardAsync. Sections already added stay visible.
         var lignes = r.GetProperty(cle).EnumerateArray().Select(ligne).ToList();
         if (lignes.Count == 0)
         {
-            _rapport.Children.Add(A2Ui.Note("Rien à signaler pour la période."));
+            _rapport.Children.Add(ModuleUi.Note("Rien à signaler pour la période."));
             return;
         }
 

@@ -43,7 +43,7 @@ public sealed class VendorBillDialog : Window
             AccesUi.Etiquette("NOTES"), _notes);
     }
 
-    private static bool Montant(string? t, out decimal d) => B4Ui.Saisie(t ?? "", out d);
+    private static bool Montant(string? t, out decimal d) => LectureUi.Saisie(t ?? "", out d);
 
     private async Task SaveAsync()
     {

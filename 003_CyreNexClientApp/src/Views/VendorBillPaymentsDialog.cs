@@ -64,7 +64,7 @@ public sealed class VendorBillPaymentsDialog : Window
 
     private async Task PayerAsync()
     {
-        if (!B4Ui.Saisie(_montant.Text ?? "", out var montant) || montant <= 0m)
+        if (!LectureUi.Saisie(_montant.Text ?? "", out var montant) || montant <= 0m)
         { AccesUi.MontrerErreur(_erreur, "Montant invalide."); return; }
         try
         {

@@ -57,7 +57,7 @@ public sealed class VendorCreditsDialog : Window
 
     private async Task CrediterAsync()
     {
-        if (!B4Ui.Saisie(_montant.Text ?? "", out var montant) || montant <= 0m)
+        if (!LectureUi.Saisie(_montant.Text ?? "", out var montant) || montant <= 0m)
         { AccesUi.MontrerErreur(_erreur, "Montant invalide."); return; }
         try
         {

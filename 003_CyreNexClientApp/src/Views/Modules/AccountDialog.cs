@@ -14,7 +14,7 @@ public sealed class AccountDialog : Window
     private static readonly AccountSubType[] SousTypes = Enum.GetValues<AccountSubType>();
     private readonly TenantApiClient _api = new(AppState.Current);
     private readonly Account _compte;
-    private readonly TextBox _numero = A2Ui.Champ("Numéro *", 120), _nom = A2Ui.Champ("Nom du compte *", 320), _devise = A2Ui.Champ("Devise", 80);
+    private readonly TextBox _numero = ModuleUi.Champ("Numéro *", 120), _nom = ModuleUi.Champ("Nom du compte *", 320), _devise = ModuleUi.Champ("Devise", 80);
     private readonly ComboBox _type = new() { Width = 180, ItemsSource = Types.Select(t => ChartOfAccountsView.Fr(t)).ToList() };
     private readonly ComboBox _sousType = new() { Width = 260, ItemsSource = SousTypes.Select(t => ChartOfAccountsView.Fr(t)).ToList() };
     private readonly CheckBox _actif = new() { Content = "Actif" };
@@ -37,8 +37,8 @@ public sealed class AccountDialog : Window
             Margin = new Thickness(20), Spacing = 8,
             Children =
             {
-                A2Ui.Ligne(_numero, _nom), A2Ui.Ligne(_type, _sousType, _devise), _actif, _erreur,
-                A2Ui.Ligne(A2Ui.Bouton("Enregistrer", OnSave, true), A2Ui.Bouton("Annuler", (_, _) => Close())),
+                ModuleUi.Ligne(_numero, _nom), ModuleUi.Ligne(_type, _sousType, _devise), _actif, _erreur,
+                ModuleUi.Ligne(ModuleUi.Bouton("Enregistrer", OnSave, true), ModuleUi.Bouton("Annuler", (_, _) => Close())),
             },
         };
     }

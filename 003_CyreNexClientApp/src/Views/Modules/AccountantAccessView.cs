@@ -25,9 +25,9 @@ public sealed class AccountantAccessView : UserControl
     {
         _api = new TenantApiClient(AppState.Current);
         _statut = new TextBlock { Opacity = 0.85, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
-        _nom = A2Ui.Champ("Nom du comptable *", 220);
-        _mail = A2Ui.Champ("Courriel *", 260);
-        _jours = A2Ui.Champ("Jours d'accès", 100);
+        _nom = ModuleUi.Champ("Nom du comptable *", 220);
+        _mail = ModuleUi.Champ("Courriel *", 260);
+        _jours = ModuleUi.Champ("Jours d'accès", 100);
         _niveau = new ComboBox { Width = 260 };
         _liste = new StackPanel { Spacing = 3 };
         _journal = new StackPanel { Spacing = 2 };
@@ -36,15 +36,15 @@ public sealed class AccountantAccessView : UserControl
         _jours.Text = "90";
 
         var panel = new StackPanel { Margin = new Avalonia.Thickness(32, 24), Spacing = 8, MaxWidth = 1100, HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left };
-        panel.Children.Add(A2Ui.Titre("Accès comptable"));
-        panel.Children.Add(A2Ui.Note(
+        panel.Children.Add(ModuleUi.Titre("Accès comptable"));
+        panel.Children.Add(ModuleUi.Note(
             "Le comptable voit le grand livre, les rapports, les taxes, les factures et la clôture. Jamais la paie, les NAS, la banque ni les utilisateurs. Lien d'invitation personnel valide 7 jours ; double authentification obligatoire ; toute activité est journalisée."));
         panel.Children.Add(_statut);
-        panel.Children.Add(A2Ui.Ligne(_nom, _mail, _niveau, _jours, A2Ui.Bouton("Inviter", OnInviter)));
+        panel.Children.Add(ModuleUi.Ligne(_nom, _mail, _niveau, _jours, ModuleUi.Bouton("Inviter", OnInviter)));
 
-        panel.Children.Add(A2Ui.Titre("Invitations et accès"));
+        panel.Children.Add(ModuleUi.Titre("Invitations et accès"));
         panel.Children.Add(_liste);
-        panel.Children.Add(A2Ui.Titre("Journal d'accès (100 derniers)"));
+        panel.Children.Add(ModuleUi.Titre("Journal d'accès (100 derniers)"));
         panel.Children.Add(_journal);
         Content = new ScrollViewer { Content = panel };
         // Fire-and-forget: errors are caught inside ChargerAsync and shown in _statut.
@@ -59,7 +59,7 @@ public sealed class AccountantAccessView : UserControl
         ? v.ValueKind == JsonValueKind.String ? v.GetString() ?? "" : v.ToString()
         : "";
 
-    private static string Court(string iso) => A2Ui.Local(iso);
+    private static string Court(string iso) => ModuleUi.Local(iso);
 
     private async Task ChargerAsync()
     {
@@ -85,15 +85,15 @@ public sealed class AccountantAccessView : UserControl
                     "expiree" => "accès expiré",
                     _ => "invitation expirée",
                 };
-                var ligne = A2Ui.Ligne(new TextBlock
+                var ligne = ModuleUi.Ligne(new TextBlock
                 {
-                    Text = $"{T(inv, "fullName")} <{T(inv, "email")}> — {(T(inv, "level") == "prepare" ? "préparation" : "lecture seule")} — {statut} — jusqu'au {A2Ui.Local(T(inv, "accessUntilUtc"), false)}",
+                    Text = $"{T(inv, "fullName")} <{T(inv, "email")}> — {(T(inv, "level") == "prepare" ? "préparation" : "lecture seule")} — {statut} — jusqu'au {ModuleUi.Local(T(inv, "accessUntilUtc"), false)}",
                     VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center,
                 });
                 // Only live or pending access can be revoked; revoked and expired rows get no
                 // button.
                 if (T(inv, "statut") is "active" or "en_attente")
-                    ligne.Children.Add(A2Ui.Bouton("Révoquer", async (_, _) =>
+                    ligne.Children.Add(ModuleUi.Bouton("Révoquer", async (_, _) =>
                     {
                         try
                         {
@@ -110,7 +110,7 @@ public sealed class AccountantAccessView : UserControl
             // Unlike the other fields, "allowed" is read with GetProperty, so an entry without it
             // throws and stops the journal partway, leaving the rows already added.
             foreach (var e in await _api.GetTenantAsync<List<JsonElement>>("accountant-access/log?take=100") ?? [])
-                _journal.Children.Add(A2Ui.Note(
+                _journal.Children.Add(ModuleUi.Note(
                     $"{Court(T(e, "atUtc"))} — {T(e, "email")} — {T(e, "method")} {T(e, "path")} — {(e.GetProperty("allowed").GetBoolean() ? "permis" : "REFUSÉ " + T(e, "detail"))} — {T(e, "ip")}"));
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }

@@ -34,29 +34,29 @@ public sealed class AgentsStudioView : UserControl
             AcceptsReturn = false,
             PlaceholderText = "Quand un écart de rapprochement dépasse 500, créer une tâche : vérifier la facture {numero}",
         };
-        _nom = A2Ui.Champ("Nom (facultatif)", 240);
+        _nom = ModuleUi.Champ("Nom (facultatif)", 240);
         _liste = new StackPanel { Spacing = 4 };
         _journal = new StackPanel { Spacing = 2 };
         _exemples = new StackPanel { Spacing = 2 };
         _arret = new Button { Padding = new Avalonia.Thickness(14, 8), FontWeight = Avalonia.Media.FontWeight.Bold };
 
-        var racine = B4Ui.Racine("Studio d'agents",
+        var racine = LectureUi.Racine("Studio d'agents",
             "Écrivez une règle en français : « Quand … alors … ». L'agent la surveille et agit seulement par des actions prévues (créer une tâche, préparer une demande d'achat en brouillon), toujours marquées « créé par IA ». Aucun courriel, paiement ou modification de facture. Le bouton rouge arrête tout.");
         racine.Children.Add(_statut);
         _arret.Click += async (_, _) => await BasculerAsync();
-        racine.Children.Add(A2Ui.Ligne(
+        racine.Children.Add(ModuleUi.Ligne(
             _arret,
-            A2Ui.Bouton("Balayer le stock bas maintenant", async (_, _) => await Appel(HttpMethod.Post, "agents/scan-stock", "Balayage terminé."))));
-        racine.Children.Add(A2Ui.Titre("Nouvelle automatisation"));
-        racine.Children.Add(A2Ui.Ligne(_texte));
-        racine.Children.Add(A2Ui.Ligne(_nom,
-            A2Ui.Bouton("Vérifier la phrase", OnApercu),
-            A2Ui.Bouton("Enregistrer", OnCreer, true)));
+            ModuleUi.Bouton("Balayer le stock bas maintenant", async (_, _) => await Appel(HttpMethod.Post, "agents/scan-stock", "Balayage terminé."))));
+        racine.Children.Add(ModuleUi.Titre("Nouvelle automatisation"));
+        racine.Children.Add(ModuleUi.Ligne(_texte));
+        racine.Children.Add(ModuleUi.Ligne(_nom,
+            ModuleUi.Bouton("Vérifier la phrase", OnApercu),
+            ModuleUi.Bouton("Enregistrer", OnCreer, true)));
         racine.Children.Add(_apercu);
         racine.Children.Add(_exemples);
-        racine.Children.Add(A2Ui.Titre("Automatisations"));
+        racine.Children.Add(ModuleUi.Titre("Automatisations"));
         racine.Children.Add(_liste);
-        racine.Children.Add(A2Ui.Titre("Journal (100 dernières exécutions)"));
+        racine.Children.Add(ModuleUi.Titre("Journal (100 dernières exécutions)"));
         racine.Children.Add(_journal);
 
         Content = new ScrollViewer { Content = racine };
@@ -93,9 +93,9 @@ public sealed class AgentsStudioView : UserControl
         try
         {
             var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "agents/preview", new { text = _texte.Text });
-            _apercu.Text = B4Ui.Bool(r, "ok") ? "Phrase comprise." : B4Ui.Txt(r, "error");
+            _apercu.Text = LectureUi.Bool(r, "ok") ? "Phrase comprise." : LectureUi.Txt(r, "error");
             // A null brush returns the preview to its default colour after an earlier red error.
-            _apercu.Foreground = B4Ui.Bool(r, "ok") ? null : Brushes.Firebrick;
+            _apercu.Foreground = LectureUi.Bool(r, "ok") ? null : Brushes.Firebrick;
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }
@@ -124,33 +124,33 @@ public sealed class AgentsStudioView : UserControl
             if (_exemples.Children.Count == 0)
             {
                 var lg = await _api.GetTenantAsync<JsonElement>("agents/language");
-                _exemples.Children.Add(A2Ui.Note("Exemples :"));
+                _exemples.Children.Add(ModuleUi.Note("Exemples :"));
                 foreach (var ex in lg.GetProperty("examples").EnumerateArray())
-                    _exemples.Children.Add(A2Ui.Note("• " + ex.GetString()));
+                    _exemples.Children.Add(ModuleUi.Note("• " + ex.GetString()));
             }
             var a = await _api.GetTenantAsync<JsonElement>("agents");
-            _arrete = B4Ui.Bool(a, "stopped");
+            _arrete = LectureUi.Bool(a, "stopped");
             _arret.Content = _arrete ? "Studio ARRÊTÉ — cliquer pour reprendre" : "ARRÊTER TOUS LES AGENTS";
             _arret.Background = _arrete ? Brushes.DarkGreen : Brushes.Firebrick;
             _arret.Foreground = Brushes.White;
             _liste.Children.Clear();
             var liste = a.GetProperty("agents").EnumerateArray().ToList();
-            if (liste.Count == 0) _liste.Children.Add(A2Ui.Note("Aucune automatisation."));
+            if (liste.Count == 0) _liste.Children.Add(ModuleUi.Note("Aucune automatisation."));
             foreach (var ag in liste)
             {
-                var id = B4Ui.Id(ag, "id");
-                var actif = B4Ui.Bool(ag, "isEnabled");
-                var ligne = A2Ui.Ligne(B4Ui.Texte(
-                    $"{B4Ui.Txt(ag, "name")} — « {B4Ui.Txt(ag, "ruleText")} » — {(actif ? "actif" : "désactivé")} — {B4Ui.Txt(ag, "runCount")} exécution(s), {B4Ui.Txt(ag, "errorCount")} erreur(s)"));
+                var id = LectureUi.Id(ag, "id");
+                var actif = LectureUi.Bool(ag, "isEnabled");
+                var ligne = ModuleUi.Ligne(LectureUi.Texte(
+                    $"{LectureUi.Txt(ag, "name")} — « {LectureUi.Txt(ag, "ruleText")} » — {(actif ? "actif" : "désactivé")} — {LectureUi.Txt(ag, "runCount")} exécution(s), {LectureUi.Txt(ag, "errorCount")} erreur(s)"));
                 // actif and id are captured when the row is built, so the toggle sends the
                 // opposite of the state shown on screen, not the current server state; the reload
                 // afterwards rebuilds the row with fresh values.
-                ligne.Children.Add(A2Ui.Bouton(actif ? "Désactiver" : "Activer", async (_, _) =>
+                ligne.Children.Add(ModuleUi.Bouton(actif ? "Désactiver" : "Activer", async (_, _) =>
                 {
                     try { await _api.SendTenantAsync<JsonElement?>(HttpMethod.Put, $"agents/{id}", new { active = !actif }); await ChargerAsync(); }
                     catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
                 }));
-                ligne.Children.Add(A2Ui.Bouton("Supprimer", async (_, _) =>
+                ligne.Children.Add(ModuleUi.Bouton("Supprimer", async (_, _) =>
                 {
                     try { await _api.SendTenantAsync<JsonElement?>(HttpMethod.Delete, $"agents/{id}"); await ChargerAsync(); }
                     catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
@@ -162,9 +162,9 @@ public sealed class AgentsStudioView : UserControl
             // than failing the whole load.
             foreach (var r in await _api.GetTenantAsync<List<JsonElement>>("agents/runs?limit=100") ?? new List<JsonElement>())
             {
-                var issue = B4Ui.Txt(r, "outcome");
-                _journal.Children.Add(B4Ui.Texte(
-                    $"{A2Ui.Local(B4Ui.Txt(r, "atUtc"), true)} — {B4Ui.Txt(r, "automationName")} — {issue} {B4Ui.Txt(r, "createdEntity")} {B4Ui.Txt(r, "detail")}",
+                var issue = LectureUi.Txt(r, "outcome");
+                _journal.Children.Add(LectureUi.Texte(
+                    $"{ModuleUi.Local(LectureUi.Txt(r, "atUtc"), true)} — {LectureUi.Txt(r, "automationName")} — {issue} {LectureUi.Txt(r, "createdEntity")} {LectureUi.Txt(r, "detail")}",
                     issue is "erreur" or "limite" or "arrete"));
             }
         }

@@ -11,7 +11,7 @@ public sealed class AgingPayableView : UserControl
 
     public AgingPayableView()
     {
-        var page = B4Ui.Racine("Vieillissement des comptes à payer",
+        var page = LectureUi.Racine("Vieillissement des comptes à payer",
             "Factures fournisseurs approuvées ou à approuver et non soldées, par fournisseur : courant, 1-30, 31-60, 61-90 et plus de 90 jours de retard.");
         page.Children.Add(_lignes);
         Content = new ScrollViewer { Content = page };
@@ -24,13 +24,13 @@ public sealed class AgingPayableView : UserControl
         {
             var r = await _api.GetAgingPayableAsync();
             _lignes.Children.Clear();
-            if (r is null || r.Lines.Count == 0) { _lignes.Children.Add(A2Ui.Note("Aucun compte à payer ouvert.")); return; }
+            if (r is null || r.Lines.Count == 0) { _lignes.Children.Add(ModuleUi.Note("Aucun compte à payer ouvert.")); return; }
             foreach (var l in r.Lines)
-                _lignes.Children.Add(B4Ui.Texte($"{l.VendorName} ({l.OpenBillCount}) — courant {PaiementsFmt.Argent(l.Current)} | 1-30 {PaiementsFmt.Argent(l.Aging1To30)} | "
+                _lignes.Children.Add(LectureUi.Texte($"{l.VendorName} ({l.OpenBillCount}) — courant {PaiementsFmt.Argent(l.Current)} | 1-30 {PaiementsFmt.Argent(l.Aging1To30)} | "
                     + $"31-60 {PaiementsFmt.Argent(l.Aging31To60)} | 61-90 {PaiementsFmt.Argent(l.Aging61To90)} | 90+ {PaiementsFmt.Argent(l.Aging90Plus)} — total {PaiementsFmt.Argent(l.TotalDue)}"
                     + (l.OldestDaysOverdue > 0 ? $" (plus ancienne : {l.OldestBillNumber}, {l.OldestDaysOverdue} j de retard)" : ""), l.Aging90Plus > 0));
-            _lignes.Children.Add(A2Ui.Titre($"Total à payer : {PaiementsFmt.Argent(r.GrandTotal)}"));
+            _lignes.Children.Add(ModuleUi.Titre($"Total à payer : {PaiementsFmt.Argent(r.GrandTotal)}"));
         }
-        catch (Exception ex) { _lignes.Children.Add(B4Ui.Texte(AccesReserve.Texte(ex), true)); }
+        catch (Exception ex) { _lignes.Children.Add(LectureUi.Texte(AccesReserve.Texte(ex), true)); }
     }
 }

@@ -20,26 +20,26 @@ public sealed class ApprovalWorkflowView : UserControl
         _type = new ComboBox { Width = 200 };
         _role1 = new ComboBox { Width = 110 };
         _role2 = new ComboBox { Width = 110 };
-        _nom = A2Ui.Champ("Nom de la règle *", 220); _min = A2Ui.Champ("Dès (montant $)", 120); _max = A2Ui.Champ("Avant (vide = sans limite)", 170);
-        _mail1 = A2Ui.Champ("Courriel imposé (étape 1, optionnel)", 250);
-        _mail2 = A2Ui.Champ("Courriel imposé (étape 2, optionnel)", 250);
-        _commentaire = A2Ui.Champ("Commentaire (obligatoire pour refuser)", 360);
+        _nom = ModuleUi.Champ("Nom de la règle *", 220); _min = ModuleUi.Champ("Dès (montant $)", 120); _max = ModuleUi.Champ("Avant (vide = sans limite)", 170);
+        _mail1 = ModuleUi.Champ("Courriel imposé (étape 1, optionnel)", 250);
+        _mail2 = ModuleUi.Champ("Courriel imposé (étape 2, optionnel)", 250);
+        _commentaire = ModuleUi.Champ("Commentaire (obligatoire pour refuser)", 360);
         _regles = new StackPanel { Spacing = 3 }; _demandes = new StackPanel { Spacing = 3 };
         _type.ItemsSource = Types.Select(t => t.T).ToList(); _type.SelectedIndex = 0;
         _role1.ItemsSource = new[] { "Admin", "Owner" }; _role1.SelectedIndex = 0;
         _role2.ItemsSource = new[] { "(aucune)", "Admin", "Owner" }; _role2.SelectedIndex = 0;
         var panel = new StackPanel { Margin = new Thickness(32, 24), Spacing = 8, MaxWidth = 1100, HorizontalAlignment = HorizontalAlignment.Left };
-        panel.Children.Add(A2Ui.Titre("Flux d'approbation"));
-        panel.Children.Add(A2Ui.Note("Sans règle, rien ne change. Avec une règle, un document dont le montant tombe dans la plage exige l'approbation d'un AUTRE administrateur (jamais le créateur) avant d'être comptabilisé. Facture fournisseur, dépense, écriture manuelle (contrepassation), paie."));
+        panel.Children.Add(ModuleUi.Titre("Flux d'approbation"));
+        panel.Children.Add(ModuleUi.Note("Sans règle, rien ne change. Avec une règle, un document dont le montant tombe dans la plage exige l'approbation d'un AUTRE administrateur (jamais le créateur) avant d'être comptabilisé. Facture fournisseur, dépense, écriture manuelle (contrepassation), paie."));
         panel.Children.Add(_statut);
-        panel.Children.Add(A2Ui.Titre("Nouvelle règle"));
-        panel.Children.Add(A2Ui.Ligne(_type, _nom, _min, _max));
-        panel.Children.Add(A2Ui.Ligne(new TextBlock { Text = "Étape 1", VerticalAlignment = VerticalAlignment.Center }, _role1, _mail1,
+        panel.Children.Add(ModuleUi.Titre("Nouvelle règle"));
+        panel.Children.Add(ModuleUi.Ligne(_type, _nom, _min, _max));
+        panel.Children.Add(ModuleUi.Ligne(new TextBlock { Text = "Étape 1", VerticalAlignment = VerticalAlignment.Center }, _role1, _mail1,
             new TextBlock { Text = "Étape 2", VerticalAlignment = VerticalAlignment.Center }, _role2, _mail2,
-            A2Ui.Bouton("Ajouter la règle", OnAdd, true)));
-        panel.Children.Add(A2Ui.Titre("Règles"));
+            ModuleUi.Bouton("Ajouter la règle", OnAdd, true)));
+        panel.Children.Add(ModuleUi.Titre("Règles"));
         panel.Children.Add(_regles);
-        panel.Children.Add(A2Ui.Titre("Demandes")); panel.Children.Add(A2Ui.Ligne(_commentaire)); panel.Children.Add(_demandes);
+        panel.Children.Add(ModuleUi.Titre("Demandes")); panel.Children.Add(ModuleUi.Ligne(_commentaire)); panel.Children.Add(_demandes);
         Content = new ScrollViewer { Content = panel };
         // Fire-and-forget load; ChargerAsync catches its own exceptions and writes them to the
         // status line.
@@ -72,9 +72,9 @@ public sealed class ApprovalWorkflowView : UserControl
                 // Amounts go through Dec so a string or numeric JSON value both display with two
                 // decimals.
                 var plage = $"{Dec(T(r, "minAmount")):N2} $ à {(T(r, "maxAmount") == "" ? "sans limite" : $"{Dec(T(r, "maxAmount")):N2} $")}";
-                var ligne = A2Ui.Ligne(
+                var ligne = ModuleUi.Ligne(
                     new TextBlock { Text = $"{T(r, "docTypeName")} — {T(r, "name")} — de {plage} — {roles}" + (r.GetProperty("isActive").GetBoolean() ? "" : " (inactive)"), VerticalAlignment = VerticalAlignment.Center });
-                ligne.Children.Add(A2Ui.Bouton("Supprimer", async (_, _) => await Envoyer(HttpMethod.Delete, $"approvals/rules/{id}", null), false));
+                ligne.Children.Add(ModuleUi.Bouton("Supprimer", async (_, _) => await Envoyer(HttpMethod.Delete, $"approvals/rules/{id}", null), false));
                 _regles.Children.Add(ligne);
             }
             foreach (var d in await _api.GetTenantAsync<List<JsonElement>>("approvals/requests") ?? new())
@@ -82,17 +82,17 @@ public sealed class ApprovalWorkflowView : UserControl
                 var id = Guid.Parse(T(d, "id"));
                 var st = T(d, "status");
                 var etapes = string.Join(" ; ", d.GetProperty("decisions").EnumerateArray().Select(x => $"étape {T(x, "stepOrder")} {(x.GetProperty("approved").GetBoolean() ? "approuvée" : "refusée")} par {T(x, "byEmail")}" + (T(x, "comment") != "" ? $" ({T(x, "comment")})" : "")));
-                var ligne = A2Ui.Ligne(
+                var ligne = ModuleUi.Ligne(
                     new TextBlock { Text = $"{T(d, "docTypeName")} {T(d, "docRef")} — {Dec(T(d, "amount")):N2} $ — {StatutFr(st)} (étape {T(d, "currentStep")}/{T(d, "totalSteps")}) — demandée par {T(d, "createdByEmail")}" + (etapes != "" ? " — " + etapes : ""), VerticalAlignment = VerticalAlignment.Center, TextWrapping = TextWrapping.Wrap, MaxWidth = 700 });
                 // Only pending requests get action buttons; finished requests are shown read-only.
                 if (st == "Pending")
                 {
                     // The comment box is read when the button is clicked, not when the row is
                     // built, so text typed later is sent.
-                    ligne.Children.Add(A2Ui.Bouton("Approuver", async (_, _) => await Envoyer(HttpMethod.Post, $"approvals/requests/{id}/approve", new { commentaire = _commentaire.Text }), true));
-                    ligne.Children.Add(A2Ui.Bouton("Refuser", async (_, _) => await Envoyer(HttpMethod.Post, $"approvals/requests/{id}/reject", new { commentaire = _commentaire.Text }), false));
+                    ligne.Children.Add(ModuleUi.Bouton("Approuver", async (_, _) => await Envoyer(HttpMethod.Post, $"approvals/requests/{id}/approve", new { commentaire = _commentaire.Text }), true));
+                    ligne.Children.Add(ModuleUi.Bouton("Refuser", async (_, _) => await Envoyer(HttpMethod.Post, $"approvals/requests/{id}/reject", new { commentaire = _commentaire.Text }), false));
                     // Cancel sends no body, so any typed comment is not passed along.
-                    ligne.Children.Add(A2Ui.Bouton("Annuler", async (_, _) => await Envoyer(HttpMethod.Post, $"approvals/requests/{id}/cancel", null), false));
+                    ligne.Children.Add(ModuleUi.Bouton("Annuler", async (_, _) => await Envoyer(HttpMethod.Post, $"approvals/requests/{id}/cancel", null), false));
                 }
                 _demandes.Children.Add(ligne);
             }

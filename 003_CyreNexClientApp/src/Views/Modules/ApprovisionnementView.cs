@@ -11,8 +11,8 @@ public sealed class ApprovisionnementView : UserControl
 {
     private readonly TenantApiClient _api = new(AppState.Current);
     private readonly TextBlock _statut = new() { Opacity = 0.85, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
-    private readonly TextBox _desc = A2Ui.Champ("Article demandé *", 300), _qte = A2Ui.Champ("Quantité *", 90),
-        _cout = A2Ui.Champ("Coût estimé", 100), _just = A2Ui.Champ("Justification", 280);
+    private readonly TextBox _desc = ModuleUi.Champ("Article demandé *", 300), _qte = ModuleUi.Champ("Quantité *", 90),
+        _cout = ModuleUi.Champ("Coût estimé", 100), _just = ModuleUi.Champ("Justification", 280);
     private readonly ComboBox _fournisseur = new() { Width = 260, PlaceholderText = "Choisir le fournisseur…" };
     private readonly ComboBox _bc = new() { Width = 260, PlaceholderText = "Choisir un bon de commande…" };
     private readonly ComboBox _facture = new() { Width = 280, PlaceholderText = "Choisir une facture…" };
@@ -30,27 +30,27 @@ public sealed class ApprovisionnementView : UserControl
     public ApprovisionnementView()
     {
         _qte.Text = "1";
-        var page = B4Ui.Racine("Flux d'approvisionnement",
+        var page = LectureUi.Racine("Flux d'approvisionnement",
             "Demande d'achat → approbation → bon de commande → réception (même partielle) → "
             + "rapprochement trois voies avec la facture du fournisseur. Une facture en écart ne doit pas "
             + "être payée avant d'avoir été passée en revue.");
         page.Children.Add(_statut);
         page.Children.Add(new ReapprovisionnementPanel());
 
-        page.Children.Add(A2Ui.Titre("Demandes d'achat"));
-        page.Children.Add(A2Ui.Ligne(_desc, _qte, _cout, _just,
-            A2Ui.Bouton("Créer la demande", OnDemande, primaire: true)));
-        page.Children.Add(A2Ui.Ligne(B4Ui.Texte("Fournisseur pour la conversion :"), _fournisseur));
+        page.Children.Add(ModuleUi.Titre("Demandes d'achat"));
+        page.Children.Add(ModuleUi.Ligne(_desc, _qte, _cout, _just,
+            ModuleUi.Bouton("Créer la demande", OnDemande, primaire: true)));
+        page.Children.Add(ModuleUi.Ligne(LectureUi.Texte("Fournisseur pour la conversion :"), _fournisseur));
         page.Children.Add(_demandes);
 
-        page.Children.Add(A2Ui.Titre("Réception d'un bon de commande"));
-        page.Children.Add(A2Ui.Ligne(_bc,
-            A2Ui.Bouton("Afficher les lignes", async (_, _) => await ChargerReceptionAsync())));
+        page.Children.Add(ModuleUi.Titre("Réception d'un bon de commande"));
+        page.Children.Add(ModuleUi.Ligne(_bc,
+            ModuleUi.Bouton("Afficher les lignes", async (_, _) => await ChargerReceptionAsync())));
         page.Children.Add(_reception);
 
-        page.Children.Add(A2Ui.Titre("Rapprochement trois voies"));
-        page.Children.Add(A2Ui.Ligne(B4Ui.Texte("Bon de commande ci-dessus,"), B4Ui.Texte("facture fournisseur :"), _facture,
-            A2Ui.Bouton("Rapprocher", OnRapprocher, primaire: true)));
+        page.Children.Add(ModuleUi.Titre("Rapprochement trois voies"));
+        page.Children.Add(ModuleUi.Ligne(LectureUi.Texte("Bon de commande ci-dessus,"), LectureUi.Texte("facture fournisseur :"), _facture,
+            ModuleUi.Bouton("Rapprocher", OnRapprocher, primaire: true)));
         page.Children.Add(_resultat);
 
         Content = new ScrollViewer { Content = page };
@@ -62,7 +62,7 @@ public sealed class ApprovisionnementView : UserControl
     /// <summary>
     /// A record without a name shows its number instead.
     /// </summary>
-    private static string Nom(JsonElement e) => B4Ui.Txt(e, "name") is { Length: > 0 } n ? n : B4Ui.Txt(e, "number");
+    private static string Nom(JsonElement e) => LectureUi.Txt(e, "name") is { Length: > 0 } n ? n : LectureUi.Txt(e, "number");
 
     private async Task ChargerAsync()
     {
@@ -74,37 +74,37 @@ public sealed class ApprovisionnementView : UserControl
             // The list is trimmed before the combo is filled, so the combo and _pos always have
             // the same length and a selected index maps to the right order.
             _pos = pos.Take(100).ToList();
-            _bc.ItemsSource = _pos.Select(p => $"{B4Ui.Txt(p, "number")} — {B4Ui.Dt(p, "issueDate")}").ToList();
+            _bc.ItemsSource = _pos.Select(p => $"{LectureUi.Txt(p, "number")} — {LectureUi.Dt(p, "issueDate")}").ToList();
             var bills = await _api.GetTenantAsync<List<JsonElement>>("vendor-bills") ?? new();
             _bills = bills.Take(100).ToList();
-            _facture.ItemsSource = _bills.Select(b => $"{B4Ui.Txt(b, "number")} — {PaiementsFmt.Argent(B4Ui.Nb(b, "total"))}").ToList();
+            _facture.ItemsSource = _bills.Select(b => $"{LectureUi.Txt(b, "number")} — {PaiementsFmt.Argent(LectureUi.Nb(b, "total"))}").ToList();
 
             _demandes.Children.Clear();
             var reqs = await _api.GetTenantAsync<List<JsonElement>>("procurement/requisitions") ?? new();
-            if (reqs.Count == 0) _demandes.Children.Add(A2Ui.Note("Aucune demande d'achat."));
+            if (reqs.Count == 0) _demandes.Children.Add(ModuleUi.Note("Aucune demande d'achat."));
             foreach (var r in reqs.Take(40))
             {
-                var id = B4Ui.Id(r, "id");
-                var statut = B4Ui.Etat(r, "status", B4Ui.StatutsDemande);
+                var id = LectureUi.Id(r, "id");
+                var statut = LectureUi.Etat(r, "status", LectureUi.StatutsDemande);
                 // The suffix is added only when createdByAgent is non-empty.
-                var origine = B4Ui.Txt(r, "createdByAgent") is { Length: > 0 } pp ? $" [créée par IA : {pp}]" : "";
-                var ligne = A2Ui.Ligne(B4Ui.Texte($"{B4Ui.Txt(r, "number")} — {B4Ui.Txt(r, "requesterName")} — "
-                    + $"{PaiementsFmt.Argent(B4Ui.Nb(r, "total"))} — {statut}{origine}"));
+                var origine = LectureUi.Txt(r, "createdByAgent") is { Length: > 0 } pp ? $" [créée par IA : {pp}]" : "";
+                var ligne = ModuleUi.Ligne(LectureUi.Texte($"{LectureUi.Txt(r, "number")} — {LectureUi.Txt(r, "requesterName")} — "
+                    + $"{PaiementsFmt.Argent(LectureUi.Nb(r, "total"))} — {statut}{origine}"));
                 // Statuses are compared by their display labels from StatutsDemande. Renaming a
                 // label there silently removes the matching buttons.
-                if (statut == "Brouillon") ligne.Children.Add(A2Ui.Bouton("Soumettre", async (_, _) =>
+                if (statut == "Brouillon") ligne.Children.Add(ModuleUi.Bouton("Soumettre", async (_, _) =>
                     await Appel(HttpMethod.Post, $"procurement/requisitions/{id}/submit")));
                 if (statut == "Soumise")
                 {
-                    ligne.Children.Add(A2Ui.Bouton("Approuver", async (_, _) =>
+                    ligne.Children.Add(ModuleUi.Bouton("Approuver", async (_, _) =>
                         await Appel(HttpMethod.Post, $"procurement/requisitions/{id}/approve", new { comment = (string?)null }),
                         primaire: true));
-                    ligne.Children.Add(A2Ui.Bouton("Refuser", async (_, _) =>
+                    ligne.Children.Add(ModuleUi.Bouton("Refuser", async (_, _) =>
                         await Appel(HttpMethod.Post, $"procurement/requisitions/{id}/reject", new { comment = (string?)null })));
                 }
-                if (statut == "Approuvée") ligne.Children.Add(A2Ui.Bouton("Créer le bon de commande", async (_, _) =>
+                if (statut == "Approuvée") ligne.Children.Add(ModuleUi.Bouton("Créer le bon de commande", async (_, _) =>
                     await Appel(HttpMethod.Post, $"procurement/requisitions/{id}/convert-to-po",
-                        new { vendorId = _fournisseur.SelectedIndex >= 0 && _fournisseur.SelectedIndex < _vendors.Count ? B4Ui.Id(_vendors[_fournisseur.SelectedIndex], "id") : (Guid?)null }),
+                        new { vendorId = _fournisseur.SelectedIndex >= 0 && _fournisseur.SelectedIndex < _vendors.Count ? LectureUi.Id(_vendors[_fournisseur.SelectedIndex], "id") : (Guid?)null }),
                     primaire: true));
                 _demandes.Children.Add(ligne);
             }
@@ -120,13 +120,13 @@ public sealed class ApprovisionnementView : UserControl
     {
         if (string.IsNullOrWhiteSpace(_desc.Text))
         { _statut.Text = "Indiquez l'article demandé."; return; }
-        if (!B4Ui.Saisie(_qte.Text, out var qte) || qte <= 0)
+        if (!LectureUi.Saisie(_qte.Text, out var qte) || qte <= 0)
         { _statut.Text = "Quantité invalide : entrez un nombre plus grand que zéro."; return; }
         // A blank cost is accepted. SaisieOuZero then turns it into 0 below, so the request always
         // carries a number.
-        if (!string.IsNullOrWhiteSpace(_cout.Text) && (!B4Ui.Saisie(_cout.Text, out var c) || c < 0))
+        if (!string.IsNullOrWhiteSpace(_cout.Text) && (!LectureUi.Saisie(_cout.Text, out var c) || c < 0))
         { _statut.Text = "Coût estimé invalide."; return; }
-        var cout = B4Ui.SaisieOuZero(_cout.Text);
+        var cout = LectureUi.SaisieOuZero(_cout.Text);
         await Appel(HttpMethod.Post, "procurement/requisitions", new
         {
             justification = _just.Text,
@@ -144,24 +144,24 @@ public sealed class ApprovisionnementView : UserControl
         if (_bc.SelectedIndex < 0 || _bc.SelectedIndex >= _pos.Count) { _statut.Text = "Choisissez un bon de commande."; return; }
         try
         {
-            var poId = B4Ui.Id(_pos[_bc.SelectedIndex], "id");
+            var poId = LectureUi.Id(_pos[_bc.SelectedIndex], "id");
             var orderRecv = await _api.GetTenantAsync<JsonElement>($"procurement/orders/{poId}/receiving");
             var champs = new List<(Guid id, TextBox q)>();
             foreach (var l in orderRecv.GetProperty("lines").EnumerateArray())
             {
-                var q = A2Ui.Champ("Reçu maintenant", 120);
+                var q = ModuleUi.Champ("Reçu maintenant", 120);
                 q.Text = "0";
-                champs.Add((B4Ui.Id(l, "id"), q));
-                _reception.Children.Add(A2Ui.Ligne(B4Ui.Texte($"{B4Ui.Txt(l, "description")} — commandé {B4Ui.Nb(l, "ordered"):0.##}, déjà reçu {B4Ui.Nb(l, "received"):0.##}, reste {B4Ui.Nb(l, "outstanding"):0.##}"), q));
+                champs.Add((LectureUi.Id(l, "id"), q));
+                _reception.Children.Add(ModuleUi.Ligne(LectureUi.Texte($"{LectureUi.Txt(l, "description")} — commandé {LectureUi.Nb(l, "ordered"):0.##}, déjà reçu {LectureUi.Nb(l, "received"):0.##}, reste {LectureUi.Nb(l, "outstanding"):0.##}"), q));
             }
-            _reception.Children.Add(A2Ui.Ligne(A2Ui.Bouton("Enregistrer la réception", async (_, _) =>
+            _reception.Children.Add(ModuleUi.Ligne(ModuleUi.Bouton("Enregistrer la réception", async (_, _) =>
             {
                 try
                 {
                     // A blank or unparsable entry counts as zero, and zero lines are dropped. Only
                     // positive quantities reach the server. If every field is zero, an empty line
                     // list is still posted.
-                    var lignes = champs.Select(c => new { purchaseOrderLineId = c.id, quantity = B4Ui.SaisieOuZero(c.q.Text) })
+                    var lignes = champs.Select(c => new { purchaseOrderLineId = c.id, quantity = LectureUi.SaisieOuZero(c.q.Text) })
                         .Where(x => x.quantity > 0).ToList();
                     await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "procurement/receipts",
                         new { purchaseOrderId = poId, lines = lignes });
@@ -186,22 +186,22 @@ public sealed class ApprovisionnementView : UserControl
             var resultat = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "procurement/matches/evaluate",
                 new
                 {
-                    purchaseOrderId = B4Ui.Id(_pos[_bc.SelectedIndex], "id"),
-                    vendorBillId = B4Ui.Id(_bills[_facture.SelectedIndex], "id"),
+                    purchaseOrderId = LectureUi.Id(_pos[_bc.SelectedIndex], "id"),
+                    vendorBillId = LectureUi.Id(_bills[_facture.SelectedIndex], "id"),
                 });
-            var statut = B4Ui.Etat(resultat, "status", B4Ui.StatutsRapprochement);
-            _resultat.Children.Add(B4Ui.Texte(
-                $"Résultat : {statut} — écart total {PaiementsFmt.Argent(B4Ui.Nb(resultat, "totalVariance"))}", statut == "En écart"));
+            var statut = LectureUi.Etat(resultat, "status", LectureUi.StatutsRapprochement);
+            _resultat.Children.Add(LectureUi.Texte(
+                $"Résultat : {statut} — écart total {PaiementsFmt.Argent(LectureUi.Nb(resultat, "totalVariance"))}", statut == "En écart"));
             foreach (var v in resultat.GetProperty("variances").EnumerateArray())
-                _resultat.Children.Add(B4Ui.Texte($"   • {B4Ui.Txt(v, "message")}", alerte: true));
+                _resultat.Children.Add(LectureUi.Texte($"   • {LectureUi.Txt(v, "message")}", alerte: true));
             if (statut == "En écart")
             {
                 // The override targets the match record returned by this evaluation, not the order
                 // or bill. Each evaluation captures its own note box.
-                var id = B4Ui.Id(resultat, "id");
-                var note = A2Ui.Champ("Pourquoi accepter cet écart *", 320);
-                _resultat.Children.Add(A2Ui.Ligne(note,
-                    A2Ui.Bouton("Accepter l'écart (administrateur)", async (_, _) =>
+                var id = LectureUi.Id(resultat, "id");
+                var note = ModuleUi.Champ("Pourquoi accepter cet écart *", 320);
+                _resultat.Children.Add(ModuleUi.Ligne(note,
+                    ModuleUi.Bouton("Accepter l'écart (administrateur)", async (_, _) =>
                     {
                         try
                         {

@@ -30,15 +30,15 @@ public partial class AutomationCenterView
     private async Task LoadStatsAsync()
     {
         var stats = await _api.GetTenantAsync<JsonElement>("automations/stats?days=7");
-        StatsSummary.Text = $"{B4Ui.Txt(stats, "totalRuns")} exécution(s), {B4Ui.Txt(stats, "totalItems")} élément(s) traité(s).";
+        StatsSummary.Text = $"{LectureUi.Txt(stats, "totalRuns")} exécution(s), {LectureUi.Txt(stats, "totalItems")} élément(s) traité(s).";
         StatsList.ItemTemplate ??= new FuncDataTemplate<LigneAutomatisation>((_, _) => CreerLigneAutomatisation());
         StatsList.ItemsSource = stats.GetProperty("jobs").EnumerateArray().Select(j => new LigneAutomatisation(
-            B4Ui.Bool(j, "lastSuccess") || B4Ui.Txt(j, "lastRunAtUtc") == "" ? "⚙" : "⚠",
-            B4Ui.Txt(j, "name"),
-            $"{B4Ui.Txt(j, "runs")} exécution(s) sur 7 jours",
-            $"{B4Ui.Txt(j, "items")} élément(s)",
-            B4Ui.Txt(j, "lastRunAtUtc") is { Length: > 0 } d ? "Dernier : " + A2Ui.Local(d, true) : "Jamais exécutée",
-            new AutomationJobInfoDto { Name = B4Ui.Txt(j, "name") })).ToList();
+            LectureUi.Bool(j, "lastSuccess") || LectureUi.Txt(j, "lastRunAtUtc") == "" ? "⚙" : "⚠",
+            LectureUi.Txt(j, "name"),
+            $"{LectureUi.Txt(j, "runs")} exécution(s) sur 7 jours",
+            $"{LectureUi.Txt(j, "items")} élément(s)",
+            LectureUi.Txt(j, "lastRunAtUtc") is { Length: > 0 } d ? "Dernier : " + ModuleUi.Local(d, true) : "Jamais exécutée",
+            new AutomationJobInfoDto { Name = LectureUi.Txt(j, "name") })).ToList();
     }
 
     private async Task LoadEmailScanAccountsAsync()

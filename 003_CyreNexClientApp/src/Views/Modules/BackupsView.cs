@@ -14,17 +14,17 @@ public sealed class BackupsView : UserControl
 {
     private readonly TenantApiClient _api = new(AppState.Current);
     private readonly TextBlock _statut = new() { TextWrapping = Avalonia.Media.TextWrapping.Wrap, Name = "StatutSauvegardes" };
-    private readonly TextBlock _contenu = A2Ui.Note("");
+    private readonly TextBlock _contenu = ModuleUi.Note("");
     private readonly StackPanel _liste = new() { Spacing = 3 };
 
     public BackupsView()
     {
         var panel = new StackPanel { Margin = new Avalonia.Thickness(32, 24), Spacing = 8, MaxWidth = 1100, HorizontalAlignment = HorizontalAlignment.Left };
-        panel.Children.Add(A2Ui.Titre("Sauvegardes et restauration"));
+        panel.Children.Add(ModuleUi.Titre("Sauvegardes et restauration"));
         panel.Children.Add(_contenu);
-        panel.Children.Add(A2Ui.Bouton("Sauvegarder maintenant", async (_, _) => await SauvegarderAsync(), true));
+        panel.Children.Add(ModuleUi.Bouton("Sauvegarder maintenant", async (_, _) => await SauvegarderAsync(), true));
         panel.Children.Add(_statut);
-        panel.Children.Add(A2Ui.Titre("Historique"));
+        panel.Children.Add(ModuleUi.Titre("Historique"));
         panel.Children.Add(_liste);
         Content = new ScrollViewer { Content = panel };
         _ = ChargerAsync();
@@ -41,17 +41,17 @@ public sealed class BackupsView : UserControl
                                 $"{s.JournalEntries} écritures, {s.BankTransactions} transactions bancaires, {s.Expenses} dépenses, {s.Employees} employés, {s.FixedAssets} immobilisations.";
             _liste.Children.Clear();
             var liste = await _api.GetTenantAsync<List<BackupRecordDto>>("backups") ?? [];
-            if (liste.Count == 0) _liste.Children.Add(A2Ui.Note("Aucune sauvegarde."));
+            if (liste.Count == 0) _liste.Children.Add(ModuleUi.Note("Aucune sauvegarde."));
             foreach (var b in liste.OrderByDescending(b => b.StartedAtUtc))
             {
                 var genre = b.Kind switch { "Manual" => "manuelle", "PreRestore" => "Avant restauration", _ => "automatique" };
-                var ligne = A2Ui.Ligne(new TextBlock
+                var ligne = ModuleUi.Ligne(new TextBlock
                 {
                     Text = $"{RestoreBackupDialog.QuandLocal(b.StartedAtUtc)} — {genre} — {b.FileName} — {b.FileSizeBytes / 1024 + 1} Ko" +
                            (b.RestoredAtUtc is { } r ? $" — restaurée le {RestoreBackupDialog.QuandLocal(r)} par {b.RestoredByEmail}" : ""),
                     VerticalAlignment = VerticalAlignment.Center,
                 });
-                if (b.Disponible) ligne.Children.Add(A2Ui.Bouton("Restaurer…", async (_, _) => await RestaurerAsync(b)));
+                if (b.Disponible) ligne.Children.Add(ModuleUi.Bouton("Restaurer…", async (_, _) => await RestaurerAsync(b)));
                 _liste.Children.Add(ligne);
             }
         }

@@ -21,9 +21,9 @@ public sealed class BankFeedsView : UserControl
     public BankFeedsView()
     {
         var panel = new StackPanel { Margin = new Thickness(32, 24), Spacing = 8 };
-        panel.Children.Add(A2Ui.Titre("Flux bancaires"));
+        panel.Children.Add(ModuleUi.Titre("Flux bancaires"));
         panel.Children.Add(_statut);
-        panel.Children.Add(A2Ui.Ligne(A2Ui.Bouton("Prêts bancaires…", OnPrets), A2Ui.Bouton("Actualiser", async (_, _) => await ChargerAsync())));
+        panel.Children.Add(ModuleUi.Ligne(ModuleUi.Bouton("Prêts bancaires…", OnPrets), ModuleUi.Bouton("Actualiser", async (_, _) => await ChargerAsync())));
         panel.Children.Add(_liste);
         Content = new ScrollViewer { Content = panel };
         _ = ChargerAsync();
@@ -36,9 +36,9 @@ public sealed class BankFeedsView : UserControl
             var transactions = await _api.GetTenantAsync<List<BankTransaction>>("bank-transactions") ?? [];
             _liste.Children.Clear();
             foreach (var tx in transactions.OrderByDescending(t => t.Date))
-                _liste.Children.Add(A2Ui.Ligne(
+                _liste.Children.Add(ModuleUi.Ligne(
                     new TextBlock { Text = $"{tx.Date:yyyy-MM-dd} · {tx.Description} · {tx.Amount:N2} $", VerticalAlignment = VerticalAlignment.Center },
-                    A2Ui.Bouton("Fractionner…", async (_, _) => await FractionnerAsync(tx))));
+                    ModuleUi.Bouton("Fractionner…", async (_, _) => await FractionnerAsync(tx))));
             _statut.Text = transactions.Count == 0 ? "Aucune transaction bancaire importée." : $"{transactions.Count} transaction(s).";
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }

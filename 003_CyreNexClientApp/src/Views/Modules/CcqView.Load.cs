@@ -15,7 +15,7 @@ public partial class CcqView
     /// <summary>Client HTTP du locataire ; les routes s'écrivent depuis la racine du serveur (« /api/tenant/… »).</summary>
     private static HttpClient NewClient()
     {
-        var http = A1Commun.NewHttp();
+        var http = ModuleCommun.NewHttp();
         http.BaseAddress = new Uri(AppState.Current.ApiBaseUrl.TrimEnd('/') + "/");
         return http;
     }
@@ -33,15 +33,15 @@ public partial class CcqView
                 $"/api/tenant/ccq/entries?from={from:yyyy-MM-dd}&to={DateTime.Today:yyyy-MM-dd}") ?? new();
             var employees = await http.GetFromJsonFrAsync<List<JsonElement>>("/api/tenant/payroll/employees") ?? new();
 
-            TradesList.ItemsSource = trades.Select(t => new TradeRow(Guid.Parse(A1Commun.Str(t, "id")), A1Commun.Str(t, "code"), A1Commun.Str(t, "name"),
-                SectorLabel(A1Commun.Str(t, "sector")), $"{A1Commun.Dec(t, "baseRate"):C2}", A1Commun.Dec(t, "contribution").ToString("P2", Fr))).ToList();
-            EntriesList.ItemsSource = entries.Select(x => new EntryRow(Guid.Parse(A1Commun.Str(x, "id")), A1Commun.Str(x, "workDate").Split('T')[0],
-                A1Commun.Str(x, "employeeName"), A1Commun.Str(x, "tradeName"), $"{A1Commun.Dec(x, "regularHours"):0.0}", $"{A1Commun.Dec(x, "overtimeHours"):0.0}",
-                $"{A1Commun.Dec(x, "grossPay"):C2}", $"{A1Commun.Dec(x, "ccqContribution"):C2}")).ToList();
+            TradesList.ItemsSource = trades.Select(t => new TradeRow(Guid.Parse(ModuleCommun.Str(t, "id")), ModuleCommun.Str(t, "code"), ModuleCommun.Str(t, "name"),
+                SectorLabel(ModuleCommun.Str(t, "sector")), $"{ModuleCommun.Dec(t, "baseRate"):C2}", ModuleCommun.Dec(t, "contribution").ToString("P2", Fr))).ToList();
+            EntriesList.ItemsSource = entries.Select(x => new EntryRow(Guid.Parse(ModuleCommun.Str(x, "id")), ModuleCommun.Str(x, "workDate").Split('T')[0],
+                ModuleCommun.Str(x, "employeeName"), ModuleCommun.Str(x, "tradeName"), $"{ModuleCommun.Dec(x, "regularHours"):0.0}", $"{ModuleCommun.Dec(x, "overtimeHours"):0.0}",
+                $"{ModuleCommun.Dec(x, "grossPay"):C2}", $"{ModuleCommun.Dec(x, "ccqContribution"):C2}")).ToList();
             EntryTradeCombo.ItemsSource = trades.Select(t => new ComboBoxItem
-            { Content = $"{A1Commun.Str(t, "code")} — {A1Commun.Str(t, "name")}", Tag = Guid.Parse(A1Commun.Str(t, "id")) }).ToList();
+            { Content = $"{ModuleCommun.Str(t, "code")} — {ModuleCommun.Str(t, "name")}", Tag = Guid.Parse(ModuleCommun.Str(t, "id")) }).ToList();
             EntryEmployeeCombo.ItemsSource = employees.Select(x => new ComboBoxItem
-            { Content = $"{A1Commun.Str(x, "firstName")} {A1Commun.Str(x, "lastName")}", Tag = Guid.Parse(A1Commun.Str(x, "id")) }).ToList();
+            { Content = $"{ModuleCommun.Str(x, "firstName")} {ModuleCommun.Str(x, "lastName")}", Tag = Guid.Parse(ModuleCommun.Str(x, "id")) }).ToList();
             StatusText.Text = $"({trades.Count} métiers · {entries.Count} entrées ce mois-ci)";
         }
         catch (Exception ex) { StatusText.Text = "Erreur : " + ModuleFormParts.Friendly(ex); }

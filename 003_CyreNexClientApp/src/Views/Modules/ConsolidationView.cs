@@ -21,14 +21,14 @@ public sealed class ConsolidationView : UserControl
 {
     private readonly TenantApiClient _api = new(AppState.Current);
     private readonly TextBlock _statut = new() { Opacity = 0.85, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
-    private readonly TextBox _date = A2Ui.Champ("Date de clôture AAAA-MM-JJ", 190);
-    private readonly TextBox _nomSoc = A2Ui.Champ("Nom de la société liée *", 230);
-    private readonly TextBox _part = A2Ui.Champ("Participation %", 110);
+    private readonly TextBox _date = ModuleUi.Champ("Date de clôture AAAA-MM-JJ", 190);
+    private readonly TextBox _nomSoc = ModuleUi.Champ("Nom de la société liée *", 230);
+    private readonly TextBox _part = ModuleUi.Champ("Participation %", 110);
     private readonly ComboBox _socImport = new() { Width = 240 };
     private readonly ComboBox _a = new() { Width = 220 };
     private readonly ComboBox _b = new() { Width = 220 };
-    private readonly TextBox _libelle = A2Ui.Champ("Libellé (ex. Prêt)", 180);
-    private readonly TextBox _cptA = A2Ui.Champ("Compte A", 90), _cptB = A2Ui.Champ("Compte B", 90);
+    private readonly TextBox _libelle = ModuleUi.Champ("Libellé (ex. Prêt)", 180);
+    private readonly TextBox _cptA = ModuleUi.Champ("Compte A", 90), _cptB = ModuleUi.Champ("Compte B", 90);
     private readonly StackPanel _entites = new() { Spacing = 4 };
     private readonly StackPanel _regles = new() { Spacing = 4 };
     private readonly StackPanel _rapport = new() { Spacing = 4 };
@@ -43,35 +43,35 @@ public sealed class ConsolidationView : UserControl
             Margin = new Avalonia.Thickness(32, 24), Spacing = 8,
             MaxWidth = 1150, HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch,
         };
-        panel.Children.Add(A2Ui.Titre("Consolidation"));
-        panel.Children.Add(A2Ui.Note(
+        panel.Children.Add(ModuleUi.Titre("Consolidation"));
+        panel.Children.Add(ModuleUi.Note(
             "Sociétés liées d'un même propriétaire. Chaque société vit dans sa propre base : " +
             "exportez sa balance de vérification (fichier), importez-la ici, définissez les " +
             "comptes de réciprocité, puis consultez les éliminations et les états consolidés. " +
             "Les intérêts minoritaires ne sont pas calculés. À valider avec votre CPA."));
         panel.Children.Add(_statut);
 
-        panel.Children.Add(A2Ui.Ligne(new TextBlock { Text = "Date de clôture :", VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center }, _date));
+        panel.Children.Add(ModuleUi.Ligne(new TextBlock { Text = "Date de clôture :", VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center }, _date));
 
-        panel.Children.Add(A2Ui.Titre("1. Sociétés"));
-        panel.Children.Add(A2Ui.Ligne(_nomSoc, _part,
-            A2Ui.Bouton("Ajouter la société", OnAddEntity, true),
-            A2Ui.Bouton("Lire mon grand livre à cette date", OnSnapshot),
-            A2Ui.Bouton("Exporter ma balance (fichier à donner à la société mère)", OnExport)));
+        panel.Children.Add(ModuleUi.Titre("1. Sociétés"));
+        panel.Children.Add(ModuleUi.Ligne(_nomSoc, _part,
+            ModuleUi.Bouton("Ajouter la société", OnAddEntity, true),
+            ModuleUi.Bouton("Lire mon grand livre à cette date", OnSnapshot),
+            ModuleUi.Bouton("Exporter ma balance (fichier à donner à la société mère)", OnExport)));
         panel.Children.Add(_entites);
-        panel.Children.Add(A2Ui.Ligne(_socImport,
-            A2Ui.Bouton("Importer la balance d'une société liée (fichier .json)", OnImport)));
+        panel.Children.Add(ModuleUi.Ligne(_socImport,
+            ModuleUi.Bouton("Importer la balance d'une société liée (fichier .json)", OnImport)));
 
-        panel.Children.Add(A2Ui.Titre("2. Règles de réciprocité"));
-        panel.Children.Add(A2Ui.Note(
+        panel.Children.Add(ModuleUi.Titre("2. Règles de réciprocité"));
+        panel.Children.Add(ModuleUi.Note(
             "Associez un compte de la société A à son vis-à-vis chez la société B " +
             "(prêt/dette, comptes clients/fournisseurs, ventes/achats, placement/capital)."));
-        panel.Children.Add(A2Ui.Ligne(_libelle, _a, _cptA, _b, _cptB,
-            A2Ui.Bouton("Ajouter la règle", OnAddPair, true)));
+        panel.Children.Add(ModuleUi.Ligne(_libelle, _a, _cptA, _b, _cptB,
+            ModuleUi.Bouton("Ajouter la règle", OnAddPair, true)));
         panel.Children.Add(_regles);
 
-        panel.Children.Add(A2Ui.Titre("3. Rapport consolidé"));
-        panel.Children.Add(A2Ui.Ligne(A2Ui.Bouton("Calculer", async (_, _) => await RapportAsync(), true)));
+        panel.Children.Add(ModuleUi.Titre("3. Rapport consolidé"));
+        panel.Children.Add(ModuleUi.Ligne(ModuleUi.Bouton("Calculer", async (_, _) => await RapportAsync(), true)));
         panel.Children.Add(_rapport);
 
         Content = new ScrollViewer { Content = panel };
@@ -134,10 +134,10 @@ public sealed class ConsolidationView : UserControl
                            $"dernière balance : {(derniere.Length >= 10 ? derniere[..10] : "aucune")}",
                     VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center,
                 };
-                var ligne = A2Ui.Ligne(txt);
+                var ligne = ModuleUi.Ligne(txt);
                 // The current company gets no remove button; only linked companies can be removed.
                 if (!self)
-                    ligne.Children.Add(A2Ui.Bouton("Retirer", async (_, _) =>
+                    ligne.Children.Add(ModuleUi.Bouton("Retirer", async (_, _) =>
                     {
                         if (!await ConfirmerSuppression.DemanderAsync(this, "Retirer la société",
                                 $"Retirer « {Txt(x, "name")} » et ses règles ? Les balances importées seront perdues.", "Retirer")) return;
@@ -164,19 +164,19 @@ public sealed class ConsolidationView : UserControl
             var rules = await _api.GetTenantAsync<List<JsonElement>>("consolidation/pairs") ?? [];
             _regles.Children.Clear();
             if (rules.Count == 0)
-                _regles.Children.Add(A2Ui.Note("Aucune règle."));
+                _regles.Children.Add(ModuleUi.Note("Aucune règle."));
             foreach (var x in rules)
             {
                 var id = Guid.Parse(Txt(x, "id"));
                 // A pair whose company is no longer in _ents shows "?", because FirstOrDefault on
                 // a tuple yields a null Name.
                 string Nom(string k) => _ents.FirstOrDefault(e => e.Id.ToString() == Txt(x, k)).Name ?? "?";
-                var ligne = A2Ui.Ligne(new TextBlock
+                var ligne = ModuleUi.Ligne(new TextBlock
                 {
                     Text = $"{Txt(x, "label")} : {Nom("entityAId")} {Txt(x, "accountNumberA")}  ↔  {Nom("entityBId")} {Txt(x, "accountNumberB")}",
                     VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center,
                 });
-                ligne.Children.Add(A2Ui.Bouton("Retirer", async (_, _) =>
+                ligne.Children.Add(ModuleUi.Bouton("Retirer", async (_, _) =>
                 {
                     try
                     {
@@ -230,7 +230,7 @@ public sealed class ConsolidationView : UserControl
         try
         {
             var bytes = await _api.DownloadTenantAsync($"consolidation/trial-balance-export?asOf={DateTxt}");
-            await A2Ui.EnregistrerAsync(this, $"balance-verification-{DateTxt}.json", bytes);
+            await ModuleUi.EnregistrerAsync(this, $"balance-verification-{DateTxt}.json", bytes);
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }
@@ -337,29 +337,29 @@ public sealed class ConsolidationView : UserControl
                 FontWeight = Avalonia.Media.FontWeight.SemiBold, TextWrapping = Avalonia.Media.TextWrapping.Wrap,
             });
 
-            _rapport.Children.Add(A2Ui.Titre("Écritures d'élimination"));
+            _rapport.Children.Add(ModuleUi.Titre("Écritures d'élimination"));
             var elims = r.GetProperty("eliminations").EnumerateArray().ToList();
             if (elims.Count == 0)
-                _rapport.Children.Add(A2Ui.Note("Aucune élimination."));
+                _rapport.Children.Add(ModuleUi.Note("Aucune élimination."));
             foreach (var el in elims)
             {
                 _rapport.Children.Add(new TextBlock { Text = $"{Txt(el, "libelle")} — {Money(Dec(el, "montant"))}", FontWeight = Avalonia.Media.FontWeight.SemiBold });
                 foreach (var l in el.GetProperty("lines").EnumerateArray())
-                    _rapport.Children.Add(A2Ui.Note($"   {Txt(l, "entity")} · compte {Txt(l, "account")} · débit {Money(Dec(l, "debit"))} · crédit {Money(Dec(l, "credit"))}"));
+                    _rapport.Children.Add(ModuleUi.Note($"   {Txt(l, "entity")} · compte {Txt(l, "account")} · débit {Money(Dec(l, "debit"))} · crédit {Money(Dec(l, "credit"))}"));
             }
 
             var ecarts = r.GetProperty("reciprocityGaps").EnumerateArray().ToList();
             if (ecarts.Count > 0)
             {
-                _rapport.Children.Add(A2Ui.Titre("Écarts de réciprocité à expliquer"));
+                _rapport.Children.Add(ModuleUi.Titre("Écarts de réciprocité à expliquer"));
                 foreach (var g in ecarts)
                     _rapport.Children.Add(new TextBlock { Text = $"{Txt(g, "libelle")} : A {Money(Dec(g, "soldeA"))}, B {Money(Dec(g, "soldeB"))}, différence {Money(Dec(g, "difference"))}. {Txt(g, "raison")}", TextWrapping = Avalonia.Media.TextWrapping.Wrap });
             }
 
-            _rapport.Children.Add(A2Ui.Titre("Balance consolidée"));
+            _rapport.Children.Add(ModuleUi.Titre("Balance consolidée"));
             // Amounts are signed, debit positive and credit negative, as the line suffix states.
             foreach (var x in r.GetProperty("trialBalance").EnumerateArray())
-                _rapport.Children.Add(A2Ui.Note($"{Txt(x, "compte")}  {Txt(x, "nom")} — avant {Money(Dec(x, "avantElimination"))} · éliminations {Money(Dec(x, "eliminations"))} · consolidé {Money(Dec(x, "consolide"))}  (débit +, crédit −)"));
+                _rapport.Children.Add(ModuleUi.Note($"{Txt(x, "compte")}  {Txt(x, "nom")} — avant {Money(Dec(x, "avantElimination"))} · éliminations {Money(Dec(x, "eliminations"))} · consolidé {Money(Dec(x, "consolide"))}  (débit +, crédit −)"));
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }

@@ -151,11 +151,11 @@ public partial class DaycareView : UserControl
         {
             var r = await _api.GetTenantAsync<JsonElement>($"daycare/summary/{annee}");
             var enfants = r.GetProperty("children").Deserialize<List<DaycareChildSummaryDto>>(TenantApiClient.Json) ?? new();
-            var subventionnes = A1Commun.Textes(r, "subsidized").ToList();
+            var subventionnes = ModuleCommun.Textes(r, "subsidized").ToList();
             SummaryList.ItemsSource = enfants;
             SummaryChildCountText.Text = enfants.Count.ToString();
-            SummaryDaysText.Text = A1Commun.Dec(r, "totalDays").ToString("0");
-            SummaryRevenueText.Text = $"{A1Commun.Dec(r, "totalRevenue"):0.00} $";
+            SummaryDaysText.Text = ModuleCommun.Dec(r, "totalDays").ToString("0");
+            SummaryRevenueText.Text = $"{ModuleCommun.Dec(r, "totalRevenue"):0.00} $";
             var sansNas = enfants.Where(c => c.MissingSin).Select(c => c.DisplayName).ToList();
             MissingSinText.Text = sansNas.Count == 0 ? "" : $"NAS du parent manquant pour : {string.Join(", ", sansNas)}. Sans NAS, leur Relevé 24 ne peut pas être produit.";
             SubsidizedPanel.IsVisible = subventionnes.Count > 0;

@@ -42,8 +42,8 @@ public partial class EcommerceView
     /// <summary>Client des routes {serveur}/api/tenant/ecommerce/… avec le jeton de la session ; null sans adresse valable.</summary>
     private static HttpClient? CreateTenantHttpClient()
     {
-        if (!Uri.TryCreate(A1Commun.Api("ecommerce/"), UriKind.Absolute, out var adresse)) return null;
-        var client = A1Commun.NewHttp();
+        if (!Uri.TryCreate(ModuleCommun.Api("ecommerce/"), UriKind.Absolute, out var adresse)) return null;
+        var client = ModuleCommun.NewHttp();
         client.BaseAddress = adresse;
         return client;
     }

@@ -24,21 +24,21 @@ public sealed class EftPaymentsView : UserControl
     private readonly TextBlock _avis = new() { TextWrapping = TextWrapping.Wrap, FontSize = 12, Opacity = 0.75 };
 
     // --- paramètres de l'expéditeur
-    private readonly TextBox _orig = A2Ui.Champ("ID d'expéditeur (10 car. max.) *", 210);
-    private readonly TextBox _dest = A2Ui.Champ("Centre de destination (5 chiffres) *", 230);
-    private readonly TextBox _centre = A2Ui.Champ("Centre de l'expéditeur (5 chiffres) *", 240);
-    private readonly TextBox _court = A2Ui.Champ("Nom court *", 150);
-    private readonly TextBox _long = A2Ui.Champ("Nom long *", 240);
-    private readonly TextBox _instRet = A2Ui.Champ("Institution de retour (9 chiffres) *", 240);
-    private readonly TextBox _cptRet = A2Ui.Champ("Compte de retour", 170);
-    private readonly TextBox _user = A2Ui.Champ("ID utilisateur", 130);
-    private readonly TextBox _fonds = A2Ui.Champ("Date des fonds AAAA-MM-JJ", 190);
-    private readonly TextBox _raison = A2Ui.Champ("Motif d'annulation / de refus", 260);
+    private readonly TextBox _orig = ModuleUi.Champ("ID d'expéditeur (10 car. max.) *", 210);
+    private readonly TextBox _dest = ModuleUi.Champ("Centre de destination (5 chiffres) *", 230);
+    private readonly TextBox _centre = ModuleUi.Champ("Centre de l'expéditeur (5 chiffres) *", 240);
+    private readonly TextBox _court = ModuleUi.Champ("Nom court *", 150);
+    private readonly TextBox _long = ModuleUi.Champ("Nom long *", 240);
+    private readonly TextBox _instRet = ModuleUi.Champ("Institution de retour (9 chiffres) *", 240);
+    private readonly TextBox _cptRet = ModuleUi.Champ("Compte de retour", 170);
+    private readonly TextBox _user = ModuleUi.Champ("ID utilisateur", 130);
+    private readonly TextBox _fonds = ModuleUi.Champ("Date des fonds AAAA-MM-JJ", 190);
+    private readonly TextBox _raison = ModuleUi.Champ("Motif d'annulation / de refus", 260);
 
     // --- coordonnées bancaires fournisseur
-    private readonly TextBox _inst = A2Ui.Champ("Institution (3 chiffres) *", 190);
-    private readonly TextBox _transit = A2Ui.Champ("Transit (5 chiffres) *", 170);
-    private readonly TextBox _compte = A2Ui.Champ("Compte *", 160);
+    private readonly TextBox _inst = ModuleUi.Champ("Institution (3 chiffres) *", 190);
+    private readonly TextBox _transit = ModuleUi.Champ("Transit (5 chiffres) *", 170);
+    private readonly TextBox _compte = ModuleUi.Champ("Compte *", 160);
 
     // --- sélection
     private readonly ComboBox _devise = new() { Width = 90 };
@@ -62,34 +62,34 @@ public sealed class EftPaymentsView : UserControl
         _fonds.Text = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
         var root = new StackPanel { Margin = new Thickness(32, 24), Spacing = 8, MaxWidth = 1100, HorizontalAlignment = HorizontalAlignment.Left };
-        root.Children.Add(A2Ui.Titre("Paiements EFT"));
-        root.Children.Add(A2Ui.Note(
+        root.Children.Add(ModuleUi.Titre("Paiements EFT"));
+        root.Children.Add(ModuleUi.Note(
             "Génère le fichier de paiements (norme CPA 005 de Paiements Canada) à déposer sur le portail de votre banque. Le logiciel ne transmet rien à la banque : les factures ne sont marquées payées qu'à votre confirmation de l'envoi. Un fichier envoyé ne peut plus être annulé."));
         root.Children.Add(_avis);
         root.Children.Add(_statut);
 
-        root.Children.Add(A2Ui.Titre("Paramètres de l'expéditeur"));
-        root.Children.Add(A2Ui.Ligne(Etiquette("ID d'expéditeur (fourni par la banque)", _orig), Etiquette("Centre de destination", _dest), Etiquette("Centre de l'expéditeur", _centre)));
-        root.Children.Add(A2Ui.Ligne(Etiquette("Nom court", _court), Etiquette("Nom long", _long), Etiquette("ID utilisateur", _user), Etiquette("Devise", _devise)));
-        root.Children.Add(A2Ui.Ligne(Etiquette("Institution de retour", _instRet), Etiquette("Compte de retour", _cptRet),
-            A2Ui.Bouton("Enregistrer les paramètres", OnSaveSettings, primaire: true)));
+        root.Children.Add(ModuleUi.Titre("Paramètres de l'expéditeur"));
+        root.Children.Add(ModuleUi.Ligne(Etiquette("ID d'expéditeur (fourni par la banque)", _orig), Etiquette("Centre de destination", _dest), Etiquette("Centre de l'expéditeur", _centre)));
+        root.Children.Add(ModuleUi.Ligne(Etiquette("Nom court", _court), Etiquette("Nom long", _long), Etiquette("ID utilisateur", _user), Etiquette("Devise", _devise)));
+        root.Children.Add(ModuleUi.Ligne(Etiquette("Institution de retour", _instRet), Etiquette("Compte de retour", _cptRet),
+            ModuleUi.Bouton("Enregistrer les paramètres", OnSaveSettings, primaire: true)));
 
-        root.Children.Add(A2Ui.Titre("Nouveau fichier"));
-        root.Children.Add(A2Ui.Ligne(_type, _fonds,
-            A2Ui.Bouton("Afficher les éléments à payer", OnCandidats),
-            A2Ui.Bouton("Valider la sélection", OnPreview),
-            A2Ui.Bouton("Générer le fichier", OnCreate, primaire: true)));
+        root.Children.Add(ModuleUi.Titre("Nouveau fichier"));
+        root.Children.Add(ModuleUi.Ligne(_type, _fonds,
+            ModuleUi.Bouton("Afficher les éléments à payer", OnCandidats),
+            ModuleUi.Bouton("Valider la sélection", OnPreview),
+            ModuleUi.Bouton("Générer le fichier", OnCreate, primaire: true)));
         root.Children.Add(_candidats);
         root.Children.Add(_resultat);
 
-        root.Children.Add(A2Ui.Titre("Fichiers générés"));
-        root.Children.Add(A2Ui.Ligne(_raison));
+        root.Children.Add(ModuleUi.Titre("Fichiers générés"));
+        root.Children.Add(ModuleUi.Ligne(_raison));
         root.Children.Add(_lots);
 
-        root.Children.Add(A2Ui.Titre("Coordonnées bancaires des fournisseurs"));
-        root.Children.Add(A2Ui.Note("Toute nouvelle coordonnée ou tout changement doit être approuvé par DEUX administrateurs différents (jamais celui qui l'a saisie) avant d'être utilisée. Le numéro de compte n'est jamais réaffiché en entier."));
-        root.Children.Add(A2Ui.Ligne(_fournisseur, _inst, _transit, _compte,
-            A2Ui.Bouton("Proposer ces coordonnées", OnPropose, primaire: true)));
+        root.Children.Add(ModuleUi.Titre("Coordonnées bancaires des fournisseurs"));
+        root.Children.Add(ModuleUi.Note("Toute nouvelle coordonnée ou tout changement doit être approuvé par DEUX administrateurs différents (jamais celui qui l'a saisie) avant d'être utilisée. Le numéro de compte n'est jamais réaffiché en entier."));
+        root.Children.Add(ModuleUi.Ligne(_fournisseur, _inst, _transit, _compte,
+            ModuleUi.Bouton("Proposer ces coordonnées", OnPropose, primaire: true)));
         root.Children.Add(_alertes);
 
         Content = new ScrollViewer { Content = root };
@@ -189,7 +189,7 @@ public sealed class EftPaymentsView : UserControl
             _candidats.Children.Clear(); _cases.Clear(); _resultat.Children.Clear();
             _genreCandidats = Genre;
             var liste = await _api.GetTenantAsync<List<JsonElement>>("eft/candidates?kind=" + Genre) ?? new();
-            if (liste.Count == 0) _candidats.Children.Add(A2Ui.Note(Genre == "payroll"
+            if (liste.Count == 0) _candidats.Children.Add(ModuleUi.Note(Genre == "payroll"
                 ? "Aucune fiche de paie approuvée à payer." : "Aucune facture fournisseur approuvée à payer."));
             foreach (var c in liste)
             {
@@ -269,26 +269,26 @@ public sealed class EftPaymentsView : UserControl
     {
         _lots.Children.Clear();
         var liste = await _api.GetTenantAsync<List<JsonElement>>("eft/batches") ?? new();
-        if (liste.Count == 0) _lots.Children.Add(A2Ui.Note("Aucun fichier généré."));
+        if (liste.Count == 0) _lots.Children.Add(ModuleUi.Note("Aucun fichier généré."));
         foreach (var l in liste)
         {
             var id = Guid.Parse(Txt(l, "id"));
             string statut = Txt(l, "status");
-            var ligne = A2Ui.Ligne(new Control[]
+            var ligne = ModuleUi.Ligne(new Control[]
             {
                 new TextBlock { Text = $"N° {Txt(l, "fileCreationNumber")} — {PaiementsFmt.TypeLot(Txt(l, "kind"))} — {Txt(l, "itemCount")} paiement(s) — {PaiementsFmt.Cents(PaiementsFmt.Dec(l, "totalCents"))} — fonds le {PaiementsFmt.Date(Txt(l, "fundsDate"))} — {PaiementsFmt.StatutLot(statut)}" + (Txt(l, "cancelReason") != "" ? $" ({Txt(l, "cancelReason")})" : ""), VerticalAlignment = VerticalAlignment.Center, TextWrapping = TextWrapping.Wrap, MaxWidth = 640 }
             });
             // A cancelled file cannot be downloaded; generated and sent files can.
-            if (statut != "Cancelled") ligne.Children.Add(A2Ui.Bouton("Télécharger", async (_, _) => await Telecharger(id, Txt(l, "creationDate"), Txt(l, "fileCreationNumber"))));
+            if (statut != "Cancelled") ligne.Children.Add(ModuleUi.Bouton("Télécharger", async (_, _) => await Telecharger(id, Txt(l, "creationDate"), Txt(l, "fileCreationNumber"))));
             // Only a file still in the Generated state can be confirmed or cancelled, because a
             // sent file can no longer be cancelled.
             if (statut == "Generated")
             {
                 // Bills are marked paid only through this confirmation, never at generation.
-                ligne.Children.Add(A2Ui.Bouton("Confirmer l'envoi à la banque", async (_, _) => await Appeler($"eft/batches/{id}/mark-sent", null, "Envoi confirmé : les factures fournisseurs sont payées et comptabilisées."), primaire: true));
+                ligne.Children.Add(ModuleUi.Bouton("Confirmer l'envoi à la banque", async (_, _) => await Appeler($"eft/batches/{id}/mark-sent", null, "Envoi confirmé : les factures fournisseurs sont payées et comptabilisées."), primaire: true));
                 // The reason is read from the shared _raison box when the button is clicked, not
                 // when the row is built.
-                ligne.Children.Add(A2Ui.Bouton("Annuler le fichier", async (_, _) => await Appeler($"eft/batches/{id}/cancel", new { reason = _raison.Text }, "Fichier annulé : les éléments peuvent être inclus dans un autre fichier.")));
+                ligne.Children.Add(ModuleUi.Bouton("Annuler le fichier", async (_, _) => await Appeler($"eft/batches/{id}/cancel", new { reason = _raison.Text }, "Fichier annulé : les éléments peuvent être inclus dans un autre fichier.")));
             }
             _lots.Children.Add(ligne);
         }
@@ -304,7 +304,7 @@ public sealed class EftPaymentsView : UserControl
             var date = DateTime.TryParse(dateCreation, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) ? d : DateTime.Today;
             // The number is padded to four digits, e.g. date 2024-03-05 with number 7 gives
             // "EFT-20240305-0007.txt"; an unparsable number becomes 0000.
-            await A2Ui.EnregistrerAsync(this, $"EFT-{date:yyyyMMdd}-{(int.TryParse(numero, out var n) ? n : 0):0000}.txt", octets);
+            await ModuleUi.EnregistrerAsync(this, $"EFT-{date:yyyyMMdd}-{(int.TryParse(numero, out var n) ? n : 0):0000}.txt", octets);
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }
@@ -337,7 +337,7 @@ public sealed class EftPaymentsView : UserControl
     {
         _alertes.Children.Clear();
         var liste = await _api.GetTenantAsync<List<JsonElement>>("vendor-bank/alerts") ?? new();
-        if (liste.Count == 0) _alertes.Children.Add(A2Ui.Note("Aucune coordonnée bancaire en attente d'approbation."));
+        if (liste.Count == 0) _alertes.Children.Add(ModuleUi.Note("Aucune coordonnée bancaire en attente d'approbation."));
         foreach (var a in liste)
         {
             var id = Guid.Parse(Txt(a, "id"));
@@ -350,9 +350,9 @@ public sealed class EftPaymentsView : UserControl
             // A change to existing details is shown in red to set it apart from a first entry; the
             // flag is compared as the text "True".
             if (Txt(a, "isChange") == "True") texte.Foreground = Brushes.Firebrick;
-            var ligne = A2Ui.Ligne(new Control[] { texte });
-            ligne.Children.Add(A2Ui.Bouton("Approuver", async (_, _) => await Appeler($"vendor-bank/{id}/approve", null, "Approbation enregistrée."), primaire: true));
-            ligne.Children.Add(A2Ui.Bouton("Refuser", async (_, _) => await Appeler($"vendor-bank/{id}/reject", new { reason = _raison.Text }, "Coordonnées refusées.")));
+            var ligne = ModuleUi.Ligne(new Control[] { texte });
+            ligne.Children.Add(ModuleUi.Bouton("Approuver", async (_, _) => await Appeler($"vendor-bank/{id}/approve", null, "Approbation enregistrée."), primaire: true));
+            ligne.Children.Add(ModuleUi.Bouton("Refuser", async (_, _) => await Appeler($"vendor-bank/{id}/reject", new { reason = _raison.Text }, "Coordonnées refusées.")));
             _alertes.Children.Add(ligne);
         }
     }

@@ -17,9 +17,9 @@ public sealed class ExpensesView : UserControl
     public ExpensesView()
     {
         var panel = new StackPanel { Margin = new Thickness(32, 24), Spacing = 8 };
-        panel.Children.Add(A2Ui.Titre("Gestion des dépenses"));
+        panel.Children.Add(ModuleUi.Titre("Gestion des dépenses"));
         panel.Children.Add(_statut);
-        panel.Children.Add(A2Ui.Ligne(A2Ui.Bouton("Politique de dépenses…", OnPolitique), A2Ui.Bouton("Actualiser", async (_, _) => await ChargerAsync())));
+        panel.Children.Add(ModuleUi.Ligne(ModuleUi.Bouton("Politique de dépenses…", OnPolitique), ModuleUi.Bouton("Actualiser", async (_, _) => await ChargerAsync())));
         panel.Children.Add(_liste);
         Content = new ScrollViewer { Content = panel };
         _ = ChargerAsync();

@@ -99,8 +99,8 @@ public partial class ForgeronIaView
                 $"/api/forgeron-v2/conversations/{Uri.EscapeDataString(conv.SessionId)}/messages", Json) ?? [];
             foreach (var m in messages)
             {
-                if (B4Ui.Txt(m, "role") == "user") AppendUserBubble(B4Ui.Txt(m, "content"), []);
-                else NewAssistantBubble().SetAnswer(B4Ui.Txt(m, "content"));
+                if (LectureUi.Txt(m, "role") == "user") AppendUserBubble(LectureUi.Txt(m, "content"), []);
+                else NewAssistantBubble().SetAnswer(LectureUi.Txt(m, "content"));
             }
         }
         catch (Exception ex) { AppendSystemNote("⚠ " + ex.Message); }
@@ -219,9 +219,9 @@ public partial class ForgeronIaView
             var liste = await _http.GetFromJsonAsync<List<JsonElement>>("/api/forgeron-v2/conversations", Json) ?? [];
             var items = liste.Select(c => new ConversationItem
             {
-                SessionId = B4Ui.Txt(c, "sessionId"),
-                Title = B4Ui.Txt(c, "title") is { Length: > 0 } t ? t : "(nouvelle conversation)",
-                Subtitle = $"{B4Ui.Txt(c, "messageCount")} message(s) · {A2Ui.Local(B4Ui.Txt(c, "lastAtUtc"), true)}",
+                SessionId = LectureUi.Txt(c, "sessionId"),
+                Title = LectureUi.Txt(c, "title") is { Length: > 0 } t ? t : "(nouvelle conversation)",
+                Subtitle = $"{LectureUi.Txt(c, "messageCount")} message(s) · {ModuleUi.Local(LectureUi.Txt(c, "lastAtUtc"), true)}",
             }).ToList();
             ConvList.ItemsSource = items;
             ConvList.SelectedItem = items.FirstOrDefault(i => i.SessionId == _sessionId);

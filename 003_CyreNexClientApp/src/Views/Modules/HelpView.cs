@@ -7,16 +7,16 @@ public sealed class HelpView : UserControl
 {
     public HelpView()
     {
-        var page = B4Ui.Racine("Aide & support", "Comment fonctionne chaque partie de CyreNex : ce qu'elle fait, comment l'utiliser et quelques astuces.");
+        var page = LectureUi.Racine("Aide & support", "Comment fonctionne chaque partie de CyreNex : ce qu'elle fait, comment l'utiliser et quelques astuces.");
         var ordre = HelpCatalog.CategoryOrder;
         // Une catégorie absente de CategoryOrder vient en dernier.
         foreach (var categorie in HelpCatalog.BuildAll().GroupBy(h => h.Category)
                      .OrderBy(g => ordre.IndexOf(g.Key) is var i && i < 0 ? int.MaxValue : i))
         {
-            page.Children.Add(A2Ui.Titre(categorie.Key));
+            page.Children.Add(ModuleUi.Titre(categorie.Key));
             foreach (var article in categorie)
             {
-                var corps = new StackPanel { Spacing = 4, Children = { B4Ui.Texte(article.Summary) } };
+                var corps = new StackPanel { Spacing = 4, Children = { LectureUi.Texte(article.Summary) } };
                 Section(corps, "Ce que ça fait", article.WhatItDoes);
                 Section(corps, "Points forts", article.KeyFeatures);
                 Section(corps, "Comment l'utiliser", article.HowToUse);
@@ -32,6 +32,6 @@ public sealed class HelpView : UserControl
     {
         if (lignes.Count == 0) return;
         corps.Children.Add(new TextBlock { Text = titre, FontWeight = Avalonia.Media.FontWeight.SemiBold, Margin = new Avalonia.Thickness(0, 6, 0, 0) });
-        foreach (var l in lignes) corps.Children.Add(B4Ui.Texte("• " + l));
+        foreach (var l in lignes) corps.Children.Add(LectureUi.Texte("• " + l));
     }
 }

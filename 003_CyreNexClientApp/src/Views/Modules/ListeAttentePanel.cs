@@ -2,8 +2,8 @@ using System.Text.Json;
 using Avalonia;
 using Avalonia.Controls;
 using CyreNex.Client.App.Services;
-using B4 = CyreNex.Client.App.Views.Modules.B4Ui;
-using W = CyreNex.Client.App.Views.Modules.A2Ui;
+using B4 = CyreNex.Client.App.Views.Modules.LectureUi;
+using W = CyreNex.Client.App.Views.Modules.ModuleUi;
 
 namespace CyreNex.Client.App.Views.Modules;
 
@@ -96,7 +96,7 @@ public sealed class ListeAttentePanel : UserControl
                     + $" — {RdvUi.Statut(B4.Txt(w, "status"))}"
                     + (offerte
                         ? $" : {RdvUi.Quand(B4.Txt(w, "offerStart"))} avec {B4.Txt(w, "offerEmployeeName")}, "
-                          + "valable jusqu'à " + A2Ui.Local(B4.Txt(w, "offerExpiresAtUtc"), true) : "")
+                          + "valable jusqu'à " + ModuleUi.Local(B4.Txt(w, "offerExpiresAtUtc"), true) : "")
                     + (B4.Txt(w, "notes") is { Length: > 0 } n ? $" — {n}" : "")
                     + (B4.Txt(w, "customerEmail").Length == 0 ? " — client sans courriel" : "");
                 var rangee = W.Ligne(B4.Texte(ligne, false));

@@ -34,7 +34,7 @@ public partial class ManufacturingMrpView
         {
             ErrorBanner.IsVisible = false;
             _boms = await _api.GetTenantAsync<List<JsonElement>>("mfg/boms") ?? new();
-            BomCombo.ItemsSource = _boms.Select(b => $"{B4Ui.Txt(b, "productName")} — {B4Ui.Txt(b, "name")} ({B4Ui.Txt(b, "componentCount")} composants)").ToList();
+            BomCombo.ItemsSource = _boms.Select(b => $"{LectureUi.Txt(b, "productName")} — {LectureUi.Txt(b, "name")} ({LectureUi.Txt(b, "componentCount")} composants)").ToList();
             NoBomHint.IsVisible = _boms.Count == 0;
             _ordres = await _api.GetTenantAsync<List<ManufacturingOrder>>("mfg/orders") ?? new();
             AfficherOrdres();
@@ -100,7 +100,7 @@ public partial class ManufacturingMrpView
             {
                 var o = await _api.SendTenantAsync<ManufacturingOrder>(HttpMethod.Post, "mfg/orders", new
                 {
-                    bomId = B4Ui.Id(_boms[BomCombo.SelectedIndex]), quantityToProduce = QtyBox.Value,
+                    bomId = LectureUi.Id(_boms[BomCombo.SelectedIndex]), quantityToProduce = QtyBox.Value,
                     scheduledStartUtc = StartDateBox.SelectedDate?.UtcDateTime, scheduledEndUtc = EndDateBox.SelectedDate?.UtcDateTime,
                 });
                 Avis($"Ordre {o.Number} créé (brouillon).");
@@ -122,7 +122,7 @@ public partial class ManufacturingMrpView
             var composants = await _api.GetTenantAsync<List<JsonElement>>($"mfg/orders/{row.Order.Id}/components") ?? new();
             Avis(composants.Count == 0 ? $"{row.Number} : aucun composant dans la nomenclature."
                 : $"{row.Number} — composants {(row.Order.Status == WorkOrderStatus.Completed ? "utilisés" : "prévus")} : "
-                  + string.Join(", ", composants.Select(c => $"{F(B4Ui.Nb(c, "quantity"))} × {B4Ui.Txt(c, "name")}")));
+                  + string.Join(", ", composants.Select(c => $"{F(LectureUi.Nb(c, "quantity"))} × {LectureUi.Txt(c, "name")}")));
         }
         catch (Exception ex) { Erreur(ex); }
     }

@@ -2,7 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
 using CyreNex.Client.App.Services;
-using B = CyreNex.Client.App.Views.Modules.B4Ui;
+using B = CyreNex.Client.App.Views.Modules.LectureUi;
 
 namespace CyreNex.Client.App.Views.Modules;
 
@@ -11,8 +11,8 @@ public sealed class McpAssistantsView : UserControl
 {
     private readonly TenantApiClient _api = new(AppState.Current);
     private readonly TextBlock _statut = new() { Opacity = .85, TextWrapping = TextWrapping.Wrap };
-    private readonly TextBox _nom = A2Ui.Champ("Nom du jeton (ex. Claude Bureau) *", 260);
-    private readonly TextBox _jours = A2Ui.Champ("Expire dans (jours)", 150);
+    private readonly TextBox _nom = ModuleUi.Champ("Nom du jeton (ex. Claude Bureau) *", 260);
+    private readonly TextBox _jours = ModuleUi.Champ("Expire dans (jours)", 150);
     private readonly TextBox _nouveau = new() { IsReadOnly = true, Width = 640, TextWrapping = TextWrapping.Wrap, IsVisible = false };
     private readonly StackPanel _portees = new() { Spacing = 2 };
     private readonly StackPanel _jetons = new() { Spacing = 4 };
@@ -25,21 +25,21 @@ public sealed class McpAssistantsView : UserControl
     {
         // The default lifetime of 90 days fits within the 1–3650 range checked in OnCreer.
         _jours.Text = "90";
-        var page = B4Ui.Racine("Assistants IA (MCP)",
+        var page = LectureUi.Racine("Assistants IA (MCP)",
             "Connectez Claude, ChatGPT ou un autre assistant à vos factures, clients, soldes et rapports. Chaque jeton a des permissions " +
             "limitées, expire, se révoque en un clic, et chaque appel est consigné. Un assistant ne crée jamais rien seul : ses brouillons " +
             "attendent votre approbation. Attention : les données lues sont envoyées au fournisseur de l'assistant (souvent hors Québec).");
         page.Children.Add(_statut);
-        page.Children.Add(A2Ui.Titre("Nouveau jeton"));
-        page.Children.Add(A2Ui.Ligne(_nom, _jours));
+        page.Children.Add(ModuleUi.Titre("Nouveau jeton"));
+        page.Children.Add(ModuleUi.Ligne(_nom, _jours));
         page.Children.Add(_portees);
-        page.Children.Add(A2Ui.Ligne(A2Ui.Bouton("Créer le jeton", OnCreer, true)));
+        page.Children.Add(ModuleUi.Ligne(ModuleUi.Bouton("Créer le jeton", OnCreer, true)));
         page.Children.Add(_nouveau);
-        page.Children.Add(A2Ui.Titre("Jetons"));
+        page.Children.Add(ModuleUi.Titre("Jetons"));
         page.Children.Add(_jetons);
-        page.Children.Add(A2Ui.Titre("Propositions à approuver"));
+        page.Children.Add(ModuleUi.Titre("Propositions à approuver"));
         page.Children.Add(_pending);
-        page.Children.Add(A2Ui.Titre("Journal des appels (50 derniers)"));
+        page.Children.Add(ModuleUi.Titre("Journal des appels (50 derniers)"));
         page.Children.Add(_audit);
         Content = new ScrollViewer { Content = page };
         // Fire-and-forget load from the constructor. ChargerAsync catches its own exceptions and
@@ -76,39 +76,39 @@ public sealed class McpAssistantsView : UserControl
             // empty and the error appears in _statut.
             _jetons.Children.Clear();
             var tokens = await _api.GetTenantAsync<List<System.Text.Json.JsonElement>>("mcp/tokens") ?? new List<System.Text.Json.JsonElement>();
-            if (tokens.Count == 0) _jetons.Children.Add(A2Ui.Note("Aucun jeton."));
+            if (tokens.Count == 0) _jetons.Children.Add(ModuleUi.Note("Aucun jeton."));
             foreach (var token in tokens)
             {
                 var id = B.Id(token, "id");
                 var revoque = B.Bool(token, "isRevoked");
                 var expire = B.Bool(token, "expired");
-                var ligne = A2Ui.Ligne(B.Texte($"{B.Txt(token, "name")} — {B.Txt(token, "prefix")} — {(revoque ? "RÉVOQUÉ" : expire ? "EXPIRÉ" : "actif")} — expire le {B.Dt(token, "expiresAtUtc")} — dernier usage : {(B.Dt(token, "lastUsedAtUtc") is { Length: > 0 } d ? d : "jamais")}", revoque || expire));
+                var ligne = ModuleUi.Ligne(B.Texte($"{B.Txt(token, "name")} — {B.Txt(token, "prefix")} — {(revoque ? "RÉVOQUÉ" : expire ? "EXPIRÉ" : "actif")} — expire le {B.Dt(token, "expiresAtUtc")} — dernier usage : {(B.Dt(token, "lastUsedAtUtc") is { Length: > 0 } d ? d : "jamais")}", revoque || expire));
                 // Expired tokens still get a Revoke button; only already revoked ones do not.
-                if (!revoque) ligne.Children.Add(A2Ui.Bouton("Révoquer", async (_, __) => await Envoyer(HttpMethod.Post, $"mcp/tokens/{id}/revoke"), false));
+                if (!revoque) ligne.Children.Add(ModuleUi.Bouton("Révoquer", async (_, __) => await Envoyer(HttpMethod.Post, $"mcp/tokens/{id}/revoke"), false));
                 _jetons.Children.Add(ligne);
             }
             _pending.Children.Clear();
             // At most 30 proposals are shown, even if the server returns more.
             var brouillons = (await _api.GetTenantAsync<List<System.Text.Json.JsonElement>>("mcp/pending") ?? new List<System.Text.Json.JsonElement>()).Take(30).ToList();
-            if (brouillons.Count == 0) _pending.Children.Add(A2Ui.Note("Aucune proposition."));
+            if (brouillons.Count == 0) _pending.Children.Add(ModuleUi.Note("Aucune proposition."));
             foreach (var p in brouillons)
             {
                 var id = B.Id(p, "id");
                 // The open check compares against the French display label that B.Etat maps to,
                 // not the raw status value.
                 var ouverte = B.Etat(p, "status", "En attente", "Approuvée", "Refusée", "Expirée") == "En attente";
-                var ligne = A2Ui.Ligne(B.Texte($"{B.Dt(p, "createdAtUtc")} — {B.Txt(p, "tokenName")} — {B.Txt(p, "summary")} — {B.Etat(p, "status", "En attente", "Approuvée", "Refusée", "Expirée")} {B.Txt(p, "resultNumber")}", false));
+                var ligne = ModuleUi.Ligne(B.Texte($"{B.Dt(p, "createdAtUtc")} — {B.Txt(p, "tokenName")} — {B.Txt(p, "summary")} — {B.Etat(p, "status", "En attente", "Approuvée", "Refusée", "Expirée")} {B.Txt(p, "resultNumber")}", false));
                 if (ouverte)
                 {
-                    ligne.Children.Add(A2Ui.Bouton("Approuver (créer le brouillon)", async (_, __) => await Envoyer(HttpMethod.Post, $"mcp/pending/{id}/approve"), true));
-                    ligne.Children.Add(A2Ui.Bouton("Refuser", async (_, __) => await Envoyer(HttpMethod.Post, $"mcp/pending/{id}/reject"), false));
+                    ligne.Children.Add(ModuleUi.Bouton("Approuver (créer le brouillon)", async (_, __) => await Envoyer(HttpMethod.Post, $"mcp/pending/{id}/approve"), true));
+                    ligne.Children.Add(ModuleUi.Bouton("Refuser", async (_, __) => await Envoyer(HttpMethod.Post, $"mcp/pending/{id}/reject"), false));
                 }
                 _pending.Children.Add(ligne);
             }
             _audit.Children.Clear();
             var appels = await _api.GetTenantAsync<List<System.Text.Json.JsonElement>>("mcp/audit?limit=50") ?? new List<System.Text.Json.JsonElement>();
             foreach (var a in appels)
-                _audit.Children.Add(B.Texte($"{A2Ui.Local(B.Txt(a, "atUtc"), true)} — {B.Txt(a, "tokenName")} — {B.Txt(a, "tool")}{B.Txt(a, "method")} — {B.Txt(a, "outcome")} ({B.Txt(a, "httpStatus")})", B.Txt(a, "outcome") != "ok"));
+                _audit.Children.Add(B.Texte($"{ModuleUi.Local(B.Txt(a, "atUtc"), true)} — {B.Txt(a, "tokenName")} — {B.Txt(a, "tool")}{B.Txt(a, "method")} — {B.Txt(a, "outcome")} ({B.Txt(a, "httpStatus")})", B.Txt(a, "outcome") != "ok"));
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }

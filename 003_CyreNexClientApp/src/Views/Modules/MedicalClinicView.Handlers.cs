@@ -64,17 +64,17 @@ public partial class MedicalClinicView : UserControl
         try
         {
             var r = await _window.GetJsonAsync<JsonElement>($"/api/MedicalVisits/revenue?from={du:yyyy-MM-dd}&to={au:yyyy-MM-dd}");
-            this.FindControl<TextBlock>("RevenueVisitCount")!.Text = A1Commun.Dec(r, "visitCount").ToString("0");
-            this.FindControl<TextBlock>("RevenueTotalBilled")!.Text = $"{A1Commun.Dec(r, "totalBilled"):C2}";
-            this.FindControl<TextBlock>("RevenueTotalCollected")!.Text = $"{A1Commun.Dec(r, "totalCollected"):C2}";
-            this.FindControl<TextBlock>("RevenueOutstanding")!.Text = $"{A1Commun.Dec(r, "outstanding"):C2}";
+            this.FindControl<TextBlock>("RevenueVisitCount")!.Text = ModuleCommun.Dec(r, "visitCount").ToString("0");
+            this.FindControl<TextBlock>("RevenueTotalBilled")!.Text = $"{ModuleCommun.Dec(r, "totalBilled"):C2}";
+            this.FindControl<TextBlock>("RevenueTotalCollected")!.Text = $"{ModuleCommun.Dec(r, "totalCollected"):C2}";
+            this.FindControl<TextBlock>("RevenueOutstanding")!.Text = $"{ModuleCommun.Dec(r, "outstanding"):C2}";
             var detail = this.FindControl<StackPanel>("RevenueDetailPanel")!;
             detail.Children.Clear();
-            foreach (var p in A1Commun.Prop(r, "byPayer").EnumerateArray())
+            foreach (var p in ModuleCommun.Prop(r, "byPayer").EnumerateArray())
                 detail.Children.Add(new TextBlock
                 {
-                    Text = $"{PayeurFr(Enum.Parse<MedicalPayerType>(A1Commun.Str(p, "payerKind")))} : {A1Commun.Dec(p, "visitCount"):0} visite(s) · " +
-                           $"facturé {A1Commun.Dec(p, "billed"):C2} · perçu {A1Commun.Dec(p, "collected"):C2}"
+                    Text = $"{PayeurFr(Enum.Parse<MedicalPayerType>(ModuleCommun.Str(p, "payerKind")))} : {ModuleCommun.Dec(p, "visitCount"):0} visite(s) · " +
+                           $"facturé {ModuleCommun.Dec(p, "billed"):C2} · perçu {ModuleCommun.Dec(p, "collected"):C2}"
                 });
             if (detail.Children.Count == 0)
                 detail.Children.Add(new TextBlock { Text = $"Aucune visite facturable du {du:yyyy-MM-dd} au {au:yyyy-MM-dd}." });

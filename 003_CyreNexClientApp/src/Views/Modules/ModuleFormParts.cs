@@ -35,7 +35,7 @@ internal static class ModuleFormParts
     }
 
     /// <summary>Montant saisi à la québécoise ou non : « 52 000,50 », « 25.5 ». Vide ou illisible → faux.</summary>
-    public static bool TryParseDecimal(string? text, out decimal value) => B4Ui.Saisie(text ?? "", out value);
+    public static bool TryParseDecimal(string? text, out decimal value) => LectureUi.Saisie(text ?? "", out value);
 
     /// <summary>Montant affiché à la québécoise : « 1 234,50 $ ».</summary>
     public static string Money(decimal value) => PaiementsFmt.Argent(value);
@@ -64,7 +64,7 @@ internal static class ModuleFormParts
     }
 
     public static KeyValuePair<string, PayFrequency>[] FrequencyChoices() =>
-        Enum.GetValues<PayFrequency>().Select(f => new KeyValuePair<string, PayFrequency>(A1Commun.FrequenceFr(f.ToString()), f)).ToArray();
+        Enum.GetValues<PayFrequency>().Select(f => new KeyValuePair<string, PayFrequency>(ModuleCommun.FrequenceFr(f.ToString()), f)).ToArray();
 
     public static Window RootDialog(string title) => new()
     {
@@ -73,7 +73,7 @@ internal static class ModuleFormParts
     };
 
     public static TextBlock ModalInfo(string text) =>
-        new() { Text = text, TextWrapping = TextWrapping.Wrap, FontSize = 12, Foreground = A1Commun.Gris };
+        new() { Text = text, TextWrapping = TextWrapping.Wrap, FontSize = 12, Foreground = ModuleCommun.Gris };
 
     /// <summary>Met le titre et l'explication dans la boîte ; les champs s'ajoutent ensuite à la pile rendue.</summary>
     public static StackPanel ModalHost(Window dlg, string heading, Control info)

@@ -12,7 +12,7 @@ internal static class ModuleViewHelper
         new() { Text = text, FontSize = 16, FontWeight = FontWeight.SemiBold, Margin = new Thickness(0, 8, 0, 2), TextWrapping = TextWrapping.Wrap };
 
     public static TextBlock Hint(string text) =>
-        new() { Text = text, FontSize = 12, Foreground = A1Commun.Gris, TextWrapping = TextWrapping.Wrap };
+        new() { Text = text, FontSize = 12, Foreground = ModuleCommun.Gris, TextWrapping = TextWrapping.Wrap };
 
     public static Border BuildCard(Control child, double padding) => new()
     {

@@ -33,20 +33,20 @@ public sealed class OnlinePaymentsView : UserControl
         _lien = new TextBox { IsReadOnly = true, Width = 640, IsVisible = false };
 
         var contenu = new StackPanel { Margin = new Thickness(32, 24), Spacing = 8, MaxWidth = 1100, HorizontalAlignment = HorizontalAlignment.Stretch };
-        contenu.Children.Add(A2Ui.Titre("Paiement en ligne"));
-        contenu.Children.Add(A2Ui.Note("Créez un lien « Payer maintenant » pour une facture impayée et transmettez-le à votre client. Le montant est toujours le solde réel de la facture. Le paiement est rapproché automatiquement à sa réception ; en mode essai, aucun argent réel ne circule."));
+        contenu.Children.Add(ModuleUi.Titre("Paiement en ligne"));
+        contenu.Children.Add(ModuleUi.Note("Créez un lien « Payer maintenant » pour une facture impayée et transmettez-le à votre client. Le montant est toujours le solde réel de la facture. Le paiement est rapproché automatiquement à sa réception ; en mode essai, aucun argent réel ne circule."));
         contenu.Children.Add(_statut);
 
-        contenu.Children.Add(A2Ui.Titre("Modes de paiement offerts"));
+        contenu.Children.Add(ModuleUi.Titre("Modes de paiement offerts"));
         contenu.Children.Add(_fournisseurs);
 
-        contenu.Children.Add(A2Ui.Titre("Nouvelle demande"));
-        contenu.Children.Add(A2Ui.Ligne(_factures, _fournisseur,
-            A2Ui.Bouton("Créer le lien de paiement", OnCreer, primaire: true),
-            A2Ui.Bouton("Actualiser", delegate { _ = ChargerAsync(); })));
+        contenu.Children.Add(ModuleUi.Titre("Nouvelle demande"));
+        contenu.Children.Add(ModuleUi.Ligne(_factures, _fournisseur,
+            ModuleUi.Bouton("Créer le lien de paiement", OnCreer, primaire: true),
+            ModuleUi.Bouton("Actualiser", delegate { _ = ChargerAsync(); })));
         contenu.Children.Add(_lien);
 
-        contenu.Children.Add(A2Ui.Titre("Demandes de paiement"));
+        contenu.Children.Add(ModuleUi.Titre("Demandes de paiement"));
         contenu.Children.Add(_demandes);
 
         Content = new ScrollViewer { Content = contenu };
@@ -84,7 +84,7 @@ public sealed class OnlinePaymentsView : UserControl
             // OnCreer uses to pick the provider id.
             _fourn = actifs.Select(x => (Txt(x, "id"), true)).ToList();
             if (actifs.Count > 0) _fournisseur.SelectedIndex = 0;
-            else _fournisseurs.Children.Add(A2Ui.Note("Aucun mode de paiement n'est configuré sur le serveur : contactez le soutien CyreNex (555 555-0100) pour l'activer."));
+            else _fournisseurs.Children.Add(ModuleUi.Note("Aucun mode de paiement n'est configuré sur le serveur : contactez le soutien CyreNex (555 555-0100) pour l'activer."));
 
             // Factures payables : envoyées, partiellement payées ou en retard, avec un solde.
             var factures = await _api.GetTenantAsync<List<JsonElement>>("invoices?take=200") ?? [];
@@ -106,7 +106,7 @@ public sealed class OnlinePaymentsView : UserControl
             // the error. Requests whose invoice is outside the 200 fetched show an empty number.
             var noms = factures.ToDictionary(x => Txt(x, "id"), x => Txt(x, "number"));
             var demandes = await _api.GetTenantAsync<List<JsonElement>>("online-payments/requests") ?? [];
-            if (demandes.Count == 0) _demandes.Children.Add(A2Ui.Note("Aucune demande de paiement."));
+            if (demandes.Count == 0) _demandes.Children.Add(ModuleUi.Note("Aucune demande de paiement."));
             foreach (var d in demandes)
             {
                 var quand = Txt(d, "paidAtUtc") != "" ? $" le {PaiementsFmt.Instant(Txt(d, "paidAtUtc"))}" : "";

@@ -39,10 +39,10 @@ internal static class PaiementsFmt
     /// <summary>Montant du journal en cents → dollars lisibles.</summary>
     public static string Cents(decimal cents) => Argent(cents / 100m);
 
-    public static string Date(string iso) => A2Ui.Jour(iso);
+    public static string Date(string iso) => ModuleUi.Jour(iso);
 
     /// <summary>Date-heure UTC stockée → heure locale du poste.</summary>
-    public static string Instant(string iso) => A2Ui.Local(iso, false);
+    public static string Instant(string iso) => ModuleUi.Local(iso, false);
 
     /// <summary>Montant saisi (accepte espaces fines, $, virgule décimale).</summary>
     public static bool Montant(string s, out decimal d) =>

@@ -14,7 +14,7 @@ namespace CyreNex.Client.App.Views.Modules;
 public sealed class PartPickerWindow : Window
 {
     private readonly ListBox _pieces = new() { Height = 260 };
-    private readonly TextBlock _etat = new() { FontSize = 12, TextWrapping = TextWrapping.Wrap, Foreground = A1Commun.Gris };
+    private readonly TextBlock _etat = new() { FontSize = 12, TextWrapping = TextWrapping.Wrap, Foreground = ModuleCommun.Gris };
     private readonly TextBox _numero = new() { PlaceholderText = "N° de pièce" };
     private readonly TextBox _marque = new() { PlaceholderText = "Marque" };
     private readonly TextBox _prix = new() { PlaceholderText = "Prix unitaire" };

@@ -18,16 +18,16 @@ public sealed class PayEquityView : UserControl
     private readonly TenantApiClient _api = new(AppState.Current);
     private readonly TextBlock _statut = new() { Opacity = 0.8, TextWrapping = TextWrapping.Wrap };
 
-    private readonly TextBox _catNom = A2Ui.Champ("Catégorie d'emplois *", 220);
-    private readonly TextBox _catF = A2Ui.Champ("Femmes", 80);
-    private readonly TextBox _catH = A2Ui.Champ("Hommes", 80);
-    private readonly TextBox _catSal = A2Ui.Champ("Salaire annuel moyen", 150);
-    private readonly TextBox _facNom = A2Ui.Champ("Facteur *", 220);
-    private readonly TextBox _facPoids = A2Ui.Champ("Pondération", 100);
+    private readonly TextBox _catNom = ModuleUi.Champ("Catégorie d'emplois *", 220);
+    private readonly TextBox _catF = ModuleUi.Champ("Femmes", 80);
+    private readonly TextBox _catH = ModuleUi.Champ("Hommes", 80);
+    private readonly TextBox _catSal = ModuleUi.Champ("Salaire annuel moyen", 150);
+    private readonly TextBox _facNom = ModuleUi.Champ("Facteur *", 220);
+    private readonly TextBox _facPoids = ModuleUi.Champ("Pondération", 100);
     private readonly ComboBox _facDim = new() { Width = 170 };
     private readonly ComboBox _scCat = new() { Width = 220 };
     private readonly ComboBox _scFac = new() { Width = 220 };
-    private readonly TextBox _scPts = A2Ui.Champ("Points", 80);
+    private readonly TextBox _scPts = ModuleUi.Champ("Points", 80);
     private readonly StackPanel _cats = new() { Spacing = 3 };
     private readonly StackPanel _facs = new() { Spacing = 3 };
     private readonly StackPanel _analyse = new() { Spacing = 3 };
@@ -42,23 +42,23 @@ public sealed class PayEquityView : UserControl
         _facDim.ItemsSource = new[] { "Qualifications", "Responsabilités", "Efforts", "Conditions" };
         _facDim.SelectedIndex = 0;
         var root = new StackPanel { Margin = new Thickness(32, 24), Spacing = 8, MaxWidth = 1100, HorizontalAlignment = HorizontalAlignment.Left };
-        root.Children.Add(A2Ui.Titre("Équité salariale"));
-        root.Children.Add(A2Ui.Note("Aide à la tenue du dossier (catégories, facteurs, comparaison, ajustements, affichage). Ne remplace pas un avis juridique ni la méthode complète de la CNESST : valeurs légales à confirmer à la source officielle (cnesst.gouv.qc.ca)."));
+        root.Children.Add(ModuleUi.Titre("Équité salariale"));
+        root.Children.Add(ModuleUi.Note("Aide à la tenue du dossier (catégories, facteurs, comparaison, ajustements, affichage). Ne remplace pas un avis juridique ni la méthode complète de la CNESST : valeurs légales à confirmer à la source officielle (cnesst.gouv.qc.ca)."));
         root.Children.Add(_statut);
-        root.Children.Add(A2Ui.Titre("1. Catégories d'emplois"));
-        root.Children.Add(A2Ui.Ligne(_catNom, _catF, _catH, _catSal, A2Ui.Bouton("Ajouter", OnAddCat)));
+        root.Children.Add(ModuleUi.Titre("1. Catégories d'emplois"));
+        root.Children.Add(ModuleUi.Ligne(_catNom, _catF, _catH, _catSal, ModuleUi.Bouton("Ajouter", OnAddCat)));
         root.Children.Add(_cats);
-        root.Children.Add(A2Ui.Titre("2. Facteurs d'évaluation (Qualifications, Responsabilités, Efforts, Conditions)"));
-        root.Children.Add(A2Ui.Ligne(_facNom, _facDim, _facPoids, A2Ui.Bouton("Ajouter", OnAddFac)));
+        root.Children.Add(ModuleUi.Titre("2. Facteurs d'évaluation (Qualifications, Responsabilités, Efforts, Conditions)"));
+        root.Children.Add(ModuleUi.Ligne(_facNom, _facDim, _facPoids, ModuleUi.Bouton("Ajouter", OnAddFac)));
         root.Children.Add(_facs);
-        root.Children.Add(A2Ui.Titre("3. Pointage"));
-        root.Children.Add(A2Ui.Ligne(_scCat, _scFac, _scPts, A2Ui.Bouton("Enregistrer le pointage", OnScore)));
-        root.Children.Add(A2Ui.Titre("4. Comparaison"));
-        root.Children.Add(A2Ui.Ligne(A2Ui.Bouton("Actualiser l'analyse", async (_, _) => await ChargerAsync(), false), A2Ui.Bouton("Proposer les ajustements", OnGenerate)));
+        root.Children.Add(ModuleUi.Titre("3. Pointage"));
+        root.Children.Add(ModuleUi.Ligne(_scCat, _scFac, _scPts, ModuleUi.Bouton("Enregistrer le pointage", OnScore)));
+        root.Children.Add(ModuleUi.Titre("4. Comparaison"));
+        root.Children.Add(ModuleUi.Ligne(ModuleUi.Bouton("Actualiser l'analyse", async (_, _) => await ChargerAsync(), false), ModuleUi.Bouton("Proposer les ajustements", OnGenerate)));
         root.Children.Add(_analyse);
         root.Children.Add(_ajust);
-        root.Children.Add(A2Ui.Titre("5. Rapport d'affichage"));
-        root.Children.Add(A2Ui.Ligne(A2Ui.Bouton("Prévisualiser", async (_, _) => await Rapport(false), false), A2Ui.Bouton("Afficher (figer le rapport)", async (_, _) => await Rapport(true))));
+        root.Children.Add(ModuleUi.Titre("5. Rapport d'affichage"));
+        root.Children.Add(ModuleUi.Ligne(ModuleUi.Bouton("Prévisualiser", async (_, _) => await Rapport(false), false), ModuleUi.Bouton("Afficher (figer le rapport)", async (_, _) => await Rapport(true))));
         root.Children.Add(_rapport);
         Content = new ScrollViewer { Content = root };
         // The first load is started without awaiting it; ChargerAsync catches its own errors, so
@@ -77,7 +77,7 @@ public sealed class PayEquityView : UserControl
 
     /// <summary>
     /// Predominance can come as a number (1 = Female, 2 = Male, anything else Mixed) or as a
-    /// string; the English label is then passed through A2Ui.Fr for display.
+    /// string; the English label is then passed through ModuleUi.Fr for display.
     /// </summary>
     private static string Pred(JsonElement e, string p)
         => !e.TryGetProperty(p, out var v) ? ""
@@ -115,8 +115,8 @@ public sealed class PayEquityView : UserControl
             {
                 var k = c.GetProperty("category");
                 var id = Guid.Parse(Txt(k, "id"));
-                var row = A2Ui.Ligne(new TextBlock { Text = $"{Txt(k, "name")} — F {Txt(k, "femaleCount")} / H {Txt(k, "maleCount")} — {Dec(Txt(k, "annualSalary")):N2} $ — prédominance {A2Ui.Fr(Pred(c, "predominance"))}", VerticalAlignment = VerticalAlignment.Center });
-                row.Children.Add(A2Ui.Bouton("Supprimer", async (_, _) => { if (await ConfirmerSuppression.DemanderAsync(this, "Supprimer la catégorie", $"Supprimer la catégorie « {Txt(k, "name")} » et ses pointages ?", "Supprimer")) await Suppr($"pay-equity/categories/{id}"); }, false));
+                var row = ModuleUi.Ligne(new TextBlock { Text = $"{Txt(k, "name")} — F {Txt(k, "femaleCount")} / H {Txt(k, "maleCount")} — {Dec(Txt(k, "annualSalary")):N2} $ — prédominance {ModuleUi.Fr(Pred(c, "predominance"))}", VerticalAlignment = VerticalAlignment.Center });
+                row.Children.Add(ModuleUi.Bouton("Supprimer", async (_, _) => { if (await ConfirmerSuppression.DemanderAsync(this, "Supprimer la catégorie", $"Supprimer la catégorie « {Txt(k, "name")} » et ses pointages ?", "Supprimer")) await Suppr($"pay-equity/categories/{id}"); }, false));
                 _cats.Children.Add(row);
             }
             var facs = await _api.GetTenantAsync<List<JsonElement>>("pay-equity/factors") ?? new();
@@ -124,8 +124,8 @@ public sealed class PayEquityView : UserControl
             foreach (var f in facs)
             {
                 var id = Guid.Parse(Txt(f, "id"));
-                var row = A2Ui.Ligne(new TextBlock { Text = $"{Txt(f, "dimension")} — {Txt(f, "name")} (pondération {Txt(f, "weight")})", VerticalAlignment = VerticalAlignment.Center });
-                row.Children.Add(A2Ui.Bouton("Supprimer", async (_, _) => { if (await ConfirmerSuppression.DemanderAsync(this, "Supprimer le facteur", $"Supprimer le facteur « {Txt(f, "name")} » et ses pointages ?", "Supprimer")) await Suppr($"pay-equity/factors/{id}"); }, false));
+                var row = ModuleUi.Ligne(new TextBlock { Text = $"{Txt(f, "dimension")} — {Txt(f, "name")} (pondération {Txt(f, "weight")})", VerticalAlignment = VerticalAlignment.Center });
+                row.Children.Add(ModuleUi.Bouton("Supprimer", async (_, _) => { if (await ConfirmerSuppression.DemanderAsync(this, "Supprimer le facteur", $"Supprimer le facteur « {Txt(f, "name")} » et ses pointages ?", "Supprimer")) await Suppr($"pay-equity/factors/{id}"); }, false));
                 _facs.Children.Add(row);
             }
             // Resetting ItemsSource after every reload clears the current selection, so a category
@@ -144,7 +144,7 @@ public sealed class PayEquityView : UserControl
                 // An empty comparison salary is shown as "n/d" rather than 0 $, so a missing
                 // comparator is not mistaken for a zero salary.
                 var comp = Txt(r, "salaireComparaison") == "" ? "n/d" : $"{Dec(Txt(r, "salaireComparaison")):N2} $";
-                var tb = new TextBlock { Text = $"{Txt(r, "name")} — {A2Ui.Fr(Pred(r, "predominance"))} — valeur {Dec(Txt(r, "valeur")):0.##} — {Dec(Txt(r, "salaire")):N2} $ — comparaison {comp} — écart {ecart:N2} $ ({Txt(r, "methode")})" };
+                var tb = new TextBlock { Text = $"{Txt(r, "name")} — {ModuleUi.Fr(Pred(r, "predominance"))} — valeur {Dec(Txt(r, "valeur")):0.##} — {Dec(Txt(r, "salaire")):N2} $ — comparaison {comp} — écart {ecart:N2} $ ({Txt(r, "methode")})" };
                 // A positive gap is shown in red.
                 if (ecart > 0) tb.Foreground = Brushes.Firebrick;
                 _analyse.Children.Add(tb);
@@ -164,11 +164,11 @@ public sealed class PayEquityView : UserControl
                     : 1;
                 var amt = Dec(Txt(x, "annualAmount"));
                 var note = Txt(x, "note");
-                var row = A2Ui.Ligne(new TextBlock { Text = $"Ajustement — {nom} — {amt:N2} $/an — {A2Ui.Fr(st == 1 ? "Proposed" : st == 2 ? "Approved" : "Applied")}", VerticalAlignment = VerticalAlignment.Center });
+                var row = ModuleUi.Ligne(new TextBlock { Text = $"Ajustement — {nom} — {amt:N2} $/an — {ModuleUi.Fr(st == 1 ? "Proposed" : st == 2 ? "Approved" : "Applied")}", VerticalAlignment = VerticalAlignment.Center });
                 // Only Proposed and Approved rows get a button. Each click moves the status up one
                 // step (1 → 2, 2 → 3) and sends back the amount and note unchanged, with today's
                 // date as the effective date.
-                if (st < 3) row.Children.Add(A2Ui.Bouton(st == 1 ? "Approuver" : "Marquer appliqué", async (_, _) =>
+                if (st < 3) row.Children.Add(ModuleUi.Bouton(st == 1 ? "Approuver" : "Marquer appliqué", async (_, _) =>
                 {
                     try { await _api.SendTenantAsync<JsonElement?>(HttpMethod.Put, $"pay-equity/adjustments/{id}", new { status = st + 1, annualAmount = amt, effectiveDate = DateTime.Today, note }); await ChargerAsync(); }
                     catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
@@ -249,7 +249,7 @@ public sealed class PayEquityView : UserControl
             // review date shown.
             var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, $"pay-equity/posting?post={(figer ? "true" : "false")}", null);
             _rapport.Text = Txt(r, "report");
-            if (figer) _statut.Text = "Rapport figé. Prochaine évaluation du maintien : " + A2Ui.Local(Txt(r, "nextReviewDueUtc"), false) + ".";
+            if (figer) _statut.Text = "Rapport figé. Prochaine évaluation du maintien : " + ModuleUi.Local(Txt(r, "nextReviewDueUtc"), false) + ".";
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }

@@ -20,8 +20,8 @@ public sealed partial class PayrollCompleteView
     private static readonly CultureInfo Fr = CultureInfo.GetCultureInfo("fr-CA");
     private static readonly PayFrequency[] PayFrequencies = Enum.GetValues<PayFrequency>();
 
-    private readonly HttpClient _client = A1Commun.NewHttp();
-    private static string DirectorBase => A1Commun.Api("").TrimEnd('/');
+    private readonly HttpClient _client = ModuleCommun.NewHttp();
+    private static string DirectorBase => ModuleCommun.Api("").TrimEnd('/');
 
     private List<EmployeeInfo> _employees = new();
     private List<PeriodInfo> _periods = new();
@@ -66,9 +66,9 @@ public sealed partial class PayrollCompleteView
         try
         {
             using var http = NewHttp();
-            var emp = await http.GetAsync(A1Commun.Api("payroll/employees"));
+            var emp = await http.GetAsync(ModuleCommun.Api("payroll/employees"));
             if (!emp.IsSuccessStatusCode) { ShowStatus(await PaieCommun.DecrireAsync(emp), true); return; }
-            var per = await http.GetAsync(A1Commun.Api("payroll/periods"));
+            var per = await http.GetAsync(ModuleCommun.Api("payroll/periods"));
             if (!per.IsSuccessStatusCode) { ShowStatus(await PaieCommun.DecrireAsync(per), true); return; }
             _employees = await emp.Content.ReadFromJsonAsync<List<EmployeeInfo>>(TenantApiClient.Json) ?? new();
             _periods = (await per.Content.ReadFromJsonAsync<List<PeriodInfo>>(TenantApiClient.Json) ?? new())
@@ -122,7 +122,7 @@ public sealed partial class PayrollCompleteView
     private void ShowStatus(string text, bool isError = false)
     {
         StatusText.Text = text;
-        StatusText.Foreground = isError ? A1Commun.Rouge : A1Commun.Encre;
+        StatusText.Foreground = isError ? ModuleCommun.Rouge : ModuleCommun.Encre;
         StatusText.IsVisible = true;
     }
 
@@ -135,7 +135,7 @@ public sealed partial class PayrollCompleteView
     };
 
     private static TextBlock NewErrorText() =>
-        new() { Foreground = A1Commun.Rouge, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(24, 4) };
+        new() { Foreground = ModuleCommun.Rouge, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(24, 4) };
 
     private static Control DialogLayout(Control body, TextBlock error, Button cancel, Button ok) =>
         Rows("*,Auto,Auto", new ScrollViewer { Content = body }, error, Buttons(cancel, ok));
@@ -160,17 +160,17 @@ public sealed partial class PayrollCompleteView
 
     private static void avertir(TextBlock error, string message) { error.Text = message; error.IsVisible = true; }
 
-    // ---------- HTTP et lecture JSON (A1Commun) ----------
+    // ---------- HTTP et lecture JSON (ModuleCommun) ----------
 
-    private static HttpClient NewHttp() => A1Commun.NewHttp();
+    private static HttpClient NewHttp() => ModuleCommun.NewHttp();
     private static string ApiBase() => AppState.Current.ApiBaseUrl.TrimEnd('/');
-    private static string Str(JsonElement e, string p) => A1Commun.Str(e, p);
-    private static decimal Dec(JsonElement e, string p) => A1Commun.Dec(e, p);
-    private static int Int(JsonElement e, string p) => (int)A1Commun.Dec(e, p);
-    private static bool Bool(JsonElement e, string p) => B4Ui.Bool(e, p);
+    private static string Str(JsonElement e, string p) => ModuleCommun.Str(e, p);
+    private static decimal Dec(JsonElement e, string p) => ModuleCommun.Dec(e, p);
+    private static int Int(JsonElement e, string p) => (int)ModuleCommun.Dec(e, p);
+    private static bool Bool(JsonElement e, string p) => LectureUi.Bool(e, p);
 
     private static T EnumOf<T>(JsonElement e, string p, T fallback) where T : struct, Enum =>
-        A1Commun.Prop(e, p) is { ValueKind: JsonValueKind.Number } n ? (T)Enum.ToObject(typeof(T), n.GetInt32())
+        ModuleCommun.Prop(e, p) is { ValueKind: JsonValueKind.Number } n ? (T)Enum.ToObject(typeof(T), n.GetInt32())
         : Enum.TryParse<T>(Str(e, p), out var v) ? v : fallback;
 
     /// <summary>Montant saisi ; vide ou illisible → null.</summary>
@@ -180,7 +180,7 @@ public sealed partial class PayrollCompleteView
 
     private static string Num(decimal d) => d.ToString("0.##", Fr);
     private static string DateText(DateTime d) => d.ToString("d MMM yyyy", Fr);
-    private static string FrequencyLabel(PayFrequency f) => A1Commun.FrequenceFr(f.ToString());
+    private static string FrequencyLabel(PayFrequency f) => ModuleCommun.FrequenceFr(f.ToString());
 
     private static int FrequencyToDays(PayFrequency f) => f switch
     {

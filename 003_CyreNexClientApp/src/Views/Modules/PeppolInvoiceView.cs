@@ -13,9 +13,9 @@ public sealed class PeppolInvoiceView : UserControl
 {
     private readonly TenantApiClient _api = new(AppState.Current);
     private readonly TextBlock _statut = new() { Opacity = 0.9, TextWrapping = TextWrapping.Wrap };
-    private readonly TextBox _monSchema = A2Ui.Champ("Schéma (4 chiffres)", 150), _maValeur = A2Ui.Champ("Mon identifiant Peppol", 260);
-    private readonly TextBox _clSchema = A2Ui.Champ("Schéma client", 130), _clValeur = A2Ui.Champ("Identifiant Peppol du client", 260);
-    private readonly TextBox _refAch = A2Ui.Champ("Référence de l'acheteur", 220);
+    private readonly TextBox _monSchema = ModuleUi.Champ("Schéma (4 chiffres)", 150), _maValeur = ModuleUi.Champ("Mon identifiant Peppol", 260);
+    private readonly TextBox _clSchema = ModuleUi.Champ("Schéma client", 130), _clValeur = ModuleUi.Champ("Identifiant Peppol du client", 260);
+    private readonly TextBox _refAch = ModuleUi.Champ("Référence de l'acheteur", 220);
     private readonly ComboBox _factures = new() { Width = 420 };
     private readonly StackPanel _resultat = new() { Spacing = 3 };
     private List<(Guid id, Guid customerId, string numero)> _liste = new();
@@ -23,7 +23,7 @@ public sealed class PeppolInvoiceView : UserControl
     public PeppolInvoiceView()
     {
         var racine = new StackPanel { Margin = new Avalonia.Thickness(32, 24), Spacing = 8, MaxWidth = 1100, HorizontalAlignment = HorizontalAlignment.Center };
-        racine.Children.Add(A2Ui.Titre("Facture électronique Peppol"));
+        racine.Children.Add(ModuleUi.Titre("Facture électronique Peppol"));
         racine.Children.Add(new Border
         {
             BorderThickness = new Avalonia.Thickness(1), BorderBrush = Brushes.DarkOrange, Padding = new Avalonia.Thickness(10), CornerRadius = new Avalonia.CornerRadius(6),
@@ -31,13 +31,13 @@ public sealed class PeppolInvoiceView : UserControl
         });
         racine.Children.Add(_statut);
 
-        racine.Children.Add(A2Ui.Titre("Mon adresse Peppol"));
-        racine.Children.Add(A2Ui.Ligne(_monSchema, _maValeur, A2Ui.Bouton("Enregistrer", OnSaveOwn, true)));
+        racine.Children.Add(ModuleUi.Titre("Mon adresse Peppol"));
+        racine.Children.Add(ModuleUi.Ligne(_monSchema, _maValeur, ModuleUi.Bouton("Enregistrer", OnSaveOwn, true)));
 
-        racine.Children.Add(A2Ui.Titre("Facture"));
-        racine.Children.Add(A2Ui.Ligne(_factures, A2Ui.Bouton("Actualiser", (_, _) => _ = ChargerFacturesAsync(), false)));
-        racine.Children.Add(A2Ui.Ligne(_clSchema, _clValeur, A2Ui.Bouton("Enregistrer l'adresse du client", OnSaveClient, false)));
-        racine.Children.Add(A2Ui.Ligne(_refAch, A2Ui.Bouton("Valider", OnValidate, true), A2Ui.Bouton("Exporter le fichier XML", OnExport, false)));
+        racine.Children.Add(ModuleUi.Titre("Facture"));
+        racine.Children.Add(ModuleUi.Ligne(_factures, ModuleUi.Bouton("Actualiser", (_, _) => _ = ChargerFacturesAsync(), false)));
+        racine.Children.Add(ModuleUi.Ligne(_clSchema, _clValeur, ModuleUi.Bouton("Enregistrer l'adresse du client", OnSaveClient, false)));
+        racine.Children.Add(ModuleUi.Ligne(_refAch, ModuleUi.Bouton("Valider", OnValidate, true), ModuleUi.Bouton("Exporter le fichier XML", OnExport, false)));
         racine.Children.Add(_resultat);
 
         _factures.SelectionChanged += async (_, _) => await ChargerClientAsync();
@@ -180,7 +180,7 @@ public sealed class PeppolInvoiceView : UserControl
             // If the download fails, the status shows the error, and then validation runs again so
             // the listed problems explain the refusal.
             var bytes = await _api.DownloadTenantAsync($"peppol/invoices/{id}/xml{RefQuery}");
-            await A2Ui.EnregistrerAsync(this, "peppol-" + numero + ".xml", bytes);
+            await ModuleUi.EnregistrerAsync(this, "peppol-" + numero + ".xml", bytes);
         }
         catch (Exception ex)
         {

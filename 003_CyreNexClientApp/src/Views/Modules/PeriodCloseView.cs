@@ -27,17 +27,17 @@ public sealed class PeriodCloseView : UserControl
     public PeriodCloseView()
     {
         _statut = new TextBlock { Opacity = 0.85, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
-        _annee = A2Ui.Champ("Année", 90);
-        _motif = A2Ui.Champ("Motif / note (dispense, réouverture)", 360);
+        _annee = ModuleUi.Champ("Année", 90);
+        _motif = ModuleUi.Champ("Motif / note (dispense, réouverture)", 360);
         _periodes = new StackPanel { Spacing = 3 };
         _detail = new StackPanel { Spacing = 4 };
         _annee.Text = DateTime.Today.Year.ToString();
 
         var panel = new StackPanel { Margin = new Thickness(32, 24), Spacing = 8, MaxWidth = 1100, HorizontalAlignment = HorizontalAlignment.Left };
-        panel.Children.Add(A2Ui.Titre("Clôture de période"));
-        panel.Children.Add(A2Ui.Note("Chaque tâche est calculée depuis vos données (rapprochements, TPS/TVQ, paie, amortissements, comptes de transit). Une période close refuse toute écriture au grand livre ; seul un administrateur peut la rouvrir, avec un motif tracé."));
+        panel.Children.Add(ModuleUi.Titre("Clôture de période"));
+        panel.Children.Add(ModuleUi.Note("Chaque tâche est calculée depuis vos données (rapprochements, TPS/TVQ, paie, amortissements, comptes de transit). Une période close refuse toute écriture au grand livre ; seul un administrateur peut la rouvrir, avec un motif tracé."));
         panel.Children.Add(_statut);
-        panel.Children.Add(A2Ui.Ligne(_annee, A2Ui.Bouton("Afficher l'année", async (_, _) => await ChargerAnneeAsync(), true)));
+        panel.Children.Add(ModuleUi.Ligne(_annee, ModuleUi.Bouton("Afficher l'année", async (_, _) => await ChargerAnneeAsync(), true)));
         panel.Children.Add(_periodes);
         panel.Children.Add(_detail);
         Content = new ScrollViewer { Content = panel };
@@ -69,7 +69,7 @@ public sealed class PeriodCloseView : UserControl
                     // int.Parse throws if index is absent, since T returns an empty string for it;
                     // the catch below then shows the error instead of the list.
                     var periodeIndex = int.Parse(T(p, "index"));
-                    var bouton = A2Ui.Bouton((T(p, "status") == "closed" ? "🔒 " : "") + T(p, "libelle"),
+                    var bouton = ModuleUi.Bouton((T(p, "status") == "closed" ? "🔒 " : "") + T(p, "libelle"),
                         async (_, _) => await OuvrirAsync(periodeKind, periodeIndex));
                     bouton.Margin = new Thickness(0, 0, 6, 6);
                     ligne.Children.Add(bouton);
@@ -108,10 +108,10 @@ public sealed class PeriodCloseView : UserControl
         var id = Guid.Parse(T(d, "id"));
         var close = T(d, "status") == "closed";
         var closedAt = T(d, "closedAtUtc");
-        _detail.Children.Add(A2Ui.Titre(
-            $"{T(d, "libelle")} — " + (close ? $"CLOSE le {A2Ui.Local(closedAt, false)} par {T(d, "closedByEmail")}" : "ouverte")));
+        _detail.Children.Add(ModuleUi.Titre(
+            $"{T(d, "libelle")} — " + (close ? $"CLOSE le {ModuleUi.Local(closedAt, false)} par {T(d, "closedByEmail")}" : "ouverte")));
         if (!close && T(d, "reopenReason") != "")
-            _detail.Children.Add(A2Ui.Note($"Dernière réouverture par {T(d, "reopenedByEmail")} : {T(d, "reopenReason")}"));
+            _detail.Children.Add(ModuleUi.Note($"Dernière réouverture par {T(d, "reopenedByEmail")} : {T(d, "reopenReason")}"));
 
         foreach (var t in d.GetProperty("taches").EnumerateArray())
         {
@@ -127,7 +127,7 @@ public sealed class PeriodCloseView : UserControl
                 MaxWidth = 640,
             };
             if (etat == "a_faire") texte.Foreground = Brushes.Firebrick;
-            var ligne = A2Ui.Ligne(texte);
+            var ligne = ModuleUi.Ligne(texte);
             // A closed period gets no attest or waive buttons, matching the server's refusal to
             // write into it.
             if (!close)
@@ -135,12 +135,12 @@ public sealed class PeriodCloseView : UserControl
                 // Tasks marked auto are computed by the server, so only manual ones can be
                 // attested or have their attestation withdrawn.
                 if (!auto)
-                    ligne.Children.Add(A2Ui.Bouton(etat == "fait" ? "Retirer l'attestation" : "Attester",
+                    ligne.Children.Add(ModuleUi.Bouton(etat == "fait" ? "Retirer l'attestation" : "Attester",
                         async (_, _) => await Attester(id, cle, attested: etat != "fait", waived: false), primaire: etat != "fait"));
                 // Waiving is offered only for unfinished tasks; the reason is taken from the
                 // shared motif field.
                 if (etat is "a_faire" or "en_cours")
-                    ligne.Children.Add(A2Ui.Bouton("Dispenser (motif)", async (_, _) => await Attester(id, cle, attested: false, waived: true)));
+                    ligne.Children.Add(ModuleUi.Bouton("Dispenser (motif)", async (_, _) => await Attester(id, cle, attested: false, waived: true)));
             }
             _detail.Children.Add(ligne);
         }
@@ -148,23 +148,23 @@ public sealed class PeriodCloseView : UserControl
         // The blocking list is shown only for an open period, since a closed one has nothing left
         // to do.
         if (d.GetProperty("bloquantes").GetArrayLength() > 0 && !close)
-            _detail.Children.Add(A2Ui.Note("Reste à faire avant de fermer : " + string.Join(" ; ",
+            _detail.Children.Add(ModuleUi.Note("Reste à faire avant de fermer : " + string.Join(" ; ",
                 d.GetProperty("bloquantes").EnumerateArray().Select(x => x.GetString()))));
 
-        _detail.Children.Add(A2Ui.Ligne(_motif));
-        var actions = A2Ui.Ligne(A2Ui.Bouton("Actualiser", async (_, _) => await OuvrirAsync(_kind!, _index)));
+        _detail.Children.Add(ModuleUi.Ligne(_motif));
+        var actions = ModuleUi.Ligne(ModuleUi.Bouton("Actualiser", async (_, _) => await OuvrirAsync(_kind!, _index)));
         if (!close)
-            actions.Children.Add(A2Ui.Bouton("Fermer la période", async (_, _) => await Action(id, "close", null), d.GetProperty("peutFermer").GetBoolean()));
+            actions.Children.Add(ModuleUi.Bouton("Fermer la période", async (_, _) => await Action(id, "close", null), d.GetProperty("peutFermer").GetBoolean()));
         else
-            actions.Children.Add(A2Ui.Bouton("Rouvrir (motif obligatoire)", async (_, _) => await Action(id, "reopen", new { reason = _motif.Text })));
+            actions.Children.Add(ModuleUi.Bouton("Rouvrir (motif obligatoire)", async (_, _) => await Action(id, "reopen", new { reason = _motif.Text })));
         _detail.Children.Add(actions);
 
         // Only the first eight log entries are shown, in the order the server sends them.
         foreach (var j in d.GetProperty("journal").EnumerateArray().Take(8))
         {
             var at = T(j, "atUtc");
-            _detail.Children.Add(A2Ui.Note(
-                $"{A2Ui.Local(at, true)} — {T(j, "action")} — {T(j, "byEmail")} — {T(j, "detail")}"));
+            _detail.Children.Add(ModuleUi.Note(
+                $"{ModuleUi.Local(at, true)} — {T(j, "action")} — {T(j, "byEmail")} — {T(j, "detail")}"));
         }
     }
 

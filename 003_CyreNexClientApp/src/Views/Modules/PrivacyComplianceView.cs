@@ -19,24 +19,24 @@ public sealed class PrivacyComplianceView : UserControl
     private readonly TextBlock _statut = new() { Opacity = 0.8 };
 
     // Responsable
-    private readonly TextBox _offNom = A2Ui.Champ("Nom du responsable *", 220);
-    private readonly TextBox _offTitre = A2Ui.Champ("Titre", 160);
-    private readonly TextBox _offCourriel = A2Ui.Champ("Courriel *", 220);
-    private readonly TextBox _offTel = A2Ui.Champ("Téléphone", 140);
+    private readonly TextBox _offNom = ModuleUi.Champ("Nom du responsable *", 220);
+    private readonly TextBox _offTitre = ModuleUi.Champ("Titre", 160);
+    private readonly TextBox _offCourriel = ModuleUi.Champ("Courriel *", 220);
+    private readonly TextBox _offTel = ModuleUi.Champ("Téléphone", 140);
 
     // Demande
     private readonly ComboBox _type = new() { Width = 120 };
     private readonly ComboBox _genre = new() { Width = 130 };
     private readonly ComboBox _personne = new() { Width = 240 };
-    private readonly TextBox _demandeur = A2Ui.Champ("Courriel du demandeur", 220);
-    private readonly TextBox _notes = A2Ui.Champ("Notes", 260);
+    private readonly TextBox _demandeur = ModuleUi.Champ("Courriel du demandeur", 220);
+    private readonly TextBox _notes = ModuleUi.Champ("Notes", 260);
     private readonly StackPanel _demandes = new() { Spacing = 4 };
 
     // Incidents
     private readonly StackPanel _incidents = new() { Spacing = 4 };
-    private readonly TextBox _incDesc = A2Ui.Champ("Description de l'incident *", 360);
-    private readonly TextBox _incTypes = A2Ui.Champ("Renseignements visés", 220);
-    private readonly TextBox _incNb = A2Ui.Champ("Nb personnes", 100);
+    private readonly TextBox _incDesc = ModuleUi.Champ("Description de l'incident *", 360);
+    private readonly TextBox _incTypes = ModuleUi.Champ("Renseignements visés", 220);
+    private readonly TextBox _incNb = ModuleUi.Champ("Nb personnes", 100);
 
     private List<(Guid id, string nom)> _gens = new();
 
@@ -51,29 +51,29 @@ public sealed class PrivacyComplianceView : UserControl
         _type.SelectionChanged += async (_, _) => await ChargerPersonnesAsync();
 
         var panel = new StackPanel { Margin = new Avalonia.Thickness(32, 24), Spacing = 8, MaxWidth = 1100, HorizontalAlignment = HorizontalAlignment.Stretch };
-        panel.Children.Add(A2Ui.Titre("Conformité Loi 25"));
-        panel.Children.Add(A2Ui.Note("Aide à la tenue de dossiers (responsable, demandes, portabilité, incidents). Ne remplace pas un avis juridique ; délais et durées à confirmer aux sources officielles (Commission d'accès à l'information)."));
+        panel.Children.Add(ModuleUi.Titre("Conformité Loi 25"));
+        panel.Children.Add(ModuleUi.Note("Aide à la tenue de dossiers (responsable, demandes, portabilité, incidents). Ne remplace pas un avis juridique ; délais et durées à confirmer aux sources officielles (Commission d'accès à l'information)."));
         // La politique de confidentialité publiée (PrivacyView), dans sa propre fenêtre.
-        panel.Children.Add(A2Ui.Bouton("Politique de confidentialité", (_, _) =>
+        panel.Children.Add(ModuleUi.Bouton("Politique de confidentialité", (_, _) =>
         {
             if (TopLevel.GetTopLevel(this) is Window w)
                 new Window { Title = "Politique de confidentialité", Width = 980, Height = 760, Content = new PrivacyView() }.Show(w);
         }));
         panel.Children.Add(_statut);
 
-        panel.Children.Add(A2Ui.Titre("Responsable de la protection des renseignements personnels"));
-        panel.Children.Add(A2Ui.Ligne(_offNom, _offTitre, _offCourriel, _offTel,
-            A2Ui.Bouton("Enregistrer", OnSaveOfficer)));
+        panel.Children.Add(ModuleUi.Titre("Responsable de la protection des renseignements personnels"));
+        panel.Children.Add(ModuleUi.Ligne(_offNom, _offTitre, _offCourriel, _offTel,
+            ModuleUi.Bouton("Enregistrer", OnSaveOfficer)));
 
-        panel.Children.Add(A2Ui.Titre("Demandes d'accès, de rectification, de portabilité"));
-        panel.Children.Add(A2Ui.Ligne(_genre, _type, _personne, _demandeur, _notes,
-            A2Ui.Bouton("Enregistrer la demande", OnAddRequest)));
+        panel.Children.Add(ModuleUi.Titre("Demandes d'accès, de rectification, de portabilité"));
+        panel.Children.Add(ModuleUi.Ligne(_genre, _type, _personne, _demandeur, _notes,
+            ModuleUi.Bouton("Enregistrer la demande", OnAddRequest)));
         panel.Children.Add(_demandes);
 
-        panel.Children.Add(A2Ui.Titre("Registre des incidents de confidentialité"));
-        panel.Children.Add(A2Ui.Ligne(_incDesc, _incTypes, _incNb,
-            A2Ui.Bouton("Consigner l'incident", OnAddIncident),
-            A2Ui.Bouton("Exporter le registre (CSV)", async (s, _) => await Telecharger(s!, "privacy/incidents/register?format=csv", "registre-incidents.csv"), false)));
+        panel.Children.Add(ModuleUi.Titre("Registre des incidents de confidentialité"));
+        panel.Children.Add(ModuleUi.Ligne(_incDesc, _incTypes, _incNb,
+            ModuleUi.Bouton("Consigner l'incident", OnAddIncident),
+            ModuleUi.Bouton("Exporter le registre (CSV)", async (s, _) => await Telecharger(s!, "privacy/incidents/register?format=csv", "registre-incidents.csv"), false)));
         panel.Children.Add(_incidents);
 
         Content = new ScrollViewer { Content = panel };
@@ -126,7 +126,7 @@ public sealed class PrivacyComplianceView : UserControl
             ? (v.ValueKind == JsonValueKind.String ? v.GetString() ?? "" : v.ToString())
             : "";
 
-    private static string Dt(JsonElement e, string p) => A2Ui.Local(Txt(e, p));
+    private static string Dt(JsonElement e, string p) => ModuleUi.Local(Txt(e, p));
 
     /// <summary>
     /// Enum fields are read whether the server sends them as numbers or as names. Name matching
@@ -205,7 +205,7 @@ public sealed class PrivacyComplianceView : UserControl
     {
         _demandes.Children.Clear();
         var l = await _api.GetTenantAsync<List<JsonElement>>("privacy/requests") ?? new List<JsonElement>();
-        if (l.Count == 0) _demandes.Children.Add(A2Ui.Note("Aucune demande au registre."));
+        if (l.Count == 0) _demandes.Children.Add(ModuleUi.Note("Aucune demande au registre."));
         foreach (var item in l)
         {
             var r = item.GetProperty("request");
@@ -221,18 +221,18 @@ public sealed class PrivacyComplianceView : UserControl
             var ech = fini ? "" : overdue ? $"EN RETARD de {-daysLeft} j" : $"{daysLeft} j restants";
             var info = new TextBlock
             {
-                Text = $"{A2Ui.Fr(En<PrivacyRequestKind>(r, "kind").ToString())} — {Txt(r, "subjectName")} ({A2Ui.Fr(En<PrivacySubjectType>(r, "subjectType").ToString())}) — {A2Ui.Fr(status.ToString())} — échéance {Dt(r, "dueAtUtc")} {ech}",
+                Text = $"{ModuleUi.Fr(En<PrivacyRequestKind>(r, "kind").ToString())} — {Txt(r, "subjectName")} ({ModuleUi.Fr(En<PrivacySubjectType>(r, "subjectType").ToString())}) — {ModuleUi.Fr(status.ToString())} — échéance {Dt(r, "dueAtUtc")} {ech}",
                 VerticalAlignment = VerticalAlignment.Center
             };
             if (overdue) info.Foreground = Brushes.Firebrick;
-            var ln = A2Ui.Ligne(info);
+            var ln = ModuleUi.Ligne(info);
             if (!fini)
             {
                 // Each button captures its own id and row element. A status change also resends
                 // the row's current notes, since the PUT carries both fields.
-                ln.Children.Add(A2Ui.Bouton("En cours", async (_, _) => await ChangerStatut(id, r, PrivacyRequestStatus.InProgress), false));
-                ln.Children.Add(A2Ui.Bouton("Terminer", async (_, _) => await ChangerStatut(id, r, PrivacyRequestStatus.Completed), false));
-                ln.Children.Add(A2Ui.Bouton("Refuser", async (_, _) => await ChangerStatut(id, r, PrivacyRequestStatus.Refused), false));
+                ln.Children.Add(ModuleUi.Bouton("En cours", async (_, _) => await ChangerStatut(id, r, PrivacyRequestStatus.InProgress), false));
+                ln.Children.Add(ModuleUi.Bouton("Terminer", async (_, _) => await ChangerStatut(id, r, PrivacyRequestStatus.Completed), false));
+                ln.Children.Add(ModuleUi.Bouton("Refuser", async (_, _) => await ChangerStatut(id, r, PrivacyRequestStatus.Refused), false));
             }
             var sid = Txt(r, "subjectId");
             if (sid.Length > 0)
@@ -240,8 +240,8 @@ public sealed class PrivacyComplianceView : UserControl
                 // The portability route segment is the lowercased subject type name. Only rows
                 // with a non-empty subjectId get export buttons.
                 var type = En<PrivacySubjectType>(r, "subjectType").ToString().ToLowerInvariant();
-                ln.Children.Add(A2Ui.Bouton("Exporter JSON", async (s, _) => await Telecharger(s!, $"privacy/portability/{type}/{sid}?format=json&requestId={id}", $"portabilite-{type}.json"), false));
-                ln.Children.Add(A2Ui.Bouton("Exporter CSV", async (s, _) => await Telecharger(s!, $"privacy/portability/{type}/{sid}?format=csv&requestId={id}", $"portabilite-{type}.csv"), false));
+                ln.Children.Add(ModuleUi.Bouton("Exporter JSON", async (s, _) => await Telecharger(s!, $"privacy/portability/{type}/{sid}?format=json&requestId={id}", $"portabilite-{type}.json"), false));
+                ln.Children.Add(ModuleUi.Bouton("Exporter CSV", async (s, _) => await Telecharger(s!, $"privacy/portability/{type}/{sid}?format=csv&requestId={id}", $"portabilite-{type}.csv"), false));
             }
             _demandes.Children.Add(ln);
         }
@@ -283,7 +283,7 @@ public sealed class PrivacyComplianceView : UserControl
     {
         _incidents.Children.Clear();
         var l = await _api.GetTenantAsync<List<JsonElement>>("privacy/incidents") ?? new List<JsonElement>();
-        if (l.Count == 0) _incidents.Children.Add(A2Ui.Note("Aucun incident au registre."));
+        if (l.Count == 0) _incidents.Children.Add(ModuleUi.Note("Aucun incident au registre."));
         foreach (var r in l)
         {
             var id = Guid.Parse(Txt(r, "id"));
@@ -297,15 +297,15 @@ public sealed class PrivacyComplianceView : UserControl
             if (harm == SeriousHarmAssessment.Yes && Txt(r, "caiNotifiedAtUtc") == "") restes.Add("avis CAI à faire");
             if (harm == SeriousHarmAssessment.Yes && Txt(r, "individualsNotifiedAtUtc") == "") restes.Add("avis aux personnes à faire");
 
-            var ln = A2Ui.Ligne(new TextBlock { Text = $"{Dt(r, "discoveredAtUtc")} — {Txt(r, "description")} — {harmTxt}{(restes.Count > 0 ? " — " + string.Join(", ", restes) : "")}", VerticalAlignment = VerticalAlignment.Center });
+            var ln = ModuleUi.Ligne(new TextBlock { Text = $"{Dt(r, "discoveredAtUtc")} — {Txt(r, "description")} — {harmTxt}{(restes.Count > 0 ? " — " + string.Join(", ", restes) : "")}", VerticalAlignment = VerticalAlignment.Center });
             // Both assessment buttons are always offered, so an incident can be reassessed either
             // way. Notice buttons appear only once harm is serious.
-            ln.Children.Add(A2Ui.Bouton("Risque sérieux : oui", async (_, _) => await Evaluer(id, true), false));
-            ln.Children.Add(A2Ui.Bouton("Risque sérieux : non", async (_, _) => await Evaluer(id, false), false));
+            ln.Children.Add(ModuleUi.Bouton("Risque sérieux : oui", async (_, _) => await Evaluer(id, true), false));
+            ln.Children.Add(ModuleUi.Bouton("Risque sérieux : non", async (_, _) => await Evaluer(id, false), false));
             if (harm == SeriousHarmAssessment.Yes)
             {
-                ln.Children.Add(A2Ui.Bouton("Avis CAI envoyé", async (_, _) => await Aviser(id, "cai"), false));
-                ln.Children.Add(A2Ui.Bouton("Personnes avisées", async (_, _) => await Aviser(id, "individuals"), false));
+                ln.Children.Add(ModuleUi.Bouton("Avis CAI envoyé", async (_, _) => await Aviser(id, "cai"), false));
+                ln.Children.Add(ModuleUi.Bouton("Personnes avisées", async (_, _) => await Aviser(id, "individuals"), false));
             }
             _incidents.Children.Add(ln);
         }
@@ -343,7 +343,7 @@ public sealed class PrivacyComplianceView : UserControl
             // The file is saved only when the sender is a Control, which is needed to reach the
             // save dialog. Otherwise the downloaded bytes are dropped.
             if (source is Control c)
-                await A2Ui.EnregistrerAsync(c, nom, bytes);
+                await ModuleUi.EnregistrerAsync(c, nom, bytes);
             // The request list is reloaded after every download, including the incident register
             // export. This refreshes any server-side state the export may change.
             await ChargerDemandesAsync();

@@ -33,34 +33,34 @@ public sealed class QualiteCapaciteView : UserControl
     {
         _api = new TenantApiClient(AppState.Current);
         _statut = new TextBlock { Opacity = 0.85, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
-        _insp = A2Ui.Champ("Inspecteur *", 160);
-        _ech = A2Ui.Champ("Échantillon *", 100);
-        _def = A2Ui.Champ("Défauts *", 80);
-        _acc = A2Ui.Champ("Max accepté", 100);
-        _notes = A2Ui.Champ("Notes", 260);
-        _ncDesc = A2Ui.Champ("Nouvelle non-conformité : description *", 420);
+        _insp = ModuleUi.Champ("Inspecteur *", 160);
+        _ech = ModuleUi.Champ("Échantillon *", 100);
+        _def = ModuleUi.Champ("Défauts *", 80);
+        _acc = ModuleUi.Champ("Max accepté", 100);
+        _notes = ModuleUi.Champ("Notes", 260);
+        _ncDesc = ModuleUi.Champ("Nouvelle non-conformité : description *", 420);
         _ncGrav = new ComboBox { Width = 120 };
         _liste = new StackPanel { Spacing = 6 };
         _capacite = new StackPanel { Spacing = 2 };
         _info = "";
         // Default values: a sample of 20 with no defects and no allowed defects.
         _ech.Text = "20"; _def.Text = "0"; _acc.Text = "0";
-        _ncGrav.ItemsSource = B4Ui.Gravites;
+        _ncGrav.ItemsSource = LectureUi.Gravites;
         _ncGrav.SelectedIndex = 0;
 
-        var root = B4Ui.Racine("Qualité et capacité",
+        var root = LectureUi.Racine("Qualité et capacité",
             "Inspections par échantillon (une inspection échouée ouvre une non-conformité), causes racines, actions correctives vérifiées, et charge des postes de travail par semaine.");
         root.Children.Add(_statut);
 
-        root.Children.Add(A2Ui.Titre("Inspection"));
-        root.Children.Add(A2Ui.Ligne(_insp, _ech, _def, _acc, _notes,
-            A2Ui.Bouton("Enregistrer l'inspection", OnInspection, true)));
+        root.Children.Add(ModuleUi.Titre("Inspection"));
+        root.Children.Add(ModuleUi.Ligne(_insp, _ech, _def, _acc, _notes,
+            ModuleUi.Bouton("Enregistrer l'inspection", OnInspection, true)));
 
-        root.Children.Add(A2Ui.Titre("Non-conformités"));
-        root.Children.Add(A2Ui.Ligne(_ncDesc, _ncGrav, A2Ui.Bouton("Ouvrir", OnNc, true)));
+        root.Children.Add(ModuleUi.Titre("Non-conformités"));
+        root.Children.Add(ModuleUi.Ligne(_ncDesc, _ncGrav, ModuleUi.Bouton("Ouvrir", OnNc, true)));
         root.Children.Add(_liste);
 
-        root.Children.Add(A2Ui.Titre("Charge des postes (8 semaines)"));
+        root.Children.Add(ModuleUi.Titre("Charge des postes (8 semaines)"));
         root.Children.Add(_capacite);
 
         Content = new ScrollViewer { Content = root };
@@ -137,13 +137,13 @@ public sealed class QualiteCapaciteView : UserControl
             var q = await _api.GetTenantAsync<JsonElement>("quality/summary");
             // A missing pass rate is shown as "—" rather than 0 %. Values are formatted with the
             // fr-CA culture, for example 87.5 becomes "87,5 %".
-            _statut.Text = $"Taux de réussite des inspections (90 j) : {B4Ui.Txt(q, "passRatePercent") switch { var t when string.IsNullOrEmpty(t) => "—", var t => B4Ui.Nb(q, "passRatePercent").ToString("0.#", CultureInfo.GetCultureInfo("fr-CA")) + " %" }}  |  non-conformités ouvertes : {B4Ui.Txt(q, "openNonConformities")} (dont {B4Ui.Txt(q, "openCritical")} critiques)  |  actions en retard : {B4Ui.Txt(q, "overdueActions")}" + (_info != "" ? "\n" + _info : "");
+            _statut.Text = $"Taux de réussite des inspections (90 j) : {LectureUi.Txt(q, "passRatePercent") switch { var t when string.IsNullOrEmpty(t) => "—", var t => LectureUi.Nb(q, "passRatePercent").ToString("0.#", CultureInfo.GetCultureInfo("fr-CA")) + " %" }}  |  non-conformités ouvertes : {LectureUi.Txt(q, "openNonConformities")} (dont {LectureUi.Txt(q, "openCritical")} critiques)  |  actions en retard : {LectureUi.Txt(q, "overdueActions")}" + (_info != "" ? "\n" + _info : "");
 
             // The list is cleared before the request. If the request fails, the panel stays empty
             // while the error is shown.
             _liste.Children.Clear();
             var liste = await _api.GetTenantAsync<List<JsonElement>>("quality/nonconformities?open=true") ?? new();
-            if (liste.Count == 0) _liste.Children.Add(A2Ui.Note("Aucune non-conformité ouverte."));
+            if (liste.Count == 0) _liste.Children.Add(ModuleUi.Note("Aucune non-conformité ouverte."));
             foreach (var nc in liste) _liste.Children.Add(Carte(nc));
 
             _capacite.Children.Clear();
@@ -153,32 +153,32 @@ public sealed class QualiteCapaciteView : UserControl
             {
                 foreach (var c in centres.EnumerateArray())
                 {
-                    var semaines = c.GetProperty("semaines").EnumerateArray().Select(w => $"{B4Ui.Nb(w, "pourcentage"):0}%").ToList();
-                    _capacite.Children.Add(B4Ui.Texte($"{B4Ui.Txt(c, "code")} {B4Ui.Txt(c, "nom")} : {string.Join("  ", semaines)}{(B4Ui.Bool(c, "surchargeSurHorizon") ? "   SURCHARGE" : "")}",
-                        B4Ui.Bool(c, "surchargeSurHorizon")));
+                    var semaines = c.GetProperty("semaines").EnumerateArray().Select(w => $"{LectureUi.Nb(w, "pourcentage"):0}%").ToList();
+                    _capacite.Children.Add(LectureUi.Texte($"{LectureUi.Txt(c, "code")} {LectureUi.Txt(c, "nom")} : {string.Join("  ", semaines)}{(LectureUi.Bool(c, "surchargeSurHorizon") ? "   SURCHARGE" : "")}",
+                        LectureUi.Bool(c, "surchargeSurHorizon")));
                 }
             }
             // The assumption note appears only when at least one work centre was listed.
-            if (_capacite.Children.Count == 0) _capacite.Children.Add(A2Ui.Note("Aucun poste de travail actif (module Production)."));
-            else if (!string.IsNullOrEmpty(B4Ui.Txt(cap, "assumption"))) _capacite.Children.Add(A2Ui.Note(B4Ui.Txt(cap, "assumption")));
+            if (_capacite.Children.Count == 0) _capacite.Children.Add(ModuleUi.Note("Aucun poste de travail actif (module Production)."));
+            else if (!string.IsNullOrEmpty(LectureUi.Txt(cap, "assumption"))) _capacite.Children.Add(ModuleUi.Note(LectureUi.Txt(cap, "assumption")));
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }
 
     private Control Carte(JsonElement nc)
     {
-        var id = B4Ui.Id(nc);
+        var id = LectureUi.Id(nc);
         var panel = new StackPanel { Spacing = 2, Margin = new Avalonia.Thickness(0, 4) };
-        panel.Children.Add(B4Ui.Texte(
-            $"{B4Ui.Txt(nc, "number")} — {B4Ui.Etat(nc, "severity", B4Ui.Gravites)} — {B4Ui.Etat(nc, "status", B4Ui.StatutsNc)} — {B4Ui.Txt(nc, "description")}",
-            B4Ui.Etat(nc, "severity", B4Ui.Gravites) == "Critique"));
+        panel.Children.Add(LectureUi.Texte(
+            $"{LectureUi.Txt(nc, "number")} — {LectureUi.Etat(nc, "severity", LectureUi.Gravites)} — {LectureUi.Etat(nc, "status", LectureUi.StatutsNc)} — {LectureUi.Txt(nc, "description")}",
+            LectureUi.Etat(nc, "severity", LectureUi.Gravites) == "Critique"));
 
         // Cause racine.
-        var cause = A2Ui.Champ("Cause racine", 360);
-        cause.Text = B4Ui.Txt(nc, "rootCause");
-        var act = A2Ui.Champ("Nouvelle action (description)", 320);
-        var resp = A2Ui.Champ("Responsable", 140);
-        panel.Children.Add(A2Ui.Ligne(cause, A2Ui.Bouton("Enregistrer la cause", async (_, _) =>
+        var cause = ModuleUi.Champ("Cause racine", 360);
+        cause.Text = LectureUi.Txt(nc, "rootCause");
+        var act = ModuleUi.Champ("Nouvelle action (description)", 320);
+        var resp = ModuleUi.Champ("Responsable", 140);
+        panel.Children.Add(ModuleUi.Ligne(cause, ModuleUi.Bouton("Enregistrer la cause", async (_, _) =>
             await Appel(HttpMethod.Put, $"quality/nonconformities/{id}/analysis", new { rootCause = cause.Text }), false)));
 
         // Actions.
@@ -186,29 +186,29 @@ public sealed class QualiteCapaciteView : UserControl
         {
             foreach (var a in actions.EnumerateArray())
             {
-                var aid = B4Ui.Id(a);
-                var statut = B4Ui.Etat(a, "status", B4Ui.StatutsAction);
-                var ligne = A2Ui.Ligne(B4Ui.Texte(
-                    $"   • {(B4Ui.Bool(a, "preventive") ? "préventive" : "corrective")} : {B4Ui.Txt(a, "description")} — {B4Ui.Txt(a, "ownerName")} — {B4Ui.Dt(a, "dueDate")} — {statut}{(B4Ui.Bool(a, "late") ? " — EN RETARD" : "")}",
-                    B4Ui.Bool(a, "late")));
+                var aid = LectureUi.Id(a);
+                var statut = LectureUi.Etat(a, "status", LectureUi.StatutsAction);
+                var ligne = ModuleUi.Ligne(LectureUi.Texte(
+                    $"   • {(LectureUi.Bool(a, "preventive") ? "préventive" : "corrective")} : {LectureUi.Txt(a, "description")} — {LectureUi.Txt(a, "ownerName")} — {LectureUi.Dt(a, "dueDate")} — {statut}{(LectureUi.Bool(a, "late") ? " — EN RETARD" : "")}",
+                    LectureUi.Bool(a, "late")));
                 // The next status is the following entry of StatutsAction. An unknown label gives
                 // IndexOf -1, so the next index is 0 and no button is shown. The last status
                 // yields Length, which also shows no button.
-                var suivant = Array.IndexOf(B4Ui.StatutsAction, statut) + 1;
-                if (suivant > 0 && suivant < B4Ui.StatutsAction.Length)
+                var suivant = Array.IndexOf(LectureUi.StatutsAction, statut) + 1;
+                if (suivant > 0 && suivant < LectureUi.StatutsAction.Length)
                 {
                     var index = suivant;
                     // Index 3 needs verification notes, so it gets its own text field instead of a
                     // plain button.
                     if (index == 3) // Vérifiée : preuve d'efficacité obligatoire.
                     {
-                        var verif = A2Ui.Champ("Comment l'efficacité a été vérifiée", 260);
+                        var verif = ModuleUi.Champ("Comment l'efficacité a été vérifiée", 260);
                         ligne.Children.Add(verif);
-                        ligne.Children.Add(A2Ui.Bouton("Marquer vérifiée", async (_, _) =>
+                        ligne.Children.Add(ModuleUi.Bouton("Marquer vérifiée", async (_, _) =>
                             await Appel(HttpMethod.Post, $"quality/actions/{aid}/status", new { status = 3, verificationNotes = verif.Text }), false));
                     }
                     else
-                        ligne.Children.Add(A2Ui.Bouton($"→ {B4Ui.StatutsAction[index]}",
+                        ligne.Children.Add(ModuleUi.Bouton($"→ {LectureUi.StatutsAction[index]}",
                             async (_, _) => await Appel(HttpMethod.Post, $"quality/actions/{aid}/status", new { status = index }), false));
                 }
                 panel.Children.Add(ligne);
@@ -216,10 +216,10 @@ public sealed class QualiteCapaciteView : UserControl
         }
 
         // Actions added from this line are always sent as corrective (preventive = false).
-        panel.Children.Add(A2Ui.Ligne(act, resp, A2Ui.Bouton("Ajouter l'action", async (_, _) =>
+        panel.Children.Add(ModuleUi.Ligne(act, resp, ModuleUi.Bouton("Ajouter l'action", async (_, _) =>
             await Appel(HttpMethod.Post, $"quality/nonconformities/{id}/actions",
                 new { description = act.Text, owner = resp.Text, preventive = false }), false),
-            A2Ui.Bouton("Fermer la non-conformité", async (_, _) =>
+            ModuleUi.Bouton("Fermer la non-conformité", async (_, _) =>
             await Appel(HttpMethod.Post, $"quality/nonconformities/{id}/close", null, "Non-conformité fermée."), false)));
 
         return panel;

@@ -12,41 +12,41 @@ public sealed class RdvRappelsPanel : UserControl
     private readonly CheckBox _actif = new() { Content = "Envoyer des rappels automatiques par courriel" };
     private readonly CheckBox _lien = new() { Content = "Inclure le lien « Confirmer ou annuler »" };
     private readonly CheckBox _attente = new() { Content = "Offrir un créneau annulé à la liste d'attente" };
-    private readonly TextBox _heures = A2Ui.Champ("Heures avant (ex. 24)", 150);
-    private readonly TextBox _second = A2Ui.Champ("Second rappel (heures, facultatif)", 220);
-    private readonly TextBox _offre = A2Ui.Champ("Validité d'une offre (minutes)", 220);
-    private readonly TextBox _message = A2Ui.Champ("Message ajouté au courriel (adresse, consignes)", 520);
+    private readonly TextBox _heures = ModuleUi.Champ("Heures avant (ex. 24)", 150);
+    private readonly TextBox _second = ModuleUi.Champ("Second rappel (heures, facultatif)", 220);
+    private readonly TextBox _offre = ModuleUi.Champ("Validité d'une offre (minutes)", 220);
+    private readonly TextBox _message = ModuleUi.Champ("Message ajouté au courriel (adresse, consignes)", 520);
     private readonly StackPanel _liste = new() { Spacing = 4 };
     private readonly bool _admin = AccesReserve.UtilisateurEstAdmin();
 
     public RdvRappelsPanel()
     {
-        var panel = B4Ui.Racine("Rappels de rendez-vous",
+        var panel = LectureUi.Racine("Rappels de rendez-vous",
             "Le client reçoit un courriel avant son rendez-vous avec un lien pour confirmer ou annuler en un clic. " +
             "Un rendez-vous annulé offre sa place à la liste d'attente.");
         panel.Children.Add(_statut);
-        panel.Children.Add(A2Ui.Titre("Réglages"));
+        panel.Children.Add(ModuleUi.Titre("Réglages"));
         panel.Children.Add(_actif);
         panel.Children.Add(_lien);
         panel.Children.Add(_attente);
-        panel.Children.Add(A2Ui.Ligne(_heures, _second, _offre));
+        panel.Children.Add(ModuleUi.Ligne(_heures, _second, _offre));
         panel.Children.Add(_message);
         if (_admin)
         {
-            panel.Children.Add(A2Ui.Ligne(
-                A2Ui.Bouton("Enregistrer les réglages", OnEnregistrer),
-                A2Ui.Bouton("Envoyer les rappels dus maintenant", OnTraiter, primaire: false)));
+            panel.Children.Add(ModuleUi.Ligne(
+                ModuleUi.Bouton("Enregistrer les réglages", OnEnregistrer),
+                ModuleUi.Bouton("Envoyer les rappels dus maintenant", OnTraiter, primaire: false)));
         }
         else
         {
-            panel.Children.Add(A2Ui.Note("Seul un administrateur modifie les réglages."));
+            panel.Children.Add(ModuleUi.Note("Seul un administrateur modifie les réglages."));
             // Non-admins still see the loaded values, but every input is disabled and no save or
             // send button is added.
             foreach (var t in new Control[] { _actif, _lien, _attente, _heures, _second, _offre, _message })
                 t.IsEnabled = false;
         }
 
-        panel.Children.Add(A2Ui.Titre("Rendez-vous des 14 prochains jours"));
+        panel.Children.Add(ModuleUi.Titre("Rendez-vous des 14 prochains jours"));
         panel.Children.Add(_liste);
 
         Content = new ScrollViewer { Content = panel };
@@ -60,13 +60,13 @@ public sealed class RdvRappelsPanel : UserControl
         try
         {
             var reglages = await _api.GetTenantAsync<JsonElement>("salon/reminders/settings");
-            _actif.IsChecked = B4Ui.Bool(reglages, "enabled");
-            _lien.IsChecked = B4Ui.Bool(reglages, "includeConfirmLink");
-            _attente.IsChecked = B4Ui.Bool(reglages, "waitlistEnabled");
-            _heures.Text = B4Ui.Txt(reglages, "hoursBefore");
-            _second.Text = B4Ui.Txt(reglages, "secondHoursBefore");
-            _offre.Text = B4Ui.Txt(reglages, "offerMinutes");
-            _message.Text = B4Ui.Txt(reglages, "extraMessage");
+            _actif.IsChecked = LectureUi.Bool(reglages, "enabled");
+            _lien.IsChecked = LectureUi.Bool(reglages, "includeConfirmLink");
+            _attente.IsChecked = LectureUi.Bool(reglages, "waitlistEnabled");
+            _heures.Text = LectureUi.Txt(reglages, "hoursBefore");
+            _second.Text = LectureUi.Txt(reglages, "secondHoursBefore");
+            _offre.Text = LectureUi.Txt(reglages, "offerMinutes");
+            _message.Text = LectureUi.Txt(reglages, "extraMessage");
 
             // The list is cleared only after the settings have loaded. If that first call throws,
             // the previous rows stay visible and the error goes to the status line.
@@ -75,31 +75,31 @@ public sealed class RdvRappelsPanel : UserControl
             // instead of failing.
             var rdv = await _api.GetTenantAsync<List<JsonElement>>("salon/reminders") ?? new List<JsonElement>();
             if (rdv.Count == 0)
-                _liste.Children.Add(A2Ui.Note("Aucun rendez-vous dans les 14 prochains jours."));
+                _liste.Children.Add(ModuleUi.Note("Aucun rendez-vous dans les 14 prochains jours."));
             foreach (var r in rdv)
             {
-                var id = B4Ui.Id(r, "appointmentId");
-                var sent = B4Ui.Txt(r, "remindersSent");
+                var id = LectureUi.Id(r, "appointmentId");
+                var sent = LectureUi.Txt(r, "remindersSent");
                 string etat;
                 // A client cancellation takes priority over a confirmation, and both take priority
                 // over the reminder count, so a confirmed appointment that was later cancelled
                 // shows as cancelled.
-                if (!string.IsNullOrEmpty(B4Ui.Dt(r, "cancelledByClientUtc")))
-                    etat = "annulé par le client le " + B4Ui.Dt(r, "cancelledByClientUtc");
-                else if (!string.IsNullOrEmpty(B4Ui.Dt(r, "confirmedByClientUtc")))
-                    etat = "confirmé par le client le " + B4Ui.Dt(r, "confirmedByClientUtc");
+                if (!string.IsNullOrEmpty(LectureUi.Dt(r, "cancelledByClientUtc")))
+                    etat = "annulé par le client le " + LectureUi.Dt(r, "cancelledByClientUtc");
+                else if (!string.IsNullOrEmpty(LectureUi.Dt(r, "confirmedByClientUtc")))
+                    etat = "confirmé par le client le " + LectureUi.Dt(r, "confirmedByClientUtc");
                 else
                     etat = sent != "0" ? $"{sent} rappel(s) envoyé(s)" : "aucun rappel envoyé";
-                var customerEmail = B4Ui.Txt(r, "customerEmail");
-                var ligneRdv = A2Ui.Ligne(B4Ui.Texte(
-                    $"{RdvUi.Quand(B4Ui.Txt(r, "start"))} — {B4Ui.Txt(r, "customerName")} — " +
-                    $"{B4Ui.Txt(r, "serviceName")} avec {B4Ui.Txt(r, "employeeName")} — " +
-                    $"{RdvUi.Statut(B4Ui.Txt(r, "status"))} — {etat}" +
+                var customerEmail = LectureUi.Txt(r, "customerEmail");
+                var ligneRdv = ModuleUi.Ligne(LectureUi.Texte(
+                    $"{RdvUi.Quand(LectureUi.Txt(r, "start"))} — {LectureUi.Txt(r, "customerName")} — " +
+                    $"{LectureUi.Txt(r, "serviceName")} avec {LectureUi.Txt(r, "employeeName")} — " +
+                    $"{RdvUi.Statut(LectureUi.Txt(r, "status"))} — {etat}" +
                     (customerEmail.Length == 0 ? " — client sans courriel" : ""), false));
                 // The per-appointment button appears only when the server reports canRemind. Its
                 // handler captures this row's id.
-                if (B4Ui.Bool(r, "canRemind"))
-                    ligneRdv.Children.Add(A2Ui.Bouton("Rappeler maintenant", async (_, _) => await Rappeler(id), primaire: false));
+                if (LectureUi.Bool(r, "canRemind"))
+                    ligneRdv.Children.Add(ModuleUi.Bouton("Rappeler maintenant", async (_, _) => await Rappeler(id), primaire: false));
                 _liste.Children.Add(ligneRdv);
             }
         }
@@ -129,8 +129,8 @@ public sealed class RdvRappelsPanel : UserControl
         {
             var res = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "salon/reminders/process");
             _statut.Text =
-                $"Passage fait : {B4Ui.Txt(res, "reminders")} rappel(s) envoyé(s), " +
-                $"{B4Ui.Txt(res, "expiredOffers")} offre(s) expirée(s), {B4Ui.Txt(res, "newOffers")} nouvelle(s) offre(s).";
+                $"Passage fait : {LectureUi.Txt(res, "reminders")} rappel(s) envoyé(s), " +
+                $"{LectureUi.Txt(res, "expiredOffers")} offre(s) expirée(s), {LectureUi.Txt(res, "newOffers")} nouvelle(s) offre(s).";
             await ChargerAsync();
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }

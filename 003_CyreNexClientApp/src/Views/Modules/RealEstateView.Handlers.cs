@@ -45,7 +45,7 @@ public partial class RealEstateView : UserControl
     }
 
     private string NomClient(Guid id) =>
-        _clients.Select(c => (Id: A1Commun.Str(c, "id"), Nom: A1Commun.Str(c, "name")))
+        _clients.Select(c => (Id: ModuleCommun.Str(c, "id"), Nom: ModuleCommun.Str(c, "name")))
             .FirstOrDefault(c => c.Id == id.ToString()).Nom ?? "—";
 
     private void OnRefresh(object? sender, RoutedEventArgs e) => _ = ChargerAsync();
@@ -62,7 +62,7 @@ public partial class RealEstateView : UserControl
         {
             var r = await _api.SendTenantAsync<JsonElement>(HttpMethod.Post, "real-estate/rent-payments/generate",
                 new { year = DateTime.Today.Year, month = DateTime.Today.Month });
-            ToastService.Success($"{A1Commun.Dec(r, "created"):0} paiement(s) de loyer généré(s) pour {DateTime.Today:MM/yyyy}.");
+            ToastService.Success($"{ModuleCommun.Dec(r, "created"):0} paiement(s) de loyer généré(s) pour {DateTime.Today:MM/yyyy}.");
             await ChargerAsync();
         }
         catch (Exception ex) { ToastService.Error("Paiements non générés : " + ModuleFormParts.Friendly(ex)); }
@@ -97,18 +97,18 @@ public partial class RealEstateView : UserControl
         try
         {
             var s = await _api.GetTenantAsync<JsonElement>($"real-estate/t776/{(int)(YearNum.Value ?? DateTime.Today.Year)}");
-            foreach (var p in A1Commun.Prop(s, "properties").EnumerateArray())
+            foreach (var p in ModuleCommun.Prop(s, "properties").EnumerateArray())
                 AnnualSummaryPanel.Children.Add(new TextBlock
                 {
-                    Text = $"{A1Commun.Str(p, "code")} — {A1Commun.Str(p, "name")} : loyers bruts {A1Commun.Dec(p, "grossRents").ToString("C2", Fr)} · " +
-                           $"taxes {A1Commun.Dec(p, "propertyTax").ToString("C2", Fr)} · assurances {A1Commun.Dec(p, "insurance").ToString("C2", Fr)} · " +
-                           $"revenu net {A1Commun.Dec(p, "netIncome").ToString("C2", Fr)}",
+                    Text = $"{ModuleCommun.Str(p, "code")} — {ModuleCommun.Str(p, "name")} : loyers bruts {ModuleCommun.Dec(p, "grossRents").ToString("C2", Fr)} · " +
+                           $"taxes {ModuleCommun.Dec(p, "propertyTax").ToString("C2", Fr)} · assurances {ModuleCommun.Dec(p, "insurance").ToString("C2", Fr)} · " +
+                           $"revenu net {ModuleCommun.Dec(p, "netIncome").ToString("C2", Fr)}",
                     TextWrapping = TextWrapping.Wrap
                 });
             AnnualSummaryPanel.Children.Add(new TextBlock
             {
-                Text = $"Total : loyers bruts {A1Commun.Dec(s, "totalGrossRents").ToString("C2", Fr)} · dépenses {A1Commun.Dec(s, "totalExpenses").ToString("C2", Fr)} · " +
-                       $"revenu net {A1Commun.Dec(s, "totalNetIncome").ToString("C2", Fr)}",
+                Text = $"Total : loyers bruts {ModuleCommun.Dec(s, "totalGrossRents").ToString("C2", Fr)} · dépenses {ModuleCommun.Dec(s, "totalExpenses").ToString("C2", Fr)} · " +
+                       $"revenu net {ModuleCommun.Dec(s, "totalNetIncome").ToString("C2", Fr)}",
                 FontWeight = FontWeight.Bold
             });
         }
@@ -148,7 +148,7 @@ public partial class RealEstateView : UserControl
         var propriete = ModuleFormParts.LabeledCombo(pile, "PROPRIÉTÉ *", Guid.Empty,
             _proprietes.Select(p => new KeyValuePair<string, Guid>($"{p.Code} — {p.Name}", p.Id)).ToArray());
         var locataire = ModuleFormParts.LabeledCombo(pile, "LOCATAIRE (CLIENT) *", Guid.Empty,
-            _clients.Select(c => new KeyValuePair<string, Guid>(A1Commun.Str(c, "name"), Guid.TryParse(A1Commun.Str(c, "id"), out var g) ? g : Guid.Empty)).ToArray());
+            _clients.Select(c => new KeyValuePair<string, Guid>(ModuleCommun.Str(c, "name"), Guid.TryParse(ModuleCommun.Str(c, "id"), out var g) ? g : Guid.Empty)).ToArray());
         var unite = ModuleFormParts.LabeledTextBox(pile, "UNITÉ", "101");
         var debut = ModuleFormParts.LabeledDatePicker(pile, "DÉBUT *");
         var fin = ModuleFormParts.LabeledDatePicker(pile, "FIN *");

@@ -24,15 +24,15 @@ internal sealed class ReapprovisionnementPanel : StackPanel
 
     private readonly ComboBox _produit = new() { Width = 300 };
     private readonly ComboBox _fournisseur = new() { Width = 240 };
-    private readonly TextBox _point = A2Ui.Champ("Point de commande (0 = fiche produit)", 230);
-    private readonly TextBox _secu = A2Ui.Champ("Stock de sécurité", 150);
-    private readonly TextBox _cible = A2Ui.Champ("Stock cible (0 = auto)", 160);
-    private readonly TextBox _demande = A2Ui.Champ("Demande annuelle", 140);
-    private readonly TextBox _coutCmd = A2Ui.Champ("Coût d'une commande $", 170);
-    private readonly TextBox _delai = A2Ui.Champ("Délai (jours)", 110);
-    private readonly TextBox _cout = A2Ui.Champ("Coût unitaire $", 120);
-    private readonly TextBox _min = A2Ui.Champ("Minimum", 100);
-    private readonly TextBox _mult = A2Ui.Champ("Multiple", 100);
+    private readonly TextBox _point = ModuleUi.Champ("Point de commande (0 = fiche produit)", 230);
+    private readonly TextBox _secu = ModuleUi.Champ("Stock de sécurité", 150);
+    private readonly TextBox _cible = ModuleUi.Champ("Stock cible (0 = auto)", 160);
+    private readonly TextBox _demande = ModuleUi.Champ("Demande annuelle", 140);
+    private readonly TextBox _coutCmd = ModuleUi.Champ("Coût d'une commande $", 170);
+    private readonly TextBox _delai = ModuleUi.Champ("Délai (jours)", 110);
+    private readonly TextBox _cout = ModuleUi.Champ("Coût unitaire $", 120);
+    private readonly TextBox _min = ModuleUi.Champ("Minimum", 100);
+    private readonly TextBox _mult = ModuleUi.Champ("Multiple", 100);
     private readonly CheckBox _prefere = new() { Content = "Fournisseur préféré", IsChecked = true };
     private List<JsonElement> _produits = new();
     private List<JsonElement> _vendors = new();
@@ -43,29 +43,29 @@ internal sealed class ReapprovisionnementPanel : StackPanel
         Spacing = 4;
         _delai.Text = "7";
 
-        Children.Add(A2Ui.Titre("Réapprovisionnement automatique"));
-        Children.Add(A2Ui.Note(
+        Children.Add(ModuleUi.Titre("Réapprovisionnement automatique"));
+        Children.Add(ModuleUi.Note(
             "Quand le stock (plus ce qui est déjà commandé) passe sous le point de commande, un bon de commande BROUILLON est proposé par fournisseur : quantité = cible − stock − déjà commandé, arrondie au minimum et au multiple du fournisseur. Rien n'est envoyé sans votre révision."));
         Children.Add(_statut);
 
         // Passing null asks the server for drafts across all suggestions rather than a chosen set
         // of products.
-        Children.Add(A2Ui.Ligne(
-            A2Ui.Bouton("Créer les bons de commande brouillons", async (_, _) => await CreerAsync(null), true),
-            A2Ui.Bouton("Actualiser", async (_, _) => await ChargerAsync(), false),
+        Children.Add(ModuleUi.Ligne(
+            ModuleUi.Bouton("Créer les bons de commande brouillons", async (_, _) => await CreerAsync(null), true),
+            ModuleUi.Bouton("Actualiser", async (_, _) => await ChargerAsync(), false),
             _auto));
         // The _chargement guard matters because ChargerAsync sets _auto.IsChecked from the server;
         // without it, each reload would fire a PUT of the same setting, which reloads again.
         _auto.IsCheckedChanged += async (_, _) => { if (!_chargement) await EnvoyerAsync(HttpMethod.Put, "procurement/replenishment/settings", new { enabled = _auto.IsChecked == true }); };
         Children.Add(_suggestions);
 
-        Children.Add(A2Ui.Titre("Règle d'un produit"));
-        Children.Add(A2Ui.Ligne(_produit, _point, _secu, _cible, _demande, _coutCmd,
-            A2Ui.Bouton("Enregistrer la règle", OnRegle, true)));
+        Children.Add(ModuleUi.Titre("Règle d'un produit"));
+        Children.Add(ModuleUi.Ligne(_produit, _point, _secu, _cible, _demande, _coutCmd,
+            ModuleUi.Bouton("Enregistrer la règle", OnRegle, true)));
 
-        Children.Add(A2Ui.Titre("Fournisseur du produit"));
-        Children.Add(A2Ui.Ligne(_fournisseur, _prefere, _delai, _cout, _min, _mult,
-            A2Ui.Bouton("Enregistrer le fournisseur", OnFournisseur, true)));
+        Children.Add(ModuleUi.Titre("Fournisseur du produit"));
+        Children.Add(ModuleUi.Ligne(_fournisseur, _prefere, _delai, _cout, _min, _mult,
+            ModuleUi.Bouton("Enregistrer le fournisseur", OnFournisseur, true)));
 
         // Fire-and-forget initial load; errors are caught inside ChargerAsync and shown in
         // _statut.
@@ -79,12 +79,12 @@ internal sealed class ReapprovisionnementPanel : StackPanel
             _chargement = true;
             _vendors = await _api.GetTenantAsync<List<JsonElement>>("vendors") ?? new();
             // Falls back to the vendor number when the name is missing or empty.
-            _fournisseur.ItemsSource = _vendors.Select(v => B4Ui.Txt(v, "name") is { Length: > 0 } nom ? nom : B4Ui.Txt(v, "number")).ToList();
+            _fournisseur.ItemsSource = _vendors.Select(v => LectureUi.Txt(v, "name") is { Length: > 0 } nom ? nom : LectureUi.Txt(v, "number")).ToList();
             _produits = await _api.GetTenantAsync<List<JsonElement>>("procurement/replenishment/rules") ?? new();
-            _produit.ItemsSource = _produits.Select(p => B4Ui.Txt(p, "sku") + " — " + B4Ui.Txt(p, "name")).ToList();
+            _produit.ItemsSource = _produits.Select(p => LectureUi.Txt(p, "sku") + " — " + LectureUi.Txt(p, "name")).ToList();
 
             var sug = await _api.GetTenantAsync<JsonElement>("procurement/replenishment/suggestions");
-            _auto.IsChecked = B4Ui.Bool(sug, "autoDraftEnabled");
+            _auto.IsChecked = LectureUi.Bool(sug, "autoDraftEnabled");
             _suggestions.Children.Clear();
             int n = 0;
             if (sug.TryGetProperty("groups", out var groupes))
@@ -94,17 +94,17 @@ internal sealed class ReapprovisionnementPanel : StackPanel
                     // the loop below fills it, so "Créer ce bon" sends exactly this supplier's
                     // product ids once loading finishes.
                     var ids = new List<Guid>();
-                    _suggestions.Children.Add(A2Ui.Ligne(
-                        B4Ui.Texte(B4Ui.Txt(grp, "vendorName") + " — livraison prévue " + B4Ui.Dt(grp, "expectedDate") + " (délai " + B4Ui.Txt(grp, "leadTimeDays") + " j) — " + B4Ui.Nb(grp, "total").ToString("0.00") + " $"),
-                        A2Ui.Bouton("Créer ce bon", async (_, _) => await CreerAsync(ids), false)));
+                    _suggestions.Children.Add(ModuleUi.Ligne(
+                        LectureUi.Texte(LectureUi.Txt(grp, "vendorName") + " — livraison prévue " + LectureUi.Dt(grp, "expectedDate") + " (délai " + LectureUi.Txt(grp, "leadTimeDays") + " j) — " + LectureUi.Nb(grp, "total").ToString("0.00") + " $"),
+                        ModuleUi.Bouton("Créer ce bon", async (_, _) => await CreerAsync(ids), false)));
                     foreach (var l in grp.GetProperty("lines").EnumerateArray())
                     {
                         n++;
-                        ids.Add(B4Ui.Id(l, "productId"));
-                        _suggestions.Children.Add(B4Ui.Texte(
-                            "   " + B4Ui.Txt(l, "sku") + " " + B4Ui.Txt(l, "name") + " : commander " + B4Ui.Nb(l, "quantity").ToString("0.##") +
-                            " (stock " + B4Ui.Nb(l, "onHand").ToString("0.##") + ", en commande " + B4Ui.Nb(l, "onOrder").ToString("0.##") +
-                            ", seuil " + B4Ui.Nb(l, "threshold").ToString("0.##") + ", cible " + B4Ui.Nb(l, "target").ToString("0.##") + ") — " + B4Ui.Nb(l, "amount").ToString("0.00") + " $"));
+                        ids.Add(LectureUi.Id(l, "productId"));
+                        _suggestions.Children.Add(LectureUi.Texte(
+                            "   " + LectureUi.Txt(l, "sku") + " " + LectureUi.Txt(l, "name") + " : commander " + LectureUi.Nb(l, "quantity").ToString("0.##") +
+                            " (stock " + LectureUi.Nb(l, "onHand").ToString("0.##") + ", en commande " + LectureUi.Nb(l, "onOrder").ToString("0.##") +
+                            ", seuil " + LectureUi.Nb(l, "threshold").ToString("0.##") + ", cible " + LectureUi.Nb(l, "target").ToString("0.##") + ") — " + LectureUi.Nb(l, "amount").ToString("0.00") + " $"));
                     }
                 }
             // Products below threshold with no supplier cannot be drafted and are only listed,
@@ -113,13 +113,13 @@ internal sealed class ReapprovisionnementPanel : StackPanel
                 foreach (var s in sans.EnumerateArray())
                 {
                     n++;
-                    _suggestions.Children.Add(B4Ui.Texte(
-                        "Sans fournisseur : " + B4Ui.Txt(s, "sku") + " " + B4Ui.Txt(s, "name") + " (stock " + B4Ui.Nb(s, "onHand").ToString("0.##") +
-                        ", seuil " + B4Ui.Nb(s, "threshold").ToString("0.##") + "). Ajoutez un fournisseur ci-dessous.", true));
+                    _suggestions.Children.Add(LectureUi.Texte(
+                        "Sans fournisseur : " + LectureUi.Txt(s, "sku") + " " + LectureUi.Txt(s, "name") + " (stock " + LectureUi.Nb(s, "onHand").ToString("0.##") +
+                        ", seuil " + LectureUi.Nb(s, "threshold").ToString("0.##") + "). Ajoutez un fournisseur ci-dessous.", true));
                 }
             // n counts both supplier lines and products without a supplier, so the empty note only
             // shows when neither kind exists.
-            if (n == 0) _suggestions.Children.Add(A2Ui.Note("Aucun produit sous son point de commande."));
+            if (n == 0) _suggestions.Children.Add(ModuleUi.Note("Aucun produit sous son point de commande."));
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
         finally { _chargement = false; }
@@ -164,7 +164,7 @@ internal sealed class ReapprovisionnementPanel : StackPanel
     /// remained.
     /// </summary>
     private Guid? ProduitChoisi() => _produit.SelectedIndex < 0 || _produit.SelectedIndex >= _produits.Count
-        ? null : B4Ui.Id(_produits[_produit.SelectedIndex], "productId");
+        ? null : LectureUi.Id(_produits[_produit.SelectedIndex], "productId");
 
     private async void OnRegle(object? s, RoutedEventArgs e)
     {
@@ -183,7 +183,7 @@ internal sealed class ReapprovisionnementPanel : StackPanel
         await EnvoyerAsync(HttpMethod.Put, "procurement/replenishment/suppliers", new
         {
             productId = id,
-            vendorId = B4Ui.Id(_vendors[_fournisseur.SelectedIndex], "id"),
+            vendorId = LectureUi.Id(_vendors[_fournisseur.SelectedIndex], "id"),
             isPreferred = _prefere.IsChecked == true, leadTimeDays = delai, unitCost = D(_cout),
             minimumOrderQuantity = D(_min), orderMultiple = D(_mult), vendorProductNumber = (string?)null,
         });

@@ -11,7 +11,7 @@ namespace CyreNex.Client.App.Views.Modules;
 public sealed class RecurringInvoicesView : UserControl
 {
     private readonly TenantApiClient _api = new(AppState.Current);
-    private readonly TextBlock _statut = A2Ui.Note("");
+    private readonly TextBlock _statut = ModuleUi.Note("");
     private readonly ListBox _liste = new()
     {
         Name = "TemplatesList", Height = 420,
@@ -29,8 +29,8 @@ public sealed class RecurringInvoicesView : UserControl
             Margin = new Thickness(24), Spacing = 8,
             Children =
             {
-                A2Ui.Titre("Facturation récurrente"), _liste, _statut,
-                A2Ui.Ligne(A2Ui.Bouton("+ Nouveau modèle", (_, _) => Ouvrir(null), primaire: true), A2Ui.Bouton("✎ Modifier", OnModifier)),
+                ModuleUi.Titre("Facturation récurrente"), _liste, _statut,
+                ModuleUi.Ligne(ModuleUi.Bouton("+ Nouveau modèle", (_, _) => Ouvrir(null), primaire: true), ModuleUi.Bouton("✎ Modifier", OnModifier)),
             },
         };
         _ = ChargerAsync();

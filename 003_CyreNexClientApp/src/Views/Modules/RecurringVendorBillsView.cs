@@ -19,17 +19,17 @@ public sealed class RecurringVendorBillsView : UserControl
     private readonly TenantApiClient _api = new(AppState.Current);
     private readonly TextBlock _statut = new() { Opacity = 0.85, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
     private readonly PartyPicker _fournisseur = new() { Kind = PartyKind.Vendor, Width = 260, PlaceholderText = "Fournisseur…" };
-    private readonly TextBox _desc = A2Ui.Champ("Description *", 240), _montant = A2Ui.Champ("Montant avant taxes *", 150);
+    private readonly TextBox _desc = ModuleUi.Champ("Description *", 240), _montant = ModuleUi.Champ("Montant avant taxes *", 150);
     private readonly ComboBox _frequence = new() { ItemsSource = Frequences.Select(f => f.Texte).ToList(), SelectedIndex = 0, Width = 160 };
     private readonly DatePicker _prochaine = new() { SelectedDate = DateTime.Today };
     private readonly StackPanel _modeles = new() { Spacing = 4 };
 
     public RecurringVendorBillsView()
     {
-        var page = B4Ui.Racine("Factures fournisseurs récurrentes", "Un modèle par dépense qui revient ; « Générer » crée les factures dont la date est arrivée.");
+        var page = LectureUi.Racine("Factures fournisseurs récurrentes", "Un modèle par dépense qui revient ; « Générer » crée les factures dont la date est arrivée.");
         page.Children.Add(_statut);
-        page.Children.Add(A2Ui.Ligne(_fournisseur, _desc, _montant, _frequence, _prochaine, A2Ui.Bouton("Ajouter le modèle", OnAjouter, true)));
-        page.Children.Add(A2Ui.Ligne(A2Ui.Bouton("Générer les factures dues", async (_, _) => await AppelAsync(HttpMethod.Post, "recurring-vendor-bills/generate", null), true)));
+        page.Children.Add(ModuleUi.Ligne(_fournisseur, _desc, _montant, _frequence, _prochaine, ModuleUi.Bouton("Ajouter le modèle", OnAjouter, true)));
+        page.Children.Add(ModuleUi.Ligne(ModuleUi.Bouton("Générer les factures dues", async (_, _) => await AppelAsync(HttpMethod.Post, "recurring-vendor-bills/generate", null), true)));
         page.Children.Add(_modeles);
         Content = new ScrollViewer { Content = page };
         _ = ChargerAsync();
@@ -41,10 +41,10 @@ public sealed class RecurringVendorBillsView : UserControl
         {
             var modeles = await _api.GetTenantAsync<List<JsonElement>>("recurring-vendor-bills") ?? new();
             _modeles.Children.Clear();
-            if (modeles.Count == 0) _modeles.Children.Add(A2Ui.Note("Aucun modèle."));
+            if (modeles.Count == 0) _modeles.Children.Add(ModuleUi.Note("Aucun modèle."));
             foreach (var m in modeles)
-                _modeles.Children.Add(B4Ui.Texte($"{B4Ui.Txt(m, "vendorName")} — {B4Ui.Txt(m, "description")} — {PaiementsFmt.Argent(B4Ui.Nb(m, "amount"))} — "
-                    + $"{Frequences.FirstOrDefault(f => f.Frequence.ToString() == B4Ui.Txt(m, "frequency")).Texte} — prochaine : {A2Ui.Jour(B4Ui.Txt(m, "nextDate"))}"));
+                _modeles.Children.Add(LectureUi.Texte($"{LectureUi.Txt(m, "vendorName")} — {LectureUi.Txt(m, "description")} — {PaiementsFmt.Argent(LectureUi.Nb(m, "amount"))} — "
+                    + $"{Frequences.FirstOrDefault(f => f.Frequence.ToString() == LectureUi.Txt(m, "frequency")).Texte} — prochaine : {ModuleUi.Jour(LectureUi.Txt(m, "nextDate"))}"));
         }
         catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
     }
@@ -52,7 +52,7 @@ public sealed class RecurringVendorBillsView : UserControl
     private async void OnAjouter(object? s, Avalonia.Interactivity.RoutedEventArgs e)
     {
         if (_fournisseur.SelectedId is not { } fournisseur) { _statut.Text = "Choisissez le fournisseur."; return; }
-        if (string.IsNullOrWhiteSpace(_desc.Text) || !B4Ui.Saisie(_montant.Text ?? "", out var montant) || montant <= 0)
+        if (string.IsNullOrWhiteSpace(_desc.Text) || !LectureUi.Saisie(_montant.Text ?? "", out var montant) || montant <= 0)
         { _statut.Text = "Indiquez la description et un montant plus grand que zéro."; return; }
         await AppelAsync(HttpMethod.Post, "recurring-vendor-bills", new
         {

@@ -7,10 +7,10 @@ namespace CyreNex.Client.App.Views.Modules;
 /// <summary>Gestion de la salle : ajouter une table, ou modifier celle choisie par ✎ dans la liste.</summary>
 public sealed class RestaurantConfigView : UserControl
 {
-    private readonly TextBox _code = A2Ui.Champ("Code *", 120);
-    private readonly TextBox _zone = A2Ui.Champ("Section (ex. Terrasse)", 200);
-    private readonly TextBox _places = A2Ui.Champ("Places", 90);
-    private readonly TextBlock _statut = B4Ui.Texte("");
+    private readonly TextBox _code = ModuleUi.Champ("Code *", 120);
+    private readonly TextBox _zone = ModuleUi.Champ("Section (ex. Terrasse)", 200);
+    private readonly TextBox _places = ModuleUi.Champ("Places", 90);
+    private readonly TextBlock _statut = LectureUi.Texte("");
     private readonly Button _enregistrer;
     private RestaurantTable? _table;
 
@@ -21,11 +21,11 @@ public sealed class RestaurantConfigView : UserControl
 
     public RestaurantConfigView()
     {
-        _enregistrer = A2Ui.Bouton("+ Ajouter la table", OnEnregistrer, primaire: true);
+        _enregistrer = ModuleUi.Bouton("+ Ajouter la table", OnEnregistrer, primaire: true);
         Content = new StackPanel
         {
             Spacing = 6,
-            Children = { A2Ui.Titre("Gestion de la salle"), A2Ui.Ligne(_code, _zone, _places, _enregistrer), _statut }
+            Children = { ModuleUi.Titre("Gestion de la salle"), ModuleUi.Ligne(_code, _zone, _places, _enregistrer), _statut }
         };
     }
 

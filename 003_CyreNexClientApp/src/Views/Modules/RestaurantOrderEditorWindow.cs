@@ -23,20 +23,20 @@ public sealed class RestaurantOrderEditorWindow : Window
     private readonly Guid? _tableVoulue;
     private RestaurantOrder _commande;
     private readonly ComboBox _table = new() { Width = 280 };
-    private readonly TextBox _couverts = A2Ui.Champ("Couverts", 90);
+    private readonly TextBox _couverts = ModuleUi.Champ("Couverts", 90);
     private readonly ComboBox _serveur = new() { Width = 220, PlaceholderText = "Serveur" };
-    private readonly TextBox _notes = A2Ui.Champ("Notes pour la cuisine", 300);
+    private readonly TextBox _notes = ModuleUi.Champ("Notes pour la cuisine", 300);
     private readonly ComboBox _produit = new() { Width = 260, PlaceholderText = "Produit du menu" };
-    private readonly TextBox _description = A2Ui.Champ("…ou article saisi", 200);
-    private readonly TextBox _prix = A2Ui.Champ("Prix ($)", 90);
-    private readonly TextBox _quantite = A2Ui.Champ("Qté", 60);
+    private readonly TextBox _description = ModuleUi.Champ("…ou article saisi", 200);
+    private readonly TextBox _prix = ModuleUi.Champ("Prix ($)", 90);
+    private readonly TextBox _quantite = ModuleUi.Champ("Qté", 60);
     private readonly ComboBox _cours = new() { Width = 130, ItemsSource = Cours, SelectedIndex = 1 };
-    private readonly TextBox _modifs = A2Ui.Champ("Modificateurs (sans oignons…)", 230);
-    private readonly TextBox _rabais = A2Ui.Champ("Rabais du ticket ($)", 150);
+    private readonly TextBox _modifs = ModuleUi.Champ("Modificateurs (sans oignons…)", 230);
+    private readonly TextBox _rabais = ModuleUi.Champ("Rabais du ticket ($)", 150);
     private readonly ItemsControl _lignes = new();
     private readonly ItemsControl _facture = new() { ItemTemplate = BillLineTemplate() };
-    private readonly TextBlock _totaux = B4Ui.Texte("");
-    private readonly TextBlock _statut = B4Ui.Texte("");
+    private readonly TextBlock _totaux = LectureUi.Texte("");
+    private readonly TextBlock _statut = LectureUi.Texte("");
 
     public RestaurantOrderEditorWindow(TenantApiClient api, RestaurantOrder? commande, Guid? tableId)
     {
@@ -58,19 +58,19 @@ public sealed class RestaurantOrderEditorWindow : Window
             Spacing = 8,
             Children =
             {
-                A2Ui.Titre(Title), _statut,
-                A2Ui.Ligne(_table, _couverts, _serveur), _notes,
-                A2Ui.Titre("Lignes"),
-                A2Ui.Ligne(_produit, _description, _prix, _quantite, _cours),
-                A2Ui.Ligne(_modifs, A2Ui.Bouton("+ Ajouter la ligne", (_, _) => AjouterLigne())),
+                ModuleUi.Titre(Title), _statut,
+                ModuleUi.Ligne(_table, _couverts, _serveur), _notes,
+                ModuleUi.Titre("Lignes"),
+                ModuleUi.Ligne(_produit, _description, _prix, _quantite, _cours),
+                ModuleUi.Ligne(_modifs, ModuleUi.Bouton("+ Ajouter la ligne", (_, _) => AjouterLigne())),
                 _lignes, _rabais,
-                A2Ui.Ligne(
-                    A2Ui.Bouton("Enregistrer", async (_, _) => await EnregistrerAsync()),
-                    A2Ui.Bouton("🍳 Envoyer en cuisine", async (_, _) => await EnvoyerAsync(), primaire: true),
-                    A2Ui.Bouton("Fermer", (_, _) => Close()))
+                ModuleUi.Ligne(
+                    ModuleUi.Bouton("Enregistrer", async (_, _) => await EnregistrerAsync()),
+                    ModuleUi.Bouton("🍳 Envoyer en cuisine", async (_, _) => await EnvoyerAsync(), primaire: true),
+                    ModuleUi.Bouton("Fermer", (_, _) => Close()))
             }
         };
-        var droite = new StackPanel { Spacing = 6, Children = { A2Ui.Titre("Addition"), _facture, _totaux } };
+        var droite = new StackPanel { Spacing = 6, Children = { ModuleUi.Titre("Addition"), _facture, _totaux } };
         var grille = new Grid { ColumnDefinitions = new ColumnDefinitions("2*,*"), Margin = new Thickness(20) };
         grille.Children.Add(new ScrollViewer { Content = gauche });
         var colonne = new ScrollViewer { Content = droite, Margin = new Thickness(16, 0, 0, 0) };
@@ -168,8 +168,8 @@ public sealed class RestaurantOrderEditorWindow : Window
         var description = produit?.Product.Name ?? (_description.Text ?? "").Trim();
         if (description.Length == 0) { _statut.Text = "Choisissez un produit ou saisissez un article."; return; }
         var prix = produit?.Product.SalePrice ?? 0m;
-        if (produit is null && !B4Ui.Saisie(_prix.Text ?? "", out prix)) { _statut.Text = "Prix invalide."; return; }
-        if (!B4Ui.Saisie(_quantite.Text ?? "", out var quantite) || quantite <= 0) { _statut.Text = "Quantité invalide."; return; }
+        if (produit is null && !LectureUi.Saisie(_prix.Text ?? "", out prix)) { _statut.Text = "Prix invalide."; return; }
+        if (!LectureUi.Saisie(_quantite.Text ?? "", out var quantite) || quantite <= 0) { _statut.Text = "Quantité invalide."; return; }
         _commande.Items.Add(new RestaurantOrderItem
         {
             LineNumber = _commande.Items.Select(i => i.LineNumber).DefaultIfEmpty().Max() + 1,
@@ -193,7 +193,7 @@ public sealed class RestaurantOrderEditorWindow : Window
         if (_table.SelectedItem is not TableChoice table || !table.Valid) { _statut.Text = "Cette table est occupée : choisissez-en une autre ou le comptoir."; return false; }
         if (!int.TryParse(_couverts.Text?.Trim(), out var couverts) || couverts < 1) { _statut.Text = "Nombre de couverts invalide."; return false; }
         var rabais = 0m;
-        if (!string.IsNullOrWhiteSpace(_rabais.Text) && (!B4Ui.Saisie(_rabais.Text, out rabais) || rabais < 0)) { _statut.Text = "Rabais invalide."; return false; }
+        if (!string.IsNullOrWhiteSpace(_rabais.Text) && (!LectureUi.Saisie(_rabais.Text, out rabais) || rabais < 0)) { _statut.Text = "Rabais invalide."; return false; }
         if (_commande.Items.Count == 0) { _statut.Text = "Ajoutez au moins une ligne."; return false; }
         _commande.TableId = table.Table?.Id;
         _commande.TableLabel = table.Table is null ? null : "Table " + table.Table.Code;

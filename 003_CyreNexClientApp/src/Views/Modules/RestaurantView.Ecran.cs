@@ -32,9 +32,9 @@ public partial class RestaurantView
     private readonly StackPanel _jLignes = new() { Spacing = 4 };
     private readonly StackPanel _jZ = new() { Spacing = 4 };
     private readonly TextBlock _jStatut = new() { TextWrapping = TextWrapping.Wrap };
-    private readonly TextBox _jJour = A2Ui.Champ("Jour (AAAA-MM-JJ)", 160);
-    private readonly TextBox _jSeq = A2Ui.Champ("N° de séquence", 140);
-    private readonly TextBox _jRaison = A2Ui.Champ("Motif (5 caractères min.)", 300);
+    private readonly TextBox _jJour = ModuleUi.Champ("Jour (AAAA-MM-JJ)", 160);
+    private readonly TextBox _jSeq = ModuleUi.Champ("N° de séquence", 140);
+    private readonly TextBox _jRaison = ModuleUi.Champ("Motif (5 caractères min.)", 300);
     private TabControl MainTabs = null!;
     private TabItem Jt = null!, _ongletCuisine = null!;
     private ContentControl SalleGestion = null!;
@@ -47,10 +47,10 @@ public partial class RestaurantView
 
     private void InitializeComponent()
     {
-        BtnRafraichir = A2Ui.Bouton("↻ Rafraîchir", (_, _) => { });
-        BtnExporter = A2Ui.Bouton("Exporter (CSV)", (_, _) => { });
-        BtnRapportZ = A2Ui.Bouton("Rapport Z", (_, _) => { }, primaire: true);
-        BtnContrePasser = A2Ui.Bouton("Contre-passer", (_, _) => { });
+        BtnRafraichir = ModuleUi.Bouton("↻ Rafraîchir", (_, _) => { });
+        BtnExporter = ModuleUi.Bouton("Exporter (CSV)", (_, _) => { });
+        BtnRapportZ = ModuleUi.Bouton("Rapport Z", (_, _) => { }, primaire: true);
+        BtnContrePasser = ModuleUi.Bouton("Contre-passer", (_, _) => { });
         _jJour.Text = DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         _caisse.ItemTemplate = new FuncDataTemplate<PosRow>((p, _) => LignePos(p));
         _cuisine.ItemsPanel = CreateKitchenTicketsPanel();
@@ -60,12 +60,12 @@ public partial class RestaurantView
 
         SalleGestion = new ContentControl();
         var salle = Page(_tables, SalleGestion);
-        var commandes = Page(A2Ui.Ligne(A2Ui.Bouton("+ Nouvelle commande", async (_, _) => await OuvrirEditeurAsync(null, null), primaire: true)), _commandes);
+        var commandes = Page(ModuleUi.Ligne(ModuleUi.Bouton("+ Nouvelle commande", async (_, _) => await OuvrirEditeurAsync(null, null), primaire: true)), _commandes);
         var journal = Page(
-            A2Ui.Note("Journal des ventes chaîné : chaque ligne porte l'empreinte de la précédente. Une erreur se corrige par une contre-écriture, jamais par une suppression."),
-            A2Ui.Ligne(BtnRafraichir, BtnExporter, _jJour, BtnRapportZ),
-            A2Ui.Ligne(_jSeq, _jRaison, BtnContrePasser),
-            _jStatut, _jZ, A2Ui.Titre("Lignes du journal"), _jLignes);
+            ModuleUi.Note("Journal des ventes chaîné : chaque ligne porte l'empreinte de la précédente. Une erreur se corrige par une contre-écriture, jamais par une suppression."),
+            ModuleUi.Ligne(BtnRafraichir, BtnExporter, _jJour, BtnRapportZ),
+            ModuleUi.Ligne(_jSeq, _jRaison, BtnContrePasser),
+            _jStatut, _jZ, ModuleUi.Titre("Lignes du journal"), _jLignes);
         MainTabs = new TabControl();
         MainTabs.Items.Add(new TabItem { Header = "Salle", Content = salle });
         MainTabs.Items.Add(new TabItem { Header = "Commandes", Content = commandes });
@@ -75,7 +75,7 @@ public partial class RestaurantView
         MainTabs.SelectionChanged += (_, e) => { if (ReferenceEquals(e.Source, MainTabs)) LoadedTask = LoadAsync(); };
 
         var corps = new DockPanel { Margin = new Thickness(32, 24) };
-        var entete = new StackPanel { Children = { A2Ui.Titre("Restaurant"), _statut } };
+        var entete = new StackPanel { Children = { ModuleUi.Titre("Restaurant"), _statut } };
         DockPanel.SetDock(entete, Dock.Top);
         corps.Children.Add(entete);
         corps.Children.Add(MainTabs);
@@ -145,9 +145,9 @@ public partial class RestaurantView
 
     // ---------- Journal : lecture des lignes JSON ----------
 
-    private static string JT(JsonElement e, string p) => B4Ui.Txt(e, p);
+    private static string JT(JsonElement e, string p) => LectureUi.Txt(e, p);
 
-    private static decimal JD(JsonElement e, string p) => B4Ui.Nb(e, p);
+    private static decimal JD(JsonElement e, string p) => LectureUi.Nb(e, p);
 
     private static string JType(string type) => type switch
     {
@@ -291,22 +291,22 @@ public partial class RestaurantView
     /// <summary>Fenêtre par-dessus l'écran qui demande un motif (obligatoire) avant l'action.</summary>
     private void MontrerMotif(string titre, string bouton, Func<string, Task<string>> action)
     {
-        var motif = A2Ui.Champ("Motif *", 520);
-        var erreur = B4Ui.Texte("", true);
+        var motif = ModuleUi.Champ("Motif *", 520);
+        var erreur = LectureUi.Texte("", true);
         ShowOverlay(new StackPanel
         {
             Spacing = 10,
             Children =
             {
-                A2Ui.Titre(titre), motif, erreur,
-                A2Ui.Ligne(
-                    A2Ui.Bouton(bouton, async (_, _) =>
+                ModuleUi.Titre(titre), motif, erreur,
+                ModuleUi.Ligne(
+                    ModuleUi.Bouton(bouton, async (_, _) =>
                     {
                         if (string.IsNullOrWhiteSpace(motif.Text)) { erreur.Text = "Le motif est obligatoire."; return; }
                         try { _statut.Text = await action(motif.Text.Trim()); OnOverlayClosed(); }
                         catch (Exception ex) { erreur.Text = AccesReserve.Texte(ex); }
                     }, primaire: true),
-                    A2Ui.Bouton("Fermer", (_, _) => OnOverlayClosed()))
+                    ModuleUi.Bouton("Fermer", (_, _) => OnOverlayClosed()))
             }
         });
     }
@@ -325,18 +325,18 @@ public partial class RestaurantView
     /// <summary>L'addition : lignes, taxes, pourboire suggéré (15, 18 ou 20 % avant taxes) et encaissement.</summary>
     private Control Addition(RestaurantOrder o, List<RestaurantBillLineDto> lignes)
     {
-        var pourboire = A2Ui.Champ("Pourboire ($)", 140);
+        var pourboire = ModuleUi.Champ("Pourboire ($)", 140);
         var mode = new ComboBox { Width = 180, ItemsSource = new[] { "comptant", "débit", "crédit", "autre" }, SelectedIndex = 0 };
-        var erreur = B4Ui.Texte("", true);
+        var erreur = LectureUi.Texte("", true);
         var avantTaxes = o.Subtotal - o.Discount;
-        var suggestions = A2Ui.Ligne(new[] { 15m, 18m, 20m }.Select(p =>
+        var suggestions = ModuleUi.Ligne(new[] { 15m, 18m, 20m }.Select(p =>
         {
             var montant = Math.Round(avantTaxes * p / 100m, 2, MidpointRounding.AwayFromZero);
-            return (Control)A2Ui.Bouton($"{p} % ({RestaurantFr.Money(montant)})", (_, _) => pourboire.Text = montant.ToString("0.00", CultureInfo.InvariantCulture));
+            return (Control)ModuleUi.Bouton($"{p} % ({RestaurantFr.Money(montant)})", (_, _) => pourboire.Text = montant.ToString("0.00", CultureInfo.InvariantCulture));
         }).ToArray());
-        var encaisser = A2Ui.Bouton("Encaisser", async (_, _) =>
+        var encaisser = ModuleUi.Bouton("Encaisser", async (_, _) =>
         {
-            if (!B4Ui.Saisie(string.IsNullOrWhiteSpace(pourboire.Text) ? "0" : pourboire.Text, out var tip) || tip < 0)
+            if (!LectureUi.Saisie(string.IsNullOrWhiteSpace(pourboire.Text) ? "0" : pourboire.Text, out var tip) || tip < 0)
             { erreur.Text = "Pourboire invalide."; return; }
             var code = new[] { "Cash", "Debit", "Credit", "Other" }[Math.Max(0, mode.SelectedIndex)];
             try
@@ -353,15 +353,15 @@ public partial class RestaurantView
             Spacing = 8,
             Children =
             {
-                A2Ui.Titre($"Addition — {o.OrderNumber} ({new RestaurantOrderRow(o).TableLabel})"),
+                ModuleUi.Titre($"Addition — {o.OrderNumber} ({new RestaurantOrderRow(o).TableLabel})"),
                 new ItemsControl { ItemTemplate = RestaurantOrderEditorWindow.BillLineTemplate(), ItemsSource = lignes.Select(l => new BillLineRow(l)).ToList() },
-                B4Ui.Texte($"Sous-total {RestaurantFr.Money(o.Subtotal)} · rabais {RestaurantFr.Money(o.Discount)} · TPS {RestaurantFr.Money(o.GstTotal)} · TVQ {RestaurantFr.Money(o.QstTotal)}"),
+                LectureUi.Texte($"Sous-total {RestaurantFr.Money(o.Subtotal)} · rabais {RestaurantFr.Money(o.Discount)} · TPS {RestaurantFr.Money(o.GstTotal)} · TVQ {RestaurantFr.Money(o.QstTotal)}"),
                 new TextBlock { Text = "Total avant pourboire : " + RestaurantFr.Money(o.Subtotal - o.Discount + o.TaxTotal), FontWeight = FontWeight.Bold },
-                A2Ui.Note("Pourboire suggéré (sur le montant avant taxes ; il n'est jamais taxé) :"),
+                ModuleUi.Note("Pourboire suggéré (sur le montant avant taxes ; il n'est jamais taxé) :"),
                 suggestions,
-                A2Ui.Ligne(pourboire, mode),
+                ModuleUi.Ligne(pourboire, mode),
                 erreur,
-                A2Ui.Ligne(encaisser, A2Ui.Bouton("Fermer", (_, _) => OnOverlayClosed()))
+                ModuleUi.Ligne(encaisser, ModuleUi.Bouton("Fermer", (_, _) => OnOverlayClosed()))
             }
         };
     }
@@ -371,10 +371,10 @@ public partial class RestaurantView
     private Control LignePos(PosRow p)
     {
         var total = new TextBlock { Text = p.TotalText, Foreground = p.TotalBrush, FontWeight = FontWeight.Bold, Width = 110 };
-        var ligne = A2Ui.Ligne(new TextBlock { Text = p.Number, FontWeight = FontWeight.SemiBold, Width = 120 }, total, B4Ui.Texte(p.Detail));
-        if (p.IsCancelled) ligne.Children.Add(B4Ui.Texte(p.CancelText, true));
+        var ligne = ModuleUi.Ligne(new TextBlock { Text = p.Number, FontWeight = FontWeight.SemiBold, Width = 120 }, total, LectureUi.Texte(p.Detail));
+        if (p.IsCancelled) ligne.Children.Add(LectureUi.Texte(p.CancelText, true));
         if (p.CanCancel)
-            ligne.Children.Add(A2Ui.Bouton("Annuler la vente", (_, _) => MontrerMotif($"Annuler la vente {p.Number}", "Annuler la vente", async motif =>
+            ligne.Children.Add(ModuleUi.Bouton("Annuler la vente", (_, _) => MontrerMotif($"Annuler la vente {p.Number}", "Annuler la vente", async motif =>
             {
                 await _api.SendTenantAsync<PosTransaction>(HttpMethod.Post, $"pos/transactions/{p.Tx.Id}/cancel", new PosCancelRequest(motif));
                 return $"Vente {p.Number} annulée.";

@@ -20,7 +20,7 @@ public partial class RestaurantView : UserControl
         {
             var lignes = await _api.GetTenantAsync<List<JsonElement>>("restaurant/journal?take=40") ?? new List<JsonElement>();
             _jLignes.Children.Clear();
-            if (lignes.Count == 0) { _jLignes.Children.Add(A2Ui.Note("Aucune ligne au journal pour le mois en cours.")); }
+            if (lignes.Count == 0) { _jLignes.Children.Add(ModuleUi.Note("Aucune ligne au journal pour le mois en cours.")); }
             foreach (var l in lignes)
             {
                 // Timestamps parse as UTC (a zoneless value is taken as UTC, a zone marker is
@@ -66,11 +66,11 @@ public partial class RestaurantView : UserControl
             _jZ.Children.Add(new TextBlock { Text = $"Sous-total {RestaurantFr.Money(JD(z, "subtotal"))} · rabais {RestaurantFr.Money(JD(z, "discount"))} · TPS {RestaurantFr.Money(JD(z, "gst"))} · TVQ {RestaurantFr.Money(JD(z, "qst"))} · pourboires {RestaurantFr.Money(JD(z, "tip"))} · TOTAL {RestaurantFr.Money(JD(z, "total"))}", TextWrapping = Avalonia.Media.TextWrapping.Wrap });
             // Per-method totals are optional; when parMode is absent only the overall lines are
             // shown.
-            if (z.TryGetProperty("parMode", out var modes)) { foreach (var m in modes.EnumerateArray()) { _jZ.Children.Add(A2Ui.Note($"   {RestaurantFr.Mode(JT(m, "paymentMethod"))} : {JT(m, "count")} vente(s), {RestaurantFr.Money(JD(m, "total"))}")); } }
+            if (z.TryGetProperty("parMode", out var modes)) { foreach (var m in modes.EnumerateArray()) { _jZ.Children.Add(ModuleUi.Note($"   {RestaurantFr.Mode(JT(m, "paymentMethod"))} : {JT(m, "count")} vente(s), {RestaurantFr.Money(JD(m, "total"))}")); } }
             // An empty first sequence means no journal line that day, so no range is shown.
             var plage = JT(z, "premiereSequence") == "" ? "aucune ligne ce jour-là" : "lignes " + JT(z, "premiereSequence") + " à " + JT(z, "derniereSequence");
             var intact = z.TryGetProperty("journalIntegre", out var ji) && ji.ValueKind == JsonValueKind.True;
-            _jZ.Children.Add(A2Ui.Note($"{plage} · code de contrôle {JT(z, "codeControle")} · journal {(intact ? "intact" : "ALTÉRÉ : " + JT(z, "anomalie"))}"));
+            _jZ.Children.Add(ModuleUi.Note($"{plage} · code de contrôle {JT(z, "codeControle")} · journal {(intact ? "intact" : "ALTÉRÉ : " + JT(z, "anomalie"))}"));
             // Clears any earlier error once the report has been rebuilt.
             _jStatut.Text = "";
         }
@@ -80,7 +80,7 @@ public partial class RestaurantView : UserControl
     private async Task JExporterAsync()
     {
         // The file name uses the local date, for example journal-ventes-20240315.csv on that day.
-        try { var octets = await _api.DownloadTenantAsync("restaurant/journal/export"); await A2Ui.EnregistrerAsync(this, $"journal-ventes-{DateTime.Today:yyyyMMdd}.csv", octets); }
+        try { var octets = await _api.DownloadTenantAsync("restaurant/journal/export"); await ModuleUi.EnregistrerAsync(this, $"journal-ventes-{DateTime.Today:yyyyMMdd}.csv", octets); }
         catch (Exception ex) { _jStatut.Text = AccesReserve.Texte(ex); }
     }
 

@@ -35,12 +35,12 @@ public sealed class RevenueRecognitionView : UserControl
     {
         _api = new TenantApiClient(AppState.Current);
         _statut = new TextBlock { Opacity = 0.85, TextWrapping = TextWrapping.Wrap };
-        _nom = A2Ui.Champ("Nom du contrat *", 240);
-        _client = A2Ui.Champ("Client", 200);
-        _montant = A2Ui.Champ("Montant total *", 120);
-        _debut = A2Ui.Champ("Début AAAA-MM-JJ *", 150);
-        _mois = A2Ui.Champ("Mois *", 70);
-        _compte = A2Ui.Champ("Compte de revenus (4000)", 170);
+        _nom = ModuleUi.Champ("Nom du contrat *", 240);
+        _client = ModuleUi.Champ("Client", 200);
+        _montant = ModuleUi.Champ("Montant total *", 120);
+        _debut = ModuleUi.Champ("Début AAAA-MM-JJ *", 150);
+        _mois = ModuleUi.Champ("Mois *", 70);
+        _compte = ModuleUi.Champ("Compte de revenus (4000)", 170);
         _reclasser = new CheckBox { Content = "Le montant est déjà aux revenus (facture comptabilisée) : le reclasser en revenus reportés" };
         _rapport = new StackPanel { Spacing = 4 };
         _liste = new StackPanel { Spacing = 4 };
@@ -51,23 +51,23 @@ public sealed class RevenueRecognitionView : UserControl
         _mois.Text = "12";
 
         var stack = new StackPanel { Margin = new Avalonia.Thickness(32, 24), Spacing = 8, MaxWidth = 1100, HorizontalAlignment = HorizontalAlignment.Left };
-        stack.Children.Add(A2Ui.Titre("Reconnaissance des revenus"));
-        stack.Children.Add(A2Ui.Note("Étalement linéaire mensuel d'un contrat, d'un abonnement prépayé ou d'un prépaiement. "
+        stack.Children.Add(ModuleUi.Titre("Reconnaissance des revenus"));
+        stack.Children.Add(ModuleUi.Note("Étalement linéaire mensuel d'un contrat, d'un abonnement prépayé ou d'un prépaiement. "
             + "Chaque période échue est passée automatiquement au grand livre (débit 2400 Revenus reportés, crédit revenus) chaque nuit, "
             + "ou à la demande. La norme comptable applicable est à valider avec votre CPA."));
         stack.Children.Add(_statut);
 
-        stack.Children.Add(A2Ui.Titre("Nouveau contrat"));
-        stack.Children.Add(A2Ui.Ligne(_nom, _client, _montant, _debut, _mois, _compte));
+        stack.Children.Add(ModuleUi.Titre("Nouveau contrat"));
+        stack.Children.Add(ModuleUi.Ligne(_nom, _client, _montant, _debut, _mois, _compte));
         stack.Children.Add(_reclasser);
-        stack.Children.Add(A2Ui.Ligne(
-            A2Ui.Bouton("Créer le contrat et son échéancier", OnCreate, true),
-            A2Ui.Bouton("Reconnaître les périodes échues maintenant", OnRun, false),
-            A2Ui.Bouton("Actualiser", (_, _) => _ = ChargerAsync(), false)));
+        stack.Children.Add(ModuleUi.Ligne(
+            ModuleUi.Bouton("Créer le contrat et son échéancier", OnCreate, true),
+            ModuleUi.Bouton("Reconnaître les périodes échues maintenant", OnRun, false),
+            ModuleUi.Bouton("Actualiser", (_, _) => _ = ChargerAsync(), false)));
 
-        stack.Children.Add(A2Ui.Titre("Rapport des revenus reportés"));
+        stack.Children.Add(ModuleUi.Titre("Rapport des revenus reportés"));
         stack.Children.Add(_rapport);
-        stack.Children.Add(A2Ui.Titre("Contrats"));
+        stack.Children.Add(ModuleUi.Titre("Contrats"));
         stack.Children.Add(_liste);
 
         Content = new ScrollViewer { Content = stack };
@@ -127,21 +127,21 @@ public sealed class RevenueRecognitionView : UserControl
             if (rapport.TryGetProperty("upcomingByMonth", out var up) && up.GetArrayLength() > 0)
             {
                 // At most twelve upcoming months are listed, matching the default schedule length.
-                _rapport.Children.Add(A2Ui.Note("À reconnaître : " + string.Join(" · ",
+                _rapport.Children.Add(ModuleUi.Note("À reconnaître : " + string.Join(" · ",
                     up.EnumerateArray().Take(12).Select(m => Txt(m, "month") + " " + Money(Dec(m, "amount"))))));
             }
-            else _rapport.Children.Add(A2Ui.Note("Rien à venir."));
+            else _rapport.Children.Add(ModuleUi.Note("Rien à venir."));
 
             var liste = await _api.GetTenantAsync<List<System.Text.Json.JsonElement>>("revenue-recognition/contracts") ?? new List<System.Text.Json.JsonElement>();
             _liste.Children.Clear();
-            if (liste.Count == 0) _liste.Children.Add(A2Ui.Note("Aucun contrat."));
+            if (liste.Count == 0) _liste.Children.Add(ModuleUi.Note("Aucun contrat."));
             foreach (var c in liste)
             {
                 // Guid.Parse throws on a missing or malformed id; the catch below then shows the
                 // error and stops building the remaining rows, so later contracts stay unlisted.
                 var id = Guid.Parse(Txt(c, "id"));
                 var status = Txt(c, "status");
-                var ligne = A2Ui.Ligne(new TextBlock
+                var ligne = ModuleUi.Ligne(new TextBlock
                 {
                     Text = Txt(c, "name") + " " + (Txt(c, "customerName") is { Length: > 0 } cl ? "— " + cl : "")
                          + " — " + Money(Dec(c, "totalAmount")) + " sur " + Txt(c, "months") + " mois dès "
@@ -152,7 +152,7 @@ public sealed class RevenueRecognitionView : UserControl
                 // Only active contracts get a cancel button; completed, cancelled or pending ones
                 // are shown read-only.
                 if (status == "Active")
-                    ligne.Children.Add(A2Ui.Bouton("Annuler", async (_, _) => await Annuler(id), false));
+                    ligne.Children.Add(ModuleUi.Bouton("Annuler", async (_, _) => await Annuler(id), false));
                 _liste.Children.Add(ligne);
             }
         }

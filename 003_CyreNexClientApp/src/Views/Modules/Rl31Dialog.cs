@@ -35,7 +35,7 @@ internal sealed class Rl31Dialog : Window
     {
         FontSize = 12,
         TextWrapping = TextWrapping.Wrap,
-        Foreground = A1Commun.Gris
+        Foreground = ModuleCommun.Gris
     };
     private readonly Button _csv = CreerBoutonCsv();
     private readonly ComboBox _lease = new() { MinWidth = 380 };
@@ -61,7 +61,7 @@ internal sealed class Rl31Dialog : Window
 
         StackPanel panel = new() { Spacing = 8, Margin = new Thickness(24, 16, 24, 8) };
         panel.Children.Add(H2("Relevé 31 : renseignements sur l'occupation d'un logement"));
-        panel.Children.Add(A1Commun.Avertissement(
+        panel.Children.Add(ModuleCommun.Avertissement(
             "Le propriétaire d'un immeuble doit produire un RL-31 par logement loué (loyer payé ou " +
             "payable le 31 décembre) au plus tard le dernier jour de février suivant : copie 1 à " +
             "Revenu Québec, RL-31.CS au locataire. La case A est préimprimée par Revenu Québec : ne la " +
@@ -74,7 +74,7 @@ internal sealed class Rl31Dialog : Window
         calculer.Click += async (_, _) => await CalculerAsync();
         _csv.Click += async (_, _) => await ExporterAsync();
         _year.ValueChanged += (_, _) => _csv.IsEnabled = false;
-        toolbar.Children.Add(A1Commun.Etiquette("Année :"));
+        toolbar.Children.Add(ModuleCommun.Etiquette("Année :"));
         toolbar.Children.Add(_year);
         toolbar.Children.Add(calculer);
         toolbar.Children.Add(_csv);
@@ -139,7 +139,7 @@ internal sealed class Rl31Dialog : Window
     private void Echec(string message)
     {
         _status.Text = "❌  " + message;
-        _status.Foreground = A1Commun.Rouge;
+        _status.Foreground = ModuleCommun.Rouge;
     }
 
     private async Task ChargerBauxAsync()
@@ -148,8 +148,8 @@ internal sealed class Rl31Dialog : Window
         // and co-tenant actions then do nothing.
         try
         {
-            using HttpClient http = A1Commun.NewHttp();
-            HttpResponseMessage response = await http.GetAsync(A1Commun.Api("real-estate/leases"));
+            using HttpClient http = ModuleCommun.NewHttp();
+            HttpResponseMessage response = await http.GetAsync(ModuleCommun.Api("real-estate/leases"));
             // On a non-success status the lease list is simply left empty, with no message shown.
             if (!response.IsSuccessStatusCode) return;
             JsonElement leases = await response.Content.ReadFromJsonAsync<JsonElement>();
@@ -158,10 +158,10 @@ internal sealed class Rl31Dialog : Window
             {
                 // A lease whose id does not parse is skipped in both lists, which keeps the
                 // indexes aligned.
-                if (Guid.TryParse(A1Commun.Str(l, "id"), out Guid id))
+                if (Guid.TryParse(ModuleCommun.Str(l, "id"), out Guid id))
                 {
                     _leaseIds.Add(id);
-                    items.Add(A1Commun.Str(l, "number") + " - " + A1Commun.Str(l, "unitLabel"));
+                    items.Add(ModuleCommun.Str(l, "number") + " - " + ModuleCommun.Str(l, "unitLabel"));
                 }
             }
             // The item source is assigned only after the loop, so the combo box never shows more
@@ -177,8 +177,8 @@ internal sealed class Rl31Dialog : Window
         try
         {
             _csv.IsEnabled = false;
-            using HttpClient http = A1Commun.NewHttp();
-            HttpResponseMessage response = await http.GetAsync(A1Commun.Api($"real-estate/rl31/year/{Annee}"));
+            using HttpClient http = ModuleCommun.NewHttp();
+            HttpResponseMessage response = await http.GetAsync(ModuleCommun.Api($"real-estate/rl31/year/{Annee}"));
             if (!response.IsSuccessStatusCode)
             {
                 Echec(await PaieCommun.DecrireAsync(response));
@@ -188,32 +188,32 @@ internal sealed class Rl31Dialog : Window
             // Results are cleared only after a successful response, so a failed request leaves the
             // previous results visible.
             _result.Children.Clear();
-            JsonElement slips = A1Commun.Prop(doc, "slips");
+            JsonElement slips = ModuleCommun.Prop(doc, "slips");
             // The count covers every slip, even though only the first 30 are listed below.
             int count = slips.ValueKind == JsonValueKind.Array ? slips.GetArrayLength() : 0;
             Lignes(
                 $"{count} relevé(s) à produire pour {Annee}. " +
-                $"Échéance : {A1Commun.Str(doc, "deadline").Split('T')[0]}.");
+                $"Échéance : {ModuleCommun.Str(doc, "deadline").Split('T')[0]}.");
             if (slips.ValueKind == JsonValueKind.Array)
             {
                 // The listing is capped at 30 slips so the dialog stays readable.
                 foreach (JsonElement s in slips.EnumerateArray().Take(30))
                 {
                     Lignes(
-                        $"  Bail {A1Commun.Str(s, "leaseNumber")} : case B = {A1Commun.Dec(s, "caseB"):0}, " +
-                        $"C = app. {A1Commun.Str(s, "c1")} - {A1Commun.Str(s, "c2")} {A1Commun.Str(s, "c3")}, {A1Commun.Str(s, "c4")} {A1Commun.Str(s, "c5")}");
+                        $"  Bail {ModuleCommun.Str(s, "leaseNumber")} : case B = {ModuleCommun.Dec(s, "caseB"):0}, " +
+                        $"C = app. {ModuleCommun.Str(s, "c1")} - {ModuleCommun.Str(s, "c2")} {ModuleCommun.Str(s, "c3")}, {ModuleCommun.Str(s, "c4")} {ModuleCommun.Str(s, "c5")}");
                 }
             }
-            foreach (string e in A1Commun.Textes(doc, "errors")) Lignes("• " + e, A1Commun.Rouge);
-            foreach (string w in A1Commun.Textes(doc, "warnings")) Lignes("• " + w, Brush.Parse("#B9770E"));
-            foreach (string ex in A1Commun.Textes(doc, "excluded")) Lignes("• " + ex, A1Commun.Gris);
+            foreach (string e in ModuleCommun.Textes(doc, "errors")) Lignes("• " + e, ModuleCommun.Rouge);
+            foreach (string w in ModuleCommun.Textes(doc, "warnings")) Lignes("• " + w, Brush.Parse("#B9770E"));
+            foreach (string ex in ModuleCommun.Textes(doc, "excluded")) Lignes("• " + ex, ModuleCommun.Gris);
 
             // Only a JSON literal true enables export. A missing, false or non-boolean "ok" keeps
             // it disabled, including after an earlier successful calculation.
-            bool ok = A1Commun.Prop(doc, "ok").ValueKind == JsonValueKind.True;
+            bool ok = ModuleCommun.Prop(doc, "ok").ValueKind == JsonValueKind.True;
             _csv.IsEnabled = ok;
             _status.Text = ok ? "Aucune erreur bloquante." : "Corrige les points en rouge avant d'exporter.";
-            _status.Foreground = ok ? A1Commun.Gris : A1Commun.Rouge;
+            _status.Foreground = ok ? ModuleCommun.Gris : ModuleCommun.Rouge;
         }
         catch (Exception e) { Echec(PaieCommun.Decrire(e)); }
     }
@@ -222,8 +222,8 @@ internal sealed class Rl31Dialog : Window
     {
         try
         {
-            using HttpClient http = A1Commun.NewHttp();
-            HttpResponseMessage response = await http.GetAsync(A1Commun.Api($"real-estate/rl31/year/{Annee}/csv"));
+            using HttpClient http = ModuleCommun.NewHttp();
+            HttpResponseMessage response = await http.GetAsync(ModuleCommun.Api($"real-estate/rl31/year/{Annee}/csv"));
             if (!response.IsSuccessStatusCode)
             {
                 Echec(await PaieCommun.DecrireAsync(response));
@@ -231,10 +231,10 @@ internal sealed class Rl31Dialog : Window
             }
             // The status changes only when the save reports success. If the user cancels the file
             // picker, the previous text stays.
-            if (await A1Commun.EnregistrerAsync(this, response, $"RL31-{Annee}-saisie.csv", "csv", "Fichier CSV"))
+            if (await ModuleCommun.EnregistrerAsync(this, response, $"RL31-{Annee}-saisie.csv", "csv", "Fichier CSV"))
             {
                 _status.Text = "✅  CSV enregistré. Saisis-le dans « Produire et consulter des relevés 31 » (Revenu Québec) et remets la copie RL-31.CS aux locataires avant la fin de février.";
-                _status.Foreground = A1Commun.Gris;
+                _status.Foreground = ModuleCommun.Gris;
             }
         }
         catch (Exception e) { Echec(PaieCommun.Decrire(e)); }
@@ -246,9 +246,9 @@ internal sealed class Rl31Dialog : Window
         if (_lease.SelectedIndex < 0 || _lease.SelectedIndex >= _leaseIds.Count) return;
         try
         {
-            using HttpClient http = A1Commun.NewHttp();
+            using HttpClient http = ModuleCommun.NewHttp();
             HttpResponseMessage response = await http.PutAsJsonAsync(
-                A1Commun.Api($"real-estate/leases/{_leaseIds[_lease.SelectedIndex]}/rl31-exclusion"),
+                ModuleCommun.Api($"real-estate/leases/{_leaseIds[_lease.SelectedIndex]}/rl31-exclusion"),
                 new { isExcluded = _excl.IsChecked == true, reason = _reason.Text });
             if (!response.IsSuccessStatusCode)
             {
@@ -268,9 +268,9 @@ internal sealed class Rl31Dialog : Window
         if (_lease.SelectedIndex < 0 || _lease.SelectedIndex >= _leaseIds.Count) return;
         try
         {
-            using HttpClient http = A1Commun.NewHttp();
+            using HttpClient http = ModuleCommun.NewHttp();
             HttpResponseMessage response = await http.PostAsJsonAsync(
-                A1Commun.Api($"real-estate/leases/{_leaseIds[_lease.SelectedIndex]}/cotenants"),
+                ModuleCommun.Api($"real-estate/leases/{_leaseIds[_lease.SelectedIndex]}/cotenants"),
                 new { lastName = _coLast.Text, firstName = _coFirst.Text });
             if (!response.IsSuccessStatusCode)
             {
@@ -291,5 +291,5 @@ internal sealed class Rl31Dialog : Window
     /// Lines without a brush use the default ink colour.
     /// </summary>
     private void Lignes(string t, IBrush? b = null)
-        => _result.Children.Add(new TextBlock { Text = t, FontSize = 12, TextWrapping = TextWrapping.Wrap, Foreground = b ?? A1Commun.Encre });
+        => _result.Children.Add(new TextBlock { Text = t, FontSize = 12, TextWrapping = TextWrapping.Wrap, Foreground = b ?? ModuleCommun.Encre });
 }

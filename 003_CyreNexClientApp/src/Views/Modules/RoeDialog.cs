@@ -33,7 +33,7 @@ internal sealed class RoeDialog : Avalonia.Controls.Window
     private readonly TextBox _comments = new() { PlaceholderText = "Bloc 18 : exceptionnel seulement (obligatoire avec K00 et K15)", AcceptsReturn = false };
     private readonly ComboBox _lang = new() { ItemsSource = new[] { "F", "E" }, SelectedIndex = 0, Width = 70 };
     private readonly StackPanel _result = new() { Spacing = 3 };
-    private readonly TextBlock _status = new() { FontSize = 12, TextWrapping = TextWrapping.Wrap, Foreground = A1Commun.Gris };
+    private readonly TextBlock _status = new() { FontSize = 12, TextWrapping = TextWrapping.Wrap, Foreground = ModuleCommun.Gris };
     private readonly Button _calc = new() { Content = "Calculer et valider", Classes = { "ft-primary" } };
     private readonly Button _save = new() { Content = "Enregistrer le ROE", Classes = { "ghost" }, IsEnabled = false };
     private readonly Button _fiche = new() { Content = "Fiche de saisie ROE Web (.txt)", Classes = { "ghost" }, IsEnabled = false };
@@ -52,7 +52,7 @@ internal sealed class RoeDialog : Avalonia.Controls.Window
 
         var panel = new StackPanel { Spacing = 8, Margin = new Thickness(24, 16, 24, 8) };
         panel.Children.Add(ModuleViewHelper.H2("Relevé d'emploi : préparation depuis la paie"));
-        panel.Children.Add(A1Commun.Avertissement("Ce logiciel PRÉPARE les données du ROE ; il ne transmet rien à Service Canada. Saisis la fiche produite dans ROE Web (ou compare-la à ton fichier), puis note ici le numéro de série reçu. Échéance : 5 jours civils après la fin de la période de paie qui contient l'arrêt de rémunération (paie mensuelle : règle plus courte, calculée ci-dessous)."));
+        panel.Children.Add(ModuleCommun.Avertissement("Ce logiciel PRÉPARE les données du ROE ; il ne transmet rien à Service Canada. Saisis la fiche produite dans ROE Web (ou compare-la à ton fichier), puis note ici le numéro de série reçu. Échéance : 5 jours civils après la fin de la période de paie qui contient l'arrêt de rémunération (paie mensuelle : règle plus courte, calculée ci-dessous)."));
 
         Ligne(panel, "Employé :", _emp);
         Ligne(panel, "Dernier jour payé (bloc 11) :", _last);
@@ -62,9 +62,9 @@ internal sealed class RoeDialog : Avalonia.Controls.Window
         Ligne(panel, "Téléphone (bloc 16) :", _phone);
         Ligne(panel, "Heures par semaine :", _weekly);
         var pdifférés = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
-        pdifférés.Children.Add(A1Commun.Etiquette("17A vacances ($) :")); pdifférés.Children.Add(_vac);
-        pdifférés.Children.Add(A1Commun.Etiquette("17C autres sommes ($) :")); pdifférés.Children.Add(_other);
-        pdifférés.Children.Add(A1Commun.Etiquette("Langue :")); pdifférés.Children.Add(_lang);
+        pdifférés.Children.Add(ModuleCommun.Etiquette("17A vacances ($) :")); pdifférés.Children.Add(_vac);
+        pdifférés.Children.Add(ModuleCommun.Etiquette("17C autres sommes ($) :")); pdifférés.Children.Add(_other);
+        pdifférés.Children.Add(ModuleCommun.Etiquette("Langue :")); pdifférés.Children.Add(_lang);
         Ligne(panel, "À la cessation (non déjà payés en paie) :", pdifférés);
         var rappel = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         rappel.Children.Add(_recall); rappel.Children.Add(_recallDate);
@@ -102,7 +102,7 @@ internal sealed class RoeDialog : Avalonia.Controls.Window
     private static void Ligne(StackPanel p, string étiquette, Control c)
     {
         var g = new Grid { ColumnDefinitions = new ColumnDefinitions("240,*"), ColumnSpacing = 10 };
-        var t = A1Commun.Etiquette(étiquette); Grid.SetColumn(c, 1);
+        var t = ModuleCommun.Etiquette(étiquette); Grid.SetColumn(c, 1);
         g.Children.Add(t); g.Children.Add(c); p.Children.Add(g);
     }
 
@@ -110,7 +110,7 @@ internal sealed class RoeDialog : Avalonia.Controls.Window
     /// Errors reuse the same status line, which is switched to red. The success paths set the color
     /// back to grey themselves.
     /// </summary>
-    private void Echec(string m) { _status.Text = "❌  " + m; _status.Foreground = A1Commun.Rouge; }
+    private void Echec(string m) { _status.Text = "❌  " + m; _status.Foreground = ModuleCommun.Rouge; }
 
     /// <summary>
     /// This loads the employees, then the reason codes. If the codes request fails, the reason list
@@ -120,22 +120,22 @@ internal sealed class RoeDialog : Avalonia.Controls.Window
     {
         try
         {
-            using var http = A1Commun.NewHttp();
-            var r = await http.GetAsync(A1Commun.Api("payroll/employees"));
+            using var http = ModuleCommun.NewHttp();
+            var r = await http.GetAsync(ModuleCommun.Api("payroll/employees"));
             if (!r.IsSuccessStatusCode) { Echec(await PaieCommun.DecrireAsync(r)); return; }
             var liste = await r.Content.ReadFromJsonAsync<JsonElement>();
             var noms = new List<string>();
             // Employees with a termination date sort first. OrderByDescending is a stable sort, so
             // the server order is kept within each group.
-            foreach (var e in liste.EnumerateArray().OrderByDescending(x => A1Commun.Prop(x, "terminationDate").ValueKind == JsonValueKind.String))
-                if (Guid.TryParse(A1Commun.Str(e, "id"), out var id))
-                { _empIds.Add(id); var term = A1Commun.Str(e, "terminationDate"); noms.Add($"{A1Commun.Str(e, "employeeNumber")} - {A1Commun.Str(e, "firstName")} {A1Commun.Str(e, "lastName")}" + (term.Length >= 10 ? "  (cessation " + term[..10] + ")" : "")); }
+            foreach (var e in liste.EnumerateArray().OrderByDescending(x => ModuleCommun.Prop(x, "terminationDate").ValueKind == JsonValueKind.String))
+                if (Guid.TryParse(ModuleCommun.Str(e, "id"), out var id))
+                { _empIds.Add(id); var term = ModuleCommun.Str(e, "terminationDate"); noms.Add($"{ModuleCommun.Str(e, "employeeNumber")} - {ModuleCommun.Str(e, "firstName")} {ModuleCommun.Str(e, "lastName")}" + (term.Length >= 10 ? "  (cessation " + term[..10] + ")" : "")); }
             _emp.ItemsSource = noms; if (noms.Count > 0) _emp.SelectedIndex = 0;
-            var codes = await http.GetAsync(A1Commun.Api("payroll/roe/reason-codes"));
+            var codes = await http.GetAsync(ModuleCommun.Api("payroll/roe/reason-codes"));
             if (codes.IsSuccessStatusCode)
             {
                 var j = await codes.Content.ReadFromJsonAsync<JsonElement>(); var aff = new List<string>();
-                foreach (var c in j.EnumerateArray()) { _codes.Add(A1Commun.Str(c, "code")); aff.Add(A1Commun.Str(c, "code") + " - " + A1Commun.Str(c, "label")); }
+                foreach (var c in j.EnumerateArray()) { _codes.Add(ModuleCommun.Str(c, "code")); aff.Add(ModuleCommun.Str(c, "code") + " - " + ModuleCommun.Str(c, "label")); }
                 // Index 0 is selected so that a reason code is always sent once the list has
                 // loaded.
                 _reason.ItemsSource = aff; _reason.SelectedIndex = 0;
@@ -177,20 +177,20 @@ internal sealed class RoeDialog : Avalonia.Controls.Window
         _calc.IsEnabled = false; _save.IsEnabled = false;
         try
         {
-            using var http = A1Commun.NewHttp();
+            using var http = ModuleCommun.NewHttp();
             // The same body goes to preview or to save. Only the preview response is shown,
             // through Afficher.
-            var r = await http.PostAsJsonAsync(A1Commun.Api(enregistrer ? "payroll/roe" : "payroll/roe/preview"), Corps());
+            var r = await http.PostAsJsonAsync(ModuleCommun.Api(enregistrer ? "payroll/roe" : "payroll/roe/preview"), Corps());
             if (!r.IsSuccessStatusCode) { Echec(await PaieCommun.DecrireAsync(r)); return; }
             var e = await r.Content.ReadFromJsonAsync<JsonElement>();
             if (enregistrer)
             {
                 // If the response has no readable id, _savedId stays null. The sheet and
                 // "transmitted" actions then stay disabled.
-                _savedId = Guid.TryParse(A1Commun.Str(e, "id"), out var id) ? id : null;
+                _savedId = Guid.TryParse(ModuleCommun.Str(e, "id"), out var id) ? id : null;
                 _fiche.IsEnabled = _marked.IsEnabled = _savedId.HasValue;
                 _status.Text = "✅  ROE enregistré. Télécharge la fiche de saisie, produis le ROE dans ROE Web avant l'échéance, puis inscris le numéro de série.";
-                _status.Foreground = A1Commun.Gris; CyreNex.Client.App.Services.ToastService.Success("✓ ROE préparé.");
+                _status.Foreground = ModuleCommun.Gris; CyreNex.Client.App.Services.ToastService.Success("✓ ROE préparé.");
             }
             else Afficher(e);
         }
@@ -205,22 +205,22 @@ internal sealed class RoeDialog : Avalonia.Controls.Window
         var fr = CultureInfo.GetCultureInfo("fr-CA");
         // This local Ligne adds to the result area and hides the static Ligne used for the form
         // layout.
-        void Ligne(string t, IBrush? b = null, bool gras = false) => _result.Children.Add(new TextBlock { Text = t, FontSize = 12, TextWrapping = TextWrapping.Wrap, Foreground = b ?? A1Commun.Encre, FontWeight = gras ? FontWeight.SemiBold : FontWeight.Normal });
+        void Ligne(string t, IBrush? b = null, bool gras = false) => _result.Children.Add(new TextBlock { Text = t, FontSize = 12, TextWrapping = TextWrapping.Wrap, Foreground = b ?? ModuleCommun.Encre, FontWeight = gras ? FontWeight.SemiBold : FontWeight.Normal });
         // Split('T')[0] keeps only the date part of an ISO date-time. A value without 'T' is shown
         // unchanged.
-        Ligne($"Bloc 6 : {A1Commun.FrequenceFr(A1Commun.Str(j, "payPeriodType"))}   Bloc 10 : {A1Commun.Str(j, "firstDayWorked").Split('T')[0]}   Bloc 11 : {A1Commun.Str(j, "lastDayPaid").Split('T')[0]}   Bloc 12 : {A1Commun.Str(j, "finalPayPeriodEnd").Split('T')[0]}", null, true);
-        Ligne($"Bloc 15A heures assurables : {A1Commun.Dec(j, "insurableHours").ToString("N2", fr)}   Bloc 15B rémunération assurable : {A1Commun.Dec(j, "insurableEarnings").ToString("N2", fr)} $", null, true);
-        Ligne("Échéance de production : " + A1Commun.Str(j, "dueDate").Split('T')[0]);
-        var per = A1Commun.Prop(j, "periods");
+        Ligne($"Bloc 6 : {ModuleCommun.FrequenceFr(ModuleCommun.Str(j, "payPeriodType"))}   Bloc 10 : {ModuleCommun.Str(j, "firstDayWorked").Split('T')[0]}   Bloc 11 : {ModuleCommun.Str(j, "lastDayPaid").Split('T')[0]}   Bloc 12 : {ModuleCommun.Str(j, "finalPayPeriodEnd").Split('T')[0]}", null, true);
+        Ligne($"Bloc 15A heures assurables : {ModuleCommun.Dec(j, "insurableHours").ToString("N2", fr)}   Bloc 15B rémunération assurable : {ModuleCommun.Dec(j, "insurableEarnings").ToString("N2", fr)} $", null, true);
+        Ligne("Échéance de production : " + ModuleCommun.Str(j, "dueDate").Split('T')[0]);
+        var per = ModuleCommun.Prop(j, "periods");
         if (per.ValueKind == JsonValueKind.Array)
-            Ligne("Bloc 15C : " + string.Join("  |  ", per.EnumerateArray().Take(8).Select(p => $"PP{A1Commun.Dec(p, "index"):0} {A1Commun.Dec(p, "earnings").ToString("N2", fr)} $")) + (per.GetArrayLength() > 8 ? $"  … ({per.GetArrayLength()} périodes)" : ""));
-        var errs = A1Commun.Textes(j, "errors").ToList();
-        foreach (var m in errs) Ligne("• " + m, A1Commun.Rouge);
-        foreach (var m in A1Commun.Textes(j, "warnings")) Ligne("• " + m, Brush.Parse("#B9770E"));
+            Ligne("Bloc 15C : " + string.Join("  |  ", per.EnumerateArray().Take(8).Select(p => $"PP{ModuleCommun.Dec(p, "index"):0} {ModuleCommun.Dec(p, "earnings").ToString("N2", fr)} $")) + (per.GetArrayLength() > 8 ? $"  … ({per.GetArrayLength()} périodes)" : ""));
+        var errs = ModuleCommun.Textes(j, "errors").ToList();
+        foreach (var m in errs) Ligne("• " + m, ModuleCommun.Rouge);
+        foreach (var m in ModuleCommun.Textes(j, "warnings")) Ligne("• " + m, Brush.Parse("#B9770E"));
         // Saving is allowed only when the server returns no errors. Warnings do not block it.
         _save.IsEnabled = errs.Count == 0;
         _status.Text = errs.Count == 0 ? "Aucune erreur bloquante. Vérifie les avertissements, puis enregistre." : $"{errs.Count} point(s) à corriger avant d'enregistrer.";
-        _status.Foreground = errs.Count == 0 ? A1Commun.Gris : A1Commun.Rouge;
+        _status.Foreground = errs.Count == 0 ? ModuleCommun.Gris : ModuleCommun.Rouge;
     }
 
     private async Task FicheAsync()
@@ -229,14 +229,14 @@ internal sealed class RoeDialog : Avalonia.Controls.Window
         if (!_savedId.HasValue) return;
         try
         {
-            using var http = A1Commun.NewHttp();
+            using var http = ModuleCommun.NewHttp();
             // _savedId is a Guid? with a value here, so the interpolation writes the Guid itself.
-            var r = await http.GetAsync(A1Commun.Api($"payroll/roe/{_savedId}/fiche"));
+            var r = await http.GetAsync(ModuleCommun.Api($"payroll/roe/{_savedId}/fiche"));
             if (!r.IsSuccessStatusCode) { Echec(await PaieCommun.DecrireAsync(r)); return; }
             // The status changes only when the file was actually written. A cancelled save dialog
             // leaves it as it was.
-            if (await A1Commun.EnregistrerAsync(this, r, "ROE-fiche.txt", "txt", "Texte"))
-            { _status.Text = "✅  Fiche enregistrée. Elle contient le NAS en clair : garde-la en lieu sûr et supprime-la après la saisie dans ROE Web."; _status.Foreground = A1Commun.Gris; }
+            if (await ModuleCommun.EnregistrerAsync(this, r, "ROE-fiche.txt", "txt", "Texte"))
+            { _status.Text = "✅  Fiche enregistrée. Elle contient le NAS en clair : garde-la en lieu sûr et supprime-la après la saisie dans ROE Web."; _status.Foreground = ModuleCommun.Gris; }
         }
         catch (Exception ex) { Echec(PaieCommun.Decrire(ex)); }
     }
@@ -247,11 +247,11 @@ internal sealed class RoeDialog : Avalonia.Controls.Window
         if (!_savedId.HasValue) return;
         try
         {
-            using var http = A1Commun.NewHttp();
+            using var http = ModuleCommun.NewHttp();
             // The serial number is sent exactly as typed, without trimming.
-            var r = await http.PostAsJsonAsync(A1Commun.Api($"payroll/roe/{_savedId}/transmitted"), new { serialNumber = _serial.Text });
+            var r = await http.PostAsJsonAsync(ModuleCommun.Api($"payroll/roe/{_savedId}/transmitted"), new { serialNumber = _serial.Text });
             if (!r.IsSuccessStatusCode) { Echec(await PaieCommun.DecrireAsync(r)); return; }
-            _status.Text = "✅  ROE marqué comme transmis (numéro de série noté)."; _status.Foreground = A1Commun.Gris;
+            _status.Text = "✅  ROE marqué comme transmis (numéro de série noté)."; _status.Foreground = ModuleCommun.Gris;
         }
         catch (Exception ex) { Echec(PaieCommun.Decrire(ex)); }
     }

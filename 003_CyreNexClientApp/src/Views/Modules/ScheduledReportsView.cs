@@ -16,9 +16,9 @@ public sealed class ScheduledReportsView : UserControl
     private readonly TenantApiClient _api = new(AppState.Current);
     private readonly TextBlock _statut = new() { Opacity = 0.85, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
 
-    private readonly TextBox _nom = A2Ui.Champ("Nom de l'abonnement *", 260);
-    private readonly TextBox _jourMois = A2Ui.Champ("Jour du mois (1-28)", 140);
-    private readonly TextBox _heure = A2Ui.Champ("Heure (0-23)", 110);
+    private readonly TextBox _nom = ModuleUi.Champ("Nom de l'abonnement *", 260);
+    private readonly TextBox _jourMois = ModuleUi.Champ("Jour du mois (1-28)", 140);
+    private readonly TextBox _heure = ModuleUi.Champ("Heure (0-23)", 110);
     private readonly ComboBox _freq = new() { Width = 200 };
     private readonly ComboBox _jourSem = new() { Width = 140 };
     private readonly ComboBox _periode = new() { Width = 200 };
@@ -77,16 +77,16 @@ public sealed class ScheduledReportsView : UserControl
 
         var panel = new StackPanel { Margin = new Avalonia.Thickness(32, 24), Spacing = 8, MaxWidth = 1100, HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left };
 
-        panel.Children.Add(A2Ui.Titre("Rapports planifiés"));
-        panel.Children.Add(A2Ui.Note(
+        panel.Children.Add(ModuleUi.Titre("Rapports planifiés"));
+        panel.Children.Add(ModuleUi.Note(
             "Envoyez automatiquement un paquet de rapports (PDF ou CSV) par courriel, à l'heure "
             + "de Toronto. Les destinataires sont les comptes de votre entreprise et vos comptables "
             + "invités : chacun ne reçoit que les rapports auxquels il a droit. Jamais de paie, de "
             + "NAS ni de salaires."));
         panel.Children.Add(_statut);
 
-        panel.Children.Add(A2Ui.Titre("Abonnement"));
-        panel.Children.Add(A2Ui.Ligne(_nom, _freq, _jourSem, _jourMois, _heure, _periode, _format));
+        panel.Children.Add(ModuleUi.Titre("Abonnement"));
+        panel.Children.Add(ModuleUi.Ligne(_nom, _freq, _jourSem, _jourMois, _heure, _periode, _format));
 
         panel.Children.Add(new TextBlock { Text = "Rapports du paquet", FontWeight = Avalonia.Media.FontWeight.SemiBold });
         panel.Children.Add(_rapports);
@@ -94,21 +94,21 @@ public sealed class ScheduledReportsView : UserControl
         panel.Children.Add(new TextBlock { Text = "Destinataires (comptes de l'entreprise et comptables invités)", FontWeight = Avalonia.Media.FontWeight.SemiBold });
         panel.Children.Add(_destinataires);
 
-        panel.Children.Add(A2Ui.Ligne(
-            A2Ui.Bouton("Enregistrer l'abonnement", OnEnregistrer),
-            A2Ui.Bouton("Nouveau", (_, _) => Reinitialiser(), false)));
+        panel.Children.Add(ModuleUi.Ligne(
+            ModuleUi.Bouton("Enregistrer l'abonnement", OnEnregistrer),
+            ModuleUi.Bouton("Nouveau", (_, _) => Reinitialiser(), false)));
 
-        panel.Children.Add(A2Ui.Titre("Abonnements"));
+        panel.Children.Add(ModuleUi.Titre("Abonnements"));
         panel.Children.Add(_liste);
 
-        panel.Children.Add(A2Ui.Titre("Journal des envois (100 derniers)"));
+        panel.Children.Add(ModuleUi.Titre("Journal des envois (100 derniers)"));
         panel.Children.Add(_journal);
 
-        panel.Children.Add(A2Ui.Titre("Tableaux de bord personnalisés"));
-        panel.Children.Add(A2Ui.Note(
+        panel.Children.Add(ModuleUi.Titre("Tableaux de bord personnalisés"));
+        panel.Children.Add(ModuleUi.Note(
             "Composez votre tableau de bord avec les éléments que vous avez le droit de voir. "
             + "Les chiffres viennent du grand livre et des factures."));
-        panel.Children.Add(A2Ui.Ligne(_nomTb, A2Ui.Bouton("Enregistrer le tableau", OnEnregistrerTableau), A2Ui.Bouton("Nouveau tableau", (_, _) => ReinitialiserTableau(), false)));
+        panel.Children.Add(ModuleUi.Ligne(_nomTb, ModuleUi.Bouton("Enregistrer le tableau", OnEnregistrerTableau), ModuleUi.Bouton("Nouveau tableau", (_, _) => ReinitialiserTableau(), false)));
         panel.Children.Add(_widgets);
         panel.Children.Add(_tableaux);
         panel.Children.Add(_donnees);
@@ -202,7 +202,7 @@ public sealed class ScheduledReportsView : UserControl
             // suspend/reactivate handlers can keep using this row's data after the list response
             // is gone.
             var snap = s.Clone();
-            var ligne = A2Ui.Ligne(
+            var ligne = ModuleUi.Ligne(
                 new TextBlock
                 {
                     Text = $"{T(s, "name")} — {T(s, "libelle")} — "
@@ -214,7 +214,7 @@ public sealed class ScheduledReportsView : UserControl
                     TextWrapping = Avalonia.Media.TextWrapping.Wrap,
                     MaxWidth = 760,
                 },
-                A2Ui.Bouton("Envoyer maintenant", async (_, _) =>
+                ModuleUi.Bouton("Envoyer maintenant", async (_, _) =>
                 {
                     try
                     {
@@ -224,8 +224,8 @@ public sealed class ScheduledReportsView : UserControl
                     }
                     catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
                 }, false),
-                A2Ui.Bouton("Modifier", (_, _) => Charger(snap), false),
-                A2Ui.Bouton(actif ? "Suspendre" : "Réactiver", async (_, _) =>
+                ModuleUi.Bouton("Modifier", (_, _) => Charger(snap), false),
+                ModuleUi.Bouton(actif ? "Suspendre" : "Réactiver", async (_, _) =>
                 {
                     try
                     {
@@ -236,7 +236,7 @@ public sealed class ScheduledReportsView : UserControl
                     }
                     catch (Exception ex) { _statut.Text = AccesReserve.Texte(ex); }
                 }, false),
-                A2Ui.Bouton("Supprimer", async (_, _) =>
+                ModuleUi.Bouton("Supprimer", async (_, _) =>
                 {
                     try
                     {
@@ -254,7 +254,7 @@ public sealed class ScheduledReportsView : UserControl
         // take=100 matches the "100 derniers" title of the log section.
         var deliveries = await _api.GetTenantAsync<List<JsonElement>>("report-deliveries?take=100") ?? [];
         foreach (var d in deliveries)
-            _journal.Children.Add(A2Ui.Note($"{Court(T(d, "atUtc"))} UTC — {T(d, "subscriptionName")} — "
+            _journal.Children.Add(ModuleUi.Note($"{Court(T(d, "atUtc"))} UTC — {T(d, "subscriptionName")} — "
                 + $"{T(d, "recipient")} — {LibelleStatut(T(d, "status"))} (essai {T(d, "attempt")}) — "
                 + $"{(T(d, "trigger") == "manual" ? "manuel" : T(d, "trigger") == "retry" ? "reprise" : "planifié")}"
                 + (T(d, "detail").Length > 0 ? " — " + T(d, "detail") : "")));
@@ -359,7 +359,7 @@ public sealed class ScheduledReportsView : UserControl
 
     // ----- Tableaux de bord personnalisés -----
 
-    private readonly TextBox _nomTb = A2Ui.Champ("Nom du tableau de bord *", 260);
+    private readonly TextBox _nomTb = ModuleUi.Champ("Nom du tableau de bord *", 260);
     private readonly StackPanel _widgets = new() { Spacing = 2 };
     private readonly StackPanel _tableaux = new() { Spacing = 3 };
     private readonly StackPanel _donnees = new() { Spacing = 3 };
@@ -393,21 +393,21 @@ public sealed class ScheduledReportsView : UserControl
             var id = Guid.Parse(T(tb, "id"));
             var cles = tb.GetProperty("widgets").EnumerateArray().Select(x => T(x, "key")).ToList();
             var nom = T(tb, "name");
-            var ligne = A2Ui.Ligne(
+            var ligne = ModuleUi.Ligne(
                 new TextBlock
                 {
                     Text = $"{nom}{(tb.GetProperty("isDefault").GetBoolean() ? " (par défaut)" : "")} — {cles.Count} élément(s)",
                     VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center,
                 },
-                A2Ui.Bouton("Afficher", async (_, _) => await AfficherAsync(id), false),
-                A2Ui.Bouton("Modifier", (_, _) =>
+                ModuleUi.Bouton("Afficher", async (_, _) => await AfficherAsync(id), false),
+                ModuleUi.Bouton("Modifier", (_, _) =>
                 {
                     _tbEdition = id;
                     _nomTb.Text = nom;
                     // Ticks exactly the widgets saved in this dashboard and clears all the others.
                     foreach (var (cle, cb) in _casesWidgets) cb.IsChecked = cles.Contains(cle);
                 }, false),
-                A2Ui.Bouton("Supprimer", async (_, _) =>
+                ModuleUi.Bouton("Supprimer", async (_, _) =>
                 {
                     try
                     {

@@ -10,7 +10,7 @@ public sealed class SubscriptionsView : UserControl
 {
     private readonly TenantApiClient _api = new(AppState.Current);
     private readonly ListBox _liste = new() { Name = "SubscriptionsList", Height = 420 };
-    private readonly TextBlock _statut = A2Ui.Note("");
+    private readonly TextBlock _statut = ModuleUi.Note("");
 
     public SubscriptionsView()
     {
@@ -19,8 +19,8 @@ public sealed class SubscriptionsView : UserControl
             Margin = new Thickness(24), Spacing = 8,
             Children =
             {
-                A2Ui.Titre("Abonnements"), _liste, _statut,
-                A2Ui.Ligne(A2Ui.Bouton("🗂 Factures", OnFactures, primaire: true), A2Ui.Bouton("Annuler l'abonnement", OnAnnuler)),
+                ModuleUi.Titre("Abonnements"), _liste, _statut,
+                ModuleUi.Ligne(ModuleUi.Bouton("🗂 Factures", OnFactures, primaire: true), ModuleUi.Bouton("Annuler l'abonnement", OnAnnuler)),
             },
         };
         _ = ChargerAsync();

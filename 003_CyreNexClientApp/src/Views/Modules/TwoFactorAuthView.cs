@@ -15,20 +15,20 @@ public sealed class TwoFactorAuthView : UserControl
     private readonly TenantApiClient _api = new(AppState.Current);
     private readonly SelectableTextBlock _secret = new() { Name = "SecretDeuxFacteurs", FontFamily = new FontFamily("Consolas, monospace"), FontSize = 18, FontWeight = FontWeight.Bold };
     private readonly SelectableTextBlock _qr = new() { Name = "TexteQr", FontFamily = new FontFamily("Consolas, monospace"), FontSize = 12, TextWrapping = TextWrapping.Wrap };
-    private readonly TextBox _code = A2Ui.Champ("Code à 6 chiffres", 160);
+    private readonly TextBox _code = ModuleUi.Champ("Code à 6 chiffres", 160);
     private readonly TextBlock _statut = new() { Name = "StatutDeuxFacteurs", TextWrapping = TextWrapping.Wrap, FontWeight = FontWeight.SemiBold };
 
     public TwoFactorAuthView()
     {
         var panel = new StackPanel { Spacing = 8, Margin = new Avalonia.Thickness(0, 8) };
-        panel.Children.Add(A2Ui.Titre("Authentification à deux facteurs"));
-        panel.Children.Add(A2Ui.Note("1. Dans Google Authenticator, Authy ou Microsoft Authenticator, ajoutez un compte avec ce code QR, ou entrez la clé à la main."));
+        panel.Children.Add(ModuleUi.Titre("Authentification à deux facteurs"));
+        panel.Children.Add(ModuleUi.Note("1. Dans Google Authenticator, Authy ou Microsoft Authenticator, ajoutez un compte avec ce code QR, ou entrez la clé à la main."));
         panel.Children.Add(AccesUi.Etiquette("Clé secrète"));
         panel.Children.Add(_secret);
         panel.Children.Add(AccesUi.Etiquette("Texte du code QR"));
         panel.Children.Add(_qr);
-        panel.Children.Add(A2Ui.Note("2. Entrez le code à 6 chiffres que l'application affiche."));
-        panel.Children.Add(A2Ui.Ligne(_code, A2Ui.Bouton("Vérifier", async (_, _) => await VerifierAsync(), true)));
+        panel.Children.Add(ModuleUi.Note("2. Entrez le code à 6 chiffres que l'application affiche."));
+        panel.Children.Add(ModuleUi.Ligne(_code, ModuleUi.Bouton("Vérifier", async (_, _) => await VerifierAsync(), true)));
         panel.Children.Add(_statut);
         Content = panel;
         _ = PreparerAsync();

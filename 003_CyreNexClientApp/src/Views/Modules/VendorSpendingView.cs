@@ -15,7 +15,7 @@ public sealed class VendorSpendingView : UserControl
 
     public VendorSpendingView()
     {
-        var page = B4Ui.Racine("Dépenses par catégorie", "Achats par fournisseur sur les 12, 6 et 3 derniers mois (date de facture).");
+        var page = LectureUi.Racine("Dépenses par catégorie", "Achats par fournisseur sur les 12, 6 et 3 derniers mois (date de facture).");
         page.Children.Add(_lignes);
         Content = new ScrollViewer { Content = page };
         _ = ChargerAsync();
@@ -29,9 +29,9 @@ public sealed class VendorSpendingView : UserControl
             decimal Depuis(IEnumerable<VendorBill> l, int mois) => l.Where(b => b.IssueDate >= DateTime.Today.AddMonths(-mois)).Sum(b => b.Total);
             _lignes.Children.Clear();
             foreach (var g in factures.GroupBy(b => b.Vendor?.Name ?? "Fournisseur inconnu").OrderByDescending(g => Depuis(g, 12)))
-                _lignes.Children.Add(B4Ui.Texte($"{g.Key} — 12 mois {PaiementsFmt.Argent(Depuis(g, 12))} | 6 mois {PaiementsFmt.Argent(Depuis(g, 6))} | 3 mois {PaiementsFmt.Argent(Depuis(g, 3))}"));
-            _lignes.Children.Add(A2Ui.Titre($"Total 12 mois : {PaiementsFmt.Argent(Depuis(factures, 12))}"));
+                _lignes.Children.Add(LectureUi.Texte($"{g.Key} — 12 mois {PaiementsFmt.Argent(Depuis(g, 12))} | 6 mois {PaiementsFmt.Argent(Depuis(g, 6))} | 3 mois {PaiementsFmt.Argent(Depuis(g, 3))}"));
+            _lignes.Children.Add(ModuleUi.Titre($"Total 12 mois : {PaiementsFmt.Argent(Depuis(factures, 12))}"));
         }
-        catch (Exception ex) { _lignes.Children.Add(B4Ui.Texte(AccesReserve.Texte(ex), true)); }
+        catch (Exception ex) { _lignes.Children.Add(LectureUi.Texte(AccesReserve.Texte(ex), true)); }
     }
 }

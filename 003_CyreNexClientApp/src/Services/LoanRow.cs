@@ -1,7 +1,7 @@
 namespace CyreNex.Client.App.Services;
 
 /// <summary>Amortization line for a Form N4 (repayment of borrowed money).</summary>
-public sealed record N4LoanRow(int Number, DateTime DueDate, decimal Payment,
+public sealed record LoanRow(int Number, DateTime DueDate, decimal Payment,
     decimal Principal, decimal Interest, decimal BalanceAfter)
 {
     /// <summary>Line rendered as in the form worksheet.</summary>

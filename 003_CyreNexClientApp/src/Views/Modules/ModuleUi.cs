@@ -7,8 +7,8 @@ using Avalonia.Media;
 
 namespace CyreNex.Client.App.Views.Modules;
 
-/// <summary>Helpers d'UI partagés par les modules A2 (titre, note, champ, bouton, ligne) + export, dates et fr().</summary>
-internal static class A2Ui
+/// <summary>Helpers d'UI partagés par les modules (titre, note, champ, bouton, ligne) + export, dates et fr().</summary>
+internal static class ModuleUi
 {
     public static TextBlock Titre(string t) => new() { Text = t, FontSize = 20, FontWeight = FontWeight.SemiBold, Margin = new Thickness(0, 8, 0, 2) };
     public static TextBlock Note(string t) => new() { Text = t, TextWrapping = TextWrapping.Wrap, FontSize = 12, Opacity = 0.75 };

@@ -11,9 +11,9 @@ using System.Text.Json;
 
 namespace CyreNex.Client.App.Views.Modules;
 
-/// <summary>Utilitaires partagés des modules A.1 : palette, HTTP authentifié,
+/// <summary>Utilitaires partagés des modules : palette, HTTP authentifié,
 /// lecture tolérante des JSON du serveur, éléments d'interface communs.</summary>
-internal static class A1Commun
+internal static class ModuleCommun
 {
     public static readonly IBrush Gris = Brush.Parse("#5A6675");
     public static readonly IBrush Rouge = Brush.Parse("#C0392B");

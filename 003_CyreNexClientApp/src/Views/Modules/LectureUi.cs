@@ -5,8 +5,8 @@ using Avalonia.Media;
 
 namespace CyreNex.Client.App.Views.Modules;
 
-/// <summary>Fonctions partagées du lot B4 : lecture et présentation des vues de lecture métier.</summary>
-internal static class B4Ui
+/// <summary>Fonctions partagées : lecture et présentation des vues de lecture métier.</summary>
+internal static class LectureUi
 {
     /// <summary>
     /// Keys match in any case, so "draft" and "DRAFT" both give "Brouillon".
@@ -61,7 +61,7 @@ internal static class B4Ui
             : "";
 
     /// <summary>Date à l'heure du poste : toutes les dates sont stockées en UTC, on les présente en local.</summary>
-    public static string Dt(JsonElement e, string p) => A2Ui.Local(Txt(e, p), false);
+    public static string Dt(JsonElement e, string p) => ModuleUi.Local(Txt(e, p), false);
 
     /// <summary>Montant à partir du texte JSON (décimal porté en texte pour éviter les pertes).</summary>
     public static decimal Nb(JsonElement e, string p) =>
@@ -97,7 +97,7 @@ internal static class B4Ui
         Spacing = 8,
         MaxWidth = 1100,
         HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left,
-        Children = { A2Ui.Titre(titre), A2Ui.Note(note) },
+        Children = { ModuleUi.Titre(titre), ModuleUi.Note(note) },
     };
 
     public static TextBlock Texte(string t, bool alerte = false)

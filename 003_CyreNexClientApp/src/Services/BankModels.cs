@@ -3,7 +3,7 @@ namespace CyreNex.Client.App.Services;
 /// <summary>
 /// Ligne d'écriture comptable. Une ligne peut porter un code de taxe.
 /// </summary>
-public sealed record N4SplitLine(
+public sealed record SplitLineRequest(
     Guid AccountId,
     Guid? TaxCodeId,
     decimal Amount,
@@ -12,12 +12,12 @@ public sealed record N4SplitLine(
 /// <summary>
 /// Ecriture is optional and may be null.
 /// </summary>
-public sealed record N4Message(string Message, string? Ecriture);
+public sealed record SplitMessage(string Message, string? Ecriture);
 
 /// <summary>
-/// Résumé d'un prêt N4 pour affichage.
+/// Résumé d'un prêt pour affichage.
 /// </summary>
-public sealed record N4LoanSummary(
+public sealed record LoanSummary(
     Guid Id,
     string Name,
     decimal Principal,
