@@ -186,7 +186,6 @@ public partial class BodyShopEstimateView : UserControl
             if (!continuer) { _busy = false; return; }
         }
 
-        _busy = true;
         QuoteBtn.IsEnabled = false;
         try
         {
