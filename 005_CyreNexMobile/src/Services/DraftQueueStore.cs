@@ -51,20 +51,12 @@ public static class DraftQueueStore
         }
     }
 
-    public static async Task<List<DraftItem>> LoadAllAsync(CancellationToken ct = default)
-    {
-        await _lock.WaitAsync(ct);
-        try
-        {
-            // A missing file, unreadable JSON or a literal "null" all give an empty queue. Errors
-            // are never raised to the caller.
-            if (!File.Exists(QueuePath)) return new List<DraftItem>();
-            var json = await File.ReadAllTextAsync(QueuePath, ct);
-            return JsonSerializer.Deserialize<List<DraftItem>>(json) ?? new List<DraftItem>();
-        }
-        catch { return new List<DraftItem>(); }
-        finally { _lock.Release(); }
-    }
+    /// <summary>
+    /// A missing file, unreadable JSON or a literal "null" all give an empty queue. Errors are never
+    /// raised to the caller.
+    /// </summary>
+    public static async Task<List<DraftItem>> LoadAllAsync(CancellationToken ct = default) =>
+        await LoadForUpdateAsync(ct) ?? new List<DraftItem>();
 
     /// <summary>
     /// The payload is serialized with default options, so property names keep the casing of the
@@ -280,6 +272,7 @@ public static class DraftQueueStore
         return el.GetInt32();
     }
 
+    /// <summary>Null when the file exists but cannot be read, so an update never saves over it.</summary>
     private static async Task<List<DraftItem>?> LoadForUpdateAsync(CancellationToken ct)
     {
         await _lock.WaitAsync(ct);
