@@ -278,6 +278,11 @@ public static class ForgeronRoutes
     {
         AutoCategorizeBankTransactions = c.AiCategorizeEnabled,
         ImproveTransactionMemos = c.AiPolishMemoEnabled,
+        ExplainAnomalies = c.AiExplainAnomaliesEnabled,
+        WriteInvoiceDescriptions = c.AiInvoiceDescriptionsEnabled,
+        GenerateCustomerEmails = c.AiCustomerEmailsEnabled,
+        DailyRequestLimit = c.DailyRequestLimit,
+        AnomalyDigestMinSeverity = c.AnomalyDigestMinSeverity,
         ClassifyVendors = c.AiClassifyVendorExpenseEnabled,
         AutoTagDocuments = c.AiTagSuggestForDocumentEnabled,
         EnhanceReceiptOcr = c.AiSuggestOnEmailRejectionEnabled,
@@ -322,7 +327,7 @@ public static class ForgeronRoutes
         AutoNotifyVendorOnPayment = c.PaymentNotifyVendorEnabled,
         DailyRunHour = c.RunHourLocal,
         AccountantEmail = c.AccountantEmail,
-        PreferredModel = "substitut-general",
+        PreferredModel = c.PreferredModel ?? "substitut-general",
     };
 
     // ───────────── Agents studio ─────────────

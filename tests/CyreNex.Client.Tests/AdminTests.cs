@@ -106,6 +106,17 @@ public class AdminTests
     }
 
     [AvaloniaFact]
+    public async Task Required_2fa_stays_required_when_the_enrolment_is_closed_without_a_verified_code()
+    {
+        var shell = new ShellWindow();
+        shell.Show();
+        shell.OuvrirSession(new LoginResponse("jeton-2fa", DateTime.UtcNow.AddHours(1), Guid.NewGuid(), "Entreprise d'essai", LicenseTier.Pro,
+            [ModuleId.Customers], new UserInfo(Guid.NewGuid(), "essai@cyrenex.test", ["User"]), TwoFactorSetupRequired: true), await StubAsync());
+        Click(Bouton(await Dialogue<Enrolement2FaDialog>(shell), "J'ai terminé"));
+        Assert.True(AppState.Current.TwoFactorSetupRequired);
+    }
+
+    [AvaloniaFact]
     public async Task Unconfigured_company_opens_the_setup_wizard_at_session_start()
     {
         await ShellAsync(ModuleId.Calendar);

@@ -112,6 +112,9 @@ public class ForgeronTests
         Named<CheckBox>(vue, "ChkLowStock").IsChecked = true;
         Named<CheckBox>(vue, "ChkMonthlyPnl").IsChecked = true;
         Named<NumericUpDown>(vue, "RunHourNum").Value = 4;
+        Named<CheckBox>(vue, "ChkAiAnomalies").IsChecked = true;
+        Named<ComboBox>(vue, "ModelCombo").SelectedItem = "substitut-code";
+        (Named<NumericUpDown>(vue, "DailyLimitNum").Value, Named<ComboBox>(vue, "AnomalyMinSeverityCombo").SelectedIndex) = (50, 0);
         Click(Named<Button>(vue, "SaveConfigButton"));
         await Until(() => Tous(vue).OfType<TextBlock>().Any(t => t.Text == "LowStockAlert"));
         var config = await Api.GetAutomationConfigAsync();
@@ -133,7 +136,8 @@ public class ForgeronTests
         Click(Bouton(vue, "🚀 Démarrage rapide"));
         Click(Named<Button>(await Dialogue<QuickStartDialog>(shell), "ActiverRecommandes"));
         await Until(() => Named<CheckBox>(vue, "ChkRecurringInvoices").IsChecked == true);
-        Assert.True((await Api.GetAutomationConfigAsync()) is { LowStockAlertEnabled: true, MonthlyProfitAndLossReportEnabled: true });
+        Assert.True((await Api.GetAutomationConfigAsync()) is { LowStockAlertEnabled: true, MonthlyProfitAndLossReportEnabled: true,
+            AiExplainAnomaliesEnabled: true, PreferredModel: "substitut-code", DailyRequestLimit: 50, AnomalyDigestMinSeverity: "critical" });
     }
 
     [AvaloniaFact]

@@ -27,11 +27,12 @@ public sealed class Enrolement2FaDialog : Window
         panneau.Children.Add(AccesUi.Note(
             "Un administrateur exige la double authentification pour votre compte. " +
             "Configurez-la maintenant : tant qu'elle n'est pas active, le logiciel refuse tout le reste."));
-        panneau.Children.Add(new CyreNex.Client.App.Views.Modules.TwoFactorAuthView());
+        var deuxFacteurs = new CyreNex.Client.App.Views.Modules.TwoFactorAuthView();
+        panneau.Children.Add(deuxFacteurs);
         var termine = new Button { Content = "J'ai terminé", HorizontalAlignment = HorizontalAlignment.Right };
         termine.Classes.Add("ghost");
         termine.Padding = new Thickness(16, 8);
-        termine.Click += (_, _) => { AppState.Current.TwoFactorSetupRequired = false; Close(); };
+        termine.Click += (_, _) => { if (deuxFacteurs.Activee) AppState.Current.TwoFactorSetupRequired = false; Close(); };
         panneau.Children.Add(termine);
         var defilement = new ScrollViewer { Content = panneau };
         Content = defilement;

@@ -742,7 +742,7 @@ public partial class DashboardView : UserControl
                 var invoicedProductIds = invoicesYtd.SelectMany(i => i.Items.Where(it => it.ProduitId.HasValue)).Select(it => it.ProduitId!.Value).Distinct().ToList();
                 // Only ids that still exist in Products are counted.
                 ProductCountText.Text = db.Products.Count(p => invoicedProductIds.Contains(p.Id)).ToString("N0");
-                VendorCountText.Text = kpis.TotalProducts.ToString("N0");
+                VendorCountText.Text = kpis.TotalVendors.ToString("N0");
                 OpenInvoiceText.Text = kpis.OpenInvoiceCount.ToString("N0");
             }
             else

@@ -18,6 +18,9 @@ public sealed class TwoFactorAuthView : UserControl
     private readonly TextBox _code = ModuleUi.Champ("Code à 6 chiffres", 160);
     private readonly TextBlock _statut = new() { Name = "StatutDeuxFacteurs", TextWrapping = TextWrapping.Wrap, FontWeight = FontWeight.SemiBold };
 
+    /// <summary>Vrai une fois qu'un code a été vérifié par le serveur.</summary>
+    public bool Activee { get; private set; }
+
     public TwoFactorAuthView()
     {
         var panel = new StackPanel { Spacing = 8, Margin = new Avalonia.Thickness(0, 8) };
@@ -50,6 +53,7 @@ public sealed class TwoFactorAuthView : UserControl
         try
         {
             await _api.SendTenantAsync<JsonElement?>(HttpMethod.Post, "me/2fa/verify", new { code = (_code.Text ?? "").Trim() });
+            Activee = true;
             _statut.Foreground = AccesUi.Br("#1E8E5A");
             _statut.Text = "✔ Double authentification activée : le code sera demandé à chaque connexion.";
         }

@@ -38,6 +38,12 @@ public sealed class AutomationConfigDto
     public decimal DailyAiBudgetUsd { get; set; }
     public bool AiCategorizeEnabled { get; set; }
     public bool AiPolishMemoEnabled { get; set; }
+    public bool AiExplainAnomaliesEnabled { get; set; }
+    public bool AiInvoiceDescriptionsEnabled { get; set; }
+    public bool AiCustomerEmailsEnabled { get; set; }
+    public string? PreferredModel { get; set; }
+    public int DailyRequestLimit { get; set; } = 200;
+    public string AnomalyDigestMinSeverity { get; set; } = "high";
     public bool BankAutoMatchEnabled { get; set; }
     public bool BackupDailyNotifyEnabled { get; set; }
     public bool RentAutoEnabled { get; set; }
