@@ -84,11 +84,7 @@ public class AdminTests
     [AvaloniaFact]
     public async Task Required_2fa_opens_the_enrolment_which_refuses_a_wrong_code_and_accepts_the_totp()
     {
-        var shell = new ShellWindow();
-        shell.Show();
-        shell.OuvrirSession(new LoginResponse("jeton-2fa", DateTime.UtcNow.AddHours(1), Guid.NewGuid(), "Entreprise d'essai", LicenseTier.Pro,
-            [ModuleId.Customers], new UserInfo(Guid.NewGuid(), "essai@cyrenex.test", ["User"]), TwoFactorSetupRequired: true), await StubAsync());
-        var dlg = await Dialogue<Enrolement2FaDialog>(shell);
+        var dlg = await EnrolementExigeAsync();
         var secret = Named<SelectableTextBlock>(dlg, "SecretDeuxFacteurs");
         await Until(() => secret.Text?.Length == 32);
         Assert.StartsWith("otpauth://totp/", Named<SelectableTextBlock>(dlg, "TexteQr").Text);
@@ -108,12 +104,18 @@ public class AdminTests
     [AvaloniaFact]
     public async Task Required_2fa_stays_required_when_the_enrolment_is_closed_without_a_verified_code()
     {
+        Click(Bouton(await EnrolementExigeAsync(), "J'ai terminé"));
+        Assert.True(AppState.Current.TwoFactorSetupRequired);
+    }
+
+    /// <summary>A session whose login says that two-factor enrolment is required; returns the enrolment dialog it opens.</summary>
+    private static async Task<Enrolement2FaDialog> EnrolementExigeAsync()
+    {
         var shell = new ShellWindow();
         shell.Show();
         shell.OuvrirSession(new LoginResponse("jeton-2fa", DateTime.UtcNow.AddHours(1), Guid.NewGuid(), "Entreprise d'essai", LicenseTier.Pro,
             [ModuleId.Customers], new UserInfo(Guid.NewGuid(), "essai@cyrenex.test", ["User"]), TwoFactorSetupRequired: true), await StubAsync());
-        Click(Bouton(await Dialogue<Enrolement2FaDialog>(shell), "J'ai terminé"));
-        Assert.True(AppState.Current.TwoFactorSetupRequired);
+        return await Dialogue<Enrolement2FaDialog>(shell);
     }
 
     [AvaloniaFact]
